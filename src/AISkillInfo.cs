@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class AISkillInfo
+{
+	public int skillId;
+	/// <summary>
+	/// The skill level used by the AI.
+	/// </summary>
+	public int level;
+	public int lineY;
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+public interface IShopItem
+{
+    /// <summary>
+    /// Called with the CSVInAppPurchaseInfo of the item whose purchase was clicked.
+    /// </summary>
+    void OnClickedPurchaseInApp(CSVInAppPurchaseInfo csv);
+}
