@@ -1,6 +1,6 @@
 using System;
 using UnityEngine;
-using Const;
+using static Const;
 
 public class AchievementItem : MonoBehaviour
 {

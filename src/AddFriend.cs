@@ -142,7 +142,7 @@ public class AddFriend : MonoBehaviour, IFriendItemParent
 		else
 		{
 			// On any non-Ok result the item stays enabled, so the request can be retried.
-			PopupManager.Inst.AddProtocolErroNotice( (int)Const.StringKey.Settings_NetError, (int)error, errorCode,
+			PopupManager.Inst.AddProtocolErroNotice( (int)StringKey.Settings_NetError, (int)error, errorCode,
 			                                        null );
 		}
 	}

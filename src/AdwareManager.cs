@@ -187,7 +187,7 @@ public partial class AdwareManager : MonoBehaviour
 	/// Closed is ignored on purpose, so the caller's callback fires only for a finished or failed
 	/// play.
 	/// </summary>
-	private static void OnCallbackOnVideoAdPlayEnd(ShowAdResult ret, string errMsg)
+	public static void OnCallbackOnVideoAdPlayEnd(ShowAdResult ret, string errMsg)
 	{
 		switch (ret)
 		{
@@ -215,6 +215,7 @@ public partial class AdwareManager : MonoBehaviour
 	public void OnClickedShowAd(Callback func)
 	{
 		Debug.Log("[ShowAd] OnClickedShowAd");
+		m_func = func;
 
 		if (ChinaSDKManager.Inst.IsReadyShowAd() == false)
 		{

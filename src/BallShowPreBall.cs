@@ -14,6 +14,12 @@ public class BallShowPreBall : Ball
 		m_goBallSprite.gameObject.SetActive( false );
 	}
 
+	public void InitPreviewBall( int idx )
+	{
+		isPreviewBall = true;
+		name = string.Format( "PreBall_{0:00}", idx );
+	}
+
 	/// <summary>
 	/// Clears the hit list so each preview counts from zero.
 	/// </summary>

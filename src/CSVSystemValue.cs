@@ -83,6 +83,7 @@ public class CSVSystemValue
         DateInitShowAdLeftCount         = 150, // 광고보기 보상 수령 가능 횟수
         DateInitCoinPackLeftCount       = 160, // 미션가방 코인 구매 가능 횟수
         CardPackCoinPrice00             = 161, // 카드팩 보명석 구매 가격
+        CardPackCoinCost1               = CardPackCoinPrice00,  // alias; callers add the offset
         CardPackCoinPrice01             = 162, // 카드팩 보명석 구매 가격
         CardPackCoinPrice02             = 163, // 카드팩 보명석 구매 가격
         CardPackCoinPrice03             = 164, // 카드팩 보명석 구매 가격
@@ -112,18 +113,22 @@ public class CSVSystemValue
         GamePointGameEndLeftSkill       = 206,  // 게임 종료 시 남은 스킬 카운트 게임포인트
 
         PVPRewardCoin_FFA2_01           = 250,  // 제 1위
+        PvpFfa12FirstRewardCoin         = PVPRewardCoin_FFA2_01,  // alias; callers add the offset
         PVPRewardCoin_FFA2_02           = 251,  // 제 2위
 
         PVPRewardCoin_FFA3_01           = 260,  // 제 1위
+        PvpFfa3FirstRewardCoin          = PVPRewardCoin_FFA3_01,  // alias; callers add the offset
         PVPRewardCoin_FFA3_02           = 261,  // 제 2위
         PVPRewardCoin_FFA3_03           = 262,  // 제 3위
 
         PVPRewardCoin_FFA4_01           = 270,  // 제 1위
+        PvpFfa4FirstRewardCoin          = PVPRewardCoin_FFA4_01,  // alias; callers add the offset
         PVPRewardCoin_FFA4_02           = 271,  // 제 2위
         PVPRewardCoin_FFA4_03           = 272,  // 제 3위
         PVPRewardCoin_FFA4_04           = 273,  // 제 4위
 
         PVPRewardCoin_Team4_01          = 280,  // 1등
+        PvpTeam4RewardCoin              = PVPRewardCoin_Team4_01,  // alias; callers add the offset
         PVPRewardCoin_Team4_02          = 281,  // 2등
 
         ChargeTimeHeart                 = 300,  // 하트 충전 시간
@@ -135,6 +140,7 @@ public class CSVSystemValue
 
         ComboGaugeMax                   = 320,  // 콤보 게이지 최대치
         ComboGaugeStep00                = 321,  // 처음 발동 게이지
+        ComboGaugeStep1                 = ComboGaugeStep00,  // alias; callers add the offset
         ComboGaugeStep01                = 322,  // 두번째 발동 콤보기한
         ComboGaugeStep02                = 323,  // 세번째 발동 콤보기한
         ComboGaugeDurationAttackDirect  = 324,  // 추가공격 디버프 기간 - 적 깨짐량 2배
@@ -146,12 +152,14 @@ public class CSVSystemValue
         TutorialGame01_SkillLine        = 351,  //  튜토리얼에서 사용하는 SkillScrollView( 0 ) => 스킬 튜토리얼에 사용할 스킬( -1이면 제외 )
 
         MatchingChangeAITime_FFA1       = 360,  // 1:1대전 AI 전환 대기시간
+        MatchingTimeFFA1                = MatchingChangeAITime_FFA1,  // alias; callers add the offset
         MatchingChangeAITime_FFA2       = 361,  // 1:2대전 AI 전환 대기시간
         MatchingChangeAITime_FFA3       = 362,  // 1:3배틀 AI 전환 대기시간
         MatchingChangeAITime_FFA4       = 363,  // 1:4대전 AI 전환 대기시간
         MatchingChangeAITime_Team4      = 364,  // 2:2대전 AI 전환 대기시간
         MatchingChangeAITimeCount       = 365,  // AI 체크 시간 횟수
         MatchingChangeAITime00          = 366,  // 첫 체크 시간
+        MatchingChangeAITime1           = MatchingChangeAITime00,  // alias; callers add the offset
         MatchingChangeAITime01          = 367, // 두번째 체크 시간
         MatchingChangeAITime02          = 368, // 세번째 체크 시간
 
@@ -168,12 +176,14 @@ public class CSVSystemValue
         FriendInviteReward02            = 605,  // 세번째 보상
 
         PvpBoxAttackedDurationPercent_FFA1 = 700,// 1:1대전 블럭타격 재추첨 횟수
+        GameAttackedBlockSpawnPercent_FFA1 = PvpBoxAttackedDurationPercent_FFA1,  // alias; callers add the offset
         PvpBoxAttackedDurationPercent_FFA2 = 701,// 1:2배틀 블럭타격 재추첨 횟수
         PvpBoxAttackedDurationPercent_FFA3 = 702,// 1:3배틀 블럭타격 재추첨 횟수
         PvpBoxAttackedDurationPercent_FFA4 = 703,// 1:4대전 블럭타격 재추첨 횟수
         PvpBoxAttackedDurationPercent_Team4 = 704,// 2:2대전 블럭타격 재추첨 횟수
 
         PvpDestroyAttackedBlockMulti_FFA1 = 710,// 1:1대전 타턴에 공격받은 블록의 내구도 배율
+        GlobalAttackRatio_FFA1          = PvpDestroyAttackedBlockMulti_FFA1,  // alias; callers add the offset
         PvpDestroyAttackedBlockMulti_FFA2 = 711,// 1:2배틀 타턴에 공격받은 블록의 내구도 배율
         PvpDestroyAttackedBlockMulti_FFA3 = 712,// 1:3배틀 타턴에 공격받은 블록의 내구도 배율
         PvpDestroyAttackedBlockMulti_FFA4 = 713,// 1:4대전 타턴에 공격받은 블록의 내구도 배율

@@ -9,7 +9,7 @@ public class CardPackResultParam : PopupParam
 	private Const.SkillPackType								m_type;
 	private Const.SkillPackIcon								m_icon;
 
-	public CardPackResultParam (PopupManager.PopupType popupType, System.Collections.Generic.List<CardPackResultData> list, Const.SkillPackType type, Const.SkillPackIcon icon, PageShop pageShop, Popup.Callback func)
+	public CardPackResultParam (PopupManager.PopupType popupType, System.Collections.Generic.List<CardPackResultData> list, Const.SkillPackType type, Const.SkillPackIcon icon, PageShop pageShop, Popup.Callback func = null)
 		: base (popupType, func)
 	{
 		// copy list (! not clone. copy reference)

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using DeltaDNA;
 
 /// <summary>
 /// Drill projectile: flies from its start cell to the board edge in one direction and applies a

@@ -289,9 +289,10 @@ public static class Extension
 
     public static string GetInnerValue(this System.Xml.XmlNode node, string key)
     {
-        // node[key] looks up the first direct child element with that name, not an XPath.
-        if (node[key] == null) return string.Empty;
-        return node[key].InnerText;
+        // key is an XPath expression relative to node, as in the XmlDocument overload.
+        System.Xml.XmlNode child = node.SelectSingleNode(key);
+        if (child == null) return string.Empty;
+        return child.InnerText;
     }
     #endregion
    

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using DeltaDNA;
 
 /// <summary>
 /// Fireball projectile: tweens to a target cell and, on arrival, sets fire on the normal box there,

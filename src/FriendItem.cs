@@ -18,6 +18,11 @@ public interface IFriendItemParent
 /// </summary>
 public class FriendItem : MonoBehaviour
 {
+    public enum FriendItemType
+    {
+        InviteItem,
+    }
+
     public UISprite m_goBg;
     public Color[] m_bgColor;
 

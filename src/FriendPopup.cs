@@ -354,7 +354,7 @@ public class FriendPopup : Popup, IFriendItemParent
 			
 			if(popup != null)
 			{
-				PagePVP pvp = (PagePVP)LobbyStage.Inst.pageList.pageList[(int)Page.Type.PVP];
+				PagePVP pvp = (PagePVP)LobbyStage.Inst.pageList.pageList[(int)LobbyStage.Page.PVP];
 				pvp.SetMatchingSlotType(popup.slotType,popup.slotType);
 				GameStage.Inst.isPVPAI = false;
 			
@@ -535,7 +535,7 @@ public class FriendPopup : Popup, IFriendItemParent
 	
 	public void CallbackDefriend(int ret)
 	{
-		if(ret == (int)Notice.Return.Yes)
+		if(ret == (int)Notice.ReturnNotice.Yes)
 		{
 			SendDeletefriend();	
 		}

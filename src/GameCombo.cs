@@ -86,7 +86,7 @@ public class GameCombo : MonoBehaviour
 		}
 
 		// tutorial : combo notice
-		if( UserData.Inst.dynamic.tutorialStep == TutorialData.Step.Step_1 &&
+		if( UserData.Inst.dynamic.tutorialStep == Const.TutorialStep.GamePlay01 &&
 			UserData.Inst.userStuff.tutorialGameCombo == false &&
 			m_state == State.Wait && m_comboCount.count > 0 && m_comboGauge != null &&
 			m_comboGauge.isPlayingFill == false) {		// 콤보 게이지 연출 중에 안나오도록

@@ -9,4 +9,6 @@ public enum GameMode
 	PVPAI,
 	PVPUserFriendly,
 	PVPUserAI,
+	FFA,
+	Test,
 }

@@ -721,7 +721,7 @@ public class GameServerManager : MonoBehaviour
                     // The AI switch is requested only once and only for Random matches. It is sent
                     // as a non-final cancel (false), and the loop keeps waiting for the server's
                     // answer until MatchingWaitTime runs out.
-                    if (matchType == GameServerMatch.MatchType.Random &&
+                    if (matchType == GameServerMatch.MatchType.Normal &&
                         !isReqMatchingChangeAI &&
                         RealTime.time - startTime > matchingChangeAITime)
                     {
@@ -986,7 +986,7 @@ public class GameServerManager : MonoBehaviour
         switch (type)
         {
             case SocketServerType.LS:
-	            if (NetworkManager.Inst.ServerType == NetworkManager.NetworkServerType.LOCAL)
+	            if (NetworkManager.Inst.ServerType == NetworkManager.GameServerType.LOCAL)
 	            {
 	                m_currServer = new SocketServerInfo("127.0.0.1", 3838, ServerType.LS);
 	            }

@@ -89,7 +89,7 @@ public class GameServerMatch : GameServerJob
                 }
                 else
                 {
-                    PagePVP page = (PagePVP)LobbyStage.Inst.pageList.pageList[(int)StageManager.PageType.PVPMode];
+                    PagePVP page = (PagePVP)LobbyStage.Inst.pageList.pageList[(int)LobbyStage.Page.PVP];
                     page.SetMatchingSlotType(slotType, slotType);
                     GameStage.Inst.isPVPAI = false;
                     

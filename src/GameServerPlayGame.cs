@@ -61,7 +61,7 @@ public class GameServerPlayGame : GameServerJob
                 }
 
                 //임시로 1player의 경우 0 + 1 세팅.
-                if (m_slotType == GameSlotType.SlotType.OnePlayer && slotIdx == 0)
+                if (m_slotType == GameSlotType.SlotType.FFA1 && slotIdx == 0)
                 {
                     slotIdx += 1;
 

@@ -60,7 +60,7 @@ public class GameServerPublicRecv : GameServerJob
                 int serverType = packet.Decode1();
                 GameServerManager.Inst.SetMatchingServerType(GameServerManager.SocketServerType.GS, new SocketServerInfo(serverIp, serverPort, (ServerType)serverType));
 
-                PagePVP page = (PagePVP)LobbyStage.Inst.pageList.pageList[(int)StageManager.PageType.PVPMode];
+                PagePVP page = (PagePVP)LobbyStage.Inst.pageList.pageList[(int)LobbyStage.Page.PVP];
                 page.SetMatchingSlotType((GameSlotType.SlotType)slotType, (GameSlotType.SlotType)slotType);
 
                 GameStage.Inst.isPVPAI = false;

@@ -150,7 +150,7 @@ public class GameServerReqReward : GameServerJob
 									Debug.LogError("[GameServerJob] Invalid AchievementData : "+achieveType);
 									// A missing achievement sends the player back to login, but
 									// decoding continues and the handler still reports success.
-									PopupManager.Inst.AddNoticeSimple(Notice.Type.Ok, StringKey(98), StageManager.Inst.CallbackResetAndGotoLogin, false);
+									PopupManager.Inst.AddNoticeSimple(Notice.Type.Ok, Const.StringKey(98), StageManager.Inst.CallbackResetAndGotoLogin, false);
 								}
 								else
 								{
@@ -262,7 +262,7 @@ public class GameServerReqReward : GameServerJob
 						if (resultPremiumPack > 0)
 						{
 							UserData.Inst.UpdateFreePremiumPack(resultPremiumPack);
-							string text = string.Format(ExLocalization.Instance.GetString(StringKey(180)), resultPremiumPack);
+							string text = string.Format(ExLocalization.Instance.GetString(Const.StringKey(180)), resultPremiumPack);
 							PopupManager.Inst.AddNoticeSimpleText(Notice.Type.Ok, text, null, false);
 						}
 
@@ -313,13 +313,13 @@ public class GameServerReqReward : GameServerJob
 				case ErrRetCode.kErrQuerySave:
 				case ErrRetCode.kErrPriceSmall:
 					{
-						PopupManager.Inst.AddNoticeSimple(Notice.Type.Ok, StringKey(98), StageManager.Inst.CallbackResetAndGotoLogin, false);
+						PopupManager.Inst.AddNoticeSimple(Notice.Type.Ok, Const.StringKey(98), StageManager.Inst.CallbackResetAndGotoLogin, false);
 						SetSuccess(false);
 					}
 					break;
 				default:
 					{
-						string text = string.Format(ExLocalization.Instance.GetString(StringKey(258)), (int)rcode);
+						string text = string.Format(ExLocalization.Instance.GetString(Const.StringKey(258)), (int)rcode);
 						PopupManager.Inst.AddNoticeSimpleText(Notice.Type.Ok, text, StageManager.Inst.CallbackResetAndGotoLogin, false);
 						SetSuccess(false);
 					}

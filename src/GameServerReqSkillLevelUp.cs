@@ -65,7 +65,7 @@ public class GameServerReqSkillLevelUp : GameServerJob
 				case ErrRetCode.kErrQuerySave:
 				case ErrRetCode.kErrPriceSmall:
 					{
-						PopupManager.Inst.AddNoticeSimple(Notice.Type.Ok, StringKey(98), StageManager.Inst.CallbackResetAndGotoLogin, false);
+						PopupManager.Inst.AddNoticeSimple(Notice.Type.Ok, Const.StringKey(98), StageManager.Inst.CallbackResetAndGotoLogin, false);
 						SetSuccess(false);
 					}
 					break;
@@ -73,7 +73,7 @@ public class GameServerReqSkillLevelUp : GameServerJob
 					{
 						// Unlike the gacha handler, the code is appended to the generic message as
 						// "text(code)".
-						string text = string.Format("{0}({1})", ExLocalization.Instance.GetString(StringKey(98)), (int)rcode);
+						string text = string.Format("{0}({1})", ExLocalization.Instance.GetString(Const.StringKey(98)), (int)rcode);
 						PopupManager.Inst.AddNoticeSimpleText(Notice.Type.Ok, text, StageManager.Inst.CallbackResetAndGotoLogin, false);
 						SetSuccess(false);
 					}

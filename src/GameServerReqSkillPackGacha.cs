@@ -145,7 +145,7 @@ public class GameServerReqSkillPackGacha : GameServerJob
 						}
 						else if (m_packType == SkillPackType.PurchaseByCash)
 						{
-							UserData.Inst.AddQuest(QuestType.SkillCardPackGacha, 1, (int)QuestSkillPackType.Premium, 0, 0, 0);	//quest
+							UserData.Inst.AddQuest(QuestType.SkillCardPackGacha, 1, (int)SkillPackIcon.Premium, 0, 0, 0);	//quest
 							UserData.Inst.AddAchievement(AchievementType.SkillCardPackCash);
 						}
 
@@ -169,13 +169,13 @@ public class GameServerReqSkillPackGacha : GameServerJob
 					{
 						// Timestamp, save and price errors all reset the session and return to
 						// login.
-						PopupManager.Inst.AddNoticeSimple(Notice.Type.Ok, StringKey(98), StageManager.Inst.CallbackResetAndGotoLogin, false);
+						PopupManager.Inst.AddNoticeSimple(Notice.Type.Ok, Const.StringKey(98), StageManager.Inst.CallbackResetAndGotoLogin, false);
 						SetSuccess(false);
 					}
 					break;
 				default:
 					{
-						string text = string.Format(ExLocalization.Instance.GetString(StringKey(178)), (int)rcode);
+						string text = string.Format(ExLocalization.Instance.GetString(Const.StringKey(178)), (int)rcode);
 						PopupManager.Inst.AddNoticeSimpleText(Notice.Type.Ok, text, StageManager.Inst.CallbackResetAndGotoLogin, false);
 						SetSuccess(false);
 					}

@@ -364,7 +364,7 @@ public class GameSkillList : MonoBehaviour {
 				// 스테이지/도전 모드에서는 완전 스킬 슬롯 사용 불가능
 				if (totalIndex >= 0 && totalIndex < SkillData.MaxSkillCount)
 				{
-					if (GameStage.Inst.gameMode == Const.GameModeType.Stage && skillData.csv.isLockedInStageMode)
+					if (GameStage.Inst.gameMode == GameMode.Stage && skillData.csv.isLockedInStageMode)
 					{
 						ShowTooltipInStageMode(totalIndex);
 					}

@@ -317,7 +317,7 @@ public class GameSkillSlot : MonoBehaviour, IGamePlayInput {
 		if (m_initSkillData.skillType == Const.SkillType.CopySkill)
 		{
 			// In stage mode a copy-skill card never picks up a copied skill.
-			if (GameStage.Inst.gameMode == Const.GameModeType.Stage)
+			if (GameStage.Inst.gameMode == GameMode.Stage)
 			{
 				return;
 			}

@@ -84,6 +84,9 @@ public class GameSlot : MonoBehaviour {
 
 	public bool testShowGameSkillList;
 
+	// Sequence number of the next session data packet this slot sends.
+	public int sendIdx = 1;
+
 	private string m_id = string.Empty;
 
 	#endregion
@@ -403,6 +406,11 @@ public class GameSlot : MonoBehaviour {
 	public virtual void InitGameFrame( GameSlotType.SlotType slotType, bool isTeamMySelf )
 	{	
 
+	}
+
+	public void SetShowGameOver( bool showGameOver = false, bool immediate = true )
+	{
+		m_gameSlotUI.SetShowGameOver( showGameOver, immediate );
 	}
 
 	public void SetShowShutter( GameCloseShutter.ShutterState state, int rank )
@@ -1197,6 +1205,8 @@ public class GameSlot : MonoBehaviour {
 	protected virtual void MoveBlock( Vector2 from, Vector2 to, Block block ) {}
 
 	public virtual void SetSkillLock( int turn ) {}
+
+	public virtual void SetComboGauge( int comboGaugeCount, bool showEffect = true ) {}
 	
 	// layer
 	public virtual int GetLayerBall() { return -1; }
@@ -2317,6 +2327,7 @@ public class GameSlot : MonoBehaviour {
 		Win,
 		Lose,
 		Disconnect,
+		DELETED,
 		Max		
 	}
 }

@@ -880,7 +880,7 @@ public class GameStrategyPVP : GameStrategy
 
         if (page == LobbyStage.Page.None)
         {
-            page = (UserData.Inst.dynamic.isTutorial) ? LobbyStage.Page.HALL : LobbyStage.Page.PVP_MODE;
+            page = (UserData.Inst.dynamic.isTutorial) ? LobbyStage.Page.Tutorial : LobbyStage.Page.PVP;
         }
         LobbyStage.Inst.showPage = page;
         GameStage.Inst.GotoLobby(showInterstitial);

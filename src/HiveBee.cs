@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using DeltaDNA;
 
 /// <summary>
 /// Bee projectile: flies along a curved path to a cell and applies a percentage discount to the

@@ -268,7 +268,7 @@ public class LobbyStage : MonoBehaviour
 
 	public static void OnCallbackEscape(int ret)
 	{
-		if (ret == (int)Notice.Result.Yes)
+		if (ret == (int)Notice.ReturnNotice.Yes)
 		{
 			UserData.Inst.Save();
 			Application.Quit();
@@ -586,7 +586,7 @@ public class LobbyStage : MonoBehaviour
 
 	public void OnCallbackFriendlyMatch(int ret)
 	{
-		if (ret == (int)Notice.Result.Yes)
+		if (ret == (int)Notice.ReturnNotice.Yes)
 		{
 			// Accepting declines every other queued invitation before matching starts.
 			for (int i = 0; i < m_friendlyMatchInfo.Count; ++i)

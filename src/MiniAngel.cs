@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using DeltaDNA;
 
 /// <summary>
 /// Angel projectile: flies to a cell and, if no enabled normal box is there, creates a block from

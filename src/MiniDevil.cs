@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using DeltaDNA;
 
 /// <summary>
 /// Devil projectile: flies to a cell and restores durability to the box there by a percentage of

@@ -2,22 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System.Xml;
 
-public enum ProtocolError
-{
-	None,
-	Err_WWWErr,
-	Err_WWWXml,
-	Err_ParamErr,
-	Err_DataErr,
-	Err_ResponseFail,
-	Err_TimeOut,
-	Err_DBTimeOut,
-	Err_AlreadyExistIDError,
-	Err_UserDataNotExist,
-	Err_ExceedCount,
-
-}
-
 /// <summary>
 /// Runs one request at a time; requests made while another is in flight wait in SendPacket.
 /// </summary>

@@ -9,7 +9,7 @@ public class NickNameParam : PopupParam
 	
 	public int nickNamePrice { get { return m_nickNamePrice; } }
 	
-	public NickNameParam(PopupManager.PopupType popupType,int nickNamePrice, Popup.Callback func) : base(popupType,func)
+	public NickNameParam(PopupManager.PopupType popupType,int nickNamePrice, Popup.Callback func = null) : base(popupType,func)
 	{
 		m_nickNamePrice = nickNamePrice;
 	}

@@ -228,7 +228,7 @@ public class NickNamePopup : Popup
                 break;
 
             case ProtocolState.Error:
-                PopupManager.Inst.AddProtocolErroNotice((int)Protocol.Type.ChangeNickName, (int)error, errorCode);
+                PopupManager.Inst.AddProtocolErroNotice((int)Protocol.ChangeNickName, (int)error, errorCode);
                 break;
         }
     }

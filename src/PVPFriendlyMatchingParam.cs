@@ -13,7 +13,7 @@ public class PVPFriendlyMatchingParam : PopupParam
     GameSlotType.SlotType m_slotType;
 
     public PVPFriendlyMatchingParam(PopupManager.PopupType popupType, PVPFriendlyMatchingPopup.Step initStep,
-                                        int nid, GameSlotType.SlotType slotType, Popup.Callback func)
+                                        int nid, GameSlotType.SlotType slotType, Popup.Callback func = null)
         : base(popupType, func)
     {
         m_initStep = initStep;

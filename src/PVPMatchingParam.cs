@@ -8,7 +8,7 @@ public class PVPMatchingParam : PopupParam
     /// </summary>
     bool m_isAIMode;
 
-    public PVPMatchingParam(PopupManager.PopupType popupType, GameSlotType.SlotType slotType, bool isAIMode, Popup.Callback func)
+    public PVPMatchingParam(PopupManager.PopupType popupType, GameSlotType.SlotType slotType, bool isAIMode, Popup.Callback func = null)
         : base(popupType, func)
     {
         m_slotType = slotType;

@@ -221,7 +221,7 @@ public class PagePVP : PageListPage
     /// </summary>
     public void CallbackShowAd(int ret)
     {
-        if (ret == (int)Popup.ButtonState.Ok)
+        if (ret == (int)Notice.ReturnNotice.Ok)
         {
             if (UserData.Inst.dynamic.showAdLeftCount == 0)
             {

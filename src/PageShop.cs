@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using SimpleJSON;
 
 /// <summary>
 /// One card from a pack result: its info, resulting count, added count, whether it is new, and
@@ -491,7 +490,7 @@ public class PageShop : PageListPage, IShopItem
       break;
 
     case ProtocolState.Error:
-      PopupManager.Inst.AddProtocolErroNotice((int)ProtocolManager.Type.GetPurchase, (int)error, errorCode);
+      PopupManager.Inst.AddProtocolErroNotice((int)Protocol.PurchaseShopItem, (int)error, errorCode);
       break;
     }
   }

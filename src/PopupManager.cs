@@ -425,7 +425,7 @@ public class PopupManager : MonoBehaviour
 		Debug.LogError("[debug] Network Failed " + str);
 	}
 
-	public void AddShowAdErrorNotice(string errMsg, Popup.Callback fun)
+	public void AddShowAdErrorNotice(string errMsg, Popup.Callback fun = null)
 	{
 		string str = string.Empty;
 

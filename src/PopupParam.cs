@@ -9,7 +9,7 @@ public class PopupParam
 	protected Popup.Callback m_onCallback;
 	protected PopupManager.PopupType m_popupType = PopupManager.PopupType.None;
 
-	public PopupParam(PopupManager.PopupType popupType, Popup.Callback func)
+	public PopupParam(PopupManager.PopupType popupType, Popup.Callback func = null)
 	{
 		m_popupType = popupType;
 		m_onCallback = func;

@@ -45,13 +45,13 @@ public class PremiumPackageItem : MonoBehaviour
 
             switch (csv.itemCategory)
             {
-                case (int)Item.SubType.Cash:
+                case (int)Const.ItemCategory.Cash:
                     m_goCash.SetParam(csv.count);
                     break;
-                case (int)Item.SubType.Coin:
+                case (int)Const.ItemCategory.Coin:
                     m_goCoin.SetParam(csv.count);
                     break;
-                case (int)Item.SubType.PremiumPackBeginner:
+                case (int)Const.ItemCategory.PremiumPack:
                     m_goFreePremiumPack.SetParam(csv.count);
                     break;
                 default:

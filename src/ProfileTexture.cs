@@ -13,7 +13,7 @@ public class ProfileTexture : MonoBehaviour
 
 	// Function
 
-	bool isMySelf { get { return m_facebookId == UserData.Inst.account.facebookUniqueID; } }
+	bool isMySelf { get { return m_facebookId == UserData.Inst.account.facebookID; } }
 
 	//초기화
 	public void Reset()

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Xml;
 using UnityEngine;
-using Const;
+using static Const;
 
 public class ProtocolManager : MonoBehaviour
 {
@@ -886,7 +886,7 @@ public class ProtocolManager : MonoBehaviour
 		{
 			Post message = new Post("save_userstage.php");
 			
-			ServerStage saveServerStage = UserData.Inst.stage;
+			UserStage saveServerStage = UserData.Inst.stage;
 			saveServerStage.SaveToServer(message);
 			yield return StartCoroutine(NetworkManager.Inst.Send(message, OnResSaveUserStage));
 
@@ -989,13 +989,13 @@ public class ProtocolManager : MonoBehaviour
 		{
 			Post message = new Post("save_userdata_all.php");
 			
-			ServerDynamic savedynamic = UserData.Inst.dynamic;
+			UserDynamic savedynamic = UserData.Inst.dynamic;
 			savedynamic.SaveToServer(message);
 			
-			ServerPvp saveServerPvp = UserData.Inst.pvp;
+			UserPVP saveServerPvp = UserData.Inst.pvp;
 			saveServerPvp.SaveToServer(message);
 			
-			ServerEvent saveServerEvent = UserData.Inst.userEvent;
+			UserEvent saveServerEvent = UserData.Inst.userEvent;
 			saveServerEvent.SaveToServer(message);
 			
 			yield return StartCoroutine(NetworkManager.Inst.Send(message, OnResSaveUserData));
@@ -1304,7 +1304,7 @@ public class ProtocolManager : MonoBehaviour
 		
 		Post message = new Post("save_actionlog.php");
 		
-		ServerLog log = UserData.Inst.userLog;
+		UserLog log = UserData.Inst.userLog;
 		log.SaveToServer(message);
 
 		yield return StartCoroutine(NetworkManager.Inst.Send(message, OnResSaveActionLog));
@@ -1522,7 +1522,7 @@ public class ProtocolManager : MonoBehaviour
 					{
 						if (iap.Value.googleKey == purchaseProductID)
 						{
-							if (iap.Value.key == (int)PaymentID.KingdomsStarterPack)
+							if (iap.Value.key == (int)CSVInAppPurchaseInfo.PackageSale.Key_Beginner)
 							{
 								// The sale bit is OR'ed in, so buying the same pack again leaves
 								// the flag set and other purchased bits untouched.
@@ -1533,7 +1533,7 @@ public class ProtocolManager : MonoBehaviour
 								// so it is kept across devices.
 								UserData.Inst.SaveToServer();
 							}
-							else if (iap.Value.key == (int)PaymentID.KingdomsStarterPack_Normal)
+							else if (iap.Value.key == (int)CSVInAppPurchaseInfo.PackageSale.Key_Expert)
 							{
 								UserData.Inst.dynamic.salePurchased = UserData.Inst.dynamic.salePurchased | (int)SalePurchased.KingdomsStarterPack_Normal;
 								

@@ -39,7 +39,7 @@ public class QuestNavigation : QuestItem
         Stop();
     }
 
-    public override void Init(int index, CSVQuestInfo csv, int count, bool rewarded, QuestPopup parent)
+    public override void Init(int index, CSVQuestInfo csv, int count, bool rewarded, QuestPopup parent = null)
     {
         base.Init(index, csv, count, rewarded, parent);
         

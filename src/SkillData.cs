@@ -6,6 +6,8 @@ using UnityEngine;
 /// </summary>
 public class SkillData
 {
+    public const int MaxSkillCount = 3;
+
     private CSVSkillInfo m_csv;
 
     private SecInt m_skillId = new SecInt(0);

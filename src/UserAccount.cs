@@ -4,13 +4,14 @@ using UnityEngine;
 [Serializable]
 public class UserAccount
 {
-    public LoginType m_loginType = LoginType.Guest;
+    public LoginType m_loginType = LoginType.Device;
     public string m_deviceID = string.Empty;
     public string m_platformID = string.Empty;
     public string m_facebookID = string.Empty;
 
     public int m_memberNo = 0;
     public bool m_isLogger = false;
+    public Texture2D profile;
 
     private string m_deviceName = string.Empty;
     private string debugName = "UserAccount";
@@ -94,7 +95,7 @@ public class UserAccount
 
     public void Load()
     {
-        m_loginType = (LoginType)SecurityPlayerPrefs.GetInt("LoginType", (int)LoginType.Guest);
+        m_loginType = (LoginType)SecurityPlayerPrefs.GetInt("LoginType", (int)LoginType.Device);
         m_facebookID = SecurityPlayerPrefs.GetString("FacebookID", string.Empty);
         m_memberNo = SecurityPlayerPrefs.GetInt("MemberNo", 0);
         m_isLogger = (SecurityPlayerPrefs.GetInt("Logger", 0) == 1) ? true : false;

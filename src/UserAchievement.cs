@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Tapjoy;
+using UnityEngine;
 
 public class UserAchievement
 {

@@ -12,6 +12,8 @@ using TapjoyUnity;
 public class UserData : MonoBehaviour
 {
 	private const string ProfileIconDefaultName = "lobby_chapter_myprofile_pic";
+	public const int SkillSlotCount = Const.SkillSlotCount;
+	public const int MAX_SKILL_USE_COUNT = Const.SkillSlotCount;
 
 	public UserAccount m_account;
 	private UserDynamic m_dynamic;
@@ -22,6 +24,7 @@ public class UserData : MonoBehaviour
 	private UserStage m_stage;
 	private UserRank m_rank;
 	private UserFriend m_friend;
+	private UserFriendFacebook m_friendFacebook;
 	private UserStuff m_userStuff;
 	private UserLog m_userLog;
 	private CallbackFacebookLogin m_callbackFacebookLogin;
@@ -146,6 +149,7 @@ public class UserData : MonoBehaviour
 	public UserStage stage { get { return m_stage; } }
 	public UserRank rank { get { return m_rank; } }
 	public UserFriend friend { get { return m_friend; } }
+	public UserFriendFacebook friendFacebook { get { return m_friendFacebook; } }
 	public UserStuff userStuff { get { return m_userStuff; } }
 	public UserLog userLog { get { return m_userLog; } }
 	public bool isModified
@@ -211,6 +215,7 @@ public class UserData : MonoBehaviour
 		m_stage = new UserStage();
 		m_rank = new UserRank();
 		m_friend = new UserFriend();
+		m_friendFacebook = new UserFriendFacebook();
 		m_userLog = new UserLog();
 		m_userStuff = new UserStuff();
 	}
@@ -1035,7 +1040,7 @@ public class UserData : MonoBehaviour
 	}
 	public void ReloadByServer()
 	{
-		PopupManager.Inst.AddNoticeSimple(Notice.Type.Ok, Const.StringKey.PopupUpdateDesc, StageManager.Inst.CallbackResetAndGotoLogin);
+		PopupManager.Inst.AddNoticeSimple(Notice.Type.Ok, StringKey.PopupUpdateDesc, StageManager.Inst.CallbackResetAndGotoLogin);
 	}
 
 	public void AddQuest(Const.QuestType questType, int addCount, int param00 = 0, int param01 = 0, int param02 = 0, int param03 = 0)

@@ -141,14 +141,14 @@ namespace Prime31
 				// If no CSV entry matched, a plain completion notice is shown.
 				if( m_csvInAppPurchaseSuccess == null )
 				{
-					PopupManager.Inst.AddNoticeSimple( Notice.Type.Ok, Const.StringKey.Shop_PurchaseComplete, null, false );
+					PopupManager.Inst.AddNoticeSimple( Notice.Type.Ok, StringKey.Shop_PurchaseComplete, null, false );
 				}
 				else
 				{
 					switch( (Const.ItemCategory)m_csvInAppPurchaseSuccess.itemCategory )
 					{
 					case Const.ItemCategory.Cash:
-						PopupManager.Inst.AddNoticeSimple( Notice.Type.Ok, Const.StringKey.Shop_PurchaseComplete, null, false );
+						PopupManager.Inst.AddNoticeSimple( Notice.Type.Ok, StringKey.Shop_PurchaseComplete, null, false );
 						break;
 					case Const.ItemCategory.Package:
 						PopupManager.Inst.AddPopup( new PremiumPackageResultParam( PopupManager.PopupType.PremiumPackagePurchase, m_csvInAppPurchaseSuccess.key, null ), false );

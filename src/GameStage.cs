@@ -1,0 +1,375 @@
+using UnityEngine;
+using System.Collections;
+using System.Collections.Generic;
+
+/// <summary>
+/// The in-game stage that StageManager creates from its prefab. It holds the four slots (the
+/// player's own and three others), makes the game strategy of the mode and runs the player's turns:
+/// aim and shoot, wait for the balls, then the turn end (blocks move down, a new line comes in) and
+/// the win or lose check.
+/// </summary>
+public class GameStage : MonoBehaviour, IGamePlayInput
+{
+	public enum Status
+	{
+		None,
+		Ready,						// 로드 완료, 다음 프레임에 시작 대기
+		WaitStartByServer,			// 시작 대기 (PVP는 서버의 시작 신호)
+		WaitInput,					// 조준 대기
+		ShotBall,					// 발사중
+		WaitBallEnd,				// 볼이 다 돌아올 때까지 대기
+		WaitBallEndBySkill,
+		WaitBallEndAfterTurnEnd,	// 턴 종료 처리 (블럭 이동, 새 줄)
+		ShowGameResultMySelf,
+	}
+
+	public enum GamePointEvent
+	{
+		BoxHit,
+		BoxDestroy,
+	}
+
+	public static GameStage Inst { get { return StageManager.Inst.gameStage; } }
+
+	public GameSlotMySelf m_goGameSlotMySelf;
+	public GameSlotOther[] m_goGameSlotOthers;
+	public GamePlayInput m_goInput;
+
+	public GameSlot[] gameSlots = new GameSlot[0];
+	public GameSlot gameSlotMySelf;
+	public GameSlotOther[] gameSlotOthers;
+	public BlockList blockListMySelf;
+	public GameMode gameMode = GameMode.None;
+	public GameSlotType.SlotType slotType = GameSlotType.SlotType.None;
+	public bool isPVPAI;
+	public GameStrategy gameStrategy;
+	public int gameTurn;
+	public int gamePoint;
+	public int boxDestroyCountInTurn;
+	public Status status = Status.None;
+
+	bool m_isPressed;
+	Vector2 m_pressPos;
+	float m_waitInputTime;
+	float m_waitInputBallShotTime;
+
+	public List<Vector2> force { get { return gameSlotMySelf.userBall.force; } }
+	// Seconds since the balls were shot (or a skill reset the wait).
+	public float waitBallTime { get { return RealTime.time - m_waitInputBallShotTime; } }
+
+	void Awake()
+	{
+		m_goInput.Init(this);
+	}
+
+	void Update()
+	{
+		switch (status)
+		{
+		case Status.Ready:
+			SetStatus(Status.WaitStartByServer);
+			gameStrategy.WaitGameStart();
+			break;
+		case Status.WaitInput:
+			// PVP: the turn may not wait for ever, the ball goes straight up.
+			if (gameStrategy.isPVPStage && RealTime.time - m_waitInputTime > CSVManager.Inst.GetSystemValue(CSVSystemValue.Key.PvpTurnEndWaitTime))
+			{
+				gameSlotMySelf.userBall.SetForce(new List<Vector2> { Vector2.up }, 1f);
+				ShotBall();
+			}
+			break;
+		case Status.ShotBall:
+			if (!gameSlotMySelf.userBall.shotBall) SetStatus(Status.WaitBallEnd);
+			break;
+		case Status.WaitBallEnd:
+			if (gameSlotMySelf.userBall.GetEnableBallCount() == 0) StartCoroutine("CoTurnEnd");
+			break;
+		}
+
+		if (status >= Status.WaitInput && status < Status.ShowGameResultMySelf)
+		{
+			gameStrategy.UpdatePlay();
+		}
+	}
+
+	void LateUpdate()
+	{
+		if (gameStrategy != null) gameStrategy.LateUpdate();
+	}
+
+	#region Load
+
+	public GameStrategy InitMode(GameMode mode, GameSlotType.SlotType slotType)
+	{
+		gameMode = mode;
+		this.slotType = slotType;
+		switch (mode)
+		{
+		case GameMode.Stage:		gameStrategy = new GameStrategyStage();		break;
+		case GameMode.PVPAI:
+		case GameMode.PVPUserAI:	gameStrategy = new GameStrategyPVPAI();		break;
+		default:					gameStrategy = new GameStrategyPVPUser();	break;
+		}
+		return gameStrategy;
+	}
+
+	/// <summary>
+	/// gameSlots[slotIdxMySelf] is the player's slot; the others fill the other indexes in order.
+	/// A slot without a user stays Empty and hidden.
+	/// </summary>
+	public void InitGameSlot(GameSlotType.SlotType slotType, int slotIdxMySelf, GameUserInfo[] gameUserInfo)
+	{
+		this.slotType = slotType;
+		gameSlotMySelf = m_goGameSlotMySelf;
+		gameSlotOthers = m_goGameSlotOthers;
+		blockListMySelf = gameSlotMySelf.blockList;
+		gameSlots = new GameSlot[gameUserInfo.Length];
+
+		int otherIdx = 0;
+		for (int i = 0; i < gameSlots.Length; i++)
+		{
+			GameSlot gameSlot = (i == slotIdxMySelf) ? gameSlotMySelf : gameSlotOthers[otherIdx++];
+			gameSlots[i] = gameSlot;
+			gameSlot.Reset();
+			gameSlot.SetSlotIdx(i);
+
+			bool isUsed = (i == slotIdxMySelf || !gameUserInfo[i].isEmpty);
+			gameSlot.gameObject.SetActive(isUsed);
+			if (isUsed)
+			{
+				gameSlot.InitTeam(gameUserInfo[i].teamIdx);
+				gameSlot.SetState(GameSlot.State.Wait, 0);
+			}
+		}
+	}
+
+	/// <summary>
+	/// Called by StageManager before the stage shows: resets the used slots and the block map. The
+	/// strategy's WaitGameStart follows on the next frame.
+	/// </summary>
+	public void LoadStage()
+	{
+		gameTurn = 0;
+		gamePoint = 0;
+		boxDestroyCountInTurn = 0;
+		m_isPressed = false;
+		StopCoroutine("CoTurnEnd");
+
+		for (int i = 0; i < gameSlots.Length; i++)
+		{
+			if (gameSlots[i].state != GameSlot.State.Empty) gameSlots[i].Init();
+		}
+		gameStrategy.InitBlockMap();
+		status = Status.Ready;
+	}
+
+	public void StartGame()
+	{
+		for (int i = 0; i < gameSlots.Length; i++)
+		{
+			if (gameSlots[i].state != GameSlot.State.Empty) gameSlots[i].SetState(GameSlot.State.Play, 0);
+		}
+		gameSlotMySelf.sendIdx = 1;
+
+		int ballCount = gameStrategy.GetInitBallCount();
+		gameSlotMySelf.InitBallInfo(UserData.Inst.ballId);
+		gameSlotMySelf.InitUserBall(gameSlotMySelf.csvBallInfo.key, ballCount);
+		gameSlotMySelf.InitBallUI(gameSlotMySelf.csvBallInfo.key, ballCount, ballCount);
+
+		AddNextTurnLine(true);
+		StartWaitInput();
+	}
+
+	public void Replay()
+	{
+		gameStrategy.Reload();
+	}
+
+	// There is no interstitial ad to show here; the flag is kept for the strategies' calls.
+	public void GotoLobby(bool showInterstitial)
+	{
+		StageManager.Inst.ChangeStage(StageManager.StageType.Lobby);
+	}
+
+	#endregion
+
+	#region Turn
+
+	public void StartWaitInput()
+	{
+		SetStatus(Status.WaitInput);
+		ResetWaitInputTime();
+		ResetWaitInputBallShotTime();
+	}
+
+	public void ResetWaitInputTime()
+	{
+		m_waitInputTime = RealTime.time;
+	}
+
+	public void ResetWaitInputBallShotTime()
+	{
+		m_waitInputBallShotTime = RealTime.time;
+	}
+
+	/// <summary>
+	/// Press and drag back to aim (the ball flies away from the drag); release shoots.
+	/// </summary>
+	public void Press(bool pressOn, Vector2 worldPos, Vector2 dragPos)
+	{
+		if (status != Status.WaitInput) return;
+		if (pressOn)
+		{
+			m_isPressed = true;
+			m_pressPos = dragPos;
+			return;
+		}
+		if (!m_isPressed) return;
+		m_isPressed = false;
+		if (force.Count > 0) ShotBall();
+	}
+
+	public void Drag(Vector2 worldPos, Vector2 dragPos)
+	{
+		if (status != Status.WaitInput || !m_isPressed) return;
+
+		Vector2 delta = m_pressPos - dragPos;
+		List<Vector2> shotForce = new List<Vector2>();
+		if (delta.y > 0 && delta.magnitude >= CSVManager.Inst.GetSystemValue(CSVSystemValue.Key.GuideBallEnableDragMin))
+		{
+			float angleMin = CSVManager.Inst.GetSystemValue(CSVSystemValue.Key.DragAngleMin);
+			float angle = Mathf.Min(Mathf.Max(Vector2.Angle(Vector2.right, delta), angleMin), 180f - angleMin) * Mathf.PI / 180f;
+			shotForce.Add(new Vector2(Mathf.Cos(angle), Mathf.Sin(angle)));
+		}
+		((UserBallMySelf)gameSlotMySelf.userBall).SetGuideBallForce(shotForce, shotForce, delta.magnitude);
+	}
+
+	void ShotBall()
+	{
+		SetStatus(Status.ShotBall);
+		boxDestroyCountInTurn = 0;
+		ResetWaitInputBallShotTime();
+		gameSlotMySelf.ShotBall(gameStrategy.GetInitBallCount());
+	}
+
+	/// <summary>
+	/// The turn end after every ball is back: blocks end their turn (step by step), used blocks go,
+	/// the board moves down for the next line(s), then win, lose or the next input.
+	/// </summary>
+	IEnumerator CoTurnEnd()
+	{
+		SetStatus(Status.WaitBallEndAfterTurnEnd);
+		for (Block.TurnEndStep step = Block.TurnEndStep.StepNormal; step < Block.TurnEndStep.Max; step++)
+		{
+			blockListMySelf.StartTurnEnd(step);
+			while (!blockListMySelf.IsEndTurnEnd()) yield return null;
+		}
+		blockListMySelf.ReleaseUsedBlock();
+
+		gameTurn++;
+		AddNextTurnLine(false);
+		blockListMySelf.StartNextTurnEnd();
+		while (!blockListMySelf.IsEndNextTurnEnd()) yield return null;
+
+		gameSlotMySelf.SetUserBallNextPos();
+		gameSlotMySelf.UpdateShowPoisonFogTurn();
+		gameSlotMySelf.UpdateBlackOutTurn();
+
+		if (gameStrategy.CheckGameEndWinMySelf())
+		{
+			gameSlotMySelf.SetState(GameSlot.State.Win, GameValue.GameWinRank);
+			gameStrategy.SetGameResult();
+		}
+		else if (gameStrategy.CheckGameEndLoseMySelf() || (!gameStrategy.isPVPStage && gameStrategy.leftTurn <= 0))
+		{
+			gameSlotMySelf.SetState(GameSlot.State.Lose, gameStrategy.GetPlayLoseRankGameSlotMySelf());
+			gameStrategy.SetGameLose(gameSlotMySelf.slotIdx);
+		}
+		else
+		{
+			StartWaitInput();
+		}
+	}
+
+	void AddNextTurnLine(bool firstTurn)
+	{
+		List<BlockInfo[]> lines;
+		int lineCount = gameStrategy.GetBlockNextTurn(out lines);
+		blockListMySelf.AddNextTurnLine(lines, lineCount, firstTurn);
+	}
+
+	public void AddGamePointEvent(GamePointEvent gameEvent)
+	{
+		switch (gameEvent)
+		{
+		case GamePointEvent.BoxHit:
+			gamePoint += (int)CSVManager.Inst.GetSystemValue(CSVSystemValue.Key.GamePointBoxHit);
+			break;
+		case GamePointEvent.BoxDestroy:
+			boxDestroyCountInTurn++;
+			gamePoint += (int)CSVManager.Inst.GetSystemValue(CSVSystemValue.Key.GamePointBoxDestroy);
+			break;
+		}
+	}
+
+	#endregion
+
+	#region Result
+
+	/// <summary>
+	/// ShowGameResultMySelf hands the result to the strategy: a win adds the points of the turns
+	/// left.
+	/// </summary>
+	public void SetStatus(Status status)
+	{
+		this.status = status;
+		gameStrategy.CheckTimeNoSleep(status);
+
+		if (status == Status.ShowGameResultMySelf)
+		{
+			if (gameSlotMySelf.state == GameSlot.State.Win)
+			{
+				gamePoint += Mathf.Max(0, gameStrategy.leftTurn) * (int)CSVManager.Inst.GetSystemValue(CSVSystemValue.Key.GamePointGameEndLeftTurn);
+				gameStrategy.SetGameResultWin();
+			}
+			else
+			{
+				gameStrategy.SetGameResultLose();
+			}
+		}
+	}
+
+	public bool IsExistPlayingSlot()
+	{
+		for (int i = 0; i < gameSlots.Length; i++)
+		{
+			if (gameSlots[i].isPlaying) return true;
+		}
+		return false;
+	}
+
+	public void PlayGameResultWinAni()
+	{
+		StartCoroutine("CoPlayGameResultWinAni");
+	}
+
+	IEnumerator CoPlayGameResultWinAni()
+	{
+		yield return new WaitForSeconds(GameValue.GameWinLoseAfterCloseShutterWaitTime);
+		gameStrategy.ShowGameResultWin();
+	}
+
+	// The connection to the server is gone: leave the game after a moment.
+	IEnumerator CoWaitAndExit()
+	{
+		yield return new WaitForSeconds(GameValue.GameWinLoseAfterCloseShutterWaitTime);
+		gameStrategy.GotoLobby();
+	}
+
+	public void AddLog(string log)
+	{
+		Debug.Log("[GameStage] " + log);
+	}
+
+	#endregion
+}

@@ -1,0 +1,5 @@
+public class Skill
+{
+	// Indexes of SkillData.GetParam.
+	public enum Idx { Param1 = 1 }
+}

@@ -1,0 +1,101 @@
+// Stand-in server settings: ports and the game rules the real servers keep in their database.
+// appsettings.json (next to the program) may override any of them; "Key=value" arguments override the ports.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text.Json;
+
+namespace GameServer
+{
+	public sealed class Reward
+	{
+		public int Coin { get; set; }
+		public int Cash { get; set; }
+		public int PremiumPack { get; set; }
+		public int Cards { get; set; }
+	}
+
+	public sealed class Item
+	{
+		public int Category { get; set; }
+		public int Id { get; set; }
+		public int Count { get; set; }
+	}
+
+	public sealed class ShopItem
+	{
+		public int Price { get; set; }
+		public List<Item> Items { get; set; } = new List<Item>();
+	}
+
+	public sealed class Settings
+	{
+		public int HttpPort { get; set; } = 8080;
+		public int LsPort { get; set; } = 3838;
+		public int GsPort { get; set; } = 3839;
+		public int HeaderType { get; set; }
+
+		// get_version.php: the client needs Major == VersionMajor and binary >= BinaryMin (BinaryVersion is 927).
+		public int VersionMajor { get; set; }
+		public int BinaryMin { get; set; } = 927;
+		public int Binary { get; set; } = 927;
+		public string ResourceFolder { get; set; } = "res";
+		public int Resource { get; set; }
+		public bool ServerOff { get; set; }
+
+		public int StartCoin { get; set; } = 1000;
+		public int StartCash { get; set; } = 100;
+		public int StartFreePremiumPack { get; set; } = 1;
+		public int StartElo { get; set; } = 1000;
+		public int NickNameFreeChange { get; set; } = 1;
+		public int NickNamePrice { get; set; } = 50;
+		public int FriendLimit { get; set; } = 50;
+		public int RankListSize { get; set; } = 50;
+
+		// Skill ids of the skill table: the new player's deck and the card-pack pool.
+		public List<int> StartSkills { get; set; } = new List<int> { 1, 2, 3 };
+		public List<int> SkillIds { get; set; } = new List<int> { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12 };
+		public List<int> CardPackCoinPrices { get; set; } = new List<int> { 100, 200, 400 };
+		public int CardPackCoinCards { get; set; } = 3;
+		public int CardPackCashPrice { get; set; } = 30;
+		public int CardPackCashCards { get; set; } = 6;
+		public int RewardPackCards { get; set; } = 3;
+		public int MaxedCardCoin { get; set; } = 10;
+		// Level n -> n+1 needs LevelUpCards[n-1] cards in all (cards are kept) and LevelUpCoin[n-1] coins.
+		public List<int> LevelUpCards { get; set; } = new List<int> { 2, 4, 8, 16, 32 };
+		public List<int> LevelUpCoin { get; set; } = new List<int> { 50, 100, 200, 400, 800 };
+
+		public int EloK { get; set; } = 32;
+		public int EloMax { get; set; } = 5000;
+		public List<int> CoinByRank { get; set; } = new List<int> { 100, 50, 30, 20 };
+
+		public List<Reward> AttendRewards { get; set; } = new List<Reward> {
+			new Reward { Coin = 100 }, new Reward { Coin = 200 }, new Reward { Cards = 3 }, new Reward { Coin = 300 },
+			new Reward { Cash = 10 }, new Reward { Coin = 500 }, new Reward { PremiumPack = 1 } };
+		public Reward QuestReward { get; set; } = new Reward { Coin = 100 };
+		public Reward AchievementReward { get; set; } = new Reward { Cash = 5 };
+		public List<Reward> GradeRewards { get; set; } = new List<Reward> {
+			new Reward { Coin = 200 }, new Reward { Cards = 3 }, new Reward { Cash = 20 }, new Reward { PremiumPack = 1 } };
+		public Dictionary<string, ShopItem> Shop { get; set; } = new Dictionary<string, ShopItem> {
+			["1"] = new ShopItem { Price = 10, Items = { new Item { Category = Category.Coin, Count = 1000 } } },
+			["2"] = new ShopItem { Price = 50, Items = { new Item { Category = Category.Coin, Count = 6000 } } } };
+
+		public static Settings Load(string[] args)
+		{
+			string path = Path.Combine(AppContext.BaseDirectory, "appsettings.json");
+			Settings s = File.Exists(path) ? JsonSerializer.Deserialize<Settings>(File.ReadAllText(path)) : new Settings();
+			foreach (string arg in args ?? new string[0])
+			{
+				string[] kv = arg.TrimStart('-').Split('=', 2);
+				int.TryParse(kv.Length == 2 ? kv[1] : "", out int v);
+				switch (kv[0])
+				{
+					case "HttpPort": s.HttpPort = v; break;
+					case "LsPort": s.LsPort = v; break;
+					case "GsPort": s.GsPort = v; break;
+				}
+			}
+			return s;
+		}
+	}
+}
