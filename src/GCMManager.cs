@@ -32,7 +32,7 @@ public class GCMManager : MonoBehaviour {
 		m_curActivity = unityPlayer.GetStatic<AndroidJavaObject>( "currentActivity" );
 	}
 
-	void OnDestory() {
+	void OnDestroy() {
 		// 폐기.
 		if( Instance == this ) {
 			Instance = null;

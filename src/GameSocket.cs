@@ -57,12 +57,12 @@ public class GameSocket : MonoBehaviour
 		IPAddress address = IPAddress.Parse(addr);
 		
 		byte[] bytes = address.GetAddressBytes();
-		// The address bytes are reversed and then converted back to network order. The cast keeps
-		// the result non-negative within 32 bits.
+		// The address bytes are reversed and then converted back to network order as 32 bits. The
+		// cast keeps the result non-negative within 32 bits.
 		Array.Reverse(bytes);
 		
 		uint input = BitConverter.ToUInt32(bytes, 0);
-		return (uint)IPAddress.NetworkToHostOrder((long)input);
+		return (uint)IPAddress.NetworkToHostOrder((int)input);
 	}
 	
 	public int headerType { get { return m_nHeaderType; } }

@@ -808,7 +808,7 @@ public class GameStrategyPVP : GameStrategy
             bool isPlayingLoseUI = false;
             for (int i = 0; i < 4; i++)
             {
-                if (GameStage.Inst.gameSlots[i].state == GameSlot.State.None) continue;
+                if (GameStage.Inst.gameSlots[i].state == GameSlot.State.Empty) continue;
                 if (GameStage.Inst.gameSlots[i].IsPlayingLoseUI())
                 {
                     isPlayingLoseUI = true;
@@ -990,7 +990,7 @@ public class GameStrategyPVP : GameStrategy
         for (int i = 0; i < 4; i++)
         {
             GameSlot gameSlot = GameStage.Inst.gameSlots[i];
-            if (gameSlot.state == GameSlot.State.None) continue;
+            if (gameSlot.state == GameSlot.State.Empty) continue;
 
             if (gameSlot.state == GameSlot.State.Win)
             {
@@ -1024,7 +1024,7 @@ public class GameStrategyPVPAI : GameStrategyPVP
         for (int i = 0; i < 4; i++)
         {
             GameSlot gameSlot = GameStage.Inst.gameSlots[i];
-            if (gameSlot.state != GameSlot.State.None)
+            if (gameSlot.state != GameSlot.State.Empty)
             {
                 gameSlot.InitTeam(GameStage.Inst.gameStrategy.gameUserInfo[i].teamIdx);
 
@@ -1088,7 +1088,7 @@ public class GameStrategyPVPAI : GameStrategyPVP
         {
             GameSlot gameSlot = GameStage.Inst.gameSlots[i];
             if (gameSlot == null) continue;
-            if (gameSlot.state == GameSlot.State.None) continue;
+            if (gameSlot.state == GameSlot.State.Empty) continue;
 
             int fromElo = UserData.Inst.eloNum;
             int fromCoin = UserData.Inst.coin;

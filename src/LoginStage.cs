@@ -28,7 +28,7 @@ public class LoginStage : MonoBehaviour
 		m_inst = this;
 	}
 
-	private void OnEnable()
+	private void Start()
 	{
 		StartCoroutine("CoLogin");
 	}
@@ -68,9 +68,18 @@ public class LoginStage : MonoBehaviour
 
 	private IEnumerator CoLogin()
 	{
+		ProtocolManager.Inst.Reset();
 		PopupManager.Inst.Load();
-		UserData.Inst.Load();
 		CSVManager.Inst.Load();
+		UserData.Inst.Load();
+		if (string.IsNullOrEmpty(UserData.Inst.deviceID))
+			UserData.Inst.deviceID = SystemInfo.deviceUniqueIdentifier;
+
+		// Platform sign-in; without an account the device id logs in as a guest.
+		bool signinDone = false;
+		UserData.Inst.PlatformSignin((retForAuth, platformID) => { signinDone = true; });
+		while (signinDone == false)
+			yield return null;
 
 		// Version check
 		yield return StartCoroutine(ProtocolManager.Inst.GetVersion(OnResult));

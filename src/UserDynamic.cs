@@ -66,7 +66,7 @@ public class UserDynamic {
 
     public int cardPackCoinLeftCount {
         get { return m_cardPackCoinLeftCount.Data; }
-        set { m_cardPackCoinLeftCount.Data = value; }
+        set { SetModified(); m_cardPackCoinLeftCount.Data = value; }
     }
     // Coin packs bought today; it picks today's coin price. After the last pack the last price is kept.
     public int cardPackCoinIdx {
@@ -79,7 +79,7 @@ public class UserDynamic {
     public int nickNameFreeChangeCount { get { return m_nickNameFreeChangeCount.Data; } }
     public int salePurchased {
         get { return m_salePurchased; }
-        set { m_salePurchased = value; }
+        set { SetModified(); m_salePurchased = value; }
     }
     public int todayDate { get { return m_todayDate; } }
 
@@ -224,7 +224,8 @@ public class UserDynamic {
     }
 
     /// <summary>
-    /// Sends the client-side values and the coin/cash changes not yet confirmed, or "dynamic" 0.
+    /// Sends the client-side values and the coin/cash changes not yet confirmed, or "dynamic" 0. The
+    /// server sends each d_X back as attribute X of get_userdata's userdata node.
     /// </summary>
     public void SaveToServer(Post message) {
         if (m_isModified) {
@@ -238,8 +239,9 @@ public class UserDynamic {
                 message.AddField(string.Format("d_skillId_{0:00}", i), m_skillId[i].Data);
             }
             message.AddField("d_tutorialStep", (int)m_tutorialStep);
-            message.AddField("d_cardPackCoinLeftCnt", m_cardPackCoinLeftCount.Data);
-            message.AddField("d_showAdLeftCnt", m_showAdLeftCount.Data);
+            message.AddField("d_cardPackCoinLeftCount", m_cardPackCoinLeftCount.Data);
+            message.AddField("d_showAdLeftCount", m_showAdLeftCount.Data);
+            message.AddField("d_salePurchased", m_salePurchased);
             message.AddField("d_todayDate", m_todayDate);
         } else {
             message.AddField("dynamic", 0);
@@ -248,13 +250,19 @@ public class UserDynamic {
 
     // The save reply carries the server's balance after it applied the sent changes.
     public void SetResSave(XmlNode node) {
-        XmlNode response = node.SelectSingleNode("response");
-        if (response != null) {
-            m_coin.Data = response.GetInnerValue("coin").ToInt();
-            m_cash.Data = response.GetInnerValue("cash").ToInt();
+        XmlNode d = node.SelectSingleNode("response/data/userdata");
+        if (d != null) {
+            m_coin.Data = d.GetAttrValue("coin").ToInt();
+            m_cash.Data = d.GetAttrValue("cash").ToInt();
             m_coinDiff.Data = 0;
             m_cashDiff.Data = 0;
         }
+    }
+
+    // A value the server does not hold yet (a new player) keeps its default.
+    private static int GetInt(XmlNode node, string name, int defaultValue) {
+        string value = node.GetAttrValue(name);
+        return value == string.Empty ? defaultValue : value.ToInt();
     }
 
     public bool LoadFromServer(XmlNode node) {
@@ -267,25 +275,26 @@ public class UserDynamic {
         if (response != null) {
             int ret = response.GetInnerValue("code").ToInt();
             if (ret == 0) {
-                XmlNode d = response.SelectSingleNode("data/dynamic");
+                XmlNode d = response.SelectSingleNode("data/userdata");
                 if (d != null) {
-                    m_coin.Data = d.GetAttrValue("coin").ToInt();
+                    m_coin.Data = GetInt(d, "coin", 0);
                     m_coinDiff.Data = 0;
-                    m_cash.Data = d.GetAttrValue("cash").ToInt();
+                    m_cash.Data = GetInt(d, "cash", 0);
                     m_cashDiff.Data = 0;
-                    m_freePremiumPack.Data = d.GetAttrValue("freePremiumPack").ToInt();
-                    m_clearStageNum.Data = d.GetAttrValue("clearStageNum").ToInt();
-                    m_lastStageNum.Data = d.GetAttrValue("lastStageNum").ToInt();
+                    m_freePremiumPack.Data = GetInt(d, "freePremiumPack", 0);
+                    m_clearStageNum.Data = GetInt(d, "clearStageNum", 0);
+                    m_lastStageNum.Data = GetInt(d, "lastStageNum", 0);
                     for (int i = 0; i < m_skillId.Length; i++) {
-                        m_skillId[i].Data = d.GetAttrValue(string.Format("skillId_{0:00}", i)).ToInt();
+                        m_skillId[i].Data = GetInt(d, string.Format("skillId_{0:00}", i), Const.Inst.InitSkillId[i]);
                     }
-                    m_tutorialStep = (Const.TutorialStep)d.GetAttrValue("tutorialStep").ToInt();
-                    m_tutorialReward = d.GetAttrValue("tutorialReward").ToInt();
-                    m_cardPackCoinLeftCount.Data = d.GetAttrValue("cardPackCoinLeftCnt").ToInt();
-                    m_showAdLeftCount.Data = d.GetAttrValue("showAdLeftCnt").ToInt();
-                    m_nickNameFreeChangeCount.Data = d.GetAttrValue("nickNameFreeChangeCnt").ToInt();
-                    m_salePurchased = d.GetAttrValue("salePurchased").ToInt();
-                    m_todayDate = d.GetAttrValue("todayDate").ToInt();
+                    m_tutorialStep = (Const.TutorialStep)GetInt(d, "tutorialStep", (int)Const.TutorialStep.None);
+                    m_tutorialReward = GetInt(d, "tutorialReward", 0);
+                    m_cardPackCoinLeftCount.Data = GetInt(d, "cardPackCoinLeftCount", 0);
+                    m_showAdLeftCount.Data = GetInt(d, "showAdLeftCount", 0);
+                    m_nickNameFreeChangeCount.Data = GetInt(d, "nickNameFreeChangeCount", 0);
+                    m_salePurchased = GetInt(d, "salePurchased", 0);
+                    m_todayDate = GetInt(d, "todayDate", 0);
+                    InitTutorialStep();
                     SetModifiedFalse();
                     return true;
                 }

@@ -1,7 +1,9 @@
 // The engine's part for the first scene: it creates the scene's objects with their real classes,
 // and fills their inspector fields the way the scene and prefab files would: a field of a
-// component type gets a child object carrying that class, and a prefab field (m_prefab...) gets an
-// object held outside the scene carrying the class its name names. Scenes and art are not written.
+// component type points at the owner's ancestor of that class, or gets a child carrying it; a
+// prefab field (m_prefab...) gets an object held outside the scene carrying the class its name
+// names; prefabs loaded by path (blocks, effects, skill cuts) are made the same way. Scenes and
+// art are not written: atlases and fonts are blank.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,7 +15,7 @@ public static class FirstScene
 	public static string ApiUrl = "http://127.0.0.1:8080/";
 	public static NetworkManager.GameServerType ServerType = NetworkManager.GameServerType.Release;
 
-	// The class each popup prefab carries, in PopupType order where the type's name does not say it.
+	// The class each popup prefab carries, in PopupType order, where the type's name does not say it.
 	static readonly Dictionary<string, Type> PopupClass = new Dictionary<string, Type>
 	{
 		{ "NoticeSimple", typeof(Notice) }, { "PvpGameWin", typeof(PVPGameResultPopup) }, { "PvpGameLose", typeof(PVPGameResultPopup) },
@@ -22,15 +24,48 @@ public static class FirstScene
 		{ "OptionChina", typeof(OptionPopup) },
 	};
 
-	// Inspector arrays whose length the code relies on.
-	static readonly Dictionary<string, int> ArrayLength = new Dictionary<string, int>
+	// Prefab fields ("Class.field" or "field") whose name does not name the class their prefab carries.
+	static readonly Dictionary<string, Type> PrefabClass = new Dictionary<string, Type>
 	{
-		{ "m_goMatchMode", (int)GameSlotType.SlotType.Max }, { "m_goMatchGameStageInOut", (int)GameSlotType.SlotType.Max },
+		{ "m_prefabAudio", typeof(WaitAndCallback) }, { "m_prefabGameCloseShuter", typeof(GameCloseShutter) },
+		{ "m_prefabPressedSkillCard", typeof(SkillCard) }, { "m_prefabBallCannon", typeof(Ball) },
+		{ "m_prefabBlackOutBubl", typeof(TweenController) }, { "LanguagePopup.m_prefab", typeof(LanguageItem) },
+		{ "UIImageLabel.m_prefab", typeof(UIImageChar) }, { "BlockCoin", typeof(BlockItem) },
+	};
+
+	// Inspector arrays ("Class.field") whose length the code checks: a number, or the Max of the
+	// class's nested enum of that name. Other arrays get DefaultLength entries.
+	static readonly Dictionary<string, object> ArrayLength = new Dictionary<string, object>
+	{
+		{ "FadeInOutManager.m_goMatchMode", (int)GameSlotType.SlotType.Max }, { "FadeInOutManager.m_goMatchGameStageInOut", (int)GameSlotType.SlotType.Max },
+		{ "Notice.m_goButton", "Type" }, { "StageInfoPopup.m_goSkillLocked", Const.SkillSlotMax }, { "CardPackResultPopup.m_goState", "State" },
+		{ "FriendPopup.m_goTabOn", "Tab" }, { "FriendPopup.m_goTabOff", "Tab" }, { "AttendPopup.m_parentAttendNormal", 4 }, { "AttendPopup.m_parentAttendSpecial", 4 },
+		{ "GameStage.m_goGameSlotOthers", 3 }, { "AtlasManager.m_gameBgs", 1 }, { "AtlasManager.m_skillIcons", 1 },
+		{ "BlockItem.m_goIcon", (int)Const.ItemType.Max }, { "BlockItem.m_radius", (int)Const.ItemType.Max },
+		{ "FadeInOutMatchUserInfo.m_parentSkillCard", Const.SkillSlotMax }, { "GameSlotUIOther.m_goStateUI", 7 },
+		{ "GameSlotUIOther.m_goGameFrame", "GameFrame" }, { "GameSlotUIOther.m_goGameTeam", "TeamIcon" },
+		{ "BlockBoxCandyJelly.m_goIcons", "Type" }, { "BlockBoxDrill.m_icon", "Direction" }, { "BlockBoxRandomPirate.m_icon", "State" },
+		{ "BoxIcon.m_effectType", "Effect" }, { "BoxIcon.m_effectPos", "Effect" }, { "ChapterComboAttack.m_goType", "EffectType" },
+		{ "ChapterStageItem.m_goStar", Const.StageStarMax }, { "ChapterStageItem.m_goState", "State" }, { "CountItemPos.m_goState", "State" },
+		{ "IconStar.m_iconStar", "Status" }, { "MineSoldier.m_tweenState", "State" }, { "PageSkill.m_tweenSkillInfoMove", "SkillInfoMoveState" },
+		{ "PageSkill.m_tweenFocusSkillSlotMove", "SkillInfoMoveState" }, { "SkillCard.m_goGrade", 4 }, { "SkillCardPackShowCard.m_goTweenState", "State" },
+		{ "SkillCharCut.m_goTweenSkillCut", 3 }, { "SkillCharCut.m_parent00", 1 }, { "SkillCharCut.m_parent01", 2 }, { "SkillCharCut.m_parent02", 3 },
+		{ "TutorialGameInput.m_goStep", "Step" }, { "UFO.m_ufoBeamCreate", GameValue.BBTAN_BLOCK_COUNT_X },
+		{ "UserBallShotPos.m_goCannonMon", "CannonMonState" }, { "PageSkill.m_goInvenSkillBgTile", 6 },
+		{ "PageMenu.m_goMenu", (int)LobbyStage.Page.Max }, { "PageMenu.m_goSelected", (int)LobbyStage.Page.Max }, { "PageMenu.m_button", (int)LobbyStage.Page.Max }, { "UserBallShotPos.m_goCannon", "CannonState" },
+	};
+	const int DefaultLength = 4;
+
+	// Objects ("Class.field") that the code reads several components of one class from.
+	static readonly Dictionary<string, (Type, int)> Components = new Dictionary<string, (Type, int)>
+	{
+		{ "PageSkill.m_goSkillInfoMoveTarget", (typeof(TweenPosition), 5) }, { "PageSkill.m_goFocusSkillSlotMoveTarget", (typeof(TweenPosition), 5) },
 	};
 
 	static readonly Type[] Scripts = typeof(StageManager).Assembly.GetTypes().Where(t => typeof(MonoBehaviour).IsAssignableFrom(t) && !t.IsAbstract).ToArray();
 	static readonly Dictionary<Type, GameObject> Prefabs = new Dictionary<Type, GameObject>();
-	const int MaxDepth = 4;
+	static UIAtlas BlankAtlas;
+	static UIFont BlankFont;
 
 	public static void Register()
 	{
@@ -40,9 +75,11 @@ public static class FirstScene
 	public static void Build()
 	{
 		Prefabs.Clear();
-		List<GameObject> roots = new List<GameObject>();
+		BlankAtlas = FrameLoop.Prefab("Atlas").AddComponent<UIAtlas>();
+		BlankFont = FrameLoop.Prefab("Font").AddComponent<UIFont>();
+		Resources.prefabs = PrefabAt;
 
-		NetworkManager network = Root<NetworkManager>(roots, "NetworkManager");
+		NetworkManager network = Root<NetworkManager>("NetworkManager");
 		network.m_serverURL = ApiUrl;
 		network.ServerType = ServerType;
 
@@ -51,48 +88,38 @@ public static class FirstScene
 			typeof(FadeInOutManager), typeof(ExLocalization), typeof(FilterText), typeof(TCPSessionManager), typeof(AssetBundleManager),
 			typeof(TapjoyUnity.Internal.TapjoyUnityInit) })
 		{
-			Root(roots, t.Name, t);
+			Root(t.Name, t);
 		}
 
-		GameServerManager gameServer = Root<GameServerManager>(roots, "GameServerManager");
+		GameServerManager gameServer = Root<GameServerManager>("GameServerManager");
 		gameServer.m_gameSocket = gameServer.gameObject.AddComponent<GameSocket>();
 
-		PopupManager popups = (PopupManager)Component(new GameObject("PopupManager"), typeof(PopupManager), roots);
+		PopupManager popups = Root<PopupManager>("PopupManager");
 		string[] popupTypes = Enum.GetNames(typeof(PopupManager.PopupType)).Where(n => n != "None" && n != "Max").ToArray();
-		popups.m_prefabPopup = popupTypes.Select(n => Prefab(PopupClass.TryGetValue(n, out Type c) ? c : ScriptNamed(n, "Popup"), 1)).ToArray();
+		popups.m_prefabPopup = popupTypes.Select(n => Prefab(PopupClass.TryGetValue(n, out Type c) ? c : ScriptNamed(n, "Popup"))).ToArray();
 
-		PageList pageList = (PageList)Prefab(typeof(LobbyStage), 0).GetComponent<LobbyStage>().m_pageList;
+		PageList pageList = Prefab(typeof(LobbyStage)).GetComponent<LobbyStage>().m_pageList;
 		pageList.m_prefabPage = new[] { typeof(PageShop), typeof(PageSkill), typeof(PagePVP), typeof(PageStage), typeof(PageRank), typeof(PageTutorial) }
-			.Select(t => Prefab(t, 1)).ToArray();
-
-		foreach (GameObject go in roots)
-			go.SetActive(true);
+			.Select(t => Prefab(t)).ToArray();
 	}
 
-	static T Root<T>(List<GameObject> roots, string name) where T : Component
+	static T Root<T>(string name) where T : Component
 	{
-		return (T)Root(roots, name, typeof(T));
+		return (T)Root(name, typeof(T));
 	}
 
-	static Component Root(List<GameObject> roots, string name, Type type)
+	static Component Root(string name, Type type)
 	{
-		return Component(new GameObject(name), type, roots);
-	}
-
-	static Component Component(GameObject go, Type type, List<GameObject> roots)
-	{
-		// Inactive while it is put together, as a scene is loaded whole before anything wakes.
-		go.SetActive(false);
-		roots.Add(go);
+		GameObject go = new GameObject(name);
 		Component c = go.AddComponent(type);
-		Fill(c, go, 0);
+		Fill(c, go);
 		return c;
 	}
 
 	/// <summary>
 	/// A prefab carrying the class, made once per class and shared by every field that names it.
 	/// </summary>
-	static GameObject Prefab(Type type, int depth)
+	public static GameObject Prefab(Type type)
 	{
 		if (type == null)
 			return FrameLoop.Prefab("Prefab");
@@ -100,12 +127,25 @@ public static class FirstScene
 			return prefab;
 		prefab = FrameLoop.Prefab(type.Name);
 		Prefabs[type] = prefab;
-		Fill(prefab.AddComponent(type), prefab, depth);
+		Fill(prefab.AddComponent(type), prefab);
 		return prefab;
+	}
+
+	/// <summary>
+	/// Prefabs the game loads by path: blocks and skill cuts by the class their name names, effects as particles.
+	/// </summary>
+	static GameObject PrefabAt(string path)
+	{
+		if (path.StartsWith("Prefabs/Effect"))
+			return Prefab(typeof(EffectParticle));
+		string name = path.Substring(path.LastIndexOf('/') + 1);
+		return Prefab(PrefabClass.TryGetValue(name, out Type c) ? c : ScriptNamed(name));
 	}
 
 	static Type ScriptNamed(string name, string suffix = "")
 	{
+		if (string.IsNullOrEmpty(name))
+			return null;
 		Func<Type, bool>[] rules = {
 			t => t.Name == name, t => t.Name == name + suffix,
 			t => string.Equals(t.Name, name + suffix, StringComparison.OrdinalIgnoreCase), t => t.Name.EndsWith(name, StringComparison.Ordinal),
@@ -119,59 +159,134 @@ public static class FirstScene
 		return null;
 	}
 
-	static void Fill(object owner, GameObject go, int depth)
+	static void Fill(Component owner, GameObject go)
 	{
-		if (depth > MaxDepth)
-			return;
+		Fill((object)owner, go);
+		// What the code looks up on these objects rather than through a field.
+		if (owner is Ball)
+		{
+			go.AddComponent<Rigidbody2D>();
+			go.tag = "Ball";
+			Child(go, "collider").AddComponent<BallCollider>().tag = "Ball";
+		}
+		else if (owner is BlockBox box && box.m_collider != null)
+		{
+			box.m_collider.tag = "BlockBox";
+			box.m_collider.gameObject.AddComponent<BlockBoxCollider>();
+		}
+		else if (owner is Popup)
+		{
+			go.AddComponent<UIPanel>();
+			if (owner is RewardItemPopup)
+				Child(go, "animation").AddComponent<TweenController>();
+		}
+		else if (owner is WaitAndCallback)
+			go.AddComponent<AudioSource>();
+		else if (owner is UISprite sprite)
+			sprite.atlas = BlankAtlas;
+		else if (owner is UIGrid grid)
+			grid.maxPerLine = 4;
+		else if (owner is UIScrollView)
+			go.AddComponent<UIPanel>();
+	}
+
+	static void Fill(object owner, GameObject go)
+	{
 		for (Type t = owner.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(object); t = t.BaseType)
 		{
 			foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 			{
 				if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null)
 					continue;
-				object value = f.GetValue(owner);
-				object made = Make(f.Name, f.FieldType, value, go, depth);
+				object made = Make(t, t.Name + "." + f.Name, f.Name, f.FieldType, f.GetValue(owner), owner, go);
 				if (made != null)
 					f.SetValue(owner, made);
 			}
 		}
 	}
 
-	static object Make(string name, Type type, object value, GameObject go, int depth)
+	static object Make(Type declaring, string key, string name, Type type, object value, object owner, GameObject go)
 	{
 		if (value is UnityEngine.Object o && o != null)
 			return null;
 		if (type == typeof(GameObject))
 		{
-			string key = name.StartsWith("m_prefab") ? name.Substring(8) : name.StartsWith("prefab") ? name.Substring(6) : null;
-			return key != null ? Prefab(ScriptNamed(key), depth + 1) : Child(go, name);
+			// A list's parent lays its items out as a grid.
+			if (name.StartsWith("m_parent"))
+			{
+				GameObject parent = Child(go, name);
+				Fill(parent.AddComponent<UIGrid>(), parent);
+				return parent;
+			}
+			if (Components.TryGetValue(key, out (Type type, int count) parts))
+			{
+				GameObject target = Child(go, name);
+				for (int i = 0; i < parts.count; i++)
+					target.AddComponent(parts.type);
+				return target;
+			}
+			if (!name.StartsWith("m_prefab") && !name.StartsWith("prefab"))
+				return Child(go, name);
+			Type carried = PrefabClass.TryGetValue(key, out Type c) || PrefabClass.TryGetValue(name, out c) ? c
+				: ScriptNamed(name.Substring(name.StartsWith("m_prefab") ? 8 : 6));
+			return Prefab(carried);
 		}
+		if (type == typeof(UIAtlas))
+			return BlankAtlas;
+		if (type == typeof(UIFont))
+			return BlankFont;
 		if (typeof(Component).IsAssignableFrom(type))
 		{
 			if (type.IsAbstract || type == typeof(Component) || type == typeof(MonoBehaviour) || type == typeof(Behaviour))
 				return null;
+			// A reference to the owner's own ancestor, as a child's back-pointer to its slot or page.
+			bool vertical = type == typeof(UIScrollView) && name.Contains("Vertical");
+			for (Transform up = go.transform; up != null && !vertical; up = up.parent)
+			{
+				Component ancestor = up.gameObject.GetComponent(type);
+				if (ancestor != null)
+					return ancestor;
+			}
 			GameObject child = Child(go, name);
 			if (type == typeof(Transform))
 				return child.transform;
-			Component c = child.AddComponent(type);
-			Fill(c, child, depth + 1);
-			return c;
+			Component made = child.AddComponent(Kind(type, owner));
+			Fill(made, child);
+			// The pages' lists scroll up and down; only the page list itself scrolls sideways.
+			if (made is UIScrollView scrollView && key != "PageList.m_goScrollView")
+				scrollView.movement = UIScrollView.Movement.Vertical;
+			return made;
 		}
-		if (type.IsArray && value == null && (typeof(UnityEngine.Object).IsAssignableFrom(type.GetElementType())))
+		if (type.IsArray && (value == null || ((Array)value).Length == 0))
 		{
-			Array array = Array.CreateInstance(type.GetElementType(), ArrayLength.TryGetValue(name, out int n) ? n : 0);
-			for (int i = 0; i < array.Length; i++)
-				array.SetValue(Make(name + i, type.GetElementType(), null, go, depth), i);
+			bool objects = typeof(UnityEngine.Object).IsAssignableFrom(type.GetElementType());
+			int n = !ArrayLength.TryGetValue(key, out object length) ? DefaultLength : length is int count ? count
+				: (int)Enum.Parse(declaring.GetNestedType((string)length, BindingFlags.Public | BindingFlags.NonPublic), "Max");
+			if (value != null && n == 0)
+				return null;
+			Array array = Array.CreateInstance(type.GetElementType(), n);
+			for (int i = 0; i < n && objects; i++)
+				array.SetValue(Make(declaring, key, name + i, type.GetElementType(), null, owner, go), i);
 			return array;
 		}
 		if (value == null && type.IsClass && type.GetCustomAttribute<SerializableAttribute>() != null && type.Assembly == typeof(StageManager).Assembly
 			&& type.GetConstructor(Type.EmptyTypes) != null)
 		{
 			object plain = Activator.CreateInstance(type);
-			Fill(plain, go, depth + 1);
+			Fill(plain, go);
 			return plain;
 		}
 		return null;
+	}
+
+	/// <summary>
+	/// The player's own slot carries the MySelf kind of a part (UserBallMySelf, GameSlotUIMySelf), the others the Other kind.
+	/// </summary>
+	static Type Kind(Type type, object owner)
+	{
+		string kind = owner.GetType().Name.Contains("MySelf") ? "MySelf" : owner.GetType().Name.Contains("Other") ? "Other" : null;
+		Type kindType = kind == null ? null : Scripts.FirstOrDefault(t => t.Name == type.Name + kind && type.IsAssignableFrom(t));
+		return kindType ?? type;
 	}
 
 	static GameObject Child(GameObject parent, string name)

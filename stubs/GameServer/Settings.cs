@@ -55,15 +55,16 @@ namespace GameServer
 		// Skill ids of the skill table: the new player's deck and the card-pack pool.
 		public List<int> StartSkills { get; set; } = new List<int> { 1, 2, 3 };
 		public List<int> SkillIds { get; set; } = new List<int> { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12 };
-		public List<int> CardPackCoinPrices { get; set; } = new List<int> { 100, 200, 400 };
+		// Prices and level-up rules as the client's SystemValue table has them (normal-grade cards).
+		public List<int> CardPackCoinPrices { get; set; } = new List<int> { 500, 1000, 1500, 2000, 2500, 3000, 3500, 4000, 4500, 5000 };
 		public int CardPackCoinCards { get; set; } = 3;
-		public int CardPackCashPrice { get; set; } = 30;
+		public int CardPackCashPrice { get; set; } = 100;
 		public int CardPackCashCards { get; set; } = 6;
 		public int RewardPackCards { get; set; } = 3;
 		public int MaxedCardCoin { get; set; } = 10;
 		// Level n -> n+1 needs LevelUpCards[n-1] cards in all (cards are kept) and LevelUpCoin[n-1] coins.
-		public List<int> LevelUpCards { get; set; } = new List<int> { 2, 4, 8, 16, 32 };
-		public List<int> LevelUpCoin { get; set; } = new List<int> { 50, 100, 200, 400, 800 };
+		public List<int> LevelUpCards { get; set; } = new List<int> { 3, 7, 17, 37 };
+		public List<int> LevelUpCoin { get; set; } = new List<int> { 50, 100, 200, 400 };
 
 		public int EloK { get; set; } = 32;
 		public int EloMax { get; set; } = 5000;

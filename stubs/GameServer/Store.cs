@@ -14,7 +14,7 @@ namespace GameServer
 	public sealed class Card { public int Count, Level = 1; }
 	public sealed class Quest { public int Id, Cnt, Date, Rewarded; }
 	public sealed class Achi { public int Idx, Cnt; }
-	public sealed class Drawn { public int SkillId, Count, AddCoin; }
+	public sealed class Drawn { public int SkillId, Count, Added, AddCoin; }
 
 	public sealed class Player
 	{
@@ -133,7 +133,7 @@ namespace GameServer
 			}
 		}
 
-		// Draws n cards from the skill pool; a card of a skill already at max level also pays MaxedCardCoin.
+		// Draws n cards from the skill pool; a card of a skill already at max level is paid as MaxedCardCoin instead.
 		public List<Drawn> Draw(Player p, int n)
 		{
 			List<Drawn> list = new List<Drawn>();
@@ -151,7 +151,8 @@ namespace GameServer
 					d.AddCoin = d.Count * Settings.MaxedCardCoin;
 					p.Coin += d.AddCoin;
 				}
-				AddCards(p, d.SkillId, d.Count);
+				else
+					AddCards(p, d.SkillId, d.Added = d.Count);
 			}
 			return list;
 		}

@@ -185,10 +185,11 @@ namespace GameServer
 			return false;
 		}
 
+		// per card: u16 skillId, u16 drawn, u16 added to the inventory, u32 coins paid for maxed cards (CardPackResultData order)
 		static PacketWriter Cards(PacketWriter w, List<Drawn> cards)
 		{
 			w.U8(cards.Count);
-			cards.ForEach(d => w.U16(d.SkillId).U16(d.Count).U16(d.AddCoin).U32(0));
+			cards.ForEach(d => w.U16(d.SkillId).U16(d.Count).U16(d.Added).U32(d.AddCoin));
 			return w;
 		}
 

@@ -22,7 +22,8 @@ public static class NGUITools
 	// Instantiates the prefab under the parent with a reset local transform and the parent's layer.
 	public static GameObject AddChild(GameObject parent, GameObject prefab)
 	{
-		GameObject go = Object.Instantiate(prefab, parent != null ? parent.transform : null);
+		// Instantiated at the root, so it wakes at once, then moved under the parent.
+		GameObject go = Object.Instantiate(prefab);
 		if (go != null && parent != null)
 		{
 			Transform t = go.transform;

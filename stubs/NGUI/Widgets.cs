@@ -60,11 +60,14 @@ public class UIAtlas : MonoBehaviour
 {
 	public List<UISpriteData> spriteList = new List<UISpriteData>();
 
+	// The atlases' art is not shipped: a sprite the atlas does not hold is added as a blank placeholder.
 	public UISpriteData GetSprite(string name)
 	{
-		if (!string.IsNullOrEmpty(name))
-			foreach (UISpriteData sd in spriteList) if (sd.name == name) return sd;
-		return null;
+		if (string.IsNullOrEmpty(name)) return null;
+		foreach (UISpriteData sd in spriteList) if (sd.name == name) return sd;
+		UISpriteData blank = new UISpriteData { name = name, width = 32, height = 32 };
+		spriteList.Add(blank);
+		return blank;
 	}
 }
 

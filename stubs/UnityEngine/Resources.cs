@@ -19,15 +19,16 @@ namespace UnityEngine
 		public static string root = Path.Combine(AppContext.BaseDirectory, "Resources");
 		static readonly Dictionary<string, Object> registered = new Dictionary<string, Object>();
 
-		// Not Unity API: the start program registers the prefabs that Load returns.
+		// Not Unity API: the start program registers the prefabs that Load returns, or supplies them by path.
 		public static void Register(string path, Object asset) => registered[path] = asset;
+		public static Func<string, GameObject> prefabs;
 
 		public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
 
 		public static Object Load(string path, Type systemTypeInstance)
 		{
 			if (registered.TryGetValue(path, out var asset) && systemTypeInstance.IsInstanceOfType(asset)) return asset;
-			if (systemTypeInstance == typeof(GameObject)) return null;
+			if (systemTypeInstance == typeof(GameObject)) return prefabs?.Invoke(path);
 			if (systemTypeInstance == typeof(TextAsset))
 			{
 				// Unity paths carry no file extension.

@@ -9,6 +9,13 @@ public class UserDataTests
 	{
 		Engine.Reset();
 		CSVManager.Inst.Load();
+		GameObject sound = new GameObject("SoundManager");
+		sound.SetActive(false);
+		SoundManager sm = sound.AddComponent<SoundManager>();
+		sm.m_parentAudio = sound;
+		sm.m_prefabAudio = FrameLoop.Prefab("Audio");
+		sm.m_prefabAudio.AddComponent<AudioSource>();
+		sound.SetActive(true);
 		new GameObject("UserData").AddComponent<UserData>();
 		FrameLoop.Step();
 		UserData.Inst.Load();
@@ -28,6 +35,7 @@ public class UserDataTests
 		user.SetSkillSlot(1, 42);
 		d.tutorialStep = Const.TutorialStep.GamePlay02;
 		user.SetStageClear(3);
+		user.SetStageClear(2);
 		d.showAdLeftCount--;
 		user.userEvent.questData[2].count = 1;
 		user.userEvent.attendData.lastDate = 20260101;
@@ -47,6 +55,7 @@ public class UserDataTests
 		Assert.Equal(42, user.GetSkillSlot(1));
 		Assert.Equal(Const.TutorialStep.GamePlay02, d.tutorialStep);
 		Assert.Equal(3, user.clearStageNum);
+		Assert.Equal(3, user.userEvent.GetAchievementData(Const.AchievementType.StageChapterClear).count);
 		Assert.Equal(ads, d.showAdLeftCount);
 		Assert.Equal(Help.GetTodayDateUtc(), d.todayDate);
 		Assert.True(d.isModified);
@@ -124,7 +133,7 @@ public class UserDataTests
 		Assert.Contains("d_coinDiff=25&d_cashDiff=-4", post.GetAllParams());
 
 		XmlDocument xml = new XmlDocument();
-		xml.LoadXml("<save_userdata><response><code>0</code><coin>125</coin><cash>6</cash></response></save_userdata>");
+		xml.LoadXml("<save_userdata><response><code>0</code><data><userdata coin='125' cash='6'/></data></response></save_userdata>");
 		d.SetModifiedFalse();
 		d.SetResSave(xml.DocumentElement);
 		Assert.Equal(125, user.coin);
@@ -133,5 +142,46 @@ public class UserDataTests
 		post = new Post("save_userdata_all.php");
 		d.SaveToServer(post);
 		Assert.Equal("dynamic=0", post.GetAllParams());
+	}
+
+	static XmlNode GetUserData(string attrs)
+	{
+		XmlDocument xml = new XmlDocument();
+		xml.LoadXml("<get_userdata><response><code>0</code><data><userdata coin='7' cash='8' " + attrs + "/></data></response></get_userdata>");
+		return xml.DocumentElement;
+	}
+
+	[Fact]
+	public void WhatASaveSendsComesBackFromTheServerAndANewPlayerGetsTheStartingValues()
+	{
+		UserData user = NewUserData();
+		UserDynamic d = user.dynamic;
+		d.tutorialStep = Const.TutorialStep.LobbyRewardWait02;
+		d.salePurchased = 2;
+		user.SetSkillSlot(2, 9);
+		user.SetStageClear(4);
+		Post post = new Post("save_userdata_all.php");
+		d.SaveToServer(post);
+		string echo = string.Empty;
+		foreach (string field in post.GetAllParams().Split('&'))
+			if (field.StartsWith("d_") && !field.Contains("Diff="))
+				echo += field.Substring(2).Replace("=", "='") + "' ";
+
+		UserDynamic loaded = new UserDynamic();
+		Assert.True(loaded.LoadFromServer(GetUserData(echo)));
+		Assert.Equal(7, loaded.coin);
+		Assert.Equal(Const.TutorialStep.LobbyRewardWait02, loaded.tutorialStep);
+		Assert.Equal(2, loaded.salePurchased);
+		Assert.Equal(9, loaded.GetSkillSlot(2));
+		Assert.Equal(4, loaded.clearStageNum);
+		Assert.Equal(d.todayDate, loaded.todayDate);
+		Assert.False(loaded.isModified);
+
+		Assert.True(loaded.LoadFromServer(GetUserData(string.Empty)));
+		Assert.Equal(Const.Inst.InitSkillId[2], loaded.GetSkillSlot(2));
+		Assert.Equal(Const.TutorialStep.GamePlay01, loaded.tutorialStep);
+		Assert.True(loaded.isTutorial);
+		Assert.Equal(0, loaded.salePurchased);
+		Assert.Equal(0, loaded.clearStageNum);
 	}
 }

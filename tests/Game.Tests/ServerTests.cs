@@ -1,0 +1,288 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Threading;
+using System.Xml.Linq;
+using GameServer;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+// The client's own online jobs (ProtocolManager over HTTP, GameServerManager over TCP) against the stand-in servers.
+public class ServerTests
+{
+	static string Log { get { return string.Join("\n", Engine.Errors); } }
+
+	static bool InLobby()
+	{
+		return StageManager.Inst.currStage == StageManager.StageType.Lobby && LobbyStage.Inst != null && LobbyStage.Inst.gameObject.activeInHierarchy;
+	}
+
+	static bool InGame(GameMode mode, GameStage.Status status)
+	{
+		return GameStage.Inst != null && GameStage.Inst.gameMode == mode && GameStage.Inst.status == status;
+	}
+
+	// The start logs a new player in up to the lobby.
+	static StandInServer Lobby()
+	{
+		Engine.Reset();
+		StandInServer server = StandInServer.Start(0, 0, 0);
+		FirstScene.ApiUrl = "http://127.0.0.1:" + server.HttpPort + "/";
+		FirstScene.Register();
+		SceneManager.LoadScene(0);
+		FrameLoop.pace = true;
+		Assert.True(FrameLoop.RunUntil(InLobby, 30 * 60), Log);
+		return server;
+	}
+
+	static Player Me(StandInServer server)
+	{
+		return server.Store.Find(UserData.Inst.memberNo);
+	}
+
+	// Runs one of UserData's save-then-request coroutines to its callback.
+	static bool Request(Func<GameServerManager.Callback, IEnumerator> request)
+	{
+		bool? result = null;
+		UserData.Inst.StartCoroutine(request(ok => result = ok));
+		Assert.True(FrameLoop.RunUntil(() => result.HasValue, 30 * 30), Log);
+		return result.Value;
+	}
+
+	static void ReqMatching()
+	{
+		UserData.Inst.dynamic.tutorialStep = Const.TutorialStep.Complete;
+		UserData.Inst.StartCoroutine(UserData.Inst.SaveUserDataAndReqMatching(GameSlotType.SlotType.FFA2, GameServerMatch.MatchType.Normal, 0, PagePVP.CallbackMatchGame));
+	}
+
+	static int Cards()
+	{
+		return UserData.Inst.inven.skillData.Sum(s => s.count);
+	}
+
+	[Fact]
+	public void PvpMatchAgainstASecondPlayerStartsAndTheWinnerGetsTheServersEloAndCoins()
+	{
+		using (StandInServer server = Lobby())
+		using (Peer peer = new Peer(server))
+		{
+			int elo = UserData.Inst.eloNum, coin = UserData.Inst.coin;
+			peer.ReqMatching(GameSlotType.SlotType.FFA2);
+			ReqMatching();
+
+			ReceivePacket info = peer.Wait(enGeneralServerPacket.ksSessionInfo);
+			Assert.Equal(GameMode.PVPUser, (GameMode)info.Decode1());
+			info.Decode1();
+			int sessionIdx = info.Decode2();
+			peer.Send(new SendPacket(enGeneralClientPacket.kcSessionReady));
+			peer.Wait(enGeneralServerPacket.ksSessionGameStart);
+			Assert.True(FrameLoop.RunUntil(() => InGame(GameMode.PVPUser, GameStage.Status.WaitInput), 10 * 30), Log);
+			Assert.Equal(sessionIdx, GameSession.Inst.sessionIdx);
+
+			// The peer loses, so the client wins.
+			SendPacket lose = new SendPacket(enGeneralClientPacket.kcSessionData);
+			lose.Encode2(1);
+			lose.Encode2((ushort)GameDataType.GameDataType_Lose);
+			peer.Send(lose);
+			ReceivePacket update = peer.Wait(enGeneralServerPacket.ksUpdateUserInfoForGameResult);
+			update.Decode4();
+			int peerEloDelta = update.Decode4Int();
+			Assert.True(FrameLoop.RunUntil(() => InGame(GameMode.PVPUser, GameStage.Status.ShowGameResultMySelf) && UserData.Inst.eloNum != elo, 10 * 30), Log);
+
+			Assert.Equal(GameSlot.State.Win, GameStage.Inst.gameSlotMySelf.state);
+			Assert.True(peerEloDelta < 0);
+			Assert.Equal(elo - peerEloDelta, UserData.Inst.eloNum);
+			Assert.Equal(coin + server.Store.Settings.CoinByRank[0], UserData.Inst.coin);
+			Assert.Equal((Me(server).Elo, Me(server).Coin), (UserData.Inst.eloNum, UserData.Inst.coin));
+		}
+	}
+
+	[Fact]
+	public void LoneMatchingTurnsIntoAnAIGameWhoseLossTheServerScores()
+	{
+		using (StandInServer server = Lobby())
+		{
+			int elo = UserData.Inst.eloNum, coin = UserData.Inst.coin;
+			ReqMatching();
+			// No second player: after the matching wait the client asks for the AI and the server's cancel starts an AI session.
+			Assert.True(FrameLoop.RunUntil(() => InGame(GameMode.PVPUserAI, GameStage.Status.WaitInput), 20 * 30), Log);
+
+			// The player's board fills up, as at a lost turn's end.
+			GameSlot mySelf = GameStage.Inst.gameSlotMySelf;
+			mySelf.SetState(GameSlot.State.Lose, GameStage.Inst.gameStrategy.GetPlayLoseRankGameSlotMySelf());
+			GameStage.Inst.gameStrategy.SetGameLose(mySelf.slotIdx);
+			Assert.True(FrameLoop.RunUntil(() => GameStage.Inst.status == GameStage.Status.ShowGameResultMySelf && UserData.Inst.eloNum != elo, 10 * 30), Log);
+
+			Assert.Equal(2, mySelf.gameResultRankByServer);
+			Assert.True(UserData.Inst.eloNum < elo);
+			Assert.Equal(coin + server.Store.Settings.CoinByRank[1], UserData.Inst.coin);
+			Assert.Equal((Me(server).Elo, Me(server).Coin), (UserData.Inst.eloNum, UserData.Inst.coin));
+		}
+	}
+
+	[Fact]
+	public void CashCardPackSpendsTheServersPriceAndAddsTheDrawnCards()
+	{
+		using (StandInServer server = Lobby())
+		{
+			Settings rules = server.Store.Settings;
+			int cash = UserData.Inst.cash, cards = Cards();
+			Assert.True(Request(done => UserData.Inst.SaveUserDataAndReqSkillPackGacha(Const.SkillPackType.PurchaseByCash, 0, done)), Log);
+
+			Player me = Me(server);
+			Assert.Equal(cash - rules.CardPackCashPrice, UserData.Inst.cash);
+			Assert.Equal(cards + rules.CardPackCashCards, Cards());
+			Assert.Equal(rules.CardPackCashCards, GameServerReqSkillPackGacha.Inst.resultList.Sum(r => r.resultCount));
+			Assert.Equal(me.Cash, UserData.Inst.cash);
+			Assert.Equal(me.Ts, UserData.Inst.timestamp);
+			Assert.All(me.Skills, kv => Assert.Equal(kv.Value.Count, UserData.Inst.inven.GetSkillData(kv.Key).count));
+		}
+	}
+
+	[Fact]
+	public void CardPackTheServerFindsUnpaidChangesNothingAndShowsTheNotice()
+	{
+		using (StandInServer server = Lobby())
+		{
+			lock (server.Store)
+				Me(server).Cash = 0;
+			int cash = UserData.Inst.cash, cards = Cards();
+			Assert.False(Request(done => UserData.Inst.SaveUserDataAndReqSkillPackGacha(Const.SkillPackType.PurchaseByCash, 0, done)));
+
+			Assert.Equal((cash, cards), (UserData.Inst.cash, Cards()));
+			Assert.True(PopupManager.Inst.IsActivePopup(PopupManager.PopupType.NoticeSimple));
+		}
+	}
+
+	[Fact]
+	public void SkillLevelUpSpendsTheCoinsAndRaisesTheLevelOnBothSides()
+	{
+		using (StandInServer server = Lobby())
+		{
+			Player me = Me(server);
+			int skillId = me.SkillSlots[0];
+			// The server holds the cards the client's table asks for level 2; the next start loads them.
+			lock (server.Store)
+				me.Skills[skillId].Count = server.Store.Settings.LevelUpCards[0];
+			SceneManager.LoadScene(0);
+			FrameLoop.Step(2);
+			Assert.True(FrameLoop.RunUntil(InLobby, 30 * 60), Log);
+			SkillData skill = UserData.Inst.inven.GetSkillData(skillId);
+			Assert.Equal(skill.GetSkillCountForNextLevel(), skill.count);
+
+			int coin = UserData.Inst.coin;
+			Assert.True(Request(done => UserData.Inst.SaveUserDataAndReqSkillLevelUp(skillId, done)), Log);
+
+			Assert.Equal((2, 2), (UserData.Inst.inven.GetSkillData(skillId).level, me.Skills[skillId].Level));
+			Assert.Equal(coin - server.Store.Settings.LevelUpCoin[0], UserData.Inst.coin);
+			Assert.Equal(me.Coin, UserData.Inst.coin);
+			Assert.DoesNotContain(Engine.Errors, e => e.Contains("toLevel"));
+		}
+	}
+
+	// The second PVP player. The engine stand-in holds one game only, so this is a plain TCP peer framed
+	// with the client's own packet classes; login.php gives it its member number.
+	sealed class Peer : IDisposable
+	{
+		const string DeviceId = "peer-device";
+		readonly TcpClient m_tcp;
+		readonly List<ReceivePacket> m_received = new List<ReceivePacket>();
+
+		public Peer(StandInServer server)
+		{
+			int memberNo;
+			using (HttpClient http = new HttpClient())
+			{
+				FormUrlEncodedContent form = new FormUrlEncodedContent(new Dictionary<string, string> { { "deviceId", DeviceId }, { "versionNum", Version.Inst.VersionNum.ToString() } });
+				string reply = http.PostAsync("http://127.0.0.1:" + server.HttpPort + "/login.php", form).Result.Content.ReadAsStringAsync().Result;
+				memberNo = int.Parse(XElement.Parse(reply).Element("memberno").Value);
+			}
+			m_tcp = new TcpClient("127.0.0.1", server.GsPort);
+			new Thread(Read) { IsBackground = true }.Start();
+			Wait(enGeneralServerPacket.ksConnect);
+
+			SendPacket login = new SendPacket(enGeneralClientPacket.kcLogin);
+			login.EncodeString(DeviceId.ToCharArray());
+			login.Encode1((byte)LoginType.Device);
+			login.Encode1(2);
+			login.Encode2((ushort)Version.Inst.MajorVersion);
+			login.Encode2((ushort)Version.Inst.BinaryVersion);
+			login.Encode4((uint)memberNo);
+			login.Encode4(0);
+			Send(login);
+			Assert.Equal(0, Wait(enGeneralServerPacket.ksLoginResult).Decode1());
+		}
+
+		public void ReqMatching(GameSlotType.SlotType slotType)
+		{
+			SendPacket packet = new SendPacket(enGeneralClientPacket.kcReqMatching);
+			packet.Encode1((byte)slotType);
+			packet.EncodeWString("Peer".ToCharArray());
+			packet.EncodeString("KR".ToCharArray());
+			packet.Encode2(1000);
+			packet.Encode4(0);
+			packet.Encode1(3);
+			for (ushort skillId = 1; skillId <= 3; skillId++)
+			{
+				packet.Encode2(skillId);
+				packet.Encode1(1);
+			}
+			Send(packet);
+		}
+
+		public void Send(SendPacket packet)
+		{
+			packet.PutPacket(0);
+			m_tcp.GetStream().Write(packet.bytes, 0, packet.length);
+		}
+
+		// Steps the game until the server has sent the peer a packet of the type.
+		public ReceivePacket Wait(enGeneralServerPacket type)
+		{
+			ReceivePacket found = null;
+			Assert.True(FrameLoop.RunUntil(() => (found = Take(type)) != null, 15 * 30), "peer got no " + type + "\n" + Log);
+			return found;
+		}
+
+		ReceivePacket Take(enGeneralServerPacket type)
+		{
+			lock (m_received)
+			{
+				ReceivePacket packet = m_received.Find(p => p.packetType == type);
+				m_received.Remove(packet);
+				return packet;
+			}
+		}
+
+		// Frames as TCPSession cuts them: 6 header bytes, then the size they give.
+		void Read()
+		{
+			try
+			{
+				NetworkStream stream = m_tcp.GetStream();
+				while (true)
+				{
+					byte[] head = new byte[6];
+					stream.ReadExactly(head);
+					byte[] frame = new byte[6 + (head[2] << 24 | head[3] << 16 | head[4] << 8 | head[5])];
+					head.CopyTo(frame, 0);
+					stream.ReadExactly(frame, 6, frame.Length - 6);
+					lock (m_received)
+						m_received.Add(new ReceivePacket(frame, frame.Length, 0));
+				}
+			}
+			catch (Exception)
+			{
+			}
+		}
+
+		public void Dispose()
+		{
+			m_tcp.Close();
+		}
+	}
+}
