@@ -255,7 +255,7 @@ public class Const
 	public enum StageLevel { Invalid = 0, Normal = 1, Hard = 2 }
 
 	// Table and server numbers.
-	public enum ItemCategory { None = 0, Cash = 1, Coin = 2, Skill = 3, PremiumPack = 4, Package = 5, CardPack = 6, Item = 7 }
+	public enum ItemCategory { None = 0, Coin = 1, Cash = 2, Skill = 3, PremiumPack = 4, Package = 5, CardPack = 6, Item = 7 }
 
 	public enum SkillPackType
 	{

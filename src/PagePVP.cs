@@ -221,7 +221,7 @@ public class PagePVP : PageListPage
     /// </summary>
     public void CallbackShowAd(int ret)
     {
-        if (ret == (int)Notice.ReturnNotice.Ok)
+        if (ret == (int)Notice.ReturnNotice.Yes)
         {
             if (UserData.Inst.dynamic.showAdLeftCount == 0)
             {

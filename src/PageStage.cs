@@ -35,6 +35,7 @@ public class PageStage : PageListPage
     private Const.StageLevel m_tab = Const.StageLevel.Invalid;
 
     private List<ChapterItem> m_chapterItemList = new List<ChapterItem>();
+    private int m_chapterCount = 0;
 
     private const int ChapterNumToBegin = -1;
 
@@ -103,7 +104,7 @@ public class PageStage : PageListPage
 
         float start = scrollY + m_tranParentChapterItem.localPosition.y;
 
-        for (int i = 0; i < m_chapterItemList.Count; ++i)
+        for (int i = 0; i < m_chapterCount; ++i)
         {
             float pos = start - i * m_goGridChapterItem.cellHeight;
 
@@ -362,6 +363,7 @@ public class PageStage : PageListPage
             m_chapterItemList[i].gameObject.SetActive(false);
         }
 
+        m_chapterCount = chapterDataList.Count;
         for (int i = 0; i < chapterDataList.Count; ++i)
         {
             m_chapterItemList[i].Init(i, chapterDataList[i], m_goScrollView);

@@ -287,9 +287,9 @@ public class PageTutorial : PageListPage
             UserData.Inst.Save();
             UserData.Inst.SaveToServer();
 
-            // With no gacha results there is no popup, so the follow-up callback is called
-            // directly.
-            if (GameServerReqSkillPackGacha.Inst.resultList.Count > 0)
+            // With no gacha this session (the pack was rewarded before) or no results there is no
+            // popup, so the follow-up callback is called directly.
+            if (GameServerReqSkillPackGacha.Inst != null && GameServerReqSkillPackGacha.Inst.resultList.Count > 0)
             {
                 PageShop page = (PageShop) LobbyStage.Inst.pageList.pageList[(int) LobbyStage.Page.Shop];
 
@@ -356,7 +356,7 @@ public class PageTutorial : PageListPage
 
             ShowEffectNone();
 
-            if (GameServerReqSkillPackGacha.Inst.resultList.Count > 0)
+            if (GameServerReqSkillPackGacha.Inst != null && GameServerReqSkillPackGacha.Inst.resultList.Count > 0)
             {
                 PageShop page = (PageShop)LobbyStage.Inst.pageList.pageList[(int)LobbyStage.Page.Shop];
 

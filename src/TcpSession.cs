@@ -129,8 +129,8 @@ class TCPSession : IDisposable
     }
 
     /// <summary>
-    /// Runs on a socket thread; the endpoint is read before EndConnect, and receiving starts before
-    /// the Connect event is queued.
+    /// Runs on a socket thread; the endpoint is read before EndConnect, and receiving starts after
+    /// the Connect event is queued, so a packet sent on accept is handled after it.
     /// </summary>
     private void _OnConnectCallBack(IAsyncResult IAR)
     {
@@ -141,7 +141,6 @@ class TCPSession : IDisposable
             Socket s = (Socket)IAR.AsyncState;
             IPEndPoint ep = (IPEndPoint)s.RemoteEndPoint;
             s.EndConnect(IAR);
-            _WaitForRecv();
 
             lock (_netEventQueue)
             {
@@ -150,6 +149,7 @@ class TCPSession : IDisposable
                 netEvent.RemoteEP = ep;
                 _netEventQueue.Add(netEvent);
             }
+            _WaitForRecv();
         }
         catch (SocketException ex)
         {

@@ -31,6 +31,8 @@ public static class FirstScene
 		{ "m_prefabPressedSkillCard", typeof(SkillCard) }, { "m_prefabBallCannon", typeof(Ball) },
 		{ "m_prefabBlackOutBubl", typeof(TweenController) }, { "LanguagePopup.m_prefab", typeof(LanguageItem) },
 		{ "UIImageLabel.m_prefab", typeof(UIImageChar) }, { "BlockCoin", typeof(BlockItem) },
+		{ "m_prefabAttendNormalItem", typeof(AttendItem) }, { "m_prefabAttendSpecialItem", typeof(AttendItem) },
+		{ "EloGradePopup.m_prefabItem", typeof(EloGradeItem) },
 	};
 
 	// Inspector arrays ("Class.field") whose length the code checks: a number, or the Max of the
@@ -101,6 +103,8 @@ public static class FirstScene
 		PageList pageList = Prefab(typeof(LobbyStage)).GetComponent<LobbyStage>().m_pageList;
 		pageList.m_prefabPage = new[] { typeof(PageShop), typeof(PageSkill), typeof(PagePVP), typeof(PageStage), typeof(PageRank), typeof(PageTutorial) }
 			.Select(t => Prefab(t)).ToArray();
+		for (int i = 0; i < pageList.m_prefabPage.Length; i++) pageList.m_prefabPage[i].GetComponent<PageListPage>().m_page = (LobbyStage.Page)i;
+		foreach (Type t in new[] { typeof(PageTop), typeof(Cash), typeof(Coin) }) { GameObject bar = Child(Prefab(typeof(LobbyStage)), t.Name); Fill(bar.AddComponent(t), bar); }
 	}
 
 	static T Root<T>(string name) where T : Component
@@ -257,17 +261,20 @@ public static class FirstScene
 				scrollView.movement = UIScrollView.Movement.Vertical;
 			return made;
 		}
-		if (type.IsArray && (value == null || ((Array)value).Length == 0))
+		// Inspector lists are serialised as arrays are.
+		bool list = type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) && value == null;
+		if (type.IsArray && (value == null || ((Array)value).Length == 0) || list)
 		{
-			bool objects = typeof(UnityEngine.Object).IsAssignableFrom(type.GetElementType());
+			Type element = list ? type.GetGenericArguments()[0] : type.GetElementType();
+			bool objects = typeof(UnityEngine.Object).IsAssignableFrom(element);
 			int n = !ArrayLength.TryGetValue(key, out object length) ? DefaultLength : length is int count ? count
 				: (int)Enum.Parse(declaring.GetNestedType((string)length, BindingFlags.Public | BindingFlags.NonPublic), "Max");
 			if (value != null && n == 0)
 				return null;
-			Array array = Array.CreateInstance(type.GetElementType(), n);
+			Array array = Array.CreateInstance(element, n);
 			for (int i = 0; i < n && objects; i++)
-				array.SetValue(Make(declaring, key, name + i, type.GetElementType(), null, owner, go), i);
-			return array;
+				array.SetValue(Make(declaring, key, name + i, element, null, owner, go), i);
+			return list ? Activator.CreateInstance(type, array) : array;
 		}
 		if (value == null && type.IsClass && type.GetCustomAttribute<SerializableAttribute>() != null && type.Assembly == typeof(StageManager).Assembly
 			&& type.GetConstructor(Type.EmptyTypes) != null)

@@ -13,6 +13,7 @@ namespace GameServer
 		public int Cash { get; set; }
 		public int PremiumPack { get; set; }
 		public int Cards { get; set; }
+		public int SkillId { get; set; }
 	}
 
 	public sealed class Item
@@ -48,7 +49,7 @@ namespace GameServer
 		public int StartFreePremiumPack { get; set; } = 1;
 		public int StartElo { get; set; } = 1000;
 		public int NickNameFreeChange { get; set; } = 1;
-		public int NickNamePrice { get; set; } = 50;
+		public int NickNamePrice { get; set; } = 100;	// SystemValue key 49 (NickNameChangePrice)
 		public int FriendLimit { get; set; } = 50;
 		public int RankListSize { get; set; } = 50;
 
@@ -70,16 +71,12 @@ namespace GameServer
 		public int EloMax { get; set; } = 5000;
 		public List<int> CoinByRank { get; set; } = new List<int> { 100, 50, 30, 20 };
 
-		public List<Reward> AttendRewards { get; set; } = new List<Reward> {
-			new Reward { Coin = 100 }, new Reward { Coin = 200 }, new Reward { Cards = 3 }, new Reward { Coin = 300 },
-			new Reward { Cash = 10 }, new Reward { Coin = 500 }, new Reward { PremiumPack = 1 } };
-		public Reward QuestReward { get; set; } = new Reward { Coin = 100 };
-		public Reward AchievementReward { get; set; } = new Reward { Cash = 5 };
-		public List<Reward> GradeRewards { get; set; } = new List<Reward> {
-			new Reward { Coin = 200 }, new Reward { Cards = 3 }, new Reward { Cash = 20 }, new Reward { PremiumPack = 1 } };
+		// The client's tables (its Resources/CSV folder): the attendance, quest, achievement and grade rewards follow them.
+		public string Tables { get; set; } = Path.Combine(AppContext.BaseDirectory, "Resources", "CSV");
 		public Dictionary<string, ShopItem> Shop { get; set; } = new Dictionary<string, ShopItem> {
-			["1"] = new ShopItem { Price = 10, Items = { new Item { Category = Category.Coin, Count = 1000 } } },
-			["2"] = new ShopItem { Price = 50, Items = { new Item { Category = Category.Coin, Count = 6000 } } } };
+			["201"] = new ShopItem { Price = 10, Items = { new Item { Category = Category.Coin, Count = 1000 } } },
+			["202"] = new ShopItem { Price = 50, Items = { new Item { Category = Category.Coin, Count = 5500 } } },
+			["203"] = new ShopItem { Price = 100, Items = { new Item { Category = Category.Coin, Count = 12000 } } } };
 
 		public static Settings Load(string[] args)
 		{

@@ -2,12 +2,13 @@
 // The web API and the TCP servers share one Store and lock it around each request.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 
 namespace GameServer
 {
 	// Numbers of the client's Const enums that the servers read or write (Const.ItemCategory, SkillPackType, RewardType).
-	public static class Category { public const int Cash = 1, Coin = 2, Skill = 3, PremiumPack = 4; }
+	public static class Category { public const int Coin = 1, Cash = 2, Skill = 3, PremiumPack = 4, CardPack = 6; }
 	public enum SkillPackType { None, Free, PurchaseByCoin, PurchaseByCash, PurchaseByFreePremiumPack, RewardByStage, RewardByAttend, RewardByQuest, RewardByGradeUp, Tutorial01, Tutorial02 }
 	public enum RewardType { None, Attend, Quest, Achieve, GradeUp }
 
@@ -50,6 +51,7 @@ namespace GameServer
 
 		public static int Now => (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds();
 		public static int Today => Now / 86400 * 86400;
+		public static int TodayDate => int.Parse(DateTime.UtcNow.ToString("yyyyMMdd"));
 
 		// The data version the client echoes back as ts; it only moves forward.
 		public void Bump(Player p) { p.Ts = Math.Max(p.Ts + 1, Now); }
@@ -86,13 +88,39 @@ namespace GameServer
 			return p;
 		}
 
-		// An attendance period lasts one day per attendance reward; the next one starts the day after it ends.
+		// The attendance period is the AttendDate row holding today (yyyymmdd dates); a new period starts the count again.
 		public void RollAttend(Player p)
 		{
-			if (Today <= p.AttendEnd) return;
-			p.AttendStart = Today;
-			p.AttendEnd = Today + Settings.AttendRewards.Count * 86400 - 1;
+			int today = TodayDate;
+			if (p.AttendStart <= today && today <= p.AttendEnd) return;
+			Dictionary<string, int> row = Table("AttendDate").Find(r => r["startDate"] <= today && today <= r["endDate"]);
+			p.AttendStart = row?["startDate"] ?? 0;
+			p.AttendEnd = row?["endDate"] ?? 0;
 			p.AttendLast = p.AttendCount = 0;
+		}
+
+		// The reward of day idx of the player's period (AttendReward key = groupIdx * 100 + idx), or null.
+		public Dictionary<string, int> AttendReward(Player p, int idx)
+		{
+			Dictionary<string, int> date = Table("AttendDate").Find(r => r["startDate"] == p.AttendStart && r["endDate"] == p.AttendEnd);
+			return date == null ? null : Table("AttendReward").Find(r => r["key"] == date["groupIdx"] * 100 + idx);
+		}
+
+		// The integer columns of one of the client's tables (Settings.Tables), by header name.
+		public List<Dictionary<string, int>> Table(string name)
+		{
+			string[] lines = File.ReadAllLines(Path.Combine(Settings.Tables, name + ".csv")).Where(l => l.Trim() != "").ToArray();
+			string[] head = lines[0].Trim().Split(',');
+			return lines.Skip(1).Select(l => l.Trim().Split(',').Select((v, i) => (head[i], v)).Where(c => int.TryParse(c.v, out _))
+				.ToDictionary(c => c.Item1, c => int.Parse(c.v))).ToList();
+		}
+
+		// A table row's item as a reward: coins, cash, free premium packs, cards of one skill, or card packs.
+		public Reward RewardOf(Dictionary<string, int> row)
+		{
+			int cat = row["itemCategory"], n = row["itemCount"];
+			return new Reward { Coin = cat == Category.Coin ? n : 0, Cash = cat == Category.Cash ? n : 0, PremiumPack = cat == Category.PremiumPack ? n : 0,
+				Cards = cat == Category.Skill ? n : cat == Category.CardPack ? n * Settings.RewardPackCards : 0, SkillId = cat == Category.Skill ? row["itemIndex"] : 0 };
 		}
 
 		public string OpenWebSession(Player p)
@@ -133,13 +161,13 @@ namespace GameServer
 			}
 		}
 
-		// Draws n cards from the skill pool; a card of a skill already at max level is paid as MaxedCardCoin instead.
-		public List<Drawn> Draw(Player p, int n)
+		// Draws n cards from the skill pool (or of skillId); a card of a skill already at max level is paid as MaxedCardCoin instead.
+		public List<Drawn> Draw(Player p, int n, int skillId = 0)
 		{
 			List<Drawn> list = new List<Drawn>();
 			for (int i = 0; i < n; i++)
 			{
-				int id = Settings.SkillIds[m_random.Next(Settings.SkillIds.Count)];
+				int id = skillId > 0 ? skillId : Settings.SkillIds[m_random.Next(Settings.SkillIds.Count)];
 				Drawn d = list.Find(x => x.SkillId == id);
 				if (d == null) list.Add(d = new Drawn { SkillId = id });
 				d.Count++;
@@ -162,7 +190,7 @@ namespace GameServer
 			p.Coin += r.Coin;
 			p.Cash += r.Cash;
 			p.FreePremiumPack += r.PremiumPack;
-			return Draw(p, r.Cards);
+			return Draw(p, r.Cards, r.SkillId);
 		}
 
 		// Elo and coin change of a finished match; returns the clamped elo delta.

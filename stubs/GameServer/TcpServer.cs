@@ -254,7 +254,8 @@ namespace GameServer
 				c.Send(w.U8((int)ErrRetCode.kErrInvalidSkillId));
 				return;
 			}
-			int price = m_store.Settings.LevelUpCoin[card.Level - 1];
+			// Free at the tutorial's level-up step (Const.TutorialStep.LobbySkillLevelUp = 6), which the client saves just before.
+			int price = p.Dynamic.GetValueOrDefault("tutorialStep") == "6" ? 0 : m_store.Settings.LevelUpCoin[card.Level - 1];
 			if (card.Count < m_store.Settings.LevelUpCards[card.Level - 1])
 				c.Send(w.U8((int)ErrRetCode.kErrSkillCountSmall));
 			else if (p.Coin < price)
@@ -269,48 +270,48 @@ namespace GameServer
 		}
 
 		// kcReqReward: u32 ts, u8 rewardType, u32 p1, p2, p3 (attend: rewardCount; quest: questIdx, questId, date;
-		// achievement: achiType, achiIdx; grade-up: fromGrade)
+		// achievement: achiType, achiIdx; grade-up: fromGrade). The rewards are the client's table rows.
 		void Reward(Conn c, PacketReader r)
 		{
 			if (!TsOk(c, r, ServerPacket.ksResReward))
 				return;
 			Player p = c.Player;
-			Settings s = m_store.Settings;
 			RewardType type = (RewardType)r.U8();
 			int p1 = (int)r.U32(), p2 = (int)r.U32(), p3 = (int)r.U32();
 			PacketWriter w = new PacketWriter(ServerPacket.ksResReward);	// the reward type's own fields
-			Reward reward = null;
+			Dictionary<string, int> row = null;
 			switch (type)
 			{
 				case RewardType.Attend:
 					m_store.RollAttend(p);
-					if (p1 != p.AttendCount || p.AttendLast >= Store.Today || p1 >= s.AttendRewards.Count) break;
-					reward = s.AttendRewards[p.AttendCount++];
-					p.AttendLast = Store.Today;
+					if (p1 != p.AttendCount || p.AttendLast >= Store.TodayDate || (row = m_store.AttendReward(p, p1)) == null) break;
+					p.AttendCount++;
+					p.AttendLast = Store.TodayDate;
 					w.U32(p.AttendStart).U32(p.AttendEnd).U32(p.AttendLast).U16(p.AttendCount);
 					break;
 				case RewardType.Quest:
-					if (!p.Quests.TryGetValue(p1, out Quest q) || q.Id != p2 || q.Date != p3 || q.Rewarded == 1) break;
-					reward = s.QuestReward;
+					if (!p.Quests.TryGetValue(p1, out Quest q) || q.Id != p2 || q.Date != p3 || q.Rewarded == 1
+						|| (row = m_store.Table("QuestInfo").Find(x => x["key"] == q.Id && x["count"] <= q.Cnt)) == null) break;
 					q.Rewarded = 1;
-					w.U8(p1).U8(q.Id).U32(reward.Cards).U32(q.Date);
+					w.U8(p1).U8(q.Id).U32(m_store.RewardOf(row).Cards).U32(q.Date);
 					break;
 				case RewardType.Achieve:
 					if (!p.Achis.TryGetValue(p1, out Achi a) || a.Idx != p2) break;
-					reward = s.AchievementReward;
-					w.U8(p1).U8(++a.Idx).U32(0);
+					row = m_store.Table("AchievementInfo").Where(x => x["achiType"] == p1).ElementAtOrDefault(a.Idx);
+					if (row == null || row["count"] > a.Cnt) row = null;
+					else w.U8(p1).U8(++a.Idx).U32(0);
 					break;
 				case RewardType.GradeUp:
-					if (p1 != p.GradeRewardCount || p1 >= s.GradeRewards.Count) break;
-					reward = s.GradeRewards[p1];
+					if (p1 != p.GradeRewardCount || (row = m_store.Table("GradeRewardInfo").Find(x => x["gradeIdx"] == p1 && x["itemCategory"] > 0)) == null) break;
 					w.U8(++p.GradeRewardCount);
 					break;
 			}
-			if (reward == null)
+			if (row == null)
 			{
 				c.Send(new PacketWriter(ServerPacket.ksResReward).U8((int)ErrRetCode.kErrInvalidRewardParam));
 				return;
 			}
+			Reward reward = m_store.RewardOf(row);
 			List<Drawn> drawn = m_store.Give(p, reward);
 			m_store.Bump(p);
 			c.Send(Cards(new PacketWriter(ServerPacket.ksResReward).U8(0).U32(p.Ts).U8((int)type).Add(w).U32(reward.Coin).U32(reward.Cash).U16(reward.PremiumPack), drawn));

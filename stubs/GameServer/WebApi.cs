@@ -253,7 +253,7 @@ namespace GameServer
 		XElement Ranking(Player p)
 		{
 			List<Player> list = m_store.Players.Values.OrderByDescending(x => x.Elo).ThenBy(x => x.MemberNo).ToList();
-			int date = Store.Today;
+			int date = Store.TodayDate;
 			return R(0, Data(new XElement("rank", A("enable", 1), A("new", I("rankdate") != date ? 1 : 0), A("rankDate", date), A("myEloNum", p.Elo), A("myRank", list.IndexOf(p) + 1)),
 				new XElement("rank_list", list.Take(m_store.Settings.RankListSize).Select((x, i) => new XElement("rank", A("rank", i + 1), A("nid", x.MemberNo), A("eloNum", x.Elo),
 					A("playCnt", x.PlayCnt), A("sId_00", x.SkillSlots[0]), A("sId_01", x.SkillSlots[1]), A("sId_02", x.SkillSlots[2]), A("nick", x.Nick), A("country", x.Country))))));

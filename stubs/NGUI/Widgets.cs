@@ -142,7 +142,8 @@ public class UILabel : UIWidget
 	public void SetParam(params object[] args)
 	{
 		object[] p = new object[6];
-		System.Array.Copy(args, p, Mathf.Min(args.Length, p.Length));
+		if (args != null)	// a notice without parameters passes null
+			System.Array.Copy(args, p, Mathf.Min(args.Length, p.Length));
 		localize.SetParam(p[0], p[1], p[2], p[3], p[4], p[5]);
 	}
 }

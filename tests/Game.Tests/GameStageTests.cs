@@ -3,12 +3,13 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
+using GameServer;
 using UnityEngine.SceneManagement;
 using Xunit;
 
 /// <summary>
-/// Stage mode played through GameStage and GameStrategyStage as the lobby and StageManager start
-/// them, offline (no login). The engine moves no ball, so a test hands the balls their hits.
+/// Stage mode: played from the lobby's stage page as the player joins it, and the game stage's
+/// rules offline (no login). The engine moves no ball, so a test hands the balls their hits.
 /// </summary>
 public class GameStageTests
 {
@@ -19,6 +20,7 @@ public class GameStageTests
 	static void Boot()
 	{
 		Engine.Reset();
+		FrameLoop.pace = false;
 		FirstScene.Register();
 		SceneManager.LoadScene(0);
 		FrameLoop.Step();
@@ -71,13 +73,155 @@ public class GameStageTests
 		return boxes;
 	}
 
+	static PageStage StagePage()
+	{
+		return (PageStage)LobbyStage.Inst.pageList.pageList[(int)LobbyStage.Page.Stage];
+	}
+
+	static ChapterStageItem StageItem(int stageNum)
+	{
+		return StagePage().GetComponentsInChildren<ChapterStageItem>(true).First(i => i.stageNum == stageNum);
+	}
+
+	static T ActivePopup<T>(PopupManager.PopupType type) where T : Popup
+	{
+		Lobby.Until(() => PopupManager.Inst.IsActivePopup(type));
+		return (T)PopupManager.Inst.GetPopup(type);
+	}
+
+	// The stage page's chapter list: the stage's item opens its info popup, Play starts it.
+	static void PlayFromChapterList(int stageNum)
+	{
+		LobbyStage.Inst.SetPage(LobbyStage.Page.Stage, false);
+		StageItem(stageNum).OnClickedStage();
+		ActivePopup<StageInfoPopup>(PopupManager.PopupType.StageInfo).OnClickedPlay();
+		Lobby.Until(() => StageManager.Inst.currStage == StageManager.StageType.Game && GameStage.Inst.status == GameStage.Status.WaitInput);
+	}
+
+	// Plays turns to the result: each turn destroys every box (win) or hits none (lose). Returns the
+	// points of the hits (1 each) and destroyed boxes (10 each). No request is in flight: frames run free.
+	static int PlayToResult(bool win)
+	{
+		GameStage stage = GameStage.Inst;
+		int points = 0;
+		FrameLoop.pace = false;
+		while (stage.status != GameStage.Status.ShowGameResultMySelf)
+		{
+			List<Ball> balls = Shoot();
+			foreach (BlockBox box in win ? Boxes() : new List<BlockBox>())
+				for (points += 10; box.duration > 0; points++) Hit(balls[0], box);
+			ReturnBalls(balls);
+			Lobby.Until(() => stage.status == GameStage.Status.WaitInput || stage.status == GameStage.Status.ShowGameResultMySelf);
+		}
+		FrameLoop.pace = true;
+		Assert.Equal(win ? GameSlot.State.Win : GameSlot.State.Lose, stage.gameSlotMySelf.state);
+		return points;
+	}
+
+	[Fact]
+	public void TheOpenStageOfTheChapterListPlaysAndItsWinIsScoredRewardedAndSavedToTheServer()
+	{
+		using (StandInServer server = Lobby.Enter())
+		{
+			int coin = UserData.Inst.coin;
+			LobbyStage.Inst.SetPage(LobbyStage.Page.Stage, false);
+			Assert.Equal(ChapterStageItem.State.Locked, StageItem(2).state);
+			StageItem(2).OnClickedStage();
+			FrameLoop.Step();
+			Assert.False(PopupManager.Inst.IsActivePopup(PopupManager.PopupType.StageInfo));
+
+			PlayFromChapterList(1);
+			GameStage stage = GameStage.Inst;
+			Assert.IsType<GameStrategyStage>(stage.gameStrategy);
+			Assert.Equal(1, UserData.Inst.lastStageNum);
+			int points = PlayToResult(true);
+
+			// Each of the 14 turns left scores 50 more.
+			Assert.Equal(points + 50 * (14 - stage.gameTurn), stage.gamePoint);
+			Assert.Equal(1, UserData.Inst.clearStageNum);
+			Assert.Equal(coin + 50, UserData.Inst.coin);
+			int point = stage.gamePoint;
+			ActivePopup<StageGameWinPopup>(PopupManager.PopupType.StageGameWin).OnClickedOk();
+
+			Player player = server.Store.Players.Values.Single();
+			Lobby.Until(() => Lobby.InLobby() && player.Stages.ContainsKey(1));
+			Assert.Equal(point, player.Stages[1]);
+			Assert.Equal(LobbyStage.Page.Stage, LobbyStage.Inst.pageList.currPage.page);
+			Assert.Equal(ChapterStageItem.State.Complete, StageItem(1).state);
+			Assert.NotEqual(ChapterStageItem.State.Locked, StageItem(2).state);
+		}
+	}
+
+	[Fact]
+	public void TheResultPopupsReplayTheStageAndTheExitGoesBackToTheStagePage()
+	{
+		using (Lobby.Enter())
+		{
+			PlayFromChapterList(1);
+			PlayToResult(false);
+			ActivePopup<StageGameLosePopup>(PopupManager.PopupType.StageGameLose).OnClickedReplay();
+			Lobby.Until(() => GameStage.Inst.status == GameStage.Status.WaitInput);
+			Assert.Equal(0, GameStage.Inst.gameTurn);
+			Assert.Equal(StageManager.StageType.Game, StageManager.Inst.currStage);
+
+			PlayToResult(true);
+			ActivePopup<StageGameWinPopup>(PopupManager.PopupType.StageGameWin).OnClickedReplay();
+			Lobby.Until(() => GameStage.Inst.status == GameStage.Status.WaitInput);
+			Assert.Equal(0, GameStage.Inst.gamePoint);
+
+			((GameSlotUIMySelf)GameStage.Inst.gameSlotMySelf.m_gameSlotUI).OnClickedExit();
+			Lobby.Until(Lobby.InLobby);
+			FrameLoop.Step(2);
+			Assert.Equal(LobbyStage.Page.Stage, LobbyStage.Inst.pageList.currPage.page);
+		}
+	}
+
+	[Fact]
+	public void TheHardTabOpensOnceTheNextStageIsAHardOneAndShowsOnlyHardChapters()
+	{
+		using (Lobby.Enter())
+		{
+			PageStage page = StagePage();
+			LobbyStage.Inst.SetPage(LobbyStage.Page.Stage, false);
+			FrameLoop.Step();
+			Func<int[]> shown = () => page.GetComponentsInChildren<ChapterItem>().Select(c => c.chapterNum).ToArray();
+			Assert.Equal(new[] { 1, 2 }, shown());
+			Assert.True(page.m_goTabHardLock.activeSelf);
+			page.OnClickedTabHard();
+			Assert.True(page.m_goTabNormalOn.activeSelf);
+
+			UserData.Inst.dynamic.clearStageNum = 10;	// every Normal stage cleared: stage 11 is in Hard chapter 3
+			page.OnClickedTabNormal();
+			Assert.False(page.m_goTabHardLock.activeSelf);
+			page.OnClickedTabHard();
+			Assert.True(page.m_goTabHardOn.activeSelf);
+			Assert.False(page.m_goTabNormalOn.activeSelf);
+			FrameLoop.Step();
+			Assert.Equal(new[] { 3 }, shown());
+			page.OnClickedTabNormal();
+			FrameLoop.Step();
+			Assert.Equal(new[] { 1, 2 }, shown());
+		}
+	}
+
+	[Fact]
+	public void TheStageInfoSkillChangeGoesToTheSkillPage()
+	{
+		using (Lobby.Enter())
+		{
+			LobbyStage.Inst.SetPage(LobbyStage.Page.Stage, false);
+			StageItem(1).OnClickedStage();
+			ActivePopup<StageInfoPopup>(PopupManager.PopupType.StageInfo).OnClickedSkillChange();
+			Lobby.Until(() => LobbyStage.Inst.pageList.currPage.page == LobbyStage.Page.Skill && !PopupManager.Inst.IsActivePopup(PopupManager.PopupType.StageInfo));
+		}
+	}
+
 	[Fact]
 	public void AStageTurnDamagesTheHitBoxScoresItAndMovesTheBoardDown()
 	{
 		Boot();
 		PlayStage(FixedStage);
 		GameStage stage = GameStage.Inst;
-		Assert.IsType<GameStrategyStage>(stage.gameStrategy);
 		// The first three table rows are on the board, the first row lowest.
 		Assert.Equal(15, Boxes().Count);
 
@@ -95,59 +239,6 @@ public class GameStageTests
 		Assert.Equal(1, stage.gameTurn);
 		Assert.Equal(pos.y + 1, box.posInBlockList.y);
 		Assert.Same(box, stage.blockListMySelf.list[(int)pos.y + 1, (int)pos.x].block);
-	}
-
-	[Fact]
-	public void ClearingEveryBoxOfTheStageWinsItWithScoreStarsAndTheFirstClearCoins()
-	{
-		Boot();
-		PlayStage(FixedStage);
-		GameStage stage = GameStage.Inst;
-		int coin = UserData.Inst.coin;
-
-		// Turn 1 clears the board; the table's last row comes in. Turn 2 clears that row.
-		for (int turn = 1; turn <= 2; turn++)
-		{
-			List<Ball> balls = Shoot();
-			foreach (BlockBox box in Boxes())
-				while (box.duration > 0) Hit(balls[0], box);
-			ReturnBalls(balls);
-			Assert.True(FrameLoop.RunUntil(() => stage.status != GameStage.Status.WaitBallEndAfterTurnEnd && stage.status != GameStage.Status.WaitBallEnd, 300));
-			Assert.Equal(turn, stage.gameTurn);
-		}
-
-		Assert.Equal(GameStage.Status.ShowGameResultMySelf, stage.status);
-		Assert.Equal(GameSlot.State.Win, stage.gameSlotMySelf.state);
-		// 153 hits, 21 boxes destroyed (10 each) and 14 turns left (50 each).
-		Assert.Equal(153 + 21 * 10 + 14 * 50, stage.gamePoint);
-		Assert.Equal(Const.StageInfoStatus.Clear, UserData.Inst.GetStageStatus(FixedStage));
-		Assert.Equal(coin + 50, UserData.Inst.coin);
-		FrameLoop.Step();
-		Assert.True(PopupManager.Inst.IsActivePopup(PopupManager.PopupType.StageGameWin));
-	}
-
-	[Fact]
-	public void BoxesLeftToReachTheLastRowLoseTheStage()
-	{
-		Boot();
-		PlayStage(FixedStage);
-		GameStage stage = GameStage.Inst;
-
-		// The lowest table row starts in row 2 and comes down a row each turn.
-		for (int turn = 1; turn <= 6; turn++)
-		{
-			Assert.Equal(GameStage.Status.WaitInput, stage.status);
-			ReturnBalls(Shoot());
-			Assert.True(FrameLoop.RunUntil(() => stage.status != GameStage.Status.WaitBallEndAfterTurnEnd && stage.status != GameStage.Status.WaitBallEnd, 300));
-		}
-
-		Assert.Equal(6, stage.gameTurn);
-		Assert.True(stage.blockListMySelf.IsGameOver());
-		Assert.Equal(GameStage.Status.ShowGameResultMySelf, stage.status);
-		Assert.Equal(GameSlot.State.Lose, stage.gameSlotMySelf.state);
-		Assert.NotEqual(Const.StageInfoStatus.Clear, UserData.Inst.GetStageStatus(FixedStage));
-		FrameLoop.Step();
-		Assert.True(PopupManager.Inst.IsActivePopup(PopupManager.PopupType.StageGameLose));
 	}
 
 	static CSVBlockInfo Csv(int key)

@@ -14,43 +14,16 @@ using Xunit;
 // The client's own online jobs (ProtocolManager over HTTP, GameServerManager over TCP) against the stand-in servers.
 public class ServerTests
 {
-	static string Log { get { return string.Join("\n", Engine.Errors); } }
-
-	static bool InLobby()
-	{
-		return StageManager.Inst.currStage == StageManager.StageType.Lobby && LobbyStage.Inst != null && LobbyStage.Inst.gameObject.activeInHierarchy;
-	}
-
 	static bool InGame(GameMode mode, GameStage.Status status)
 	{
 		return GameStage.Inst != null && GameStage.Inst.gameMode == mode && GameStage.Inst.status == status;
 	}
 
-	// The start logs a new player in up to the lobby.
-	static StandInServer Lobby()
-	{
-		Engine.Reset();
-		StandInServer server = StandInServer.Start(0, 0, 0);
-		FirstScene.ApiUrl = "http://127.0.0.1:" + server.HttpPort + "/";
-		FirstScene.Register();
-		SceneManager.LoadScene(0);
-		FrameLoop.pace = true;
-		Assert.True(FrameLoop.RunUntil(InLobby, 30 * 60), Log);
-		return server;
-	}
+	static ServerTests() { Application.logMessageReceived += (c, st, t) => System.IO.File.AppendAllText("/tmp/servertests." + Environment.ProcessId + ".log", DateTime.Now.ToString("mm:ss.fff ") + t + " " + c + "\n"); }
 
 	static Player Me(StandInServer server)
 	{
 		return server.Store.Find(UserData.Inst.memberNo);
-	}
-
-	// Runs one of UserData's save-then-request coroutines to its callback.
-	static bool Request(Func<GameServerManager.Callback, IEnumerator> request)
-	{
-		bool? result = null;
-		UserData.Inst.StartCoroutine(request(ok => result = ok));
-		Assert.True(FrameLoop.RunUntil(() => result.HasValue, 30 * 30), Log);
-		return result.Value;
 	}
 
 	static void ReqMatching()
@@ -67,7 +40,7 @@ public class ServerTests
 	[Fact]
 	public void PvpMatchAgainstASecondPlayerStartsAndTheWinnerGetsTheServersEloAndCoins()
 	{
-		using (StandInServer server = Lobby())
+		using (StandInServer server = Lobby.Enter())
 		using (Peer peer = new Peer(server))
 		{
 			int elo = UserData.Inst.eloNum, coin = UserData.Inst.coin;
@@ -80,7 +53,7 @@ public class ServerTests
 			int sessionIdx = info.Decode2();
 			peer.Send(new SendPacket(enGeneralClientPacket.kcSessionReady));
 			peer.Wait(enGeneralServerPacket.ksSessionGameStart);
-			Assert.True(FrameLoop.RunUntil(() => InGame(GameMode.PVPUser, GameStage.Status.WaitInput), 10 * 30), Log);
+			Lobby.Until(() => InGame(GameMode.PVPUser, GameStage.Status.WaitInput), 10);
 			Assert.Equal(sessionIdx, GameSession.Inst.sessionIdx);
 
 			// The peer loses, so the client wins.
@@ -91,7 +64,7 @@ public class ServerTests
 			ReceivePacket update = peer.Wait(enGeneralServerPacket.ksUpdateUserInfoForGameResult);
 			update.Decode4();
 			int peerEloDelta = update.Decode4Int();
-			Assert.True(FrameLoop.RunUntil(() => InGame(GameMode.PVPUser, GameStage.Status.ShowGameResultMySelf) && UserData.Inst.eloNum != elo, 10 * 30), Log);
+			Lobby.Until(() => InGame(GameMode.PVPUser, GameStage.Status.ShowGameResultMySelf) && UserData.Inst.eloNum != elo, 10);
 
 			Assert.Equal(GameSlot.State.Win, GameStage.Inst.gameSlotMySelf.state);
 			Assert.True(peerEloDelta < 0);
@@ -104,18 +77,18 @@ public class ServerTests
 	[Fact]
 	public void LoneMatchingTurnsIntoAnAIGameWhoseLossTheServerScores()
 	{
-		using (StandInServer server = Lobby())
+		using (StandInServer server = Lobby.Enter())
 		{
 			int elo = UserData.Inst.eloNum, coin = UserData.Inst.coin;
 			ReqMatching();
 			// No second player: after the matching wait the client asks for the AI and the server's cancel starts an AI session.
-			Assert.True(FrameLoop.RunUntil(() => InGame(GameMode.PVPUserAI, GameStage.Status.WaitInput), 20 * 30), Log);
+			Lobby.Until(() => InGame(GameMode.PVPUserAI, GameStage.Status.WaitInput), 20);
 
 			// The player's board fills up, as at a lost turn's end.
 			GameSlot mySelf = GameStage.Inst.gameSlotMySelf;
 			mySelf.SetState(GameSlot.State.Lose, GameStage.Inst.gameStrategy.GetPlayLoseRankGameSlotMySelf());
 			GameStage.Inst.gameStrategy.SetGameLose(mySelf.slotIdx);
-			Assert.True(FrameLoop.RunUntil(() => GameStage.Inst.status == GameStage.Status.ShowGameResultMySelf && UserData.Inst.eloNum != elo, 10 * 30), Log);
+			Lobby.Until(() => GameStage.Inst.status == GameStage.Status.ShowGameResultMySelf && UserData.Inst.eloNum != elo, 10);
 
 			Assert.Equal(2, mySelf.gameResultRankByServer);
 			Assert.True(UserData.Inst.eloNum < elo);
@@ -127,11 +100,11 @@ public class ServerTests
 	[Fact]
 	public void CashCardPackSpendsTheServersPriceAndAddsTheDrawnCards()
 	{
-		using (StandInServer server = Lobby())
+		using (StandInServer server = Lobby.Enter())
 		{
 			Settings rules = server.Store.Settings;
 			int cash = UserData.Inst.cash, cards = Cards();
-			Assert.True(Request(done => UserData.Inst.SaveUserDataAndReqSkillPackGacha(Const.SkillPackType.PurchaseByCash, 0, done)), Log);
+			Assert.True(Lobby.Request(done => UserData.Inst.SaveUserDataAndReqSkillPackGacha(Const.SkillPackType.PurchaseByCash, 0, done)), Lobby.Log);
 
 			Player me = Me(server);
 			Assert.Equal(cash - rules.CardPackCashPrice, UserData.Inst.cash);
@@ -146,38 +119,37 @@ public class ServerTests
 	[Fact]
 	public void CardPackTheServerFindsUnpaidChangesNothingAndShowsTheNotice()
 	{
-		using (StandInServer server = Lobby())
+		using (StandInServer server = Lobby.Enter())
 		{
 			lock (server.Store)
 				Me(server).Cash = 0;
-			int cash = UserData.Inst.cash, cards = Cards();
-			Assert.False(Request(done => UserData.Inst.SaveUserDataAndReqSkillPackGacha(Const.SkillPackType.PurchaseByCash, 0, done)));
+			int cards = Cards();
+			Assert.False(Lobby.Request(done => UserData.Inst.SaveUserDataAndReqSkillPackGacha(Const.SkillPackType.PurchaseByCash, 0, done)));
 
-			Assert.Equal((cash, cards), (UserData.Inst.cash, Cards()));
+			// The save before the request brought the server's balance; the refused pack adds nothing.
+			Assert.Equal((0, cards), (UserData.Inst.cash, Cards()));
 			Assert.True(PopupManager.Inst.IsActivePopup(PopupManager.PopupType.NoticeSimple));
+			Assert.Empty(Engine.Errors);
 		}
 	}
 
 	[Fact]
 	public void SkillLevelUpSpendsTheCoinsAndRaisesTheLevelOnBothSides()
 	{
-		using (StandInServer server = Lobby())
+		using (StandInServer server = Lobby.Enter())
 		{
 			Player me = Me(server);
 			int skillId = me.SkillSlots[0];
-			// The server holds the cards the client's table asks for level 2; the next start loads them.
-			lock (server.Store)
-				me.Skills[skillId].Count = server.Store.Settings.LevelUpCards[0];
-			SceneManager.LoadScene(0);
-			FrameLoop.Step(2);
-			Assert.True(FrameLoop.RunUntil(InLobby, 30 * 60), Log);
+			// A card pack of this skill only brings the cards the client's table asks for the next level.
+			server.Store.Settings.SkillIds = new List<int> { skillId };
+			Assert.True(Lobby.Request(done => UserData.Inst.SaveUserDataAndReqSkillPackGacha(Const.SkillPackType.PurchaseByCash, 0, done)), Lobby.Log);
 			SkillData skill = UserData.Inst.inven.GetSkillData(skillId);
-			Assert.Equal(skill.GetSkillCountForNextLevel(), skill.count);
+			Assert.True(skill.count >= skill.GetSkillCountForNextLevel());
 
 			int coin = UserData.Inst.coin;
-			Assert.True(Request(done => UserData.Inst.SaveUserDataAndReqSkillLevelUp(skillId, done)), Log);
+			Assert.True(Lobby.Request(done => UserData.Inst.SaveUserDataAndReqSkillLevelUp(skillId, done)), Lobby.Log);
 
-			Assert.Equal((2, 2), (UserData.Inst.inven.GetSkillData(skillId).level, me.Skills[skillId].Level));
+			Assert.Equal((2, 2), (skill.level, me.Skills[skillId].Level));
 			Assert.Equal(coin - server.Store.Settings.LevelUpCoin[0], UserData.Inst.coin);
 			Assert.Equal(me.Coin, UserData.Inst.coin);
 			Assert.DoesNotContain(Engine.Errors, e => e.Contains("toLevel"));
@@ -244,7 +216,7 @@ public class ServerTests
 		public ReceivePacket Wait(enGeneralServerPacket type)
 		{
 			ReceivePacket found = null;
-			Assert.True(FrameLoop.RunUntil(() => (found = Take(type)) != null, 15 * 30), "peer got no " + type + "\n" + Log);
+			Assert.True(FrameLoop.RunUntil(() => (found = Take(type)) != null, 15 * 30), "peer got no " + type + "\n" + Lobby.Log);
 			return found;
 		}
 

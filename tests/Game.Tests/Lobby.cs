@@ -1,0 +1,50 @@
+using System;
+using System.Collections;
+using GameServer;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+/// <summary>
+/// The program's start against the stand-in servers: a new guest logged in up to the lobby.
+/// </summary>
+public static class Lobby
+{
+	public static string Log { get { return string.Join("\n", Engine.Errors); } }
+
+	public static bool InLobby()
+	{
+		return StageManager.Inst.currStage == StageManager.StageType.Lobby && LobbyStage.Inst != null && LobbyStage.Inst.gameObject.activeInHierarchy;
+	}
+
+	public static StandInServer Enter()
+	{
+		Engine.Reset();
+		StandInServer server = StandInServer.Start(0, 0, 0);
+		FirstScene.ApiUrl = "http://127.0.0.1:" + server.HttpPort + "/";
+		FirstScene.Register();
+		SceneManager.LoadScene(0);
+		FrameLoop.pace = true;
+		Assert.True(FrameLoop.RunUntil(InLobby, 30 * 60), Log);
+		return server;
+	}
+
+	/// <summary>
+	/// Runs frames until the condition holds, at most the given seconds of game time.
+	/// </summary>
+	public static void Until(Func<bool> condition, int seconds = 30)
+	{
+		Assert.True(FrameLoop.RunUntil(condition, seconds * 30), Log);
+	}
+
+	/// <summary>
+	/// Runs one of the game's request coroutines (UserData.SaveUserDataAndReq..., GameServerManager) to its callback.
+	/// </summary>
+	public static bool Request(Func<GameServerManager.Callback, IEnumerator> request)
+	{
+		bool? result = null;
+		UserData.Inst.StartCoroutine(request(ok => result = ok));
+		Until(() => result.HasValue);
+		return result.Value;
+	}
+}

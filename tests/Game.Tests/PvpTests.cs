@@ -1,0 +1,353 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Sockets;
+using System.Threading;
+using GameServer;
+using UnityEngine;
+using Xunit;
+
+// The PVP page's jobs from the lobby the start reaches: FFA4/Team4 matching, cancel, the result and the way back,
+// the grade table, friendly matches and training; other players are TCP peers on the stand-in server.
+public class PvpTests
+{
+	static PagePVP Pvp { get { return (PagePVP)LobbyStage.Inst.pageList.pageList[(int)LobbyStage.Page.PVP]; } }
+
+	static Player Me(StandInServer server) { return server.Store.Find(UserData.Inst.memberNo); }
+
+	static T Open<T>(PopupManager.PopupType type) where T : Popup
+	{
+		Lobby.Until(() => PopupManager.Inst.IsActivePopup(type));
+		return (T)PopupManager.Inst.GetPopup(type);
+	}
+
+	static bool InGame(GameMode mode, GameStage.Status status)
+	{
+		return StageManager.Inst.currStage == StageManager.StageType.Game && GameStage.Inst.gameMode == mode && GameStage.Inst.status == status;
+	}
+
+	// The lobby with the tutorial done, on the PVP page.
+	static StandInServer EnterPvp()
+	{
+		StandInServer server = Lobby.Enter();
+		UserData.Inst.dynamic.tutorialStep = Const.TutorialStep.Complete;
+		LobbyStage.Inst.SetPage(LobbyStage.Page.PVP, false);
+		FrameLoop.Step(2);
+		return server;
+	}
+
+	// Peers queue for the slot type, then everyone in the session the server makes gets ready.
+	static Peer[] MatchWithPeers(StandInServer server, GameSlotType.SlotType slot, Action start)
+	{
+		Peer[] peers = Enumerable.Range(1, GameSlotType.SlotCount[(int)slot] - 1).Select(i => new Peer(server, "P" + i)).ToArray();
+		start();
+		Lobby.Until(() => PopupManager.Inst.IsActivePopup(PopupManager.PopupType.PvpMatching));
+		foreach (Peer p in peers)
+			p.Send(enGeneralClientPacket.kcReqMatching, w => { w.Encode1((byte)slot); p.Entry(w); });
+		foreach (Peer p in peers)
+		{
+			p.Wait(enGeneralServerPacket.ksSessionInfo);
+			p.Send(enGeneralClientPacket.kcSessionReady, w => { });
+		}
+		Lobby.Until(() => InGame(GameMode.PVPUser, GameStage.Status.WaitInput));
+		return peers;
+	}
+
+	[Fact]
+	public void FFA4StartsAFourPlayerMatch()
+	{
+		using (StandInServer server = EnterPvp())
+		{
+			Peer[] peers = MatchWithPeers(server, GameSlotType.SlotType.FFA4, Pvp.OnClickedFFA4);
+			Assert.Equal(GameSlotType.SlotType.FFA4, GameStage.Inst.slotType);
+			Assert.Equal(4, GameStage.Inst.gameSlots.Select(s => s.teamIdx).Distinct().Count());
+			Assert.Equal((int)GameSlotType.SlotType.FFA4, UserData.Inst.userStuff.lastPVPMode);
+			Array.ForEach(peers, p => p.Dispose());
+		}
+	}
+
+	[Fact]
+	public void Team4FromTheTeamPopupStartsATwoAgainstTwoMatch()
+	{
+		using (StandInServer server = EnterPvp())
+		{
+			Peer[] peers = MatchWithPeers(server, GameSlotType.SlotType.Team4, () =>
+			{
+				Pvp.OnClickedTeam4();
+				Open<TeamMatchPopup>(PopupManager.PopupType.TeamMatch).OnClickedTeam4();
+			});
+			Assert.Equal(GameSlotType.SlotType.Team4, GameStage.Inst.slotType);
+			Assert.Equal(new[] { 2, 2 }, GameStage.Inst.gameSlots.GroupBy(s => s.teamIdx).Select(g => g.Count()));
+			Array.ForEach(peers, p => p.Dispose());
+		}
+	}
+
+	[Fact]
+	public void ClosingTheMatchingPopupTakesThePlayerOffTheServersQueue()
+	{
+		using (StandInServer server = EnterPvp())
+		using (Peer a = new Peer(server, "A"))
+		using (Peer b = new Peer(server, "B"))
+		{
+			Pvp.OnClickedFFA2();
+			PVPMatchingPopup popup = Open<PVPMatchingPopup>(PopupManager.PopupType.PvpMatching);
+			Lobby.Until(() => GameServerManager.Inst.isLogin);
+			FrameLoop.Step(30);
+			popup.ClosePopup();
+			Lobby.Until(() => !PopupManager.Inst.isLoading);
+
+			// Had the player stayed queued, the first peer would be matched with it.
+			foreach (Peer p in new[] { a, b })
+				p.Send(enGeneralClientPacket.kcReqMatching, w => { w.Encode1((byte)GameSlotType.SlotType.FFA2); p.Entry(w); });
+			ReceivePacket info = a.Wait(enGeneralServerPacket.ksSessionInfo);
+			info.Decode4();
+			info.Decode2();
+			Assert.Equal(a.Player.MemberNo, (int)info.Decode4());
+			FrameLoop.Step(30);
+			Assert.True(Lobby.InLobby());
+		}
+	}
+
+	[Fact]
+	public void LeavingAMatchShowsTheServersResultWhereAFriendRequestCanGoAndClosingItReturnsToThePvpPage()
+	{
+		using (StandInServer server = EnterPvp())
+		{
+			int elo = UserData.Inst.eloNum;
+			Peer peer = MatchWithPeers(server, GameSlotType.SlotType.FFA2, Pvp.OnClickedFFA2)[0];
+			((GameSlotUIMySelf)GameStage.Inst.gameSlotMySelf.m_gameSlotUI).OnClickedExit();
+			PVPGameResultPopup popup = Open<PVPGameResultPopup>(PopupManager.PopupType.PvpGameLose);
+			peer.Wait(enGeneralServerPacket.ksSessionResult);
+			Assert.Equal(2, GameStage.Inst.gameSlotMySelf.gameResultRankByServer);
+			Assert.True(UserData.Inst.eloNum < elo);
+			Assert.Equal((Me(server).Elo, Me(server).Coin), (UserData.Inst.eloNum, UserData.Inst.coin));
+
+			popup.m_goAddFriend.m_friendItem.Single(i => i.gameObject.activeSelf && i.m_goName.text == peer.Player.Nick).OnClickedAddInvite();
+			Lobby.Until(() => { lock (server.Store) return peer.Player.Requests.Contains(UserData.Inst.memberNo); });
+
+			popup.OnClickedOk();
+			Lobby.Until(Lobby.InLobby);
+			Assert.Equal(LobbyStage.Page.PVP, LobbyStage.Inst.pageList.currPage.page);
+			Assert.False(GameSession.Inst.IsEnable());
+			peer.Dispose();
+		}
+	}
+
+	[Fact]
+	public void GradeButtonOpensTheTableWithARowPerGrade()
+	{
+		using (StandInServer server = EnterPvp())
+		{
+			int errors = Engine.Errors.Count;
+			Pvp.OnClickedEloGrade();
+			EloGradePopup popup = Open<EloGradePopup>(PopupManager.PopupType.EloGrade);
+			FrameLoop.Step(2);
+			Assert.Equal(CSVManager.Inst.gradeRewardInfo.Count, popup.m_parent.GetComponentsInChildren<EloGradeItem>().Length);
+			Assert.Equal(errors, Engine.Errors.Count);
+		}
+	}
+
+	static FriendPopup OpenFriends()
+	{
+		PopupManager.Inst.AddPopup(new PopupParam(PopupManager.PopupType.LobbyMenu, null), false);
+		Open<LobbyMenuPopup>(PopupManager.PopupType.LobbyMenu).OnClickedFriend();
+		return Open<FriendPopup>(PopupManager.PopupType.Friend);
+	}
+
+	static void Invite(Peer from, GameSlotType.SlotType slot = GameSlotType.SlotType.FFA2)
+	{
+		from.Send(enGeneralClientPacket.kcReqFriendlyMatch, w => { w.Encode4((uint)UserData.Inst.memberNo); w.Encode1((byte)slot); });
+	}
+
+	static int Answer(Peer to)
+	{
+		ReceivePacket res = to.Wait(enGeneralServerPacket.ksResFriendlyMatch);
+		res.Decode4();
+		return res.Decode1();
+	}
+
+	[Fact]
+	public void InvitingAFriendFromTheFriendListStartsAFriendlyMatchOnceTheFriendAccepts()
+	{
+		using (StandInServer server = EnterPvp())
+		using (Peer friend = new Peer(server, "Friend", Me(server)))
+		{
+			FriendPopup friends = OpenFriends();
+			friends.m_parentFriendItem.GetComponentsInChildren<FriendItem>().Single(i => i.m_goName.text == "Friend").OnClickedListMatch();
+			Open<PVPFriendlyMatchingPopup>(PopupManager.PopupType.PvpFriendlyMatching);
+			ReceivePacket req = friend.Wait(enGeneralServerPacket.ksReqFriendlyMatch);
+			Assert.Equal((UserData.Inst.memberNo, (int)GameSlotType.SlotType.FFA2), ((int)req.Decode4(), (int)req.Decode1()));
+
+			friend.Send(enGeneralClientPacket.kcResFriendlyMatch, w => { w.Encode4((uint)UserData.Inst.memberNo); w.Encode1(1); });
+			ReceivePacket enter = friend.Wait(enGeneralServerPacket.ksReqMatchingEnterGroup);
+			enter.Decode4();
+			enter.Decode1();
+			ushort group = enter.Decode2();
+			friend.Send(enGeneralClientPacket.kcReqMatchingEnterGroup, w => { w.Encode1((byte)GameSlotType.SlotType.FFA2); w.Encode2(group); friend.Entry(w); });
+			friend.Wait(enGeneralServerPacket.ksSessionInfo);
+			friend.Send(enGeneralClientPacket.kcSessionReady, w => { });
+			Lobby.Until(() => InGame(GameMode.PVPUserFriendly, GameStage.Status.WaitInput));
+		}
+	}
+
+	[Fact]
+	public void AnInvitationAcceptedInTheLobbyStartsTheFriendlyMatch()
+	{
+		using (StandInServer server = EnterPvp())
+		using (Peer friend = new Peer(server, "Friend", Me(server)))
+		{
+			OpenFriends();
+			Invite(friend);
+			Open<Notice>(PopupManager.PopupType.NoticeSimple).OnClickedYes();
+			Assert.Equal(1, Answer(friend));
+			friend.Send(enGeneralClientPacket.kcReqMatchingCreateGroup, w =>
+			{
+				w.Encode1((byte)GameSlotType.SlotType.FFA2);
+				w.Encode1(1);
+				w.Encode4((uint)UserData.Inst.memberNo);
+				friend.Entry(w);
+			});
+			friend.Wait(enGeneralServerPacket.ksSessionInfo);
+			friend.Send(enGeneralClientPacket.kcSessionReady, w => { });
+			Lobby.Until(() => InGame(GameMode.PVPUserFriendly, GameStage.Status.WaitInput));
+		}
+	}
+
+	[Fact]
+	public void InvitationsAreRefusedAtOnceDuringTheTutorialAndWhenDeclined()
+	{
+		using (StandInServer server = Lobby.Enter())
+		using (Peer friend = new Peer(server, "Friend", Me(server)))
+		{
+			Invite(friend);
+			Assert.Equal(0, Answer(friend));
+			Assert.False(PopupManager.Inst.IsActivePopup(PopupManager.PopupType.NoticeSimple));
+
+			UserData.Inst.dynamic.tutorialStep = Const.TutorialStep.Complete;
+			OpenFriends();
+			Invite(friend);
+			Open<Notice>(PopupManager.PopupType.NoticeSimple).OnClickedNo();
+			Assert.Equal(0, Answer(friend));
+			Assert.False(PopupManager.Inst.IsActivePopup(PopupManager.PopupType.PvpFriendlyMatching));
+		}
+	}
+
+	[Fact]
+	public void TrainingIsAnOfflineAIGameThatKeepsEloAndCoins()
+	{
+		using (StandInServer server = EnterPvp())
+		{
+			int elo = UserData.Inst.eloNum, coin = UserData.Inst.coin;
+			PopupManager.Inst.AddPopup(new PopupParam(PopupManager.PopupType.LobbyMenu, null), false);
+			Open<LobbyMenuPopup>(PopupManager.PopupType.LobbyMenu).OnClickedTraining();
+			Open<TrainingModePopup>(PopupManager.PopupType.TrainingMode).OnClickedFFA2();
+			Lobby.Until(() => InGame(GameMode.PVPAI, GameStage.Status.WaitInput));
+
+			GameSlot mySelf = GameStage.Inst.gameSlotMySelf;
+			mySelf.SetState(GameSlot.State.Lose, GameStage.Inst.gameStrategy.GetPlayLoseRankGameSlotMySelf());
+			GameStage.Inst.gameStrategy.SetGameLose(mySelf.slotIdx);
+			Open<PVPGameResultPopup>(PopupManager.PopupType.PvpGameLose);
+			FrameLoop.Step(30);
+			Assert.Equal((elo, coin), (UserData.Inst.eloNum, UserData.Inst.coin));
+			Assert.Equal((elo, coin), (Me(server).Elo, Me(server).Coin));
+		}
+	}
+
+	// A peer, its own account on the server, logged in to the GS as its device would.
+	sealed class Peer : IDisposable
+	{
+		public readonly Player Player;
+		readonly TcpClient m_tcp;
+		readonly List<ReceivePacket> m_got = new List<ReceivePacket>();
+
+		public Peer(StandInServer server, string nick, Player friendOf = null)
+		{
+			lock (server.Store)
+			{
+				Player = server.Store.Create("peer-" + nick, null, null);
+				Player.Nick = nick;
+				if (friendOf != null)
+				{
+					Player.Friends.Add(friendOf.MemberNo);
+					friendOf.Friends.Add(Player.MemberNo);
+				}
+			}
+			m_tcp = new TcpClient("127.0.0.1", server.GsPort);
+			new Thread(Read) { IsBackground = true }.Start();
+			Send(enGeneralClientPacket.kcLogin, w =>
+			{
+				w.EncodeString(Player.DeviceId.ToCharArray());
+				w.Encode1((byte)LoginType.Device);
+				w.Encode1(2);
+				w.Encode4(0);
+				w.Encode4((uint)Player.MemberNo);
+				w.Encode4(0);
+			});
+			Wait(enGeneralServerPacket.ksLoginResult);
+		}
+
+		// The matching entry after the slot type: nick, country, elo, coin, skills.
+		public void Entry(SendPacket w)
+		{
+			w.EncodeWString(Player.Nick.ToCharArray());
+			w.EncodeString("KR".ToCharArray());
+			w.Encode2((ushort)Player.Elo);
+			w.Encode4((uint)Player.Coin);
+			w.Encode1(3);
+			foreach (int id in Player.SkillSlots)
+			{
+				w.Encode2((ushort)id);
+				w.Encode1(1);
+			}
+		}
+
+		public void Send(enGeneralClientPacket type, Action<SendPacket> body)
+		{
+			SendPacket w = new SendPacket(type);
+			body(w);
+			w.PutPacket(0);
+			m_tcp.GetStream().Write(w.bytes, 0, w.length);
+		}
+
+		public ReceivePacket Wait(enGeneralServerPacket type)
+		{
+			ReceivePacket found = null;
+			Assert.True(FrameLoop.RunUntil(() => (found = Take(type)) != null, 15 * 30), Player.Nick + " got no " + type + "\n" + Lobby.Log);
+			return found;
+		}
+
+		public ReceivePacket Take(enGeneralServerPacket type)
+		{
+			lock (m_got)
+			{
+				ReceivePacket p = m_got.Find(x => x.packetType == type);
+				m_got.Remove(p);
+				return p;
+			}
+		}
+
+		// Frames as TCPSession cuts them: 6 header bytes, the last 4 the body size.
+		void Read()
+		{
+			try
+			{
+				NetworkStream stream = m_tcp.GetStream();
+				while (true)
+				{
+					byte[] head = new byte[6];
+					stream.ReadExactly(head);
+					byte[] frame = new byte[6 + (head[2] << 24 | head[3] << 16 | head[4] << 8 | head[5])];
+					head.CopyTo(frame, 0);
+					stream.ReadExactly(frame, 6, frame.Length - 6);
+					lock (m_got)
+						m_got.Add(new ReceivePacket(frame, frame.Length, 0));
+				}
+			}
+			catch (Exception)
+			{
+			}
+		}
+
+		public void Dispose() { m_tcp.Close(); }
+	}
+}

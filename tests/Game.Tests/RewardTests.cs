@@ -1,0 +1,235 @@
+using System.Collections.Generic;
+using System.Linq;
+using GameServer;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+// Rewards (jobs 27, 36, 50-52 and the gifts of get_userreward.php at login) through the lobby's own popups and items,
+// against the stand-in servers: what UserData and the server's player hold afterwards.
+public class RewardTests
+{
+	static Player Me(StandInServer server) { return server.Store.Find(UserData.Inst.memberNo); }
+
+	static int Cards() { return UserData.Inst.inven.skillData.Sum(s => s.count); }
+
+	static T Open<T>(PopupManager.PopupType type) where T : Popup
+	{
+		Lobby.Until(() => PopupManager.Inst.IsActivePopup(type));
+		return (T)PopupManager.Inst.GetPopup(type);
+	}
+
+	static void NoErrors() { Assert.True(Engine.Errors.Count == 0, Lobby.Log); }
+
+	// The top bar's menu, which the tutorial blocks.
+	static LobbyMenuPopup Menu()
+	{
+		UserData.Inst.dynamic.tutorialStep = Const.TutorialStep.Complete;
+		LobbyStage.Inst.GetComponentInChildren<PageTop>(true).OnClickedMenu();
+		return Open<LobbyMenuPopup>(PopupManager.PopupType.LobbyMenu);
+	}
+
+	// The player's data as the server holds it, at the next start of the program.
+	static void Relogin()
+	{
+		SceneManager.LoadScene(0);
+		FrameLoop.Step(2);
+		Lobby.Until(Lobby.InLobby, 60);
+	}
+
+	static void AssertSameAsServer(Player me)
+	{
+		Assert.Equal((me.Coin, me.Cash, me.Skills.Values.Sum(c => c.Count)), (UserData.Inst.coin, UserData.Inst.cash, Cards()));
+	}
+
+	[Fact]
+	public void AttendanceFromTheMenuGivesTodaysTableRewardOnce()
+	{
+		using (StandInServer server = Lobby.Enter())
+		{
+			Menu().OnClickedAttend();
+			AttendItem[] items = Open<AttendPopup>(PopupManager.PopupType.AttendPopup).GetComponentsInChildren<AttendItem>(true);
+			List<CSVAttendReward> table = CSVManager.Inst.GetAttendRewardToday();
+			Assert.Equal(table.Count, items.Length);
+			int coin = UserData.Inst.coin;
+
+			items.Single(i => i.isRewardEnable).OnClickedItem();
+			AttendData attend = UserData.Inst.userEvent.attendData;
+			Lobby.Until(() => attend.rewardCount == 1);
+			Player me = Me(server);
+			Assert.Equal(coin + table[0].itemCount, UserData.Inst.coin);
+			AssertSameAsServer(me);
+			Assert.Equal((1, Help.GetTodayDateUtc()), (me.AttendCount, me.AttendLast));
+			Assert.Equal((me.AttendStart, me.AttendEnd, Help.GetTodayDateUtc()), (attend.startDate, attend.endDate, attend.lastDate));
+			Assert.True(PopupManager.Inst.IsActivePopup(PopupManager.PopupType.RewardItemPopup));
+			FrameLoop.Step(2);
+			Assert.DoesNotContain(items, i => i.isRewardEnable);
+			Assert.False(UserData.Inst.userEvent.IsEnableAttendReward());
+			NoErrors();
+		}
+	}
+
+	[Fact]
+	public void QuestRewardOfACompletedQuestIsTakenOnceOnClientAndServer()
+	{
+		using (StandInServer server = Lobby.Enter())
+		{
+			Menu().OnClickedQuest();
+			QuestItem[] items = Open<QuestPopup>(PopupManager.PopupType.Quest).GetComponentsInChildren<QuestItem>(true);
+			QuestItem item = items.First(i => i.isRewardEnable);
+			int slot = System.Array.IndexOf(items, item), coin = UserData.Inst.coin;
+
+			item.OnClickedReward();
+			QuestData quest = UserData.Inst.userEvent.questData[slot];
+			Lobby.Until(() => quest.isRewarded);
+			Player me = Me(server);
+			Assert.Equal(coin + item.csv.itemCount, UserData.Inst.coin);
+			AssertSameAsServer(me);
+			Assert.Equal((quest.questId, 1), (me.Quests[slot].Id, me.Quests[slot].Rewarded));
+			Assert.False(item.isRewardEnable);
+			NoErrors();
+		}
+	}
+
+	[Fact]
+	public void AchievementLevelReachedByClearingStagesIsRewardedAndMovesToTheNextLevel()
+	{
+		using (StandInServer server = Lobby.Enter())
+		{
+			UserData.Inst.SetStageClear(5);
+			Menu().OnClickedAchievement();
+			AchievementItem item = Open<AchievementPopup>(PopupManager.PopupType.Achievement).GetComponentsInChildren<AchievementItem>(true).Single(i => i.isRewardEnable);
+			Assert.Equal((int)Const.AchievementType.StageChapterClear, item.csv.achiType);
+			int coin = UserData.Inst.coin, reward = item.csv.itemCount;
+
+			item.OnClickedReward();
+			AchievementData data = UserData.Inst.userEvent.GetAchievementData(Const.AchievementType.StageChapterClear);
+			Lobby.Until(() => data.idx == 1);
+			Assert.Equal(coin + reward, UserData.Inst.coin);
+			AssertSameAsServer(Me(server));
+			Assert.Equal(1, Me(server).Achis[(int)Const.AchievementType.StageChapterClear].Idx);
+			Assert.False(data.isEnableReward);
+			NoErrors();
+		}
+	}
+
+	[Fact]
+	public void GradePromotionPopupInTheLobbyGivesTheLeftGradesReward()
+	{
+		using (StandInServer server = Lobby.Enter())
+		{
+			UserData.Inst.dynamic.tutorialStep = Const.TutorialStep.Complete;
+			LobbyStage.Inst.SetPage(LobbyStage.Page.PVP);
+			EloGradeChangePopup popup = Open<EloGradeChangePopup>(PopupManager.PopupType.EloGradeChange);
+			CSVGradeRewardInfo grade0 = CSVManager.Inst.gradeRewardInfo[0];
+			int coin = UserData.Inst.coin;
+
+			popup.m_goGradeEffect.OnClickedReward();
+			Lobby.Until(() => UserData.Inst.pvp.gradeRewardCount == 1);
+			Assert.Equal(1, Me(server).GradeRewardCount);
+			Assert.Equal(coin + grade0.itemCount, UserData.Inst.coin);
+			AssertSameAsServer(Me(server));
+			NoErrors();
+		}
+	}
+
+	[Fact]
+	public void ClearedChapterGivesItsCardPackOnce()
+	{
+		using (StandInServer server = Lobby.Enter())
+		{
+			UserData.Inst.dynamic.tutorialStep = Const.TutorialStep.Complete;
+			UserData.Inst.SetStageClear(CSVManager.Inst.stageTableGroup[1].Max(s => s.stageNum));
+			LobbyStage.Inst.SetPage(LobbyStage.Page.Stage);
+			FrameLoop.Step(2);
+			ChapterItem chapter = LobbyStage.Inst.pageList.pageList[(int)LobbyStage.Page.Stage].GetComponentsInChildren<ChapterItem>(true).Single(c => c.chapterNum == 1);
+			int cards = Cards();
+
+			chapter.OnClickedReward();
+			Lobby.Until(() => PopupManager.Inst.IsActivePopup(PopupManager.PopupType.CardPackResult));
+			Assert.True(UserData.Inst.stageReward.IsRewarded(1));
+			Assert.Contains(1, Me(server).StageRewards);
+			Assert.True(Cards() > cards);
+			AssertSameAsServer(Me(server));
+			chapter.OnClickedReward();
+			Assert.False(ProtocolManager.Inst.isWaiting);
+			NoErrors();
+		}
+	}
+
+	[Fact]
+	public void GiftsWaitingOnTheServerArriveAtLoginAsLobbyNotices()
+	{
+		using (StandInServer server = Lobby.Enter())
+		{
+			UserData.Inst.dynamic.tutorialStep = Const.TutorialStep.Complete;
+			UserData.Inst.SaveToServer();
+			Lobby.Until(() => !ProtocolManager.Inst.isWaiting);
+			Player me = Me(server);
+			me.Elo = 0;
+			me.Gifts.Add(new Item { Category = Category.Coin, Count = 300 });
+			me.Gifts.Add(new Item { Category = Category.Cash, Count = 7 });
+			int coin = me.Coin, cash = me.Cash;
+
+			Relogin();
+			Assert.Equal((coin + 300, cash + 7), (UserData.Inst.coin, UserData.Inst.cash));
+			AssertSameAsServer(me);
+			Assert.Empty(me.Gifts);
+			Notice notice = Open<Notice>(PopupManager.PopupType.NoticeSimple);
+			Assert.Contains("300", notice.m_goMessage.text);
+			notice.OnClickedOk();
+			Lobby.Until(() => UserData.Inst.userStuff.noticeList.Count == 0 && notice.gameObject.activeSelf);
+			Assert.Contains("7", notice.m_goMessage.text);
+			NoErrors();
+		}
+	}
+
+	[Fact]
+	public void LastAttendanceDayOfThePeriodGivesItsCardPackAndNothingIsLeftToClaim()
+	{
+		using (StandInServer server = Lobby.Enter())
+		{
+			List<CSVAttendReward> table = CSVManager.Inst.GetAttendRewardToday();
+			Player me = Me(server);
+			me.AttendCount = table.Count - 1;
+			me.AttendLast = int.Parse(System.DateTime.UtcNow.AddDays(-1).ToString("yyyyMMdd"));
+			Relogin();
+			Assert.Equal(table.Count - 1, UserData.Inst.userEvent.attendData.rewardCount);
+			int cards = Cards();
+
+			Menu().OnClickedAttend();
+			Open<AttendPopup>(PopupManager.PopupType.AttendPopup).GetComponentsInChildren<AttendItem>(true).Single(i => i.isRewardEnable).OnClickedItem();
+			Lobby.Until(() => UserData.Inst.userEvent.attendData.rewardCount == table.Count);
+			Assert.True(Cards() > cards);
+			AssertSameAsServer(me);
+			Lobby.Until(() => PopupManager.Inst.IsActivePopup(PopupManager.PopupType.CardPackResult));
+			Assert.False(UserData.Inst.userEvent.IsEnableAttendReward());
+			NoErrors();
+		}
+	}
+
+	[Fact]
+	public void ServerRefusesATakenOrMisdatedRewardAndTheNoticeSendsTheClientBackToLogin()
+	{
+		using (StandInServer server = Lobby.Enter())
+		{
+			Assert.True(Lobby.Request(cb => UserData.Inst.SaveUserDataAndReqAttendReward(0, cb)));
+			Player me = Me(server);
+			int coin = me.Coin, cash = me.Cash;
+			// A client past its own checks (AttendPopup.OnRewardIdx, QuestPopup.GetRewardQuestItem): today's claim again,
+			// and the completed login quest (slot 1) with another date.
+			foreach (System.Func<GameServerManager.Callback, System.Collections.IEnumerator> request in new System.Func<GameServerManager.Callback, System.Collections.IEnumerator>[] {
+				cb => UserData.Inst.SaveUserDataAndReqAttendReward(1, cb),
+				cb => UserData.Inst.SaveUserDataAndReqQuestReward(1, UserData.Inst.userEvent.questData[1].questId, UserData.Inst.userEvent.questData[1].date - 1, cb) })
+			{
+				Assert.False(Lobby.Request(request));
+				Assert.Equal((coin, cash, 1, 0), (me.Coin, me.Cash, me.AttendCount, me.Quests[1].Rewarded));
+				Open<Notice>(PopupManager.PopupType.NoticeSimple).OnClickedOk();
+				Lobby.Until(() => StageManager.Inst.currStage != StageManager.StageType.Lobby);
+				Lobby.Until(Lobby.InLobby, 60);
+				AssertSameAsServer(me);
+				Assert.Equal(1, UserData.Inst.userEvent.attendData.rewardCount);
+			}
+		}
+	}
+}

@@ -1,0 +1,265 @@
+using System.Collections.Generic;
+using System.Linq;
+using GameServer;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The skill page (deck) and the tutorial page, from the lobby a new guest reaches.
+/// </summary>
+public class SkillTests
+{
+	static Player Server(StandInServer server) => server.Store.Players.Values.Single();
+
+	// Cards of a skill for the player on the server and, as a card pack's result does, in UserData.
+	static void GiveCards(StandInServer server, int skillId, int count)
+	{
+		lock (server.Store) server.Store.AddCards(Server(server), skillId, count);
+		UserData.Inst.PurchaseSkillByServer(CSVManager.Inst.skillInfo[skillId], count);
+	}
+
+	// LobbyStage.Init shows the lobby's first page a frame after the lobby opens.
+	static PageSkill SkillPage(Const.TutorialStep step = Const.TutorialStep.Complete)
+	{
+		FrameLoop.Step(2);
+		UserData.Inst.dynamic.tutorialStep = step;
+		LobbyStage.Inst.SetPage(LobbyStage.Page.Skill, false);
+		return PageSkill.Inst;
+	}
+
+	static InvenSkill Card(PageSkill page, int skillId) => page.m_invenSkillList.invenSkill.First(c => c.skillData?.skillId == skillId);
+
+	static PageTutorial TutorialPage(Const.TutorialStep step)
+	{
+		FrameLoop.Step(2);
+		UserData.Inst.dynamic.tutorialStep = step;
+		return (PageTutorial)LobbyStage.Inst.pageList.pageList[(int)LobbyStage.Page.Tutorial];
+	}
+
+	static bool Shows(PopupManager.PopupType type) => PopupManager.Inst.IsActivePopup(type);
+
+	// #38
+	[Fact]
+	public void InspectingACardOpensItsInfoAndClearsItsNewMark()
+	{
+		using (StandInServer server = Lobby.Enter())
+		{
+			GiveCards(server, 4, 1);
+			PageSkill page = SkillPage();
+			InvenSkill card = Card(page, 4);
+			Assert.True(card.m_goIconNew.activeSelf);
+
+			card.OnClicked();
+			Assert.True(page.m_goSkillInfo.activeSelf);
+			Assert.True(card.m_goSelected.activeSelf);
+			Assert.True(page.m_goSkillInfoEquip.activeSelf);		// owned, not in a slot
+			Assert.False(page.m_goSkillInfoLevelUp.activeSelf);	// 1 of the 3 cards level 2 needs
+			Assert.False(card.m_goIconNew.activeSelf);
+			Assert.False(UserData.Inst.userStuff.IsNewSkill(4));
+
+			page.OnClickedEmptySpace();
+			Assert.False(card.m_goSelected.activeSelf);
+			Assert.Empty(Engine.Errors);
+		}
+	}
+
+	// #39
+	[Fact]
+	public void EquippingACardFillsTheSlotAndLeavingThePageSavesItOnTheServer()
+	{
+		using (StandInServer server = Lobby.Enter())
+		{
+			GiveCards(server, 4, 1);
+			PageSkill page = SkillPage();
+			Card(page, 4).OnClicked();
+			page.OnClickedEquip();
+			page.m_goSkillSlotList[1].OnClicked();
+			Lobby.Until(() => UserData.Inst.GetSkillSlot(1) == 4, 5);
+			Assert.True(Card(page, 4).m_goEquipped.activeSelf);
+			Assert.False(Card(page, 2).m_goEquipped.activeSelf);
+
+			LobbyStage.Inst.SetPage(LobbyStage.Page.Shop, false);
+			// The deck is kept in the user data; the ranking's (pvp) copy follows at the next match.
+			Lobby.Until(() => Server(server).Dynamic.GetValueOrDefault("skillId_01") == "4", 10);
+			Assert.Empty(Engine.Errors);
+		}
+	}
+
+	// #40
+	[Fact]
+	public void LevellingUpSpendsCoinsAndRaisesTheLevelHereAndOnTheServer()
+	{
+		using (StandInServer server = Lobby.Enter())
+		{
+			GiveCards(server, 1, 2);
+			PageSkill page = SkillPage();
+			Card(page, 1).OnClicked();
+			Assert.True(page.m_goSkillInfoLevelUp.activeSelf);
+
+			page.OnClickedLevelUp();
+			Lobby.Until(() => Shows(PopupManager.PopupType.SkillLevelUp));
+			Assert.Equal(2, UserData.Inst.inven.GetSkillData(1).level);
+			Assert.Equal(2, Server(server).Skills[1].Level);
+			Assert.Equal(950, UserData.Inst.coin);
+			Assert.Equal(950, Server(server).Coin);
+			Assert.Empty(Engine.Errors);
+		}
+	}
+
+	[Fact]
+	public void LevelUpIsRefusedWithoutCoinsHereAndWithoutCardsOnTheServer()
+	{
+		using (StandInServer server = Lobby.Enter())
+		{
+			// The client counts 3 cards of skill 1; the server still holds 1.
+			UserData.Inst.PurchaseSkillByServer(CSVManager.Inst.skillInfo[1], 2);
+			PageSkill page = SkillPage();
+			Card(page, 1).OnClicked();
+
+			UserData.Inst.UpdateCoinByServer(10 - UserData.Inst.coin, Const.LogCoin.UseSkillUpgrade);
+			page.OnClickedLevelUp();
+			Assert.True(Shows(PopupManager.PopupType.NoticeSimple));
+			Assert.False(PopupManager.Inst.isLoading);
+
+			UserData.Inst.UpdateCoinByServer(990, Const.LogCoin.GetServerReward);
+			PopupManager.Inst.ClosePopupAllImmediately();
+			page.OnClickedLevelUp();
+			Lobby.Until(() => Shows(PopupManager.PopupType.NoticeSimple));
+			Assert.False(Shows(PopupManager.PopupType.SkillLevelUp));
+			Assert.Equal(1, UserData.Inst.inven.GetSkillData(1).level);
+			Assert.Equal(1, Server(server).Skills[1].Level);
+			Assert.Equal(1000, Server(server).Coin);
+		}
+	}
+
+	// #41
+	[Fact]
+	public void SkillPreviewOpensTheSkillsUrlOnlyOnYes()
+	{
+		using (StandInServer server = Lobby.Enter())
+		{
+			CSVManager.Inst.skillInfo[1].previewURL = "https://preview.test/skill1";
+			List<string> log = new List<string>();
+			Application.LogCallback record = (condition, stack, type) => log.Add(condition);
+			Application.logMessageReceived += record;
+			try
+			{
+				PageSkill page = SkillPage();
+				Card(page, 1).OnClicked();
+				Notice notice = (Notice)PopupManager.Inst.GetPopup(PopupManager.PopupType.NoticeSimple);
+
+				page.OnClickedHelp();
+				notice.OnClickedNo();
+				FrameLoop.Step(30);
+				page.OnClickedHelp();
+				notice.OnClickedYes();
+				FrameLoop.Step(30);
+				Assert.Single(log, l => l.Contains("OpenURL"));
+				Assert.Contains("[Application] OpenURL https://preview.test/skill1", log);
+			}
+			finally
+			{
+				Application.logMessageReceived -= record;
+			}
+		}
+	}
+
+	// #65
+	[Fact]
+	public void TutorialPlayStartsTheMatchAgainstTheAI()
+	{
+		using (StandInServer server = Lobby.Enter())
+		{
+			Assert.Equal(Const.TutorialStep.GamePlay01, UserData.Inst.dynamic.tutorialStep);
+			TutorialPage(Const.TutorialStep.GamePlay01).OnClickedPlay();
+			Lobby.Until(() => StageManager.Inst.currStage == StageManager.StageType.Game);
+			Assert.IsType<GameStrategyPVPAI>(GameStage.Inst.gameStrategy);
+			Assert.True(GameStage.Inst.isPVPAI);
+		}
+	}
+
+	// #66
+	[Fact]
+	public void TutorialCardPacksGiveCardsAndCompleteTheTutorial()
+	{
+		using (StandInServer server = Lobby.Enter())
+		{
+			// With 3 cards of the tutorial skill the first pack leads to the deck notice.
+			GiveCards(server, 1, 2);
+			PageTutorial page = TutorialPage(Const.TutorialStep.LobbyRewardWait01);
+			page.OnClickedCardPackTutorial();
+			Lobby.Until(() => Shows(PopupManager.PopupType.CardPackResult));
+			Assert.Equal(Const.TutorialStep.LobbyRewardOk_NoticeMoveSkill, UserData.Inst.dynamic.tutorialStep);
+			Assert.Equal(1, UserData.Inst.dynamic.tutorialReward);
+			Assert.Equal(1, Server(server).TutorialReward);
+			Assert.Equal(3, GameServerReqSkillPackGacha.Inst.resultList.Sum(r => r.resultCount));
+
+			PopupManager.Inst.GetPopup(PopupManager.PopupType.CardPackResult).ClosePopup();
+			Lobby.Until(() => Shows(PopupManager.PopupType.NoticeSimple));
+
+			PopupManager.Inst.ClosePopupAllImmediately();
+			page = TutorialPage(Const.TutorialStep.LobbyRewardWait02);
+			page.OnClickedCardPackPremium();
+			Lobby.Until(() => Shows(PopupManager.PopupType.CardPackResult));
+			Assert.Equal(Const.TutorialStep.Complete, UserData.Inst.dynamic.tutorialStep);
+			Assert.Equal(3, Server(server).TutorialReward);
+			Lobby.Until(() => Server(server).Dynamic.GetValueOrDefault("tutorialStep") == ((int)Const.TutorialStep.Complete).ToString());
+		}
+	}
+
+	[Fact]
+	public void TutorialButtonsKeepToTheirStepAndAPackRewardedBeforeIsNotAskedAgain()
+	{
+		using (StandInServer server = Lobby.Enter())
+		{
+			PageTutorial page = TutorialPage(Const.TutorialStep.LobbyRewardWait01);
+			page.OnClickedPlay();
+			page.OnClickedCardPackPremium();
+			Assert.Equal(2, Engine.Errors.Count);
+			Assert.Equal(StageManager.StageType.Lobby, StageManager.Inst.currStage);
+
+			// The first pack was already paid out: the step moves on (to the second match, as the
+			// tutorial card cannot level up yet) without a request.
+			UserData.Inst.dynamic.tutorialReward = 1;
+			page.OnClickedCardPackTutorial();
+			Assert.Equal(Const.TutorialStep.GamePlay02, UserData.Inst.dynamic.tutorialStep);
+			FrameLoop.Step(30);
+			Assert.Equal(0, Server(server).TutorialReward);
+			Assert.Equal(3, Server(server).Skills.Values.Sum(c => c.Count));
+		}
+	}
+
+	// #67
+	[Fact]
+	public void TutorialLevelUpLeadsOnlyThroughTheTutorialCardAndIsFree()
+	{
+		using (StandInServer server = Lobby.Enter())
+		{
+			GiveCards(server, 1, 2);
+			PageSkill page = SkillPage(Const.TutorialStep.LobbySkillLevelUp);
+			Assert.True(page.m_goTutorial.activeSelf);
+
+			// Other cards, the equip button and the slots are shut during the tutorial.
+			Card(page, 2).OnClicked();
+			Assert.False(page.m_goSkillInfo.activeSelf);
+			page.m_goSkillSlotList[0].OnClicked();
+			Assert.False(page.m_goSkillInfo.activeSelf);
+
+			page.m_goTutorialSelectSkillParent.GetComponentInChildren<InvenSkill>().OnClicked();
+			Assert.True(page.m_goSkillInfo.activeSelf);
+			page.OnClickedEquip();
+			Assert.False(page.m_goFocusSkillSlotArrow.activeSelf);
+			page.OnCallbackTweenEndSkillInfoEnable();
+			Assert.True(page.m_goTutorialLevelUp.activeSelf);
+
+			page.OnClickedLevelUp();
+			Lobby.Until(() => Shows(PopupManager.PopupType.SkillLevelUp));
+			Assert.False(page.m_goTutorial.activeSelf);
+			Assert.Equal(Const.TutorialStep.LobbySkillLevelUpOk_MoveTutorial, UserData.Inst.dynamic.tutorialStep);
+			Assert.Equal(2, Server(server).Skills[1].Level);
+			Assert.Equal(1000, UserData.Inst.coin);
+			Assert.Equal(1000, Server(server).Coin);
+			Lobby.Until(() => Server(server).Dynamic.GetValueOrDefault("tutorialStep") == ((int)Const.TutorialStep.LobbySkillLevelUpOk_MoveTutorial).ToString());
+		}
+	}
+}

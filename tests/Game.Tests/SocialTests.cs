@@ -1,0 +1,370 @@
+using System.Linq;
+using System.Net.Sockets;
+using GameServer;
+using UnityEngine;
+using Xunit;
+
+// Friends, rank, nickname and options, from the lobby the start reaches; other players are accounts on the stand-in server.
+public class SocialTests
+{
+	static T Open<T>(PopupManager.PopupType type) where T : Popup
+	{
+		Lobby.Until(() => PopupManager.Inst.IsActivePopup(type));
+		return (T)PopupManager.Inst.GetPopup(type);
+	}
+
+	static Player Me(StandInServer server) { return server.Store.Find(UserData.Inst.memberNo); }
+
+	static Player Other(StandInServer server, string nick, Player friendOf = null)
+	{
+		lock (server.Store)
+		{
+			Player p = server.Store.Create("device-" + nick, null, null);
+			p.Nick = nick;
+			if (friendOf != null)
+			{
+				p.Friends.Add(friendOf.MemberNo);
+				friendOf.Friends.Add(p.MemberNo);
+			}
+			return p;
+		}
+	}
+
+	// Logs the player in to the TCP login server, as its own device would.
+	static TcpClient Online(StandInServer server, Player p)
+	{
+		TcpClient tcp = new TcpClient("127.0.0.1", server.LsPort);
+		SendPacket login = new SendPacket(enGeneralClientPacket.kcLogin);
+		login.EncodeString(p.DeviceId.ToCharArray());
+		login.Encode1((byte)LoginType.Device);
+		login.Encode1(2);
+		login.Encode2(0);
+		login.Encode2(0);
+		login.Encode4((uint)p.MemberNo);
+		login.Encode4(0);
+		login.PutPacket(0);
+		NetworkStream stream = tcp.GetStream();
+		stream.Write(login.bytes, 0, login.length);
+		byte[] head = new byte[6];
+		for (int i = 0; i < 2; i++)	// ksConnect, ksLoginResult
+		{
+			stream.ReadExactly(head);
+			stream.ReadExactly(new byte[head[2] << 24 | head[3] << 16 | head[4] << 8 | head[5]]);
+		}
+		return tcp;
+	}
+
+	// The lobby menu (PageTop.OnClickedMenu) and its friend button.
+	static FriendPopup OpenFriends()
+	{
+		PopupManager.Inst.AddPopup(new PopupParam(PopupManager.PopupType.LobbyMenu, null), false);
+		Open<LobbyMenuPopup>(PopupManager.PopupType.LobbyMenu).OnClickedFriend();
+		return Open<FriendPopup>(PopupManager.PopupType.Friend);
+	}
+
+	static FriendItem Item(GameObject parent, string nick)
+	{
+		return parent.GetComponentsInChildren<FriendItem>().Single(i => i.m_goName.text == nick);
+	}
+
+	static string NoticeKey()
+	{
+		return Open<Notice>(PopupManager.PopupType.NoticeSimple).m_goMessage.GetComponent<ExLocalize>().m_key;
+	}
+
+	static OptionPopup OpenOptions()
+	{
+		PopupManager.Inst.AddPopup(new PopupParam(PopupManager.PopupType.LobbyMenu, null), false);
+		Open<LobbyMenuPopup>(PopupManager.PopupType.LobbyMenu).OnClickedOption();
+		return Open<OptionPopup>(PopupManager.PopupType.OptionChina);	// Content.isOptionChina
+	}
+
+	static FriendItem Search(FriendPopup popup, int nid)
+	{
+		popup.OnClickedFriendAdd();
+		popup.m_goInput.value = nid.ToString();
+		popup.OnClickedInputChange();
+		popup.OnClickedSearch();
+		Lobby.Until(() => UserData.Inst.friend.friendSearch.nid == nid);
+		return popup.m_parentFriendAdd.GetComponentInChildren<FriendItem>();
+	}
+
+	static void Rename(NickNamePopup popup, string name)
+	{
+		popup.m_goInput.value = name;
+		popup.OnClickedInputChange();
+		popup.OnClickedChange();
+	}
+
+	static void CloseNotice()
+	{
+		Open<Notice>(PopupManager.PopupType.NoticeSimple).OnClickedOk();
+		Lobby.Until(() => !PopupManager.Inst.IsActivePopup(PopupManager.PopupType.NoticeSimple));
+	}
+
+	[Fact]
+	public void FriendListShowsTheServersFriendsAndRequestsAndWhoIsOnline()
+	{
+		using (StandInServer server = Lobby.Enter())
+		{
+			Player me = Me(server), on = Other(server, "On", me), off = Other(server, "Off", me), asks = Other(server, "Asks");
+			lock (server.Store) me.Requests.Add(asks.MemberNo);
+			using (TcpClient tcp = Online(server, on))
+			{
+				FriendPopup popup = OpenFriends();
+				UserFriend friend = UserData.Inst.friend;
+				Assert.True(friend.friendList[on.MemberNo].isConnected);
+				Assert.False(friend.friendList[off.MemberNo].isConnected);
+				Assert.Equal(new[] { asks.MemberNo }, friend.friendRequest.Keys);
+				FrameLoop.Step(2);
+				Assert.True(Item(popup.m_parentFriendItem, "On").m_goBtnTabEnable[0].activeSelf);
+				Assert.True(Item(popup.m_parentFriendItem, "Off").m_goBtnTabDisable[0].activeSelf);
+				Assert.Empty(Engine.Errors);
+			}
+		}
+	}
+
+	[Fact]
+	public void SearchByMemberNumberShowsThePlayersCard()
+	{
+		using (StandInServer server = Lobby.Enter())
+		{
+			Player other = Other(server, "Found");
+			FriendItem card = Search(OpenFriends(), other.MemberNo);
+			Assert.True(card.gameObject.activeSelf);
+			Assert.Equal("Found", card.m_goName.text);
+			Assert.True(card.m_goBtnTabEnable[(int)FriendPopup.Tab.FriendAdd].activeSelf);
+		}
+	}
+
+	[Fact]
+	public void AFriendRequestReachesTheOtherPlayerAndDisablesTheButton()
+	{
+		using (StandInServer server = Lobby.Enter())
+		{
+			Player other = Other(server, "Asked");
+			FriendItem card = Search(OpenFriends(), other.MemberNo);
+			card.OnClickedAddInvite();
+			Lobby.Until(() => card.m_goBtnTabDisable[(int)FriendPopup.Tab.FriendAdd].activeSelf);
+			Assert.Equal(new[] { UserData.Inst.memberNo }, other.Requests);
+			Assert.Empty(Engine.Errors);
+		}
+	}
+
+	[Fact]
+	public void SearchRefusesTextAndOffersNoRequestToYourselfOrAFriend()
+	{
+		using (StandInServer server = Lobby.Enter())
+		{
+			Player friend = Other(server, "Friend", Me(server));
+			FriendPopup popup = OpenFriends();
+			popup.OnClickedFriendAdd();
+			popup.m_goInput.value = "abc";
+			popup.OnClickedInputChange();
+			popup.OnClickedSearch();
+			Assert.Equal(Const.StringKey(161), NoticeKey());
+			CloseNotice();
+			foreach (int nid in new[] { UserData.Inst.memberNo, friend.MemberNo })
+				Assert.True(Search(popup, nid).m_goBtnTabDisable[(int)FriendPopup.Tab.FriendAdd].activeSelf);
+		}
+	}
+
+	[Fact]
+	public void AcceptingARequestMakesBothFriendsAndDecliningDropsIt()
+	{
+		using (StandInServer server = Lobby.Enter())
+		{
+			Player me = Me(server), yes = Other(server, "Yes"), no = Other(server, "No");
+			lock (server.Store) me.Requests.AddRange(new[] { yes.MemberNo, no.MemberNo });
+			FriendPopup popup = OpenFriends();
+			popup.OnClickedFriendRequest();
+			UserFriend friend = UserData.Inst.friend;
+			Item(popup.m_parentFriendItem, "Yes").OnClickedRequestAccept();
+			Lobby.Until(() => friend.IsFriend(yes.MemberNo));
+			Item(popup.m_parentFriendItem, "No").OnClickedRequestDecline();
+			Lobby.Until(() => friend.friendRequest.Count == 0);
+			Assert.False(friend.IsFriend(no.MemberNo));
+			Assert.Equal(new[] { yes.MemberNo }, me.Friends);
+			Assert.Equal(new[] { me.MemberNo }, yes.Friends);
+			Assert.Empty(me.Requests);
+			Assert.True(popup.m_goFriendEmpty[(int)FriendPopup.Tab.FriendRequest].activeSelf);
+			Assert.Empty(Engine.Errors);
+		}
+	}
+
+	[Fact]
+	public void AcceptingIsRefusedAtFiftyFriendsOnEitherSide()
+	{
+		using (StandInServer server = Lobby.Enter())
+		{
+			Player me = Me(server), full = Other(server, "Full"), asks = Other(server, "Asks");
+			for (int i = 0; i < 50; i++)
+				Other(server, "F" + i, full);
+			lock (server.Store) me.Requests.AddRange(new[] { full.MemberNo, asks.MemberNo });
+			FriendPopup popup = OpenFriends();
+			popup.OnClickedFriendRequest();
+			Item(popup.m_parentFriendItem, "Full").OnClickedRequestAccept();
+			Assert.Equal(Const.StringKey(163), NoticeKey());	// the server's limit (code 16)
+			CloseNotice();
+
+			for (int i = 0; i < 50; i++)
+				UserData.Inst.friend.AddFriend(new FriendInfo(100 + i, 1000, "L" + i, "", false));
+			Item(popup.m_parentFriendItem, "Asks").OnClickedRequestAccept();
+			Assert.Equal(Const.StringKey(162), NoticeKey());	// the client's own limit, nothing sent
+			FrameLoop.Step(10);
+			Assert.Equal(new[] { full.MemberNo, asks.MemberNo }, me.Requests);
+			Assert.Empty(me.Friends);
+		}
+	}
+
+	[Fact]
+	public void DeletingAFriendAfterYesRemovesItOnBothSides()
+	{
+		using (StandInServer server = Lobby.Enter())
+		{
+			Player me = Me(server), gone = Other(server, "Gone", me);
+			FriendPopup popup = OpenFriends();
+			Item(popup.m_parentFriendItem, "Gone").OnClickedListDefriend();
+			Open<Notice>(PopupManager.PopupType.NoticeSimple).OnClickedYes();
+			Lobby.Until(() => !UserData.Inst.friend.IsFriend(gone.MemberNo));
+			Assert.Empty(me.Friends);
+			Assert.Empty(gone.Friends);
+			Assert.True(popup.m_goFriendEmpty[(int)FriendPopup.Tab.FriendList].activeSelf);
+			Assert.Empty(Engine.Errors);
+		}
+	}
+
+	// The start fetches the ranking at login (LoginStage); the page shows it.
+	[Fact]
+	public void RankPageShowsTheBoardOwnRankAndTheResetCountdown()
+	{
+		using (StandInServer server = Lobby.Enter())
+		{
+			UserRank rank = UserData.Inst.rank;
+			Assert.True(rank.isEnabled);
+			Assert.Equal(1, rank.myRank);
+			Assert.Equal(Me(server).Elo, rank.myEloNum);
+			LobbyStage.Inst.SetPage(LobbyStage.Page.Rank, false);
+			PageRank page = (PageRank)LobbyStage.Inst.pageList.pageList[(int)LobbyStage.Page.Rank];
+			FrameLoop.Step(2);
+			Assert.Equal(UserData.Inst.nickName, page.m_goName.text);
+			Assert.True(page.m_goRankNumEnable.activeSelf);
+			Assert.Single(page.m_parentRankItem.GetComponentsInChildren<RankItem>());
+			Assert.Equal(Const.StringKey(142), page.m_goMessage.GetComponent<ExLocalize>().m_key);
+			page.OnClickedRankInfo();
+			Assert.True(page.m_goTooltip.activeSelf);
+			Assert.Empty(Engine.Errors);
+		}
+	}
+
+	[Fact]
+	public void NickNameChangesFreeOnceThenForThePriceThenNotWithoutCash()
+	{
+		using (StandInServer server = Lobby.Enter())
+		{
+			Player me = Me(server);
+			OptionPopup option = OpenOptions();
+			option.OnClickedNickName();
+			Rename(Open<NickNamePopup>(PopupManager.PopupType.NickNameFreeChange), "Alice");
+			Lobby.Until(() => UserData.Inst.nickName == "Alice");
+			Assert.Equal(StringKey.change_nickname_complete, NoticeKey());
+			CloseNotice();
+			Assert.Equal("Alice", me.Nick);
+			Assert.Equal(0, me.NickNameFreeChange);
+			Assert.Equal(0, UserData.Inst.dynamic.nickNameFreeChangeCount);
+
+			int cash = UserData.Inst.cash, price = (int)CSVManager.Inst.GetSystemValue(CSVSystemValue.Key.NickNameChangePrice);
+			option.OnClickedNickName();
+			NickNamePopup popup = Open<NickNamePopup>(PopupManager.PopupType.NickName);
+			Rename(popup, "Bob");
+			Open<Notice>(PopupManager.PopupType.NoticeSimple).OnClickedOk();	// pay the price?
+			Lobby.Until(() => UserData.Inst.nickName == "Bob");
+			CloseNotice();
+			Assert.Equal(cash - price, UserData.Inst.cash);
+			Assert.Equal(cash - price, me.Cash);
+
+			option.OnClickedNickName();
+			Rename(Open<NickNamePopup>(PopupManager.PopupType.NickName), "Carl");
+			Open<Notice>(PopupManager.PopupType.NoticeSimple).OnClickedOk();
+			Lobby.Until(() => NoticeKey() == StringKey.popup_notice_nickname_change_lack_cash);
+			Assert.Equal("Bob", me.Nick);
+			Assert.Empty(Engine.Errors);
+		}
+	}
+
+	[Fact]
+	public void NamesWithSpacesTooLongFilteredAnAisOrTakenAreRefused()
+	{
+		using (StandInServer server = Lobby.Enter())
+		{
+			Player me = Me(server);
+			Other(server, "Taken");
+			string nick = me.Nick, ai = ExLocalization.Instance.GetString(Const.StringKey(CSVManager.Inst.GetAINameRandom(1)[0].nickNameKey));
+			OpenOptions().OnClickedNickName();
+			NickNamePopup popup = Open<NickNamePopup>(PopupManager.PopupType.NickNameFreeChange);
+			foreach (string name in new[] { "Al ice", "ABCDEFGHIJK", "", "xFuCkx", ai })
+			{
+				Rename(popup, name);
+				Assert.Equal(StringKey.popup_notice_char_error, NoticeKey());
+				CloseNotice();
+			}
+			Rename(popup, "Taken");
+			Lobby.Until(() => NoticeKey() == StringKey.cmsg_fail_nickname);
+			Assert.Equal(nick, me.Nick);
+			Assert.Equal(1, me.NickNameFreeChange);
+			Assert.True(PopupManager.Inst.IsActivePopup(PopupManager.PopupType.NickNameFreeChange));
+		}
+	}
+
+	[Fact]
+	public void SoundOptionsTurnOffAndAreSavedOnClose()
+	{
+		using (StandInServer server = Lobby.Enter())
+		{
+			OptionPopup option = OpenOptions();
+			option.OnClickedBgmToOff();
+			option.OnClickedSfxToOff();
+			FrameLoop.Step();
+			Assert.True(option.m_goBgmOff.activeSelf && option.m_goSfxOff.activeSelf);
+			option.ClosePopup();
+			Assert.Equal(0, SecurityPlayerPrefs.GetInt("StuffBgmOn", 1));
+			Assert.Equal(0, SecurityPlayerPrefs.GetInt("StuffSfxOn", 1));
+			option = OpenOptions();
+			option.OnClickedBgmToOn();
+			option.ClosePopup();
+			Assert.True(UserData.Inst.userStuff.bgmOn);
+			Assert.Equal(1, SecurityPlayerPrefs.GetInt("StuffBgmOn", 0));
+		}
+	}
+
+	[Fact]
+	public void ChoosingKoreanSavesItAndRelabelsTheScreen()
+	{
+		using (StandInServer server = Lobby.Enter())
+		{
+			OpenOptions().OnClickedLanguage();
+			LanguagePopup popup = Open<LanguagePopup>(PopupManager.PopupType.Language);
+			popup.m_parent.GetComponentsInChildren<LanguageItem>()
+				.Single(i => i.m_goLanguage[0].GetComponent<ExLocalize>().m_key == (900 + (int)ExLocalization.Language.Korean).ToString()).OnClicked();
+			Assert.Equal(ExLocalization.Language.Korean, ExLocalization.Instance.CurrentLanguage);
+			Assert.Equal("Korean", SecurityPlayerPrefs.GetString("Language", ""));
+			Lobby.Until(() => !PopupManager.Inst.IsActivePopup(PopupManager.PopupType.Language));
+			Assert.Empty(Engine.Errors);
+		}
+	}
+
+	[Fact]
+	public void SupportMailOpensAMailtoWithTheMemberNumber()
+	{
+		using (StandInServer server = Lobby.Enter())
+		{
+			string url = null;
+			Application.LogCallback log = (condition, stack, type) => { if (condition.StartsWith("[Application] OpenURL ")) url = condition; };
+			Application.logMessageReceived += log;
+			OpenOptions().OnClickedSendEmail();
+			Application.logMessageReceived -= log;
+			Assert.StartsWith("[Application] OpenURL mailto:", url);
+			Assert.Contains("NID=" + UserData.Inst.memberNo, url);
+		}
+	}
+}
