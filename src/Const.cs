@@ -252,7 +252,7 @@ public class Const
 	public enum GameMode { Tutorial = 100, PVPBeginner = 101 }
 
 	public enum StageInfoStatus { Locked, Open, Clear }
-	public enum StageLevel { Invalid = 0, Normal = 1, Hard = 2 }
+	public enum StageLevel { Invalid = -1, Normal = 0, Hard = 1 }
 
 	// Table and server numbers.
 	public enum ItemCategory { None = 0, Coin = 1, Cash = 2, Skill = 3, PremiumPack = 4, Package = 5, CardPack = 6, Item = 7 }

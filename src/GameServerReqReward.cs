@@ -76,7 +76,7 @@ public class GameServerReqReward : GameServerJob
 								else
 								{
 									category = (ItemCategory)csvAttendReward.itemCategory;
-									if (csvAttendReward.itemCategory == (int)ItemCategory.Skill)
+									if (csvAttendReward.itemCategory == (int)ItemCategory.Skill || csvAttendReward.itemCategory == (int)ItemCategory.CardPack)
 									{
 										skillPackIcon = (SkillPackIcon)csvAttendReward.itemIndex;
 									}
@@ -114,7 +114,7 @@ public class GameServerReqReward : GameServerJob
 								if (CSVManager.Inst.questInfo.TryGetValue(levelIdx, out csv))
 								{
 									category = (ItemCategory)csv.itemCategory;
-									if (csv.itemCategory == (int)ItemCategory.Skill)
+									if (csv.itemCategory == (int)ItemCategory.Skill || csv.itemCategory == (int)ItemCategory.CardPack)
 									{
 										skillPackIcon = (SkillPackIcon)csv.itemIndex;
 									}
@@ -158,7 +158,7 @@ public class GameServerReqReward : GameServerJob
 									if (csv != null)
 									{
 										category = (ItemCategory)csv.itemCategory;
-										if (csv.itemCategory == (int)ItemCategory.Skill)
+										if (csv.itemCategory == (int)ItemCategory.Skill || csv.itemCategory == (int)ItemCategory.CardPack)
 										{
 											skillPackIcon = (SkillPackIcon)csv.itemIndex;
 										}
@@ -191,7 +191,7 @@ public class GameServerReqReward : GameServerJob
 								if (csv != null)
 								{
 									category = (ItemCategory)csv.itemCategory;
-									if (csv.itemCategory == (int)ItemCategory.Skill)
+									if (csv.itemCategory == (int)ItemCategory.Skill || csv.itemCategory == (int)ItemCategory.CardPack)
 									{
 										skillPackIcon = (SkillPackIcon)csv.itemIndex;
 									}

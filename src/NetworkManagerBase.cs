@@ -88,7 +88,7 @@ public class NetworkManagerBase : MonoBehaviour {
 		m_waitingServerResponse = true;
 		m_error = ProtocolError.None;
 		// Clears the previous reply so a failed request never leaves stale XML for callers.
-		m_xmlDoc.RemoveAll( );		
+		m_xmlDoc = new XmlDocument( );
 
 		string ps = GameGlobalManager.Instance.GetSessionCookie();
 		// Added only when a session cookie exists; Post adds it at most once per message.

@@ -276,6 +276,11 @@ public static class FirstScene
 				array.SetValue(Make(declaring, key, name + i, element, null, owner, go), i);
 			return list ? Activator.CreateInstance(type, array) : array;
 		}
+		if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) && (value == null || ((System.Collections.IList)value).Count == 0))
+		{
+			Array items = (Array)Make(declaring, key, name, type.GetGenericArguments()[0].MakeArrayType(), null, owner, go);
+			return Activator.CreateInstance(type, items);
+		}
 		if (value == null && type.IsClass && type.GetCustomAttribute<SerializableAttribute>() != null && type.Assembly == typeof(StageManager).Assembly
 			&& type.GetConstructor(Type.EmptyTypes) != null)
 		{

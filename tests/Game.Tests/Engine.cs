@@ -26,6 +26,7 @@ public static class Engine
 	public static string Reset()
 	{
 		FrameLoop.Reset();
+		FrameLoop.pace = false;
 		Errors.Clear();
 		string dir = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
 		Application.persistentDataPath = dir;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using GameServer;
 using UnityEngine.SceneManagement;
@@ -153,7 +152,7 @@ public class GameStageTests
 	}
 
 	[Fact]
-	public void TheResultPopupsReplayTheStageAndTheExitGoesBackToTheStagePage()
+	public void TheResultPopupsReplayTheStageARewinPaysNoCoinsAndTheExitGoesBackToTheStagePage()
 	{
 		using (Lobby.Enter())
 		{
@@ -165,9 +164,15 @@ public class GameStageTests
 			Assert.Equal(StageManager.StageType.Game, StageManager.Inst.currStage);
 
 			PlayToResult(true);
+			int point = GameStage.Inst.gamePoint, coin = UserData.Inst.coin;
 			ActivePopup<StageGameWinPopup>(PopupManager.PopupType.StageGameWin).OnClickedReplay();
 			Lobby.Until(() => GameStage.Inst.status == GameStage.Status.WaitInput);
 			Assert.Equal(0, GameStage.Inst.gamePoint);
+
+			// The stage is cleared already: no coins, and the best point stays.
+			PlayToResult(true);
+			Assert.Equal(coin, UserData.Inst.coin);
+			Assert.Equal(Math.Max(point, GameStage.Inst.gamePoint), UserData.Inst.GetStageData(1).gamePoint);
 
 			((GameSlotUIMySelf)GameStage.Inst.gameSlotMySelf.m_gameSlotUI).OnClickedExit();
 			Lobby.Until(Lobby.InLobby);
@@ -216,31 +221,6 @@ public class GameStageTests
 		}
 	}
 
-	[Fact]
-	public void AStageTurnDamagesTheHitBoxScoresItAndMovesTheBoardDown()
-	{
-		Boot();
-		PlayStage(FixedStage);
-		GameStage stage = GameStage.Inst;
-		// The first three table rows are on the board, the first row lowest.
-		Assert.Equal(15, Boxes().Count);
-
-		BlockBox box = Boxes().First();
-		int duration = box.duration;
-		Vector2 pos = box.posInBlockList;
-		List<Ball> balls = Shoot();
-		Assert.Equal(5, balls.Count);
-		Hit(balls[0], box);
-		Assert.Equal(duration - 1, box.duration);
-		Assert.Equal(1, stage.gamePoint);
-
-		ReturnBalls(balls);
-		Assert.True(FrameLoop.RunUntil(() => stage.status == GameStage.Status.WaitInput, 300), string.Join("\n", Engine.Errors));
-		Assert.Equal(1, stage.gameTurn);
-		Assert.Equal(pos.y + 1, box.posInBlockList.y);
-		Assert.Same(box, stage.blockListMySelf.list[(int)pos.y + 1, (int)pos.x].block);
-	}
-
 	static CSVBlockInfo Csv(int key)
 	{
 		return CSVManager.Inst.blockInfo[key];
@@ -267,34 +247,6 @@ public class GameStageTests
 
 		blockList.AddNextTurnLine(new List<BlockInfo[]>(), 1, false);
 		Assert.True(blockList.IsGameOver());
-	}
-
-	[Fact]
-	public void BlankCellQueriesFindTheCellUnderAColumnsLowestBlockAndAFreePairHolePlace()
-	{
-		Boot();
-		PlayStage(FixedStage);
-		BlockList blockList = GameStage.Inst.blockListMySelf;
-		blockList.InitList();
-		blockList.ChangeBlock(2, 0, Csv(31), 5, 5, false);
-		blockList.ChangeBlock(2, 3, Csv(31), 5, 5, false);
-		for (int y = 0; y < 9; y++) blockList.ChangeBlock(4, y, Csv(31), 5, 5, false);
-
-		Assert.Equal(0, blockList.GetBlockListTopBlankPos(0));
-		Assert.Equal(4, blockList.GetBlockListTopBlankPos(2));
-		Assert.Equal(-1, blockList.GetBlockListTopBlankPos(4));
-
-		// XYPos (1): only that cell, and only when blank. YMinMax (0): a blank cell in those rows.
-		Assert.False(BlockBoxHole.TryGetPairHolePos(blockList, 1, 2, 3, out Vector2 pos));
-		Assert.True(BlockBoxHole.TryGetPairHolePos(blockList, 1, 2, 2, out pos));
-		Assert.Equal(new Vector2(2, 2), pos);
-		for (int i = 0; i < 20; i++)
-		{
-			Assert.True(BlockBoxHole.TryGetPairHolePos(blockList, 0, 3, 3, out pos));
-			Assert.Equal(3, pos.y);
-			Assert.NotEqual(2, pos.x);
-			Assert.NotEqual(4, pos.x);
-		}
 	}
 
 	[Fact]

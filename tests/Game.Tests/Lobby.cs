@@ -26,6 +26,8 @@ public static class Lobby
 		SceneManager.LoadScene(0);
 		FrameLoop.pace = true;
 		Assert.True(FrameLoop.RunUntil(InLobby, 30 * 60), Log);
+		// The lobby picks its first page a frame later.
+		FrameLoop.Step(2);
 		return server;
 	}
 

@@ -15,6 +15,11 @@ public class LobbyTests
 
 	static bool Open(PopupManager.PopupType type) { return Popups.IsActivePopup(type); }
 
+	static string OpenPopups()
+	{
+		return string.Join(",", Enum.GetValues<PopupManager.PopupType>().Where(t => t >= 0 && t < PopupManager.PopupType.Max && Open(t)));
+	}
+
 	static T Popup<T>(PopupManager.PopupType type) where T : Popup { return (T)Popups.GetPopup(type); }
 
 	static string NoticeText { get { return Popup<Notice>(PopupManager.PopupType.NoticeSimple).m_goMessage.text; } }
@@ -87,7 +92,7 @@ public class LobbyTests
 			UserData.Inst.userStuff.AddNotice("gift");
 			FrameLoop.Step(30);
 			Assert.Equal(LobbyStage.Page.Tutorial, Page);
-			Assert.True(Popups.isPopupEmpty);
+			Assert.Equal("", OpenPopups());
 			Assert.Empty(UserData.Inst.userStuff.noticeList);	// a notice in the tutorial is dropped
 		}
 	}
@@ -214,7 +219,7 @@ public class LobbyTests
 
 			banner.OnClickedGoQuestPopupBtn();
 			Lobby.Until(() => Open(PopupManager.PopupType.Quest) && Page == LobbyStage.Page.PVP, 5);
-			Assert.Equal(1, Popups.activePopupCount);
+			Assert.Equal("Quest", OpenPopups());
 			Assert.Empty(Engine.Errors);
 		}
 	}
@@ -226,7 +231,7 @@ public class LobbyTests
 		{
 			int coin = UserData.Inst.coin, reward = (int)CSVManager.Inst.GetSystemValue(CSVSystemValue.Key.RewardCoinCountByAd);
 			int left = UserData.Inst.dynamic.showAdLeftCount;
-			Func<bool, string> watch = ready =>
+			Func<string> watch = () =>
 			{
 				PagePVP.Inst.OnClickedShowAd();
 				Popup<Notice>(PopupManager.PopupType.NoticeSimple).OnClickedYes();
@@ -237,19 +242,24 @@ public class LobbyTests
 			};
 
 			// No ad loaded: the loading error, nothing paid.
-			Assert.Equal(ExLocalization.Instance.GetString(Const.StringKey(79)), watch(false));
+			Assert.Equal(ExLocalization.Instance.GetString(Const.StringKey(79)), watch());
 			Assert.Equal(coin, UserData.Inst.coin);
 
 			// An ad left before its end pays nothing either.
 			ChinaSDK.Ads.SetReadyForTest(false);
-			Assert.Contains("Not completed", watch(false));
+			Assert.Contains("Not completed", watch());
 			Assert.Equal(left, UserData.Inst.dynamic.showAdLeftCount);
 
 			ChinaSDK.Ads.SetReadyForTest(true);
-			watch(true);
+			watch();
 			Assert.Equal(coin + reward, UserData.Inst.coin);
 			Assert.Equal(left - 1, UserData.Inst.dynamic.showAdLeftCount);
 			Lobby.Until(() => Me(server).Coin == coin + reward, 10);
+
+			// With no ad left today nothing is offered.
+			UserData.Inst.dynamic.showAdLeftCount = 0;
+			PagePVP.Inst.OnClickedShowAd();
+			Assert.True(Popups.isPopupEmpty);
 			Assert.Empty(Engine.Errors);
 		}
 	}

@@ -44,13 +44,19 @@ public class PvpTests
 		Lobby.Until(() => PopupManager.Inst.IsActivePopup(PopupManager.PopupType.PvpMatching));
 		foreach (Peer p in peers)
 			p.Send(enGeneralClientPacket.kcReqMatching, w => { w.Encode1((byte)slot); p.Entry(w); });
+		Ready(GameMode.PVPUser, peers);
+		return peers;
+	}
+
+	// The session the server made starts once its peers are ready too.
+	static void Ready(GameMode mode, params Peer[] peers)
+	{
 		foreach (Peer p in peers)
 		{
 			p.Wait(enGeneralServerPacket.ksSessionInfo);
 			p.Send(enGeneralClientPacket.kcSessionReady, w => { });
 		}
-		Lobby.Until(() => InGame(GameMode.PVPUser, GameStage.Status.WaitInput));
-		return peers;
+		Lobby.Until(() => InGame(mode, GameStage.Status.WaitInput));
 	}
 
 	[Fact]
@@ -91,7 +97,7 @@ public class PvpTests
 		{
 			Pvp.OnClickedFFA2();
 			PVPMatchingPopup popup = Open<PVPMatchingPopup>(PopupManager.PopupType.PvpMatching);
-			Lobby.Until(() => GameServerManager.Inst.isLogin);
+			Lobby.Until(() => !ProtocolManager.Inst.isWaiting);
 			FrameLoop.Step(30);
 			popup.ClosePopup();
 			Lobby.Until(() => !PopupManager.Inst.isLoading);
@@ -103,6 +109,39 @@ public class PvpTests
 			info.Decode4();
 			info.Decode2();
 			Assert.Equal(a.Player.MemberNo, (int)info.Decode4());
+			FrameLoop.Step(30);
+			Assert.True(Lobby.InLobby());
+		}
+	}
+
+	[Fact]
+	public void ClosingTheMatchingPopupBeforeTheRequestIsOutStillCancelsIt()
+	{
+		using (StandInServer server = EnterPvp())
+		using (Peer a = new Peer(server, "A"))
+		{
+			Pvp.OnClickedFFA2();
+			Open<PVPMatchingPopup>(PopupManager.PopupType.PvpMatching).ClosePopup();
+			FrameLoop.Step(5 * 30);
+			a.Send(enGeneralClientPacket.kcReqMatching, w => { w.Encode1((byte)GameSlotType.SlotType.FFA2); a.Entry(w); });
+			FrameLoop.Step(3 * 30);
+			Assert.Null(a.Take(enGeneralServerPacket.ksSessionInfo));
+			Assert.True(Lobby.InLobby());
+		}
+	}
+
+	[Fact]
+	public void AFriendsRefusalClosesTheFriendlyMatchingPopup()
+	{
+		using (StandInServer server = EnterPvp())
+		using (Peer friend = new Peer(server, "Friend", Me(server)))
+		{
+			FriendPopup friends = OpenFriends();
+			friends.m_parentFriendItem.GetComponentsInChildren<FriendItem>().Single(i => i.m_goName.text == "Friend").OnClickedListMatch();
+			Open<PVPFriendlyMatchingPopup>(PopupManager.PopupType.PvpFriendlyMatching);
+			friend.Wait(enGeneralServerPacket.ksReqFriendlyMatch);
+			friend.Send(enGeneralClientPacket.kcResFriendlyMatch, w => { w.Encode4((uint)UserData.Inst.memberNo); w.Encode1(0); });
+			Lobby.Until(() => !PopupManager.Inst.IsActivePopup(PopupManager.PopupType.PvpFriendlyMatching));
 			FrameLoop.Step(30);
 			Assert.True(Lobby.InLobby());
 		}
@@ -126,8 +165,7 @@ public class PvpTests
 			Lobby.Until(() => { lock (server.Store) return peer.Player.Requests.Contains(UserData.Inst.memberNo); });
 
 			popup.OnClickedOk();
-			Lobby.Until(Lobby.InLobby);
-			Assert.Equal(LobbyStage.Page.PVP, LobbyStage.Inst.pageList.currPage.page);
+			Lobby.Until(() => Lobby.InLobby() && LobbyStage.Inst.pageList.currPage.page == LobbyStage.Page.PVP);
 			Assert.False(GameSession.Inst.IsEnable());
 			peer.Dispose();
 		}
@@ -184,9 +222,7 @@ public class PvpTests
 			enter.Decode1();
 			ushort group = enter.Decode2();
 			friend.Send(enGeneralClientPacket.kcReqMatchingEnterGroup, w => { w.Encode1((byte)GameSlotType.SlotType.FFA2); w.Encode2(group); friend.Entry(w); });
-			friend.Wait(enGeneralServerPacket.ksSessionInfo);
-			friend.Send(enGeneralClientPacket.kcSessionReady, w => { });
-			Lobby.Until(() => InGame(GameMode.PVPUserFriendly, GameStage.Status.WaitInput));
+			Ready(GameMode.PVPUserFriendly, friend);
 		}
 	}
 
@@ -207,9 +243,7 @@ public class PvpTests
 				w.Encode4((uint)UserData.Inst.memberNo);
 				friend.Entry(w);
 			});
-			friend.Wait(enGeneralServerPacket.ksSessionInfo);
-			friend.Send(enGeneralClientPacket.kcSessionReady, w => { });
-			Lobby.Until(() => InGame(GameMode.PVPUserFriendly, GameStage.Status.WaitInput));
+			Ready(GameMode.PVPUserFriendly, friend);
 		}
 	}
 
@@ -321,8 +355,7 @@ public class PvpTests
 			lock (m_got)
 			{
 				ReceivePacket p = m_got.Find(x => x.packetType == type);
-				m_got.Remove(p);
-				return p;
+				return m_got.Remove(p) ? p : null;
 			}
 		}
 

@@ -166,7 +166,7 @@ public class RewardTests
 			UserData.Inst.SaveToServer();
 			Lobby.Until(() => !ProtocolManager.Inst.isWaiting);
 			Player me = Me(server);
-			me.Elo = 0;
+			me.GradeRewardCount = (int)Const.Inst.GetEloGrade(me.Elo);	// no grade-up popup before the notices
 			me.Gifts.Add(new Item { Category = Category.Coin, Count = 300 });
 			me.Gifts.Add(new Item { Category = Category.Cash, Count = 7 });
 			int coin = me.Coin, cash = me.Cash;
@@ -193,6 +193,7 @@ public class RewardTests
 			Player me = Me(server);
 			me.AttendCount = table.Count - 1;
 			me.AttendLast = int.Parse(System.DateTime.UtcNow.AddDays(-1).ToString("yyyyMMdd"));
+			server.Store.Bump(me);
 			Relogin();
 			Assert.Equal(table.Count - 1, UserData.Inst.userEvent.attendData.rewardCount);
 			int cards = Cards();

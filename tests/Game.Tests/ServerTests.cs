@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
@@ -8,7 +7,6 @@ using System.Threading;
 using System.Xml.Linq;
 using GameServer;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 // The client's own online jobs (ProtocolManager over HTTP, GameServerManager over TCP) against the stand-in servers.
@@ -19,13 +17,12 @@ public class ServerTests
 		return GameStage.Inst != null && GameStage.Inst.gameMode == mode && GameStage.Inst.status == status;
 	}
 
-	static ServerTests() { Application.logMessageReceived += (c, st, t) => System.IO.File.AppendAllText("/tmp/servertests." + Environment.ProcessId + ".log", DateTime.Now.ToString("mm:ss.fff ") + t + " " + c + "\n"); }
-
 	static Player Me(StandInServer server)
 	{
 		return server.Store.Find(UserData.Inst.memberNo);
 	}
 
+	// Matching as PagePVP starts it, past the tutorial (whose games are scored on the device).
 	static void ReqMatching()
 	{
 		UserData.Inst.dynamic.tutorialStep = Const.TutorialStep.Complete;
@@ -146,13 +143,14 @@ public class ServerTests
 			SkillData skill = UserData.Inst.inven.GetSkillData(skillId);
 			Assert.True(skill.count >= skill.GetSkillCountForNextLevel());
 
+			Lobby.Until(() => !ProtocolManager.Inst.isWaiting);
 			int coin = UserData.Inst.coin;
 			Assert.True(Lobby.Request(done => UserData.Inst.SaveUserDataAndReqSkillLevelUp(skillId, done)), Lobby.Log);
 
 			Assert.Equal((2, 2), (skill.level, me.Skills[skillId].Level));
 			Assert.Equal(coin - server.Store.Settings.LevelUpCoin[0], UserData.Inst.coin);
 			Assert.Equal(me.Coin, UserData.Inst.coin);
-			Assert.DoesNotContain(Engine.Errors, e => e.Contains("toLevel"));
+			Assert.Empty(Engine.Errors);
 		}
 	}
 
@@ -216,7 +214,7 @@ public class ServerTests
 		public ReceivePacket Wait(enGeneralServerPacket type)
 		{
 			ReceivePacket found = null;
-			Assert.True(FrameLoop.RunUntil(() => (found = Take(type)) != null, 15 * 30), "peer got no " + type + "\n" + Lobby.Log);
+			Lobby.Until(() => (found = Take(type)) != null, 15);
 			return found;
 		}
 

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using GameServer;
 using UnityEngine;
@@ -16,6 +17,9 @@ public class ShopTests
 	static CardPackResultPopup Result { get { return (CardPackResultPopup)PopupManager.Inst.GetPopup(PopupManager.PopupType.CardPackResult); } }
 
 	static Notice Notice { get { return (Notice)PopupManager.Inst.GetPopup(PopupManager.PopupType.NoticeSimple); } }
+
+	// A notice is open and not fading out (the confirm notice fades out before its callback runs).
+	static bool NoticeUp() { return Active(PopupManager.PopupType.NoticeSimple) && !Notice.isClosing; }
 
 	// The OK button of the confirm notice the click opened, then frames until a new result popup is up.
 	static void ConfirmAndOpen()
@@ -56,7 +60,7 @@ public class ShopTests
 	}
 
 	[Fact]
-	public void CashCardPackSpendsTheCashAndASecondClickWithoutCashAsksNothing()
+	public void CashCardPackSpendsTheCashAndWithoutCashTheNextClickOnlyWarns()
 	{
 		using (StandInServer server = Lobby.Enter())
 		{
@@ -139,12 +143,13 @@ public class ShopTests
 			item.OnClicked();
 			Assert.True(Active(PopupManager.PopupType.NoticeSimple));
 			Notice.OnClickedOk();
-			Lobby.Until(() => UserData.Inst.cash != cash);
+			Lobby.Until(() => UserData.Inst.cash != cash && NoticeUp());
 
 			Assert.Equal(cash - item.csv.priceCash, UserData.Inst.cash);
 			Assert.Equal(coin + item.csv.count, UserData.Inst.coin);
 			Assert.Equal((Me(server).Coin, Me(server).Cash), (UserData.Inst.coin, UserData.Inst.cash));
-			Assert.True(Active(PopupManager.PopupType.NoticeSimple));
+			// The reply's ts is kept, though the cash change starts the action-log upload at once.
+			Assert.DoesNotContain(Engine.Errors, e => e.Contains("TimeStamp"));
 		}
 	}
 
@@ -159,11 +164,11 @@ public class ShopTests
 			int coin = UserData.Inst.coin, cash = UserData.Inst.cash;
 			item.OnClicked();
 			Notice.OnClickedOk();
-			Lobby.Until(() => Active(PopupManager.PopupType.NoticeSimple));
-			FrameLoop.Step(30);
+			Lobby.Until(NoticeUp);
 
 			Assert.Equal((coin, cash), (UserData.Inst.coin, UserData.Inst.cash));
 			Assert.Equal(0, Me(server).Cash);
+			Assert.Contains(Engine.Errors, e => e.Contains("Network Failed"));
 		}
 	}
 
@@ -173,15 +178,34 @@ public class ShopTests
 		using (StandInServer server = Lobby.Enter())
 		{
 			ShopItem item = Item(PageShop.Inst.m_parentShopItemCash, false);
-			int coin = UserData.Inst.coin, cash = UserData.Inst.cash, ts = Me(server).Ts;
+			int coin = UserData.Inst.coin, cash = UserData.Inst.cash;
 			item.OnClicked();
 			FrameLoop.Step(60);
 			// A forged store callback: the server has no paid purchase for it.
 			Prime31.IABManager.Inst.OnSuccessPurchaseInAPP(item.csv.googleKey, 0);
-			Lobby.Until(() => Active(PopupManager.PopupType.NoticeSimple));
+			Lobby.Until(NoticeUp);
 
 			Assert.Equal((coin, cash), (UserData.Inst.coin, UserData.Inst.cash));
 			Assert.Equal((coin, cash), (Me(server).Coin, Me(server).Cash));
+			Assert.Contains(Engine.Errors, e => e.Contains("Network Failed"));
+		}
+	}
+
+	[Fact]
+	public void StorePurchaseTheServerHasAsPaidGrantsItsCash()
+	{
+		using (StandInServer server = Lobby.Enter())
+		{
+			ShopItem item = Item(PageShop.Inst.m_parentShopItemCash, false);
+			lock (server.Store)
+				Me(server).Purchases[item.csv.googleKey] = new List<GameServer.Item> { new GameServer.Item { Category = Category.Cash, Count = item.csv.count } };
+			int cash = UserData.Inst.cash;
+			Prime31.IABManager.Inst.OnSuccessPurchaseInAPP(item.csv.googleKey, 0);
+			Lobby.Until(() => UserData.Inst.cash != cash && NoticeUp());
+
+			Assert.Equal(cash + item.csv.count, UserData.Inst.cash);
+			Assert.Equal(Me(server).Cash, UserData.Inst.cash);
+			Assert.DoesNotContain(Engine.Errors, e => e.Contains("TimeStamp") || e.Contains("Invalid"));
 		}
 	}
 }

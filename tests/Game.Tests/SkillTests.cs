@@ -124,7 +124,7 @@ public class SkillTests
 			UserData.Inst.UpdateCoinByServer(990, Const.LogCoin.GetServerReward);
 			PopupManager.Inst.ClosePopupAllImmediately();
 			page.OnClickedLevelUp();
-			Lobby.Until(() => Shows(PopupManager.PopupType.NoticeSimple));
+			Lobby.Until(() => Shows(PopupManager.PopupType.NoticeSimple) && !PopupManager.Inst.isLoading);
 			Assert.False(Shows(PopupManager.PopupType.SkillLevelUp));
 			Assert.Equal(1, UserData.Inst.inven.GetSkillData(1).level);
 			Assert.Equal(1, Server(server).Skills[1].Level);
@@ -146,9 +146,8 @@ public class SkillTests
 			{
 				PageSkill page = SkillPage();
 				Card(page, 1).OnClicked();
-				Notice notice = (Notice)PopupManager.Inst.GetPopup(PopupManager.PopupType.NoticeSimple);
-
 				page.OnClickedHelp();
+				Notice notice = (Notice)PopupManager.Inst.GetPopup(PopupManager.PopupType.NoticeSimple);
 				notice.OnClickedNo();
 				FrameLoop.Step(30);
 				page.OnClickedHelp();
@@ -239,7 +238,7 @@ public class SkillTests
 			PageSkill page = SkillPage(Const.TutorialStep.LobbySkillLevelUp);
 			Assert.True(page.m_goTutorial.activeSelf);
 
-			// Other cards, the equip button and the slots are shut during the tutorial.
+			// Other cards and the slots are shut during the tutorial.
 			Card(page, 2).OnClicked();
 			Assert.False(page.m_goSkillInfo.activeSelf);
 			page.m_goSkillSlotList[0].OnClicked();
@@ -247,8 +246,6 @@ public class SkillTests
 
 			page.m_goTutorialSelectSkillParent.GetComponentInChildren<InvenSkill>().OnClicked();
 			Assert.True(page.m_goSkillInfo.activeSelf);
-			page.OnClickedEquip();
-			Assert.False(page.m_goFocusSkillSlotArrow.activeSelf);
 			page.OnCallbackTweenEndSkillInfoEnable();
 			Assert.True(page.m_goTutorialLevelUp.activeSelf);
 

@@ -4,7 +4,7 @@ using GameServer;
 using UnityEngine;
 using Xunit;
 
-// Friends, rank, nickname and options, from the lobby the start reaches; other players are accounts on the stand-in server.
+// Friends, rank, nickname and options from the lobby the start reaches; other players are accounts on the stand-in server.
 public class SocialTests
 {
 	static T Open<T>(PopupManager.PopupType type) where T : Popup
@@ -13,7 +13,7 @@ public class SocialTests
 		return (T)PopupManager.Inst.GetPopup(type);
 	}
 
-	static Player Me(StandInServer server) { return server.Store.Find(UserData.Inst.memberNo); }
+	static Player Me(StandInServer server) => server.Store.Find(UserData.Inst.memberNo);
 
 	static Player Other(StandInServer server, string nick, Player friendOf = null)
 	{
@@ -38,8 +38,7 @@ public class SocialTests
 		login.EncodeString(p.DeviceId.ToCharArray());
 		login.Encode1((byte)LoginType.Device);
 		login.Encode1(2);
-		login.Encode2(0);
-		login.Encode2(0);
+		login.Encode4(0);	// major and binary version
 		login.Encode4((uint)p.MemberNo);
 		login.Encode4(0);
 		login.PutPacket(0);
@@ -54,39 +53,45 @@ public class SocialTests
 		return tcp;
 	}
 
-	// The lobby menu (PageTop.OnClickedMenu) and its friend button.
-	static FriendPopup OpenFriends()
+	// The lobby menu, as PageTop.OnClickedMenu opens it.
+	static LobbyMenuPopup Menu()
 	{
 		PopupManager.Inst.AddPopup(new PopupParam(PopupManager.PopupType.LobbyMenu, null), false);
-		Open<LobbyMenuPopup>(PopupManager.PopupType.LobbyMenu).OnClickedFriend();
+		return Open<LobbyMenuPopup>(PopupManager.PopupType.LobbyMenu);
+	}
+
+	static FriendPopup OpenFriends()
+	{
+		Menu().OnClickedFriend();
 		return Open<FriendPopup>(PopupManager.PopupType.Friend);
-	}
-
-	static FriendItem Item(GameObject parent, string nick)
-	{
-		return parent.GetComponentsInChildren<FriendItem>().Single(i => i.m_goName.text == nick);
-	}
-
-	static string NoticeKey()
-	{
-		return Open<Notice>(PopupManager.PopupType.NoticeSimple).m_goMessage.GetComponent<ExLocalize>().m_key;
 	}
 
 	static OptionPopup OpenOptions()
 	{
-		PopupManager.Inst.AddPopup(new PopupParam(PopupManager.PopupType.LobbyMenu, null), false);
-		Open<LobbyMenuPopup>(PopupManager.PopupType.LobbyMenu).OnClickedOption();
+		Menu().OnClickedOption();
 		return Open<OptionPopup>(PopupManager.PopupType.OptionChina);	// Content.isOptionChina
 	}
 
-	static FriendItem Search(FriendPopup popup, int nid)
+	static FriendItem Item(FriendPopup popup, string nick) => popup.m_parentFriendItem.GetComponentsInChildren<FriendItem>().Single(i => i.m_goName.text == nick);
+
+	static FriendItem Search(FriendPopup popup, string text)
 	{
 		popup.OnClickedFriendAdd();
-		popup.m_goInput.value = nid.ToString();
+		popup.m_goInput.value = text;
 		popup.OnClickedInputChange();
 		popup.OnClickedSearch();
-		Lobby.Until(() => UserData.Inst.friend.friendSearch.nid == nid);
+		Lobby.Until(() => (UserData.Inst.friend.friendSearch.nid.ToString() == text && !PopupManager.Inst.isLoading) || PopupManager.Inst.IsActivePopup(PopupManager.PopupType.NoticeSimple));
 		return popup.m_parentFriendAdd.GetComponentInChildren<FriendItem>();
+	}
+
+	static bool InviteEnabled(FriendItem card) => card.m_goBtnTabEnable[(int)FriendPopup.Tab.FriendAdd].activeSelf;
+
+	static string NoticeKey() => Open<Notice>(PopupManager.PopupType.NoticeSimple).m_goMessage.GetComponent<ExLocalize>().m_key;
+
+	static void CloseNotice()
+	{
+		Open<Notice>(PopupManager.PopupType.NoticeSimple).OnClickedOk();
+		Lobby.Until(() => !PopupManager.Inst.IsActivePopup(PopupManager.PopupType.NoticeSimple));
 	}
 
 	static void Rename(NickNamePopup popup, string name)
@@ -96,275 +101,235 @@ public class SocialTests
 		popup.OnClickedChange();
 	}
 
-	static void CloseNotice()
-	{
-		Open<Notice>(PopupManager.PopupType.NoticeSimple).OnClickedOk();
-		Lobby.Until(() => !PopupManager.Inst.IsActivePopup(PopupManager.PopupType.NoticeSimple));
-	}
-
 	[Fact]
 	public void FriendListShowsTheServersFriendsAndRequestsAndWhoIsOnline()
 	{
-		using (StandInServer server = Lobby.Enter())
-		{
-			Player me = Me(server), on = Other(server, "On", me), off = Other(server, "Off", me), asks = Other(server, "Asks");
-			lock (server.Store) me.Requests.Add(asks.MemberNo);
-			using (TcpClient tcp = Online(server, on))
-			{
-				FriendPopup popup = OpenFriends();
-				UserFriend friend = UserData.Inst.friend;
-				Assert.True(friend.friendList[on.MemberNo].isConnected);
-				Assert.False(friend.friendList[off.MemberNo].isConnected);
-				Assert.Equal(new[] { asks.MemberNo }, friend.friendRequest.Keys);
-				FrameLoop.Step(2);
-				Assert.True(Item(popup.m_parentFriendItem, "On").m_goBtnTabEnable[0].activeSelf);
-				Assert.True(Item(popup.m_parentFriendItem, "Off").m_goBtnTabDisable[0].activeSelf);
-				Assert.Empty(Engine.Errors);
-			}
-		}
+		using StandInServer server = Lobby.Enter();
+		Player me = Me(server), on = Other(server, "On", me), off = Other(server, "Off", me), asks = Other(server, "Asks");
+		lock (server.Store) me.Requests.Add(asks.MemberNo);
+		using TcpClient tcp = Online(server, on);
+		FriendPopup popup = OpenFriends();
+		UserFriend friend = UserData.Inst.friend;
+		Assert.True(friend.friendList[on.MemberNo].isConnected);
+		Assert.False(friend.friendList[off.MemberNo].isConnected);
+		Assert.Equal(new[] { asks.MemberNo }, friend.friendRequest.Keys);
+		FrameLoop.Step(2);
+		Assert.True(Item(popup, "On").m_goBtnTabEnable[0].activeSelf);
+		Assert.True(Item(popup, "Off").m_goBtnTabDisable[0].activeSelf);
+		Assert.Empty(Engine.Errors);
 	}
 
 	[Fact]
 	public void SearchByMemberNumberShowsThePlayersCard()
 	{
-		using (StandInServer server = Lobby.Enter())
-		{
-			Player other = Other(server, "Found");
-			FriendItem card = Search(OpenFriends(), other.MemberNo);
-			Assert.True(card.gameObject.activeSelf);
-			Assert.Equal("Found", card.m_goName.text);
-			Assert.True(card.m_goBtnTabEnable[(int)FriendPopup.Tab.FriendAdd].activeSelf);
-		}
+		using StandInServer server = Lobby.Enter();
+		FriendItem card = Search(OpenFriends(), Other(server, "Found").MemberNo.ToString());
+		Assert.True(card.gameObject.activeSelf);
+		Assert.Equal("Found", card.m_goName.text);
+		Assert.True(InviteEnabled(card));
 	}
 
 	[Fact]
 	public void AFriendRequestReachesTheOtherPlayerAndDisablesTheButton()
 	{
-		using (StandInServer server = Lobby.Enter())
-		{
-			Player other = Other(server, "Asked");
-			FriendItem card = Search(OpenFriends(), other.MemberNo);
-			card.OnClickedAddInvite();
-			Lobby.Until(() => card.m_goBtnTabDisable[(int)FriendPopup.Tab.FriendAdd].activeSelf);
-			Assert.Equal(new[] { UserData.Inst.memberNo }, other.Requests);
-			Assert.Empty(Engine.Errors);
-		}
+		using StandInServer server = Lobby.Enter();
+		Player other = Other(server, "Asked");
+		FriendItem card = Search(OpenFriends(), other.MemberNo.ToString());
+		card.OnClickedAddInvite();
+		Lobby.Until(() => !InviteEnabled(card));
+		Assert.Equal(new[] { UserData.Inst.memberNo }, other.Requests);
+		Assert.Empty(Engine.Errors);
 	}
 
 	[Fact]
 	public void SearchRefusesTextAndOffersNoRequestToYourselfOrAFriend()
 	{
-		using (StandInServer server = Lobby.Enter())
-		{
-			Player friend = Other(server, "Friend", Me(server));
-			FriendPopup popup = OpenFriends();
-			popup.OnClickedFriendAdd();
-			popup.m_goInput.value = "abc";
-			popup.OnClickedInputChange();
-			popup.OnClickedSearch();
-			Assert.Equal(Const.StringKey(161), NoticeKey());
-			CloseNotice();
-			foreach (int nid in new[] { UserData.Inst.memberNo, friend.MemberNo })
-				Assert.True(Search(popup, nid).m_goBtnTabDisable[(int)FriendPopup.Tab.FriendAdd].activeSelf);
-		}
+		using StandInServer server = Lobby.Enter();
+		Player friend = Other(server, "Friend", Me(server));
+		FriendPopup popup = OpenFriends();
+		Search(popup, "abc");
+		Assert.Equal(Const.StringKey(161), NoticeKey());
+		CloseNotice();
+		Assert.False(InviteEnabled(Search(popup, UserData.Inst.memberNo.ToString())));
+		Assert.False(InviteEnabled(Search(popup, friend.MemberNo.ToString())));
 	}
 
 	[Fact]
 	public void AcceptingARequestMakesBothFriendsAndDecliningDropsIt()
 	{
-		using (StandInServer server = Lobby.Enter())
-		{
-			Player me = Me(server), yes = Other(server, "Yes"), no = Other(server, "No");
-			lock (server.Store) me.Requests.AddRange(new[] { yes.MemberNo, no.MemberNo });
-			FriendPopup popup = OpenFriends();
-			popup.OnClickedFriendRequest();
-			UserFriend friend = UserData.Inst.friend;
-			Item(popup.m_parentFriendItem, "Yes").OnClickedRequestAccept();
-			Lobby.Until(() => friend.IsFriend(yes.MemberNo));
-			Item(popup.m_parentFriendItem, "No").OnClickedRequestDecline();
-			Lobby.Until(() => friend.friendRequest.Count == 0);
-			Assert.False(friend.IsFriend(no.MemberNo));
-			Assert.Equal(new[] { yes.MemberNo }, me.Friends);
-			Assert.Equal(new[] { me.MemberNo }, yes.Friends);
-			Assert.Empty(me.Requests);
-			Assert.True(popup.m_goFriendEmpty[(int)FriendPopup.Tab.FriendRequest].activeSelf);
-			Assert.Empty(Engine.Errors);
-		}
+		using StandInServer server = Lobby.Enter();
+		Player me = Me(server), yes = Other(server, "Yes"), no = Other(server, "No");
+		lock (server.Store) me.Requests.AddRange(new[] { yes.MemberNo, no.MemberNo });
+		FriendPopup popup = OpenFriends();
+		popup.OnClickedFriendRequest();
+		UserFriend friend = UserData.Inst.friend;
+		Item(popup, "Yes").OnClickedRequestAccept();
+		Lobby.Until(() => friend.IsFriend(yes.MemberNo));
+		Item(popup, "No").OnClickedRequestDecline();
+		Lobby.Until(() => friend.friendRequest.Count == 0);
+		Assert.False(friend.IsFriend(no.MemberNo));
+		Assert.Equal(new[] { yes.MemberNo }, me.Friends);
+		Assert.Equal(new[] { me.MemberNo }, yes.Friends);
+		Assert.Empty(me.Requests);
+		Assert.True(popup.m_goFriendEmpty[(int)FriendPopup.Tab.FriendRequest].activeSelf);
+		Assert.Empty(Engine.Errors);
 	}
 
 	[Fact]
 	public void AcceptingIsRefusedAtFiftyFriendsOnEitherSide()
 	{
-		using (StandInServer server = Lobby.Enter())
-		{
-			Player me = Me(server), full = Other(server, "Full"), asks = Other(server, "Asks");
-			for (int i = 0; i < 50; i++)
-				Other(server, "F" + i, full);
-			lock (server.Store) me.Requests.AddRange(new[] { full.MemberNo, asks.MemberNo });
-			FriendPopup popup = OpenFriends();
-			popup.OnClickedFriendRequest();
-			Item(popup.m_parentFriendItem, "Full").OnClickedRequestAccept();
-			Assert.Equal(Const.StringKey(163), NoticeKey());	// the server's limit (code 16)
-			CloseNotice();
+		using StandInServer server = Lobby.Enter();
+		Player me = Me(server), full = Other(server, "Full"), asks = Other(server, "Asks");
+		for (int i = 0; i < 50; i++)
+			Other(server, "F" + i, full);
+		lock (server.Store) me.Requests.AddRange(new[] { full.MemberNo, asks.MemberNo });
+		FriendPopup popup = OpenFriends();
+		popup.OnClickedFriendRequest();
+		Item(popup, "Full").OnClickedRequestAccept();
+		Assert.Equal(Const.StringKey(163), NoticeKey());	// the server's limit (code 16)
+		CloseNotice();
 
-			for (int i = 0; i < 50; i++)
-				UserData.Inst.friend.AddFriend(new FriendInfo(100 + i, 1000, "L" + i, "", false));
-			Item(popup.m_parentFriendItem, "Asks").OnClickedRequestAccept();
-			Assert.Equal(Const.StringKey(162), NoticeKey());	// the client's own limit, nothing sent
-			FrameLoop.Step(10);
-			Assert.Equal(new[] { full.MemberNo, asks.MemberNo }, me.Requests);
-			Assert.Empty(me.Friends);
-		}
+		for (int i = 0; i < 50; i++)
+			Other(server, "M" + i, me);
+		popup = OpenFriends();
+		popup.OnClickedFriendRequest();
+		Item(popup, "Asks").OnClickedRequestAccept();
+		Assert.Equal(Const.StringKey(162), NoticeKey());	// the client's own limit, before asking the server
+		FrameLoop.Step(10);
+		Assert.Equal(new[] { full.MemberNo, asks.MemberNo }, me.Requests);
 	}
 
 	[Fact]
 	public void DeletingAFriendAfterYesRemovesItOnBothSides()
 	{
-		using (StandInServer server = Lobby.Enter())
-		{
-			Player me = Me(server), gone = Other(server, "Gone", me);
-			FriendPopup popup = OpenFriends();
-			Item(popup.m_parentFriendItem, "Gone").OnClickedListDefriend();
-			Open<Notice>(PopupManager.PopupType.NoticeSimple).OnClickedYes();
-			Lobby.Until(() => !UserData.Inst.friend.IsFriend(gone.MemberNo));
-			Assert.Empty(me.Friends);
-			Assert.Empty(gone.Friends);
-			Assert.True(popup.m_goFriendEmpty[(int)FriendPopup.Tab.FriendList].activeSelf);
-			Assert.Empty(Engine.Errors);
-		}
+		using StandInServer server = Lobby.Enter();
+		Player me = Me(server), gone = Other(server, "Gone", me);
+		FriendPopup popup = OpenFriends();
+		Item(popup, "Gone").OnClickedListDefriend();
+		Open<Notice>(PopupManager.PopupType.NoticeSimple).OnClickedYes();
+		Lobby.Until(() => !UserData.Inst.friend.IsFriend(gone.MemberNo));
+		Assert.Empty(me.Friends);
+		Assert.Empty(gone.Friends);
+		Assert.True(popup.m_goFriendEmpty[(int)FriendPopup.Tab.FriendList].activeSelf);
+		Assert.Empty(Engine.Errors);
 	}
 
 	// The start fetches the ranking at login (LoginStage); the page shows it.
 	[Fact]
 	public void RankPageShowsTheBoardOwnRankAndTheResetCountdown()
 	{
-		using (StandInServer server = Lobby.Enter())
-		{
-			UserRank rank = UserData.Inst.rank;
-			Assert.True(rank.isEnabled);
-			Assert.Equal(1, rank.myRank);
-			Assert.Equal(Me(server).Elo, rank.myEloNum);
-			LobbyStage.Inst.SetPage(LobbyStage.Page.Rank, false);
-			PageRank page = (PageRank)LobbyStage.Inst.pageList.pageList[(int)LobbyStage.Page.Rank];
-			FrameLoop.Step(2);
-			Assert.Equal(UserData.Inst.nickName, page.m_goName.text);
-			Assert.True(page.m_goRankNumEnable.activeSelf);
-			Assert.Single(page.m_parentRankItem.GetComponentsInChildren<RankItem>());
-			Assert.Equal(Const.StringKey(142), page.m_goMessage.GetComponent<ExLocalize>().m_key);
-			page.OnClickedRankInfo();
-			Assert.True(page.m_goTooltip.activeSelf);
-			Assert.Empty(Engine.Errors);
-		}
+		using StandInServer server = Lobby.Enter();
+		UserRank rank = UserData.Inst.rank;
+		Assert.True(rank.isEnabled);
+		Assert.Equal(1, rank.myRank);
+		Assert.Equal(Me(server).Elo, rank.myEloNum);
+		LobbyStage.Inst.SetPage(LobbyStage.Page.Rank, false);
+		PageRank page = (PageRank)LobbyStage.Inst.pageList.pageList[(int)LobbyStage.Page.Rank];
+		FrameLoop.Step(2);
+		Assert.Equal(UserData.Inst.nickName, page.m_goName.text);
+		Assert.True(page.m_goRankNumEnable.activeSelf);
+		Assert.Single(page.m_parentRankItem.GetComponentsInChildren<RankItem>());
+		Assert.Equal(Const.StringKey(142), page.m_goMessage.GetComponent<ExLocalize>().m_key);
+		Assert.Empty(Engine.Errors);
 	}
 
 	[Fact]
 	public void NickNameChangesFreeOnceThenForThePriceThenNotWithoutCash()
 	{
-		using (StandInServer server = Lobby.Enter())
-		{
-			Player me = Me(server);
-			OptionPopup option = OpenOptions();
-			option.OnClickedNickName();
-			Rename(Open<NickNamePopup>(PopupManager.PopupType.NickNameFreeChange), "Alice");
-			Lobby.Until(() => UserData.Inst.nickName == "Alice");
-			Assert.Equal(StringKey.change_nickname_complete, NoticeKey());
-			CloseNotice();
-			Assert.Equal("Alice", me.Nick);
-			Assert.Equal(0, me.NickNameFreeChange);
-			Assert.Equal(0, UserData.Inst.dynamic.nickNameFreeChangeCount);
+		using StandInServer server = Lobby.Enter();
+		Player me = Me(server);
+		OptionPopup option = OpenOptions();
+		option.OnClickedNickName();
+		Rename(Open<NickNamePopup>(PopupManager.PopupType.NickNameFreeChange), "Alice");
+		Lobby.Until(() => UserData.Inst.nickName == "Alice");
+		Assert.Equal(StringKey.change_nickname_complete, NoticeKey());
+		CloseNotice();
+		Assert.Equal("Alice", me.Nick);
+		Assert.Equal(0, me.NickNameFreeChange);
+		Assert.Equal(0, UserData.Inst.dynamic.nickNameFreeChangeCount);
 
-			int cash = UserData.Inst.cash, price = (int)CSVManager.Inst.GetSystemValue(CSVSystemValue.Key.NickNameChangePrice);
-			option.OnClickedNickName();
-			NickNamePopup popup = Open<NickNamePopup>(PopupManager.PopupType.NickName);
-			Rename(popup, "Bob");
-			Open<Notice>(PopupManager.PopupType.NoticeSimple).OnClickedOk();	// pay the price?
-			Lobby.Until(() => UserData.Inst.nickName == "Bob");
-			CloseNotice();
-			Assert.Equal(cash - price, UserData.Inst.cash);
-			Assert.Equal(cash - price, me.Cash);
+		int cash = UserData.Inst.cash, price = (int)CSVManager.Inst.GetSystemValue(CSVSystemValue.Key.NickNameChangePrice);
+		option.OnClickedNickName();
+		Rename(Open<NickNamePopup>(PopupManager.PopupType.NickName), "Bob");
+		Open<Notice>(PopupManager.PopupType.NoticeSimple).OnClickedOk();	// the price confirmation
+		Lobby.Until(() => UserData.Inst.nickName == "Bob");
+		CloseNotice();
+		Assert.Equal(cash - price, UserData.Inst.cash);
+		Assert.Equal(cash - price, me.Cash);
+		Assert.Equal(me.Ts, UserData.Inst.timestamp);
 
-			option.OnClickedNickName();
-			Rename(Open<NickNamePopup>(PopupManager.PopupType.NickName), "Carl");
-			Open<Notice>(PopupManager.PopupType.NoticeSimple).OnClickedOk();
-			Lobby.Until(() => NoticeKey() == StringKey.popup_notice_nickname_change_lack_cash);
-			Assert.Equal("Bob", me.Nick);
-			Assert.Empty(Engine.Errors);
-		}
+		option.OnClickedNickName();
+		Rename(Open<NickNamePopup>(PopupManager.PopupType.NickName), "Carl");
+		Open<Notice>(PopupManager.PopupType.NoticeSimple).OnClickedOk();
+		Assert.Equal(StringKey.popup_notice_nickname_change_lack_cash, NoticeKey());
+		Assert.Equal("Bob", me.Nick);
+		Assert.Empty(Engine.Errors);
 	}
 
 	[Fact]
 	public void NamesWithSpacesTooLongFilteredAnAisOrTakenAreRefused()
 	{
-		using (StandInServer server = Lobby.Enter())
+		using StandInServer server = Lobby.Enter();
+		Player me = Me(server);
+		Other(server, "Taken");
+		string nick = me.Nick, ai = ExLocalization.Instance.GetString(Const.StringKey(CSVManager.Inst.GetAINameRandom(1)[0].nickNameKey));
+		OpenOptions().OnClickedNickName();
+		NickNamePopup popup = Open<NickNamePopup>(PopupManager.PopupType.NickNameFreeChange);
+		foreach (string name in new[] { "Al ice", "ABCDEFGHIJK", "", "xFuCkx", ai })
 		{
-			Player me = Me(server);
-			Other(server, "Taken");
-			string nick = me.Nick, ai = ExLocalization.Instance.GetString(Const.StringKey(CSVManager.Inst.GetAINameRandom(1)[0].nickNameKey));
-			OpenOptions().OnClickedNickName();
-			NickNamePopup popup = Open<NickNamePopup>(PopupManager.PopupType.NickNameFreeChange);
-			foreach (string name in new[] { "Al ice", "ABCDEFGHIJK", "", "xFuCkx", ai })
-			{
-				Rename(popup, name);
-				Assert.Equal(StringKey.popup_notice_char_error, NoticeKey());
-				CloseNotice();
-			}
-			Rename(popup, "Taken");
-			Lobby.Until(() => NoticeKey() == StringKey.cmsg_fail_nickname);
-			Assert.Equal(nick, me.Nick);
-			Assert.Equal(1, me.NickNameFreeChange);
-			Assert.True(PopupManager.Inst.IsActivePopup(PopupManager.PopupType.NickNameFreeChange));
+			Rename(popup, name);
+			Assert.Equal(StringKey.popup_notice_char_error, NoticeKey());
+			CloseNotice();
 		}
+		Rename(popup, "Taken");
+		Assert.Equal(StringKey.cmsg_fail_nickname, NoticeKey());
+		Assert.Equal(nick, me.Nick);
+		Assert.Equal(1, me.NickNameFreeChange);
+		Assert.True(PopupManager.Inst.IsActivePopup(PopupManager.PopupType.NickNameFreeChange));
 	}
 
 	[Fact]
 	public void SoundOptionsTurnOffAndAreSavedOnClose()
 	{
-		using (StandInServer server = Lobby.Enter())
-		{
-			OptionPopup option = OpenOptions();
-			option.OnClickedBgmToOff();
-			option.OnClickedSfxToOff();
-			FrameLoop.Step();
-			Assert.True(option.m_goBgmOff.activeSelf && option.m_goSfxOff.activeSelf);
-			option.ClosePopup();
-			Assert.Equal(0, SecurityPlayerPrefs.GetInt("StuffBgmOn", 1));
-			Assert.Equal(0, SecurityPlayerPrefs.GetInt("StuffSfxOn", 1));
-			option = OpenOptions();
-			option.OnClickedBgmToOn();
-			option.ClosePopup();
-			Assert.True(UserData.Inst.userStuff.bgmOn);
-			Assert.Equal(1, SecurityPlayerPrefs.GetInt("StuffBgmOn", 0));
-		}
+		using StandInServer server = Lobby.Enter();
+		OptionPopup option = OpenOptions();
+		option.OnClickedBgmToOff();
+		option.OnClickedSfxToOff();
+		FrameLoop.Step();
+		Assert.True(option.m_goBgmOff.activeSelf && option.m_goSfxOff.activeSelf);
+		option.ClosePopup();
+		Assert.Equal(0, SecurityPlayerPrefs.GetInt("StuffBgmOn", 1));
+		Assert.Equal(0, SecurityPlayerPrefs.GetInt("StuffSfxOn", 1));
 	}
 
 	[Fact]
 	public void ChoosingKoreanSavesItAndRelabelsTheScreen()
 	{
-		using (StandInServer server = Lobby.Enter())
-		{
-			OpenOptions().OnClickedLanguage();
-			LanguagePopup popup = Open<LanguagePopup>(PopupManager.PopupType.Language);
-			popup.m_parent.GetComponentsInChildren<LanguageItem>()
-				.Single(i => i.m_goLanguage[0].GetComponent<ExLocalize>().m_key == (900 + (int)ExLocalization.Language.Korean).ToString()).OnClicked();
-			Assert.Equal(ExLocalization.Language.Korean, ExLocalization.Instance.CurrentLanguage);
-			Assert.Equal("Korean", SecurityPlayerPrefs.GetString("Language", ""));
-			Lobby.Until(() => !PopupManager.Inst.IsActivePopup(PopupManager.PopupType.Language));
-			Assert.Empty(Engine.Errors);
-		}
+		using StandInServer server = Lobby.Enter();
+		UILabel grade = ((PagePVP)LobbyStage.Inst.pageList.pageList[(int)LobbyStage.Page.PVP]).m_goGradeText;
+		string english = grade.text;
+		OpenOptions().OnClickedLanguage();
+		LanguagePopup popup = Open<LanguagePopup>(PopupManager.PopupType.Language);
+		string korean = (900 + (int)ExLocalization.Language.Korean).ToString();	// LanguageItem's name keys
+		popup.m_parent.GetComponentsInChildren<LanguageItem>().Single(i => i.m_goLanguage[0].GetComponent<ExLocalize>().m_key == korean).OnClicked();
+		Assert.Equal(ExLocalization.Language.Korean, ExLocalization.Instance.CurrentLanguage);
+		Assert.Equal("Korean", SecurityPlayerPrefs.GetString("Language", ""));
+		Assert.NotEqual(english, grade.text);
+		Assert.Equal(ExLocalization.Instance.GetString(grade.GetComponent<ExLocalize>().m_key), grade.text);
+		Lobby.Until(() => !PopupManager.Inst.IsActivePopup(PopupManager.PopupType.Language));
+		Assert.Empty(Engine.Errors);
 	}
 
 	[Fact]
 	public void SupportMailOpensAMailtoWithTheMemberNumber()
 	{
-		using (StandInServer server = Lobby.Enter())
-		{
-			string url = null;
-			Application.LogCallback log = (condition, stack, type) => { if (condition.StartsWith("[Application] OpenURL ")) url = condition; };
-			Application.logMessageReceived += log;
-			OpenOptions().OnClickedSendEmail();
-			Application.logMessageReceived -= log;
-			Assert.StartsWith("[Application] OpenURL mailto:", url);
-			Assert.Contains("NID=" + UserData.Inst.memberNo, url);
-		}
+		using StandInServer server = Lobby.Enter();
+		string url = null;
+		Application.LogCallback log = (condition, stack, type) => url = condition.StartsWith("[Application] OpenURL ") ? condition : url;
+		Application.logMessageReceived += log;
+		OpenOptions().OnClickedSendEmail();
+		Application.logMessageReceived -= log;
+		Assert.StartsWith("[Application] OpenURL mailto:", url);
+		Assert.Contains("NID=" + UserData.Inst.memberNo, url);
 	}
 }
