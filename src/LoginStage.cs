@@ -137,6 +137,7 @@ public class LoginStage : MonoBehaviour
 		UserData.Inst.Save();
 
 		// Lobby
+		QuestNavigationManager.Inst.Reset();
 		StageManager.Inst.CreateLobbyStage(false);
 		StageManager.Inst.CreateGameStage(false);
 		LobbyStage.Inst.LoadPageList();

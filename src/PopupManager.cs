@@ -348,8 +348,8 @@ public class PopupManager : MonoBehaviour
 	{
 		m_wait.Clear();
 	
-		// Objects are deactivated but m_currentPopupList is not emptied here.
-		for(int i = 0 ; i < m_currentPopupList.Count; ++i)
+		// From the last one, since DoClose takes each popup out of m_currentPopupList.
+		for(int i = m_currentPopupList.Count - 1; i >= 0; --i)
 		{
 			m_currentPopupList[i].gameObject.SetActive(false);
 			m_currentPopupList[i].DoClose();

@@ -2074,13 +2074,8 @@ public class ProtocolManager : MonoBehaviour
 							return;
 						}
 					}
-					else
-					{
-						// 무료변경권이 있는 케이스
-						UserData.Inst.dynamic.UpdateNickNameFreeChangeCount(-1);
-					}
 					
-					// 닉네임을 변경한다.
+					// 닉네임을 변경한다. A free change is taken in UpdateNickNameByServer.
 					UserData.Inst.UpdateNickNameByServer(xml, nickName, isHaveFreeChange);
 					
 					Debug.Log("[Protocol] OnResChangeNickName Ok!!");

@@ -276,7 +276,8 @@ public static class FirstScene
 				array.SetValue(Make(declaring, key, name + i, element, null, owner, go), i);
 			return list ? Activator.CreateInstance(type, array) : array;
 		}
-		if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) && (value == null || ((System.Collections.IList)value).Count == 0))
+		if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) && (value == null || ((System.Collections.IList)value).Count == 0)
+			&& type.GetGenericArguments()[0] != typeof(EventDelegate))	// an empty event list stays empty
 		{
 			Array items = (Array)Make(declaring, key, name, type.GetGenericArguments()[0].MakeArrayType(), null, owner, go);
 			return Activator.CreateInstance(type, items);

@@ -12,19 +12,16 @@ public class LobbyTests
 {
 	static PopupManager Popups { get { return PopupManager.Inst; } }
 	static LobbyStage.Page Page { get { return LobbyStage.Inst.pageList.currPage.page; } }
-
+	static PageTop Top { get { return LobbyStage.Inst.GetComponentInChildren<PageTop>(); } }
 	static bool Open(PopupManager.PopupType type) { return Popups.IsActivePopup(type); }
+	static T Popup<T>(PopupManager.PopupType type) where T : Popup { return (T)Popups.GetPopup(type); }
+	static string NoticeText { get { return Popup<Notice>(PopupManager.PopupType.NoticeSimple).m_goMessage.text; } }
+	static Player Me(StandInServer server) { return server.Store.Find(UserData.Inst.memberNo); }
 
 	static string OpenPopups()
 	{
 		return string.Join(",", Enum.GetValues<PopupManager.PopupType>().Where(t => t >= 0 && t < PopupManager.PopupType.Max && Open(t)));
 	}
-
-	static T Popup<T>(PopupManager.PopupType type) where T : Popup { return (T)Popups.GetPopup(type); }
-
-	static string NoticeText { get { return Popup<Notice>(PopupManager.PopupType.NoticeSimple).m_goMessage.text; } }
-
-	static Player Me(StandInServer server) { return server.Store.Find(UserData.Inst.memberNo); }
 
 	// The lobby of a new player, on its first page.
 	static StandInServer Enter()
@@ -60,227 +57,205 @@ public class LobbyTests
 	[Fact]
 	public void TheMenuSwitchesPagesAndTheTransitionLetsNoOtherSwitchThrough()
 	{
-		using (StandInServer server = EnterPlayed())
-		{
-			PageMenu menu = LobbyStage.Inst.pageMenu;
-			ClickPage(menu.OnClickedSkill, LobbyStage.Page.Skill);
-			Assert.True(menu.m_goSelected[(int)LobbyStage.Page.Skill].activeSelf);
-			Assert.False(menu.m_goSelected[(int)LobbyStage.Page.Tutorial].activeSelf);
+		using StandInServer server = EnterPlayed();
+		PageMenu menu = LobbyStage.Inst.pageMenu;
+		ClickPage(menu.OnClickedSkill, LobbyStage.Page.Skill);
+		Assert.True(menu.m_goSelected[(int)LobbyStage.Page.Skill].activeSelf);
+		Assert.False(menu.m_goSelected[(int)LobbyStage.Page.Tutorial].activeSelf);
 
-			// A second page asked for during the transition is ignored.
-			menu.OnClickedRank();
-			menu.OnClickedStage();
-			FrameLoop.Step(30);
-			Assert.Equal(LobbyStage.Page.Rank, Page);
-			Assert.True(menu.m_goSelected[(int)LobbyStage.Page.Rank].activeSelf);
-			Assert.Empty(Engine.Errors);
-		}
+		// A second page asked for during the transition is ignored.
+		menu.OnClickedRank();
+		menu.OnClickedStage();
+		FrameLoop.Step(30);
+		Assert.Equal(LobbyStage.Page.Rank, Page);
+		Assert.True(menu.m_goSelected[(int)LobbyStage.Page.Rank].activeSelf);
+		Assert.Empty(Engine.Errors);
 	}
 
 	[Fact]
 	public void DuringTheTutorialTheMenuTheTopBarAndTheAutomaticPopupsStayShut()
 	{
-		using (StandInServer server = Enter())
-		{
-			Assert.Equal(LobbyStage.Page.Tutorial, Page);
-			UIButton[] buttons = LobbyStage.Inst.pageMenu.m_button;
-			Assert.Equal(new[] { (int)LobbyStage.Page.Tutorial }, Enumerable.Range(0, buttons.Length).Where(i => buttons[i].isEnabled));
+		using StandInServer server = Enter();
+		Assert.Equal(LobbyStage.Page.Tutorial, Page);
+		UIButton[] buttons = LobbyStage.Inst.pageMenu.m_button;
+		Assert.Equal(new[] { (int)LobbyStage.Page.Tutorial }, Enumerable.Range(0, buttons.Length).Where(i => buttons[i].isEnabled));
 
-			PageTop top = LobbyStage.Inst.GetComponentInChildren<PageTop>();
-			top.OnClickedCash();
-			top.OnClickedMenu();
-			UserData.Inst.userStuff.AddNotice("gift");
-			FrameLoop.Step(30);
-			Assert.Equal(LobbyStage.Page.Tutorial, Page);
-			Assert.Equal("", OpenPopups());
-			Assert.Empty(UserData.Inst.userStuff.noticeList);	// a notice in the tutorial is dropped
-		}
+		PageTop top = Top;
+		top.OnClickedCash();
+		top.OnClickedMenu();
+		UserData.Inst.userStuff.AddNotice("gift");
+		FrameLoop.Step(30);
+		Assert.Equal(LobbyStage.Page.Tutorial, Page);
+		Assert.Equal("", OpenPopups());
+		Assert.Empty(UserData.Inst.userStuff.noticeList);	// a notice in the tutorial is dropped
 	}
 
 	[Fact]
 	public void TheTopBarGoesToTheShopAndOpensTheLobbyMenu()
 	{
-		using (StandInServer server = EnterPlayed())
-		{
-			PageTop top = LobbyStage.Inst.GetComponentInChildren<PageTop>();
-			ClickPage(top.OnClickedCoin, LobbyStage.Page.Shop);
+		using StandInServer server = EnterPlayed();
+		PageTop top = Top;
+		ClickPage(top.OnClickedCoin, LobbyStage.Page.Shop);
 
-			top.OnClickedMenu();
-			FrameLoop.Step();
-			Assert.True(Open(PopupManager.PopupType.LobbyMenu));
-			Assert.False(top.m_goMenu.activeSelf);
-			Assert.Empty(Engine.Errors);
-		}
+		top.OnClickedMenu();
+		FrameLoop.Step();
+		Assert.True(Open(PopupManager.PopupType.LobbyMenu));
+		Assert.False(top.m_goMenu.activeSelf);
+		Assert.Empty(Engine.Errors);
 	}
 
 	[Fact]
 	public void TheLobbyMenuOpensEachPopupAndLoadsFriendsFirst()
 	{
-		using (StandInServer server = EnterPlayed())
+		using StandInServer server = EnterPlayed();
+		Top.OnClickedMenu();
+		LobbyMenuPopup menu = Popup<LobbyMenuPopup>(PopupManager.PopupType.LobbyMenu);
+		FrameLoop.Step();
+		Assert.True(menu.m_goAttendEnable.activeSelf);	// today's attendance reward waits
+		Assert.True(menu.m_goMenuNew.activeSelf);
+
+		var buttons = new (Action, PopupManager.PopupType)[] {
+			(menu.OnClickedAchievement, PopupManager.PopupType.Achievement), (menu.OnClickedQuest, PopupManager.PopupType.Quest),
+			(menu.OnClickedAttend, PopupManager.PopupType.AttendPopup), (menu.OnClickedTraining, PopupManager.PopupType.TrainingMode),
+			(menu.OnClickedOption, Content.isOptionChina ? PopupManager.PopupType.OptionChina : PopupManager.PopupType.Option),
+		};
+		foreach ((Action click, PopupManager.PopupType type) in buttons)
 		{
-			LobbyStage.Inst.GetComponentInChildren<PageTop>().OnClickedMenu();
-			LobbyMenuPopup menu = Popup<LobbyMenuPopup>(PopupManager.PopupType.LobbyMenu);
+			click();
 			FrameLoop.Step();
-			Assert.True(menu.m_goAttendEnable.activeSelf);	// today's attendance reward waits
-			Assert.True(menu.m_goMenuNew.activeSelf);
-
-			var buttons = new (Action, PopupManager.PopupType)[] {
-				(menu.OnClickedAchievement, PopupManager.PopupType.Achievement), (menu.OnClickedQuest, PopupManager.PopupType.Quest),
-				(menu.OnClickedAttend, PopupManager.PopupType.AttendPopup), (menu.OnClickedTraining, PopupManager.PopupType.TrainingMode),
-				(menu.OnClickedOption, Content.isOptionChina ? PopupManager.PopupType.OptionChina : PopupManager.PopupType.Option),
-			};
-			foreach ((Action click, PopupManager.PopupType type) in buttons)
-			{
-				click();
-				FrameLoop.Step();
-				Assert.True(Open(type), type.ToString());
-				Close(type);
-			}
-
-			menu.OnClickedFriend();
-			Lobby.Until(() => Open(PopupManager.PopupType.Friend), 10);
-			Assert.True(Open(PopupManager.PopupType.LobbyMenu));
-			Assert.Empty(Engine.Errors);
+			Assert.True(Open(type), type.ToString());
+			Close(type);
 		}
+
+		menu.OnClickedFriend();
+		Lobby.Until(() => Open(PopupManager.PopupType.Friend), 10);
+		Assert.True(Open(PopupManager.PopupType.LobbyMenu));
+		Assert.Empty(Engine.Errors);
 	}
 
 	[Fact]
 	public void ThePvpPageShowsGiftNoticesThenAttendanceThenQuestsOnce()
 	{
-		using (StandInServer server = EnterPlayed())
-		{
-			lock (server.Store)
-				Me(server).Gifts.Add(new Item { Category = Category.Coin, Count = 50 });
-			bool done = false;
-			UserData.Inst.StartCoroutine(ProtocolManager.Inst.GetUserReward((ret, error, code) => done = true));
-			Lobby.Until(() => done);
+		using StandInServer server = EnterPlayed();
+		lock (server.Store)
+			Me(server).Gifts.Add(new Item { Category = Category.Coin, Count = 50 });
+		bool done = false;
+		UserData.Inst.StartCoroutine(ProtocolManager.Inst.GetUserReward((ret, error, code) => done = true));
+		Lobby.Until(() => done);
 
-			ClickPage(LobbyStage.Inst.pageMenu.OnClickedPVP, LobbyStage.Page.PVP);
-			Assert.True(Open(PopupManager.PopupType.NoticeSimple));
-			Assert.Contains("50", NoticeText);
-			foreach (PopupManager.PopupType type in new[] { PopupManager.PopupType.NoticeSimple, PopupManager.PopupType.AttendPopup })
-			{
-				Close(type);
-				FrameLoop.Step(2);
-			}
-			Assert.True(Open(PopupManager.PopupType.Quest));
-			Close(PopupManager.PopupType.Quest);
-			FrameLoop.Step(10);
-			Assert.True(Popups.isPopupEmpty);	// each shows once per session
-			Assert.Empty(Engine.Errors);
-		}
+		ClickPage(LobbyStage.Inst.pageMenu.OnClickedPVP, LobbyStage.Page.PVP);
+		Assert.Equal("NoticeSimple", OpenPopups());
+		Assert.Contains("50", NoticeText);
+		Close(PopupManager.PopupType.NoticeSimple);
+		FrameLoop.Step(2);
+		Assert.Equal("AttendPopup", OpenPopups());
+		Close(PopupManager.PopupType.AttendPopup);
+		FrameLoop.Step(2);
+		Assert.Equal("Quest", OpenPopups());
+		Close(PopupManager.PopupType.Quest);
+		FrameLoop.Step(10);
+		Assert.Equal("", OpenPopups());	// each shows once per session
+		Assert.Empty(Engine.Errors);
 	}
 
 	[Fact]
 	public void TheBackKeyClosesTheTopPopupAndOnYesSavesAndQuits()
 	{
-		using (StandInServer server = EnterPlayed())
-		{
-			LobbyStage.Inst.GetComponentInChildren<PageTop>().OnClickedMenu();
-			Assert.True(Popups.TryClosePopupAtLast());
-			Lobby.Until(() => Popups.isPopupEmpty, 5);
-			Assert.False(Popups.TryClosePopupAtLast());	// nothing left: the quit question comes
+		using StandInServer server = EnterPlayed();
+		Top.OnClickedMenu();
+		Assert.True(Popups.TryClosePopupAtLast());
+		Lobby.Until(() => Popups.isPopupEmpty, 5);
+		Assert.False(Popups.TryClosePopupAtLast());	// nothing left: the quit question comes
 
-			bool quit = false;
-			UserData.Inst.gameObject.AddComponent<QuitProbe>().onQuit = () => quit = true;
-			UserData.Inst.timestamp = 12345;
-			LobbyStage.OnCallbackEscape((int)Notice.ReturnNotice.No);
-			Assert.False(quit);
-			LobbyStage.OnCallbackEscape((int)Notice.ReturnNotice.Yes);
-			Assert.True(quit);
-			Assert.Equal(12345, PlayerPrefs.GetInt("TimeStamp", 0));
-		}
+		bool quit = false;
+		UserData.Inst.gameObject.AddComponent<QuitProbe>().onQuit = () => quit = true;
+		UserData.Inst.timestamp = 12345;
+		LobbyStage.OnCallbackEscape((int)Notice.ReturnNotice.No);
+		Assert.False(quit);
+		LobbyStage.OnCallbackEscape((int)Notice.ReturnNotice.Yes);
+		Assert.True(quit);
+		Assert.Equal(12345, PlayerPrefs.GetInt("TimeStamp", 0));
 	}
 
-	class QuitProbe : MonoBehaviour
-	{
-		public Action onQuit;
-		void OnApplicationQuit() { onQuit(); }
-	}
+	class QuitProbe : MonoBehaviour { public Action onQuit; void OnApplicationQuit() { onQuit(); } }
 
 	[Fact]
 	public void TheQuestBannerClosesThePopupsGoesToThePvpPageAndOpensTheQuests()
 	{
-		using (StandInServer server = EnterPlayed())
-		{
-			// The banners and the quest snapshot, as a reset start and the lobby's Init make them.
-			QuestNavigationManager.Inst.Reset();
-			QuestNavigationManager.Inst.SetBeforeQuestCount();
-			ClickPage(LobbyStage.Inst.pageMenu.OnClickedShop, LobbyStage.Page.Shop);
-			LobbyStage.Inst.GetComponentInChildren<PageTop>().OnClickedMenu();
-			Popup<LobbyMenuPopup>(PopupManager.PopupType.LobbyMenu).OnClickedAchievement();
+		using StandInServer server = EnterPlayed();
+		// The banners and the quest snapshot, as a reset start and the lobby's Init make them.
+		QuestNavigationManager.Inst.Reset();
+		QuestNavigationManager.Inst.SetBeforeQuestCount();
+		ClickPage(LobbyStage.Inst.pageMenu.OnClickedShop, LobbyStage.Page.Shop);
+		Top.OnClickedMenu();
+		Popup<LobbyMenuPopup>(PopupManager.PopupType.LobbyMenu).OnClickedAchievement();
 
-			// A quest moves on and a result popup shows its banner.
-			const int Slot = 4;	// stage clear or video ad: no condition on the count
-			UserData.Inst.AddQuest(UserData.Inst.userEvent.GetQuest(Slot).questType, 1);
-			Popups.AddNoticeSimpleText(Notice.Type.Ok, "reward");
-			QuestNavigation banner = QuestNavigationManager.Inst.m_parent.GetComponentsInChildren<QuestNavigation>(true)[Slot];
-			Assert.True(banner.gameObject.activeSelf);
+		// A quest moves on and a result popup shows its banner.
+		const int Slot = 4;	// stage clear or video ad: no condition on the count
+		UserData.Inst.AddQuest(UserData.Inst.userEvent.GetQuest(Slot).questType, 1);
+		Popups.AddNoticeSimpleText(Notice.Type.Ok, "reward");
+		QuestNavigation banner = QuestNavigationManager.Inst.m_parent.GetComponentsInChildren<QuestNavigation>(true)[Slot];
+		Assert.True(banner.gameObject.activeSelf);
 
-			banner.OnClickedGoQuestPopupBtn();
-			Lobby.Until(() => Open(PopupManager.PopupType.Quest) && Page == LobbyStage.Page.PVP, 5);
-			Assert.Equal("Quest", OpenPopups());
-			Assert.Empty(Engine.Errors);
-		}
+		banner.OnClickedGoQuestPopupBtn();
+		Lobby.Until(() => Open(PopupManager.PopupType.Quest) && Page == LobbyStage.Page.PVP, 5);
+		Assert.Equal("Quest", OpenPopups());
+		Assert.Empty(Engine.Errors);
 	}
 
 	[Fact]
 	public void AVideoAdPaysItsCoinsOnlyWhenOneWasReadyAndWatched()
 	{
-		using (StandInServer server = EnterPlayed())
+		using StandInServer server = EnterPlayed();
+		int coin = UserData.Inst.coin, reward = (int)CSVManager.Inst.GetSystemValue(CSVSystemValue.Key.RewardCoinCountByAd);
+		int left = UserData.Inst.dynamic.showAdLeftCount;
+		Func<string> watch = () =>
 		{
-			int coin = UserData.Inst.coin, reward = (int)CSVManager.Inst.GetSystemValue(CSVSystemValue.Key.RewardCoinCountByAd);
-			int left = UserData.Inst.dynamic.showAdLeftCount;
-			Func<string> watch = () =>
-			{
-				PagePVP.Inst.OnClickedShowAd();
-				Popup<Notice>(PopupManager.PopupType.NoticeSimple).OnClickedYes();
-				Lobby.Until(() => Open(PopupManager.PopupType.NoticeSimple) && !Popups.GetPopup(PopupManager.PopupType.NoticeSimple).isClosing, 5);
-				string text = NoticeText;
-				Close(PopupManager.PopupType.NoticeSimple);
-				return text;
-			};
-
-			// No ad loaded: the loading error, nothing paid.
-			Assert.Equal(ExLocalization.Instance.GetString(Const.StringKey(79)), watch());
-			Assert.Equal(coin, UserData.Inst.coin);
-
-			// An ad left before its end pays nothing either.
-			ChinaSDK.Ads.SetReadyForTest(false);
-			Assert.Contains("Not completed", watch());
-			Assert.Equal(left, UserData.Inst.dynamic.showAdLeftCount);
-
-			ChinaSDK.Ads.SetReadyForTest(true);
-			watch();
-			Assert.Equal(coin + reward, UserData.Inst.coin);
-			Assert.Equal(left - 1, UserData.Inst.dynamic.showAdLeftCount);
-			Lobby.Until(() => Me(server).Coin == coin + reward, 10);
-
-			// With no ad left today nothing is offered.
-			UserData.Inst.dynamic.showAdLeftCount = 0;
 			PagePVP.Inst.OnClickedShowAd();
-			Assert.True(Popups.isPopupEmpty);
-			Assert.Empty(Engine.Errors);
-		}
+			Popup<Notice>(PopupManager.PopupType.NoticeSimple).OnClickedYes();
+			Lobby.Until(() => Open(PopupManager.PopupType.NoticeSimple) && !Popups.GetPopup(PopupManager.PopupType.NoticeSimple).isClosing, 5);
+			string text = NoticeText;
+			Close(PopupManager.PopupType.NoticeSimple);
+			return text;
+		};
+
+		// No ad loaded: the loading error, nothing paid.
+		Assert.Equal(ExLocalization.Instance.GetString(Const.StringKey(79)), watch());
+		Assert.Equal(coin, UserData.Inst.coin);
+
+		// An ad left before its end pays nothing either.
+		ChinaSDK.Ads.SetReadyForTest(false);
+		Assert.Contains("Not completed", watch());
+		Assert.Equal(left, UserData.Inst.dynamic.showAdLeftCount);
+
+		ChinaSDK.Ads.SetReadyForTest(true);
+		watch();
+		Assert.Equal(coin + reward, UserData.Inst.coin);
+		Assert.Equal(left - 1, UserData.Inst.dynamic.showAdLeftCount);
+		Lobby.Until(() => Me(server).Coin == coin + reward, 10);
+
+		// With no ad left today nothing is offered.
+		UserData.Inst.dynamic.showAdLeftCount = 0;
+		PagePVP.Inst.OnClickedShowAd();
+		Assert.True(Popups.isPopupEmpty);
+		Assert.Empty(Engine.Errors);
 	}
 
 	[Fact]
 	public void TheLobbyUploadsTheActionLogEveryTenSecondsThirtyAtATime()
 	{
-		using (StandInServer server = EnterPlayed())
-		{
-			FrameLoop.Step(30);
-			for (int i = 0; i < 35; i++)
-				UserData.Inst.userLog.AddActionLog(Help.GetUnixTimeNow(), (int)Const.LogType.Play);
-			UserData.Inst.userStuff.actionLogTime = Help.GetUnixTimeNow() - 11;
-			Lobby.Until(() => PlayerPrefs.GetInt("Log_ActionCount", -1) == 5, 10);
+		using StandInServer server = EnterPlayed();
+		FrameLoop.Step(30);
+		for (int i = 0; i < 35; i++)
+			UserData.Inst.userLog.AddActionLog(Help.GetUnixTimeNow(), (int)Const.LogType.Play);
+		UserData.Inst.userStuff.actionLogTime = Help.GetUnixTimeNow() - 11;
+		Lobby.Until(() => PlayerPrefs.GetInt("Log_ActionCount", -1) == 5, 10);
 
-			// The rest waits for the next ten seconds.
-			FrameLoop.Step(30);
-			Assert.True(UserData.Inst.userLog.isModified);
-			UserData.Inst.userStuff.actionLogTime = Help.GetUnixTimeNow() - 11;
-			Lobby.Until(() => !UserData.Inst.userLog.isModified, 10);
-			Assert.Empty(Engine.Errors);
-		}
+		// The rest waits for the next ten seconds.
+		FrameLoop.Step(30);
+		Assert.True(UserData.Inst.userLog.isModified);
+		UserData.Inst.userStuff.actionLogTime = Help.GetUnixTimeNow() - 11;
+		Lobby.Until(() => !UserData.Inst.userLog.isModified, 10);
+		Assert.Empty(Engine.Errors);
 	}
 }

@@ -1,10 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net.Http;
-using System.Net.Sockets;
-using System.Threading;
-using System.Xml.Linq;
 using GameServer;
 using UnityEngine;
 using Xunit;
@@ -38,7 +34,7 @@ public class ServerTests
 	public void PvpMatchAgainstASecondPlayerStartsAndTheWinnerGetsTheServersEloAndCoins()
 	{
 		using (StandInServer server = Lobby.Enter())
-		using (Peer peer = new Peer(server))
+		using (Peer peer = new Peer(server, "Peer"))
 		{
 			int elo = UserData.Inst.eloNum, coin = UserData.Inst.coin;
 			peer.ReqMatching(GameSlotType.SlotType.FFA2);
@@ -151,108 +147,6 @@ public class ServerTests
 			Assert.Equal(coin - server.Store.Settings.LevelUpCoin[0], UserData.Inst.coin);
 			Assert.Equal(me.Coin, UserData.Inst.coin);
 			Assert.Empty(Engine.Errors);
-		}
-	}
-
-	// The second PVP player. The engine stand-in holds one game only, so this is a plain TCP peer framed
-	// with the client's own packet classes; login.php gives it its member number.
-	sealed class Peer : IDisposable
-	{
-		const string DeviceId = "peer-device";
-		readonly TcpClient m_tcp;
-		readonly List<ReceivePacket> m_received = new List<ReceivePacket>();
-
-		public Peer(StandInServer server)
-		{
-			int memberNo;
-			using (HttpClient http = new HttpClient())
-			{
-				FormUrlEncodedContent form = new FormUrlEncodedContent(new Dictionary<string, string> { { "deviceId", DeviceId }, { "versionNum", Version.Inst.VersionNum.ToString() } });
-				string reply = http.PostAsync("http://127.0.0.1:" + server.HttpPort + "/login.php", form).Result.Content.ReadAsStringAsync().Result;
-				memberNo = int.Parse(XElement.Parse(reply).Element("memberno").Value);
-			}
-			m_tcp = new TcpClient("127.0.0.1", server.GsPort);
-			new Thread(Read) { IsBackground = true }.Start();
-			Wait(enGeneralServerPacket.ksConnect);
-
-			SendPacket login = new SendPacket(enGeneralClientPacket.kcLogin);
-			login.EncodeString(DeviceId.ToCharArray());
-			login.Encode1((byte)LoginType.Device);
-			login.Encode1(2);
-			login.Encode2((ushort)Version.Inst.MajorVersion);
-			login.Encode2((ushort)Version.Inst.BinaryVersion);
-			login.Encode4((uint)memberNo);
-			login.Encode4(0);
-			Send(login);
-			Assert.Equal(0, Wait(enGeneralServerPacket.ksLoginResult).Decode1());
-		}
-
-		public void ReqMatching(GameSlotType.SlotType slotType)
-		{
-			SendPacket packet = new SendPacket(enGeneralClientPacket.kcReqMatching);
-			packet.Encode1((byte)slotType);
-			packet.EncodeWString("Peer".ToCharArray());
-			packet.EncodeString("KR".ToCharArray());
-			packet.Encode2(1000);
-			packet.Encode4(0);
-			packet.Encode1(3);
-			for (ushort skillId = 1; skillId <= 3; skillId++)
-			{
-				packet.Encode2(skillId);
-				packet.Encode1(1);
-			}
-			Send(packet);
-		}
-
-		public void Send(SendPacket packet)
-		{
-			packet.PutPacket(0);
-			m_tcp.GetStream().Write(packet.bytes, 0, packet.length);
-		}
-
-		// Steps the game until the server has sent the peer a packet of the type.
-		public ReceivePacket Wait(enGeneralServerPacket type)
-		{
-			ReceivePacket found = null;
-			Lobby.Until(() => (found = Take(type)) != null, 15);
-			return found;
-		}
-
-		ReceivePacket Take(enGeneralServerPacket type)
-		{
-			lock (m_received)
-			{
-				ReceivePacket packet = m_received.Find(p => p.packetType == type);
-				m_received.Remove(packet);
-				return packet;
-			}
-		}
-
-		// Frames as TCPSession cuts them: 6 header bytes, then the size they give.
-		void Read()
-		{
-			try
-			{
-				NetworkStream stream = m_tcp.GetStream();
-				while (true)
-				{
-					byte[] head = new byte[6];
-					stream.ReadExactly(head);
-					byte[] frame = new byte[6 + (head[2] << 24 | head[3] << 16 | head[4] << 8 | head[5])];
-					head.CopyTo(frame, 0);
-					stream.ReadExactly(frame, 6, frame.Length - 6);
-					lock (m_received)
-						m_received.Add(new ReceivePacket(frame, frame.Length, 0));
-				}
-			}
-			catch (Exception)
-			{
-			}
-		}
-
-		public void Dispose()
-		{
-			m_tcp.Close();
 		}
 	}
 }

@@ -21,11 +21,8 @@ public class SocialTests
 		{
 			Player p = server.Store.Create("device-" + nick, null, null);
 			p.Nick = nick;
-			if (friendOf != null)
-			{
-				p.Friends.Add(friendOf.MemberNo);
+			if (friendOf != null && p.Friends.Add(friendOf.MemberNo))
 				friendOf.Friends.Add(p.MemberNo);
-			}
 			return p;
 		}
 	}
@@ -191,6 +188,8 @@ public class SocialTests
 
 		for (int i = 0; i < 50; i++)
 			Other(server, "M" + i, me);
+		popup.ClosePopup();
+		Lobby.Until(() => !popup.gameObject.activeSelf);
 		popup = OpenFriends();
 		popup.OnClickedFriendRequest();
 		Item(popup, "Asks").OnClickedRequestAccept();
@@ -261,7 +260,7 @@ public class SocialTests
 		option.OnClickedNickName();
 		Rename(Open<NickNamePopup>(PopupManager.PopupType.NickName), "Carl");
 		Open<Notice>(PopupManager.PopupType.NoticeSimple).OnClickedOk();
-		Assert.Equal(StringKey.popup_notice_nickname_change_lack_cash, NoticeKey());
+		Lobby.Until(() => NoticeKey() == StringKey.popup_notice_nickname_change_lack_cash);	// after the confirmation closes
 		Assert.Equal("Bob", me.Nick);
 		Assert.Empty(Engine.Errors);
 	}
