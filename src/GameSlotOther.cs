@@ -41,6 +41,55 @@ public class GameSlotOther : GameSlot
 		return skillDatas;
 	}
 
+	/// <summary>
+	/// Applies the other player's game data (after the slot byte: u16 sendIdx, then the GameData) to this
+	/// board: the shot position and the blocks. Other types are read and dropped.
+	/// </summary>
+	public override void AddReceivePacket( ReceivePacket packet )
+	{
+		packet.Decode2();
+		GameData gameData = GameData.DecodeGameData( packet );
+		switch( gameData.type )
+		{
+		case GameDataType.GameDataType_CharacterPos:
+			SetNextBallShotPos( ( ( GameDataCharacterPos )gameData ).pos );
+			break;
+		case GameDataType.GameDataType_ShotStart:
+			SetNextBallShotPos( ( ( GameDataShotStart )gameData ).pos );
+			break;
+		case GameDataType.GameDataType_Map:
+			ChangeBlocks( ( ( GameDataMap )gameData ).mapData, false );
+			break;
+		case GameDataType.GameDataType_BlockCreate:
+			ChangeBlocks( ( ( GameDataBlockCreate )gameData ).mapData, true );
+			break;
+		case GameDataType.GameDataType_BlockDestroy:
+			ReleaseBlocks( ( ( GameDataBlockDestroy )gameData ).pos );
+			break;
+		case GameDataType.GameDataType_BlockDurationZero:
+			ReleaseBlocks( ( ( GameDataBlockDurationZero )gameData ).pos );
+			break;
+		}
+	}
+
+	void ChangeBlocks( List<MapData> mapData, bool showCreateEffect )
+	{
+		foreach( MapData data in mapData )
+		{
+			CSVBlockInfo csv;
+			CSVManager.Inst.blockInfo.TryGetValue( data.blockInfoKey, out csv );
+			ChangeBlock( data.x, data.y, csv, data.initDuration, data.duration, showCreateEffect );
+		}
+	}
+
+	void ReleaseBlocks( List<Vector2> pos )
+	{
+		foreach( Vector2 p in pos )
+		{
+			ChangeBlock( ( int )p.x, ( int )p.y, null, 0, 0, false );
+		}
+	}
+
 	protected override void ChangeBlock( int x, int y, CSVBlockInfo csvBlockInfo, int initDuration, int duration, bool showCreateEffect )
 	{
 		m_blockList.ChangeBlock( x, y, csvBlockInfo, initDuration, duration, showCreateEffect );

@@ -268,4 +268,24 @@ public class PvpTests
 			Assert.Equal((elo, coin), (Me(server).Elo, Me(server).Coin));
 		}
 	}
+
+	[Fact]
+	public void APeersBlockCreateAndDestroyShowOnItsSlotInTheMatch()
+	{
+		using (StandInServer server = EnterPvp())
+		{
+			Peer peer = MatchWithPeers(server, GameSlotType.SlotType.FFA2, Pvp.OnClickedFFA2)[0];
+			GameSlot other = GameStage.Inst.gameSlots.First(s => s != GameStage.Inst.gameSlotMySelf && s.state != GameSlot.State.Empty);
+			CSVBlockInfo box = CSVManager.Inst.blockGroup[Const.BlockType.Box][0];
+			// kcSessionData: sendIdx, type, count, then x, y, csv key, initDuration, duration, wall turns per block.
+			peer.Send(enGeneralClientPacket.kcSessionData, w => { w.Encode2(1); w.Encode2((ushort)GameDataType.GameDataType_BlockCreate); w.Encode2(1); w.Encode1(3); w.Encode1(2); w.Encode4((uint)box.key); w.Encode2(9); w.Encode2(5); w.Encode1(0); });
+			Lobby.Until(() => other.blockList.list[2, 3].block != null);
+			Assert.Equal((box.key, 9, 5), (other.blockList.list[2, 3].csvBlockInfo.key, ((BlockBox)other.blockList.list[2, 3].block).initDuration, ((BlockBox)other.blockList.list[2, 3].block).duration));
+
+			// kcSessionData: sendIdx, type, the sender's destroy count (its combo), count, then x, y per block.
+			peer.Send(enGeneralClientPacket.kcSessionData, w => { w.Encode2(2); w.Encode2((ushort)GameDataType.GameDataType_BlockDestroy); w.Encode2(4); w.Encode2(1); w.Encode1(3); w.Encode1(2); });
+			Lobby.Until(() => other.blockList.list[2, 3].block == null);
+			peer.Dispose();
+		}
+	}
 }

@@ -1,3 +1,5 @@
+using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using GameServer;
@@ -59,8 +61,10 @@ public class RewardTests
 			Player me = Me(server);
 			Assert.Equal(coin + table[0].itemCount, UserData.Inst.coin);
 			AssertSameAsServer(me);
-			Assert.Equal((1, Help.GetTodayDateUtc()), (me.AttendCount, me.AttendLast));
-			Assert.Equal((me.AttendStart, me.AttendEnd, Help.GetTodayDateUtc()), (attend.startDate, attend.endDate, attend.lastDate));
+			// The period is the client's AttendDate row on both sides.
+			CSVAttendDate period = CSVManager.Inst.GetAttendDateToday();
+			Assert.Equal((period.startDate, period.endDate, Help.GetTodayDateUtc(), 1), (me.AttendStart, me.AttendEnd, me.AttendLast, me.AttendCount));
+			Assert.Equal((period.startDate, period.endDate, Help.GetTodayDateUtc()), (attend.startDate, attend.endDate, attend.lastDate));
 			Assert.True(PopupManager.Inst.IsActivePopup(PopupManager.PopupType.RewardItemPopup));
 			FrameLoop.Step(2);
 			Assert.DoesNotContain(items, i => i.isRewardEnable);
@@ -77,7 +81,7 @@ public class RewardTests
 			Menu().OnClickedQuest();
 			QuestItem[] items = Open<QuestPopup>(PopupManager.PopupType.Quest).GetComponentsInChildren<QuestItem>(true);
 			QuestItem item = items.First(i => i.isRewardEnable);
-			int slot = System.Array.IndexOf(items, item), coin = UserData.Inst.coin;
+			int slot = Array.IndexOf(items, item), coin = UserData.Inst.coin;
 
 			item.OnClickedReward();
 			QuestData quest = UserData.Inst.userEvent.questData[slot];
@@ -151,8 +155,10 @@ public class RewardTests
 			Assert.Contains(1, Me(server).StageRewards);
 			Assert.True(Cards() > cards);
 			AssertSameAsServer(Me(server));
+			// A second click asks nothing: the server would refuse it with a notice.
 			chapter.OnClickedReward();
-			Assert.False(ProtocolManager.Inst.isWaiting);
+			FrameLoop.Step(30);
+			Assert.False(PopupManager.Inst.IsActivePopup(PopupManager.PopupType.NoticeSimple));
 			NoErrors();
 		}
 	}
@@ -168,18 +174,19 @@ public class RewardTests
 			Player me = Me(server);
 			me.GradeRewardCount = (int)Const.Inst.GetEloGrade(me.Elo);	// no grade-up popup before the notices
 			me.Gifts.Add(new Item { Category = Category.Coin, Count = 300 });
-			me.Gifts.Add(new Item { Category = Category.Cash, Count = 7 });
+			me.Gifts.Add(new Item { Category = Category.Cash, Count = 45 });
+			server.Store.Bump(me);
 			int coin = me.Coin, cash = me.Cash;
 
 			Relogin();
-			Assert.Equal((coin + 300, cash + 7), (UserData.Inst.coin, UserData.Inst.cash));
+			Assert.Equal((coin + 300, cash + 45), (UserData.Inst.coin, UserData.Inst.cash));
 			AssertSameAsServer(me);
 			Assert.Empty(me.Gifts);
 			Notice notice = Open<Notice>(PopupManager.PopupType.NoticeSimple);
 			Assert.Contains("300", notice.m_goMessage.text);
 			notice.OnClickedOk();
 			Lobby.Until(() => UserData.Inst.userStuff.noticeList.Count == 0 && notice.gameObject.activeSelf);
-			Assert.Contains("7", notice.m_goMessage.text);
+			Assert.Contains("45", notice.m_goMessage.text);
 			NoErrors();
 		}
 	}
@@ -190,9 +197,10 @@ public class RewardTests
 		using (StandInServer server = Lobby.Enter())
 		{
 			List<CSVAttendReward> table = CSVManager.Inst.GetAttendRewardToday();
+			Assert.Equal((int)Const.ItemCategory.CardPack, table[table.Count - 1].itemCategory);
 			Player me = Me(server);
 			me.AttendCount = table.Count - 1;
-			me.AttendLast = int.Parse(System.DateTime.UtcNow.AddDays(-1).ToString("yyyyMMdd"));
+			me.AttendLast = int.Parse(DateTime.UtcNow.AddDays(-1).ToString("yyyyMMdd"));
 			server.Store.Bump(me);
 			Relogin();
 			Assert.Equal(table.Count - 1, UserData.Inst.userEvent.attendData.rewardCount);
@@ -219,7 +227,7 @@ public class RewardTests
 			int coin = me.Coin, cash = me.Cash;
 			// A client past its own checks (AttendPopup.OnRewardIdx, QuestPopup.GetRewardQuestItem): today's claim again,
 			// and the completed login quest (slot 1) with another date.
-			foreach (System.Func<GameServerManager.Callback, System.Collections.IEnumerator> request in new System.Func<GameServerManager.Callback, System.Collections.IEnumerator>[] {
+			foreach (Func<GameServerManager.Callback, IEnumerator> request in new Func<GameServerManager.Callback, IEnumerator>[] {
 				cb => UserData.Inst.SaveUserDataAndReqAttendReward(1, cb),
 				cb => UserData.Inst.SaveUserDataAndReqQuestReward(1, UserData.Inst.userEvent.questData[1].questId, UserData.Inst.userEvent.questData[1].date - 1, cb) })
 			{

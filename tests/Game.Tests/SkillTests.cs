@@ -220,6 +220,8 @@ public class SkillTests
 			// The first pack was already paid out: the step moves on (to the second match, as the
 			// tutorial card cannot level up yet) without a request.
 			UserData.Inst.dynamic.tutorialReward = 1;
+			// No pack drawn this session (the static job outlives earlier tests' scenes).
+			typeof(GameServerReqSkillPackGacha).GetField("m_inst", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
 			page.OnClickedCardPackTutorial();
 			Assert.Equal(Const.TutorialStep.GamePlay02, UserData.Inst.dynamic.tutorialStep);
 			FrameLoop.Step(30);
