@@ -32,6 +32,28 @@ public static class Lobby
 	}
 
 	/// <summary>
+	/// The logged-in player's data on the stand-in server.
+	/// </summary>
+	public static Player Me(StandInServer server)
+	{
+		return server.Store.Find(UserData.Inst.memberNo);
+	}
+
+	/// <summary>
+	/// Runs frames until the popup is open, and returns it.
+	/// </summary>
+	public static T Open<T>(PopupManager.PopupType type) where T : Popup
+	{
+		Until(() => PopupManager.Inst.IsActivePopup(type));
+		return (T)PopupManager.Inst.GetPopup(type);
+	}
+
+	public static bool InGame(GameMode mode, GameStage.Status status)
+	{
+		return StageManager.Inst.currStage == StageManager.StageType.Game && GameStage.Inst.gameMode == mode && GameStage.Inst.status == status;
+	}
+
+	/// <summary>
 	/// Runs frames until the condition holds, at most the given seconds of game time.
 	/// </summary>
 	public static void Until(Func<bool> condition, int seconds = 30)

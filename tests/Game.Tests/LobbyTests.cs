@@ -16,8 +16,6 @@ public class LobbyTests
 	static bool Open(PopupManager.PopupType type) { return Popups.IsActivePopup(type); }
 	static T Popup<T>(PopupManager.PopupType type) where T : Popup { return (T)Popups.GetPopup(type); }
 	static string NoticeText { get { return Popup<Notice>(PopupManager.PopupType.NoticeSimple).m_goMessage.text; } }
-	static Player Me(StandInServer server) { return server.Store.Find(UserData.Inst.memberNo); }
-
 	static string OpenPopups()
 	{
 		return string.Join(",", Enum.GetValues<PopupManager.PopupType>().Where(t => t >= 0 && t < PopupManager.PopupType.Max && Open(t)));
@@ -138,7 +136,7 @@ public class LobbyTests
 	{
 		using StandInServer server = EnterPlayed();
 		lock (server.Store)
-			Me(server).Gifts.Add(new Item { Category = Category.Coin, Count = 50 });
+			Lobby.Me(server).Gifts.Add(new Item { Category = Category.Coin, Count = 50 });
 		bool done = false;
 		UserData.Inst.StartCoroutine(ProtocolManager.Inst.GetUserReward((ret, error, code) => done = true));
 		Lobby.Until(() => done);
@@ -232,7 +230,7 @@ public class LobbyTests
 		watch();
 		Assert.Equal(coin + reward, UserData.Inst.coin);
 		Assert.Equal(left - 1, UserData.Inst.dynamic.showAdLeftCount);
-		Lobby.Until(() => Me(server).Coin == coin + reward, 10);
+		Lobby.Until(() => Lobby.Me(server).Coin == coin + reward, 10);
 
 		// With no ad left today nothing is offered.
 		UserData.Inst.dynamic.showAdLeftCount = 0;

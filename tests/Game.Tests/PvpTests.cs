@@ -11,19 +11,6 @@ public class PvpTests
 {
 	static PagePVP Pvp { get { return (PagePVP)LobbyStage.Inst.pageList.pageList[(int)LobbyStage.Page.PVP]; } }
 
-	static Player Me(StandInServer server) { return server.Store.Find(UserData.Inst.memberNo); }
-
-	static T Open<T>(PopupManager.PopupType type) where T : Popup
-	{
-		Lobby.Until(() => PopupManager.Inst.IsActivePopup(type));
-		return (T)PopupManager.Inst.GetPopup(type);
-	}
-
-	static bool InGame(GameMode mode, GameStage.Status status)
-	{
-		return StageManager.Inst.currStage == StageManager.StageType.Game && GameStage.Inst.gameMode == mode && GameStage.Inst.status == status;
-	}
-
 	// The lobby with the tutorial done, on the PVP page.
 	static StandInServer EnterPvp()
 	{
@@ -54,7 +41,7 @@ public class PvpTests
 			p.Wait(enGeneralServerPacket.ksSessionInfo);
 			p.Send(enGeneralClientPacket.kcSessionReady, w => { });
 		}
-		Lobby.Until(() => InGame(mode, GameStage.Status.WaitInput));
+		Lobby.Until(() => Lobby.InGame(mode, GameStage.Status.WaitInput));
 	}
 
 	[Fact]
@@ -78,7 +65,7 @@ public class PvpTests
 			Peer[] peers = MatchWithPeers(server, GameSlotType.SlotType.Team4, () =>
 			{
 				Pvp.OnClickedTeam4();
-				Open<TeamMatchPopup>(PopupManager.PopupType.TeamMatch).OnClickedTeam4();
+				Lobby.Open<TeamMatchPopup>(PopupManager.PopupType.TeamMatch).OnClickedTeam4();
 			});
 			Assert.Equal(GameSlotType.SlotType.Team4, GameStage.Inst.slotType);
 			Assert.Equal(new[] { 2, 2 }, GameStage.Inst.gameSlots.GroupBy(s => s.teamIdx).Select(g => g.Count()));
@@ -94,7 +81,7 @@ public class PvpTests
 		using (Peer b = new Peer(server, "B"))
 		{
 			Pvp.OnClickedFFA2();
-			PVPMatchingPopup popup = Open<PVPMatchingPopup>(PopupManager.PopupType.PvpMatching);
+			PVPMatchingPopup popup = Lobby.Open<PVPMatchingPopup>(PopupManager.PopupType.PvpMatching);
 			Lobby.Until(() => !ProtocolManager.Inst.isWaiting);
 			FrameLoop.Step(30);
 			popup.ClosePopup();
@@ -116,11 +103,11 @@ public class PvpTests
 	public void AFriendsRefusalClosesTheFriendlyMatchingPopup()
 	{
 		using (StandInServer server = EnterPvp())
-		using (Peer friend = new Peer(server, "Friend", Me(server)))
+		using (Peer friend = new Peer(server, "Friend", Lobby.Me(server)))
 		{
 			FriendPopup friends = OpenFriends();
 			friends.m_parentFriendItem.GetComponentsInChildren<FriendItem>().Single(i => i.m_goName.text == "Friend").OnClickedListMatch();
-			Open<PVPFriendlyMatchingPopup>(PopupManager.PopupType.PvpFriendlyMatching);
+			Lobby.Open<PVPFriendlyMatchingPopup>(PopupManager.PopupType.PvpFriendlyMatching);
 			friend.Wait(enGeneralServerPacket.ksReqFriendlyMatch);
 			friend.Send(enGeneralClientPacket.kcResFriendlyMatch, w => { w.Encode4((uint)UserData.Inst.memberNo); w.Encode1(0); });
 			Lobby.Until(() => !PopupManager.Inst.IsActivePopup(PopupManager.PopupType.PvpFriendlyMatching));
@@ -137,11 +124,11 @@ public class PvpTests
 			int elo = UserData.Inst.eloNum;
 			Peer peer = MatchWithPeers(server, GameSlotType.SlotType.FFA2, Pvp.OnClickedFFA2)[0];
 			((GameSlotUIMySelf)GameStage.Inst.gameSlotMySelf.m_gameSlotUI).OnClickedExit();
-			PVPGameResultPopup popup = Open<PVPGameResultPopup>(PopupManager.PopupType.PvpGameLose);
+			PVPGameResultPopup popup = Lobby.Open<PVPGameResultPopup>(PopupManager.PopupType.PvpGameLose);
 			peer.Wait(enGeneralServerPacket.ksSessionResult);
 			Assert.Equal(2, GameStage.Inst.gameSlotMySelf.gameResultRankByServer);
 			Assert.True(UserData.Inst.eloNum < elo);
-			Assert.Equal((Me(server).Elo, Me(server).Coin), (UserData.Inst.eloNum, UserData.Inst.coin));
+			Assert.Equal((Lobby.Me(server).Elo, Lobby.Me(server).Coin), (UserData.Inst.eloNum, UserData.Inst.coin));
 
 			popup.m_goAddFriend.m_friendItem.Single(i => i.gameObject.activeSelf && i.m_goName.text == peer.Player.Nick).OnClickedAddInvite();
 			Lobby.Until(() => { lock (server.Store) return peer.Player.Requests.Contains(UserData.Inst.memberNo); });
@@ -160,7 +147,7 @@ public class PvpTests
 		{
 			int errors = Engine.Errors.Count;
 			Pvp.OnClickedEloGrade();
-			EloGradePopup popup = Open<EloGradePopup>(PopupManager.PopupType.EloGrade);
+			EloGradePopup popup = Lobby.Open<EloGradePopup>(PopupManager.PopupType.EloGrade);
 			FrameLoop.Step(2);
 			Assert.Equal(CSVManager.Inst.gradeRewardInfo.Count, popup.m_parent.GetComponentsInChildren<EloGradeItem>().Length);
 			Assert.Equal(errors, Engine.Errors.Count);
@@ -170,8 +157,8 @@ public class PvpTests
 	static FriendPopup OpenFriends()
 	{
 		PopupManager.Inst.AddPopup(new PopupParam(PopupManager.PopupType.LobbyMenu, null), false);
-		Open<LobbyMenuPopup>(PopupManager.PopupType.LobbyMenu).OnClickedFriend();
-		return Open<FriendPopup>(PopupManager.PopupType.Friend);
+		Lobby.Open<LobbyMenuPopup>(PopupManager.PopupType.LobbyMenu).OnClickedFriend();
+		return Lobby.Open<FriendPopup>(PopupManager.PopupType.Friend);
 	}
 
 	static void Invite(Peer from, GameSlotType.SlotType slot = GameSlotType.SlotType.FFA2)
@@ -190,11 +177,11 @@ public class PvpTests
 	public void InvitingAFriendFromTheFriendListStartsAFriendlyMatchOnceTheFriendAccepts()
 	{
 		using (StandInServer server = EnterPvp())
-		using (Peer friend = new Peer(server, "Friend", Me(server)))
+		using (Peer friend = new Peer(server, "Friend", Lobby.Me(server)))
 		{
 			FriendPopup friends = OpenFriends();
 			friends.m_parentFriendItem.GetComponentsInChildren<FriendItem>().Single(i => i.m_goName.text == "Friend").OnClickedListMatch();
-			Open<PVPFriendlyMatchingPopup>(PopupManager.PopupType.PvpFriendlyMatching);
+			Lobby.Open<PVPFriendlyMatchingPopup>(PopupManager.PopupType.PvpFriendlyMatching);
 			ReceivePacket req = friend.Wait(enGeneralServerPacket.ksReqFriendlyMatch);
 			Assert.Equal((UserData.Inst.memberNo, (int)GameSlotType.SlotType.FFA2), ((int)req.Decode4(), (int)req.Decode1()));
 
@@ -212,11 +199,11 @@ public class PvpTests
 	public void AnInvitationAcceptedInTheLobbyStartsTheFriendlyMatch()
 	{
 		using (StandInServer server = EnterPvp())
-		using (Peer friend = new Peer(server, "Friend", Me(server)))
+		using (Peer friend = new Peer(server, "Friend", Lobby.Me(server)))
 		{
 			OpenFriends();
 			Invite(friend);
-			Open<Notice>(PopupManager.PopupType.NoticeSimple).OnClickedYes();
+			Lobby.Open<Notice>(PopupManager.PopupType.NoticeSimple).OnClickedYes();
 			Assert.Equal(1, Answer(friend));
 			friend.Send(enGeneralClientPacket.kcReqMatchingCreateGroup, w =>
 			{
@@ -233,7 +220,7 @@ public class PvpTests
 	public void InvitationsAreRefusedAtOnceDuringTheTutorialAndWhenDeclined()
 	{
 		using (StandInServer server = Lobby.Enter())
-		using (Peer friend = new Peer(server, "Friend", Me(server)))
+		using (Peer friend = new Peer(server, "Friend", Lobby.Me(server)))
 		{
 			Invite(friend);
 			Assert.Equal(0, Answer(friend));
@@ -242,7 +229,7 @@ public class PvpTests
 			UserData.Inst.dynamic.tutorialStep = Const.TutorialStep.Complete;
 			OpenFriends();
 			Invite(friend);
-			Open<Notice>(PopupManager.PopupType.NoticeSimple).OnClickedNo();
+			Lobby.Open<Notice>(PopupManager.PopupType.NoticeSimple).OnClickedNo();
 			Assert.Equal(0, Answer(friend));
 			Assert.False(PopupManager.Inst.IsActivePopup(PopupManager.PopupType.PvpFriendlyMatching));
 		}
@@ -255,17 +242,17 @@ public class PvpTests
 		{
 			int elo = UserData.Inst.eloNum, coin = UserData.Inst.coin;
 			PopupManager.Inst.AddPopup(new PopupParam(PopupManager.PopupType.LobbyMenu, null), false);
-			Open<LobbyMenuPopup>(PopupManager.PopupType.LobbyMenu).OnClickedTraining();
-			Open<TrainingModePopup>(PopupManager.PopupType.TrainingMode).OnClickedFFA2();
-			Lobby.Until(() => InGame(GameMode.PVPAI, GameStage.Status.WaitInput));
+			Lobby.Open<LobbyMenuPopup>(PopupManager.PopupType.LobbyMenu).OnClickedTraining();
+			Lobby.Open<TrainingModePopup>(PopupManager.PopupType.TrainingMode).OnClickedFFA2();
+			Lobby.Until(() => Lobby.InGame(GameMode.PVPAI, GameStage.Status.WaitInput));
 
 			GameSlot mySelf = GameStage.Inst.gameSlotMySelf;
 			mySelf.SetState(GameSlot.State.Lose, GameStage.Inst.gameStrategy.GetPlayLoseRankGameSlotMySelf());
 			GameStage.Inst.gameStrategy.SetGameLose(mySelf.slotIdx);
-			Open<PVPGameResultPopup>(PopupManager.PopupType.PvpGameLose);
+			Lobby.Open<PVPGameResultPopup>(PopupManager.PopupType.PvpGameLose);
 			FrameLoop.Step(30);
 			Assert.Equal((elo, coin), (UserData.Inst.eloNum, UserData.Inst.coin));
-			Assert.Equal((elo, coin), (Me(server).Elo, Me(server).Coin));
+			Assert.Equal((elo, coin), (Lobby.Me(server).Elo, Lobby.Me(server).Coin));
 		}
 	}
 

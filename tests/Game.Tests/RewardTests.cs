@@ -11,15 +11,7 @@ using Xunit;
 // against the stand-in servers: what UserData and the server's player hold afterwards.
 public class RewardTests
 {
-	static Player Me(StandInServer server) { return server.Store.Find(UserData.Inst.memberNo); }
-
 	static int Cards() { return UserData.Inst.inven.skillData.Sum(s => s.count); }
-
-	static T Open<T>(PopupManager.PopupType type) where T : Popup
-	{
-		Lobby.Until(() => PopupManager.Inst.IsActivePopup(type));
-		return (T)PopupManager.Inst.GetPopup(type);
-	}
 
 	static void NoErrors() { Assert.True(Engine.Errors.Count == 0, Lobby.Log); }
 
@@ -28,7 +20,7 @@ public class RewardTests
 	{
 		UserData.Inst.dynamic.tutorialStep = Const.TutorialStep.Complete;
 		LobbyStage.Inst.GetComponentInChildren<PageTop>(true).OnClickedMenu();
-		return Open<LobbyMenuPopup>(PopupManager.PopupType.LobbyMenu);
+		return Lobby.Open<LobbyMenuPopup>(PopupManager.PopupType.LobbyMenu);
 	}
 
 	// The player's data as the server holds it, at the next start of the program.
@@ -50,7 +42,7 @@ public class RewardTests
 		using (StandInServer server = Lobby.Enter())
 		{
 			Menu().OnClickedAttend();
-			AttendItem[] items = Open<AttendPopup>(PopupManager.PopupType.AttendPopup).GetComponentsInChildren<AttendItem>(true);
+			AttendItem[] items = Lobby.Open<AttendPopup>(PopupManager.PopupType.AttendPopup).GetComponentsInChildren<AttendItem>(true);
 			List<CSVAttendReward> table = CSVManager.Inst.GetAttendRewardToday();
 			Assert.Equal(table.Count, items.Length);
 			int coin = UserData.Inst.coin;
@@ -58,7 +50,7 @@ public class RewardTests
 			items.Single(i => i.isRewardEnable).OnClickedItem();
 			AttendData attend = UserData.Inst.userEvent.attendData;
 			Lobby.Until(() => attend.rewardCount == 1);
-			Player me = Me(server);
+			Player me = Lobby.Me(server);
 			Assert.Equal(coin + table[0].itemCount, UserData.Inst.coin);
 			AssertSameAsServer(me);
 			// The period is the client's AttendDate row on both sides.
@@ -79,14 +71,14 @@ public class RewardTests
 		using (StandInServer server = Lobby.Enter())
 		{
 			Menu().OnClickedQuest();
-			QuestItem[] items = Open<QuestPopup>(PopupManager.PopupType.Quest).GetComponentsInChildren<QuestItem>(true);
+			QuestItem[] items = Lobby.Open<QuestPopup>(PopupManager.PopupType.Quest).GetComponentsInChildren<QuestItem>(true);
 			QuestItem item = items.First(i => i.isRewardEnable);
 			int slot = Array.IndexOf(items, item), coin = UserData.Inst.coin;
 
 			item.OnClickedReward();
 			QuestData quest = UserData.Inst.userEvent.questData[slot];
 			Lobby.Until(() => quest.isRewarded);
-			Player me = Me(server);
+			Player me = Lobby.Me(server);
 			Assert.Equal(coin + item.csv.itemCount, UserData.Inst.coin);
 			AssertSameAsServer(me);
 			Assert.Equal((quest.questId, 1), (me.Quests[slot].Id, me.Quests[slot].Rewarded));
@@ -102,7 +94,7 @@ public class RewardTests
 		{
 			UserData.Inst.SetStageClear(5);
 			Menu().OnClickedAchievement();
-			AchievementItem item = Open<AchievementPopup>(PopupManager.PopupType.Achievement).GetComponentsInChildren<AchievementItem>(true).Single(i => i.isRewardEnable);
+			AchievementItem item = Lobby.Open<AchievementPopup>(PopupManager.PopupType.Achievement).GetComponentsInChildren<AchievementItem>(true).Single(i => i.isRewardEnable);
 			Assert.Equal((int)Const.AchievementType.StageChapterClear, item.csv.achiType);
 			int coin = UserData.Inst.coin, reward = item.csv.itemCount;
 
@@ -110,8 +102,8 @@ public class RewardTests
 			AchievementData data = UserData.Inst.userEvent.GetAchievementData(Const.AchievementType.StageChapterClear);
 			Lobby.Until(() => data.idx == 1);
 			Assert.Equal(coin + reward, UserData.Inst.coin);
-			AssertSameAsServer(Me(server));
-			Assert.Equal(1, Me(server).Achis[(int)Const.AchievementType.StageChapterClear].Idx);
+			AssertSameAsServer(Lobby.Me(server));
+			Assert.Equal(1, Lobby.Me(server).Achis[(int)Const.AchievementType.StageChapterClear].Idx);
 			Assert.False(data.isEnableReward);
 			NoErrors();
 		}
@@ -124,15 +116,15 @@ public class RewardTests
 		{
 			UserData.Inst.dynamic.tutorialStep = Const.TutorialStep.Complete;
 			LobbyStage.Inst.SetPage(LobbyStage.Page.PVP);
-			EloGradeChangePopup popup = Open<EloGradeChangePopup>(PopupManager.PopupType.EloGradeChange);
+			EloGradeChangePopup popup = Lobby.Open<EloGradeChangePopup>(PopupManager.PopupType.EloGradeChange);
 			CSVGradeRewardInfo grade0 = CSVManager.Inst.gradeRewardInfo[0];
 			int coin = UserData.Inst.coin;
 
 			popup.m_goGradeEffect.OnClickedReward();
 			Lobby.Until(() => UserData.Inst.pvp.gradeRewardCount == 1);
-			Assert.Equal(1, Me(server).GradeRewardCount);
+			Assert.Equal(1, Lobby.Me(server).GradeRewardCount);
 			Assert.Equal(coin + grade0.itemCount, UserData.Inst.coin);
-			AssertSameAsServer(Me(server));
+			AssertSameAsServer(Lobby.Me(server));
 			NoErrors();
 		}
 	}
@@ -152,9 +144,9 @@ public class RewardTests
 			chapter.OnClickedReward();
 			Lobby.Until(() => PopupManager.Inst.IsActivePopup(PopupManager.PopupType.CardPackResult));
 			Assert.True(UserData.Inst.stageReward.IsRewarded(1));
-			Assert.Contains(1, Me(server).StageRewards);
+			Assert.Contains(1, Lobby.Me(server).StageRewards);
 			Assert.True(Cards() > cards);
-			AssertSameAsServer(Me(server));
+			AssertSameAsServer(Lobby.Me(server));
 			// A second click asks nothing: the server would refuse it with a notice.
 			chapter.OnClickedReward();
 			FrameLoop.Step(30);
@@ -171,7 +163,7 @@ public class RewardTests
 			UserData.Inst.dynamic.tutorialStep = Const.TutorialStep.Complete;
 			UserData.Inst.SaveToServer();
 			Lobby.Until(() => !ProtocolManager.Inst.isWaiting);
-			Player me = Me(server);
+			Player me = Lobby.Me(server);
 			me.GradeRewardCount = (int)Const.Inst.GetEloGrade(me.Elo);	// no grade-up popup before the notices
 			me.Gifts.Add(new Item { Category = Category.Coin, Count = 300 });
 			me.Gifts.Add(new Item { Category = Category.Cash, Count = 45 });
@@ -182,7 +174,7 @@ public class RewardTests
 			Assert.Equal((coin + 300, cash + 45), (UserData.Inst.coin, UserData.Inst.cash));
 			AssertSameAsServer(me);
 			Assert.Empty(me.Gifts);
-			Notice notice = Open<Notice>(PopupManager.PopupType.NoticeSimple);
+			Notice notice = Lobby.Open<Notice>(PopupManager.PopupType.NoticeSimple);
 			Assert.Contains("300", notice.m_goMessage.text);
 			notice.OnClickedOk();
 			Lobby.Until(() => UserData.Inst.userStuff.noticeList.Count == 0 && notice.gameObject.activeSelf);
@@ -198,7 +190,7 @@ public class RewardTests
 		{
 			List<CSVAttendReward> table = CSVManager.Inst.GetAttendRewardToday();
 			Assert.Equal((int)Const.ItemCategory.CardPack, table[table.Count - 1].itemCategory);
-			Player me = Me(server);
+			Player me = Lobby.Me(server);
 			me.AttendCount = table.Count - 1;
 			me.AttendLast = int.Parse(DateTime.UtcNow.AddDays(-1).ToString("yyyyMMdd"));
 			server.Store.Bump(me);
@@ -207,7 +199,7 @@ public class RewardTests
 			int cards = Cards();
 
 			Menu().OnClickedAttend();
-			Open<AttendPopup>(PopupManager.PopupType.AttendPopup).GetComponentsInChildren<AttendItem>(true).Single(i => i.isRewardEnable).OnClickedItem();
+			Lobby.Open<AttendPopup>(PopupManager.PopupType.AttendPopup).GetComponentsInChildren<AttendItem>(true).Single(i => i.isRewardEnable).OnClickedItem();
 			Lobby.Until(() => UserData.Inst.userEvent.attendData.rewardCount == table.Count);
 			Assert.True(Cards() > cards);
 			AssertSameAsServer(me);
@@ -223,7 +215,7 @@ public class RewardTests
 		using (StandInServer server = Lobby.Enter())
 		{
 			Assert.True(Lobby.Request(cb => UserData.Inst.SaveUserDataAndReqAttendReward(0, cb)));
-			Player me = Me(server);
+			Player me = Lobby.Me(server);
 			int coin = me.Coin, cash = me.Cash;
 			// A client past its own checks (AttendPopup.OnRewardIdx, QuestPopup.GetRewardQuestItem): today's claim again,
 			// and the completed login quest (slot 1) with another date.
@@ -233,7 +225,7 @@ public class RewardTests
 			{
 				Assert.False(Lobby.Request(request));
 				Assert.Equal((coin, cash, 1, 0), (me.Coin, me.Cash, me.AttendCount, me.Quests[1].Rewarded));
-				Open<Notice>(PopupManager.PopupType.NoticeSimple).OnClickedOk();
+				Lobby.Open<Notice>(PopupManager.PopupType.NoticeSimple).OnClickedOk();
 				Lobby.Until(() => StageManager.Inst.currStage != StageManager.StageType.Lobby);
 				Lobby.Until(Lobby.InLobby, 60);
 				AssertSameAsServer(me);

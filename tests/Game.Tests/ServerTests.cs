@@ -8,16 +8,6 @@ using Xunit;
 // The client's own online jobs (ProtocolManager over HTTP, GameServerManager over TCP) against the stand-in servers.
 public class ServerTests
 {
-	static bool InGame(GameMode mode, GameStage.Status status)
-	{
-		return GameStage.Inst != null && GameStage.Inst.gameMode == mode && GameStage.Inst.status == status;
-	}
-
-	static Player Me(StandInServer server)
-	{
-		return server.Store.Find(UserData.Inst.memberNo);
-	}
-
 	// Matching as PagePVP starts it, past the tutorial (whose games are scored on the device).
 	static void ReqMatching()
 	{
@@ -46,7 +36,7 @@ public class ServerTests
 			int sessionIdx = info.Decode2();
 			peer.Send(new SendPacket(enGeneralClientPacket.kcSessionReady));
 			peer.Wait(enGeneralServerPacket.ksSessionGameStart);
-			Lobby.Until(() => InGame(GameMode.PVPUser, GameStage.Status.WaitInput), 10);
+			Lobby.Until(() => Lobby.InGame(GameMode.PVPUser, GameStage.Status.WaitInput), 10);
 			Assert.Equal(sessionIdx, GameSession.Inst.sessionIdx);
 
 			// The peer loses, so the client wins.
@@ -57,13 +47,13 @@ public class ServerTests
 			ReceivePacket update = peer.Wait(enGeneralServerPacket.ksUpdateUserInfoForGameResult);
 			update.Decode4();
 			int peerEloDelta = update.Decode4Int();
-			Lobby.Until(() => InGame(GameMode.PVPUser, GameStage.Status.ShowGameResultMySelf) && UserData.Inst.eloNum != elo, 10);
+			Lobby.Until(() => Lobby.InGame(GameMode.PVPUser, GameStage.Status.ShowGameResultMySelf) && UserData.Inst.eloNum != elo, 10);
 
 			Assert.Equal(GameSlot.State.Win, GameStage.Inst.gameSlotMySelf.state);
 			Assert.True(peerEloDelta < 0);
 			Assert.Equal(elo - peerEloDelta, UserData.Inst.eloNum);
 			Assert.Equal(coin + server.Store.Settings.CoinByRank[0], UserData.Inst.coin);
-			Assert.Equal((Me(server).Elo, Me(server).Coin), (UserData.Inst.eloNum, UserData.Inst.coin));
+			Assert.Equal((Lobby.Me(server).Elo, Lobby.Me(server).Coin), (UserData.Inst.eloNum, UserData.Inst.coin));
 		}
 	}
 
@@ -75,7 +65,7 @@ public class ServerTests
 			int elo = UserData.Inst.eloNum, coin = UserData.Inst.coin;
 			ReqMatching();
 			// No second player: after the matching wait the client asks for the AI and the server's cancel starts an AI session.
-			Lobby.Until(() => InGame(GameMode.PVPUserAI, GameStage.Status.WaitInput), 20);
+			Lobby.Until(() => Lobby.InGame(GameMode.PVPUserAI, GameStage.Status.WaitInput), 20);
 
 			// The player's board fills up, as at a lost turn's end.
 			GameSlot mySelf = GameStage.Inst.gameSlotMySelf;
@@ -86,7 +76,7 @@ public class ServerTests
 			Assert.Equal(2, mySelf.gameResultRankByServer);
 			Assert.True(UserData.Inst.eloNum < elo);
 			Assert.Equal(coin + server.Store.Settings.CoinByRank[1], UserData.Inst.coin);
-			Assert.Equal((Me(server).Elo, Me(server).Coin), (UserData.Inst.eloNum, UserData.Inst.coin));
+			Assert.Equal((Lobby.Me(server).Elo, Lobby.Me(server).Coin), (UserData.Inst.eloNum, UserData.Inst.coin));
 		}
 	}
 
@@ -99,7 +89,7 @@ public class ServerTests
 			int cash = UserData.Inst.cash, cards = Cards();
 			Assert.True(Lobby.Request(done => UserData.Inst.SaveUserDataAndReqSkillPackGacha(Const.SkillPackType.PurchaseByCash, 0, done)), Lobby.Log);
 
-			Player me = Me(server);
+			Player me = Lobby.Me(server);
 			Assert.Equal(cash - rules.CardPackCashPrice, UserData.Inst.cash);
 			Assert.Equal(cards + rules.CardPackCashCards, Cards());
 			Assert.Equal(rules.CardPackCashCards, GameServerReqSkillPackGacha.Inst.resultList.Sum(r => r.resultCount));
@@ -115,7 +105,7 @@ public class ServerTests
 		using (StandInServer server = Lobby.Enter())
 		{
 			lock (server.Store)
-				Me(server).Cash = 0;
+				Lobby.Me(server).Cash = 0;
 			int cards = Cards();
 			Assert.False(Lobby.Request(done => UserData.Inst.SaveUserDataAndReqSkillPackGacha(Const.SkillPackType.PurchaseByCash, 0, done)));
 
@@ -131,7 +121,7 @@ public class ServerTests
 	{
 		using (StandInServer server = Lobby.Enter())
 		{
-			Player me = Me(server);
+			Player me = Lobby.Me(server);
 			int skillId = me.SkillSlots[0];
 			// A card pack of this skill only brings the cards the client's table asks for the next level.
 			server.Store.Settings.SkillIds = new List<int> { skillId };

@@ -8,8 +8,6 @@ using Xunit;
 // Job 49 (package offer) is off: Content.isEnablePackageShop is false.
 public class ShopTests
 {
-	static Player Me(StandInServer server) { return server.Store.Find(UserData.Inst.memberNo); }
-
 	static int Cards() { return UserData.Inst.inven.skillData.Sum(s => s.count); }
 
 	static bool Active(PopupManager.PopupType type) { return PopupManager.Inst.IsActivePopup(type); }
@@ -31,7 +29,7 @@ public class ShopTests
 
 	static void AssertCardsAsOnServer(StandInServer server)
 	{
-		Assert.All(Me(server).Skills, kv => Assert.Equal(kv.Value.Count, UserData.Inst.inven.GetSkillData(kv.Key).count));
+		Assert.All(Lobby.Me(server).Skills, kv => Assert.Equal(kv.Value.Count, UserData.Inst.inven.GetSkillData(kv.Key).count));
 	}
 
 	// The shop item the page listed under the given tab for a cash price (or a store price).
@@ -51,7 +49,7 @@ public class ShopTests
 			ConfirmAndOpen();
 
 			Assert.Equal(coin - price, UserData.Inst.coin);
-			Assert.Equal(Me(server).Coin, UserData.Inst.coin);
+			Assert.Equal(Lobby.Me(server).Coin, UserData.Inst.coin);
 			Assert.Equal(cards + server.Store.Settings.CardPackCoinCards, Cards());
 			AssertCardsAsOnServer(server);
 			Assert.Equal(left - 1, UserData.Inst.dynamic.cardPackCoinLeftCount);
@@ -69,7 +67,7 @@ public class ShopTests
 			ConfirmAndOpen();
 
 			Assert.Equal(cash - price, UserData.Inst.cash);
-			Assert.Equal(Me(server).Cash, UserData.Inst.cash);
+			Assert.Equal(Lobby.Me(server).Cash, UserData.Inst.cash);
 			Assert.Equal(cards + server.Store.Settings.CardPackCashCards, Cards());
 			Assert.True(Result.m_goCloseAndRetry.activeSelf);
 
@@ -79,7 +77,7 @@ public class ShopTests
 			Notice.OnClickedOk();
 			FrameLoop.Step(30);
 			Assert.False(Active(PopupManager.PopupType.CardPackResult));
-			Assert.Equal(cards + server.Store.Settings.CardPackCashCards, Me(server).Skills.Values.Sum(c => c.Count));
+			Assert.Equal(cards + server.Store.Settings.CardPackCashCards, Lobby.Me(server).Skills.Values.Sum(c => c.Count));
 		}
 	}
 
@@ -94,7 +92,7 @@ public class ShopTests
 			ConfirmAndOpen();
 
 			Assert.Equal(packs - 1, UserData.Inst.freePremiumPack);
-			Assert.Equal(Me(server).FreePremiumPack, UserData.Inst.freePremiumPack);
+			Assert.Equal(Lobby.Me(server).FreePremiumPack, UserData.Inst.freePremiumPack);
 			Assert.Equal(cash, UserData.Inst.cash);
 			Assert.Equal(cards + server.Store.Settings.CardPackCashCards, Cards());
 			Assert.True(Result.m_goCloseOnly.activeSelf);
@@ -107,7 +105,7 @@ public class ShopTests
 		using (StandInServer server = Lobby.Enter())
 		{
 			lock (server.Store)
-				Me(server).Coin = 10000;
+				Lobby.Me(server).Coin = 10000;
 			int[] prices = { 500, 1000, 1500 };
 			PageShop.Inst.OnClickedSkillGachaCoin();
 			ConfirmAndOpen();
@@ -120,7 +118,7 @@ public class ShopTests
 			}
 
 			Assert.Equal(10000 - prices.Sum(), UserData.Inst.coin);
-			Assert.Equal(Me(server).Coin, UserData.Inst.coin);
+			Assert.Equal(Lobby.Me(server).Coin, UserData.Inst.coin);
 			Assert.Equal(0, UserData.Inst.dynamic.cardPackCoinLeftCount);
 			AssertCardsAsOnServer(server);
 			Assert.True(Result.m_goCardPackCoinDisable.activeSelf);
@@ -147,7 +145,7 @@ public class ShopTests
 
 			Assert.Equal(cash - item.csv.priceCash, UserData.Inst.cash);
 			Assert.Equal(coin + item.csv.count, UserData.Inst.coin);
-			Assert.Equal((Me(server).Coin, Me(server).Cash), (UserData.Inst.coin, UserData.Inst.cash));
+			Assert.Equal((Lobby.Me(server).Coin, Lobby.Me(server).Cash), (UserData.Inst.coin, UserData.Inst.cash));
 			// The reply's ts is kept, though the cash change starts the action-log upload at once.
 			Assert.DoesNotContain(Engine.Errors, e => e.Contains("TimeStamp"));
 		}
@@ -159,7 +157,7 @@ public class ShopTests
 		using (StandInServer server = Lobby.Enter())
 		{
 			lock (server.Store)
-				Me(server).Cash = 0;
+				Lobby.Me(server).Cash = 0;
 			ShopItem item = Item(PageShop.Inst.m_parentShopItemCoin, true);
 			int coin = UserData.Inst.coin, cash = UserData.Inst.cash;
 			item.OnClicked();
@@ -167,7 +165,7 @@ public class ShopTests
 			Lobby.Until(NoticeUp);
 
 			Assert.Equal((coin, cash), (UserData.Inst.coin, UserData.Inst.cash));
-			Assert.Equal(0, Me(server).Cash);
+			Assert.Equal(0, Lobby.Me(server).Cash);
 			Assert.Contains(Engine.Errors, e => e.Contains("Network Failed"));
 		}
 	}
@@ -186,7 +184,7 @@ public class ShopTests
 			Lobby.Until(NoticeUp);
 
 			Assert.Equal((coin, cash), (UserData.Inst.coin, UserData.Inst.cash));
-			Assert.Equal((coin, cash), (Me(server).Coin, Me(server).Cash));
+			Assert.Equal((coin, cash), (Lobby.Me(server).Coin, Lobby.Me(server).Cash));
 			Assert.Contains(Engine.Errors, e => e.Contains("Network Failed"));
 		}
 	}
@@ -198,13 +196,13 @@ public class ShopTests
 		{
 			ShopItem item = Item(PageShop.Inst.m_parentShopItemCash, false);
 			lock (server.Store)
-				Me(server).Purchases[item.csv.googleKey] = new List<GameServer.Item> { new GameServer.Item { Category = Category.Cash, Count = item.csv.count } };
+				Lobby.Me(server).Purchases[item.csv.googleKey] = new List<GameServer.Item> { new GameServer.Item { Category = Category.Cash, Count = item.csv.count } };
 			int cash = UserData.Inst.cash;
 			Prime31.IABManager.Inst.OnSuccessPurchaseInAPP(item.csv.googleKey, 0);
 			Lobby.Until(() => UserData.Inst.cash != cash && NoticeUp());
 
 			Assert.Equal(cash + item.csv.count, UserData.Inst.cash);
-			Assert.Equal(Me(server).Cash, UserData.Inst.cash);
+			Assert.Equal(Lobby.Me(server).Cash, UserData.Inst.cash);
 			Assert.DoesNotContain(Engine.Errors, e => e.Contains("TimeStamp") || e.Contains("Invalid"));
 		}
 	}

@@ -7,14 +7,6 @@ using Xunit;
 // Friends, rank, nickname and options from the lobby the start reaches; other players are accounts on the stand-in server.
 public class SocialTests
 {
-	static T Open<T>(PopupManager.PopupType type) where T : Popup
-	{
-		Lobby.Until(() => PopupManager.Inst.IsActivePopup(type));
-		return (T)PopupManager.Inst.GetPopup(type);
-	}
-
-	static Player Me(StandInServer server) => server.Store.Find(UserData.Inst.memberNo);
-
 	static Player Other(StandInServer server, string nick, Player friendOf = null)
 	{
 		lock (server.Store)
@@ -54,19 +46,19 @@ public class SocialTests
 	static LobbyMenuPopup Menu()
 	{
 		PopupManager.Inst.AddPopup(new PopupParam(PopupManager.PopupType.LobbyMenu, null), false);
-		return Open<LobbyMenuPopup>(PopupManager.PopupType.LobbyMenu);
+		return Lobby.Open<LobbyMenuPopup>(PopupManager.PopupType.LobbyMenu);
 	}
 
 	static FriendPopup OpenFriends()
 	{
 		Menu().OnClickedFriend();
-		return Open<FriendPopup>(PopupManager.PopupType.Friend);
+		return Lobby.Open<FriendPopup>(PopupManager.PopupType.Friend);
 	}
 
 	static OptionPopup OpenOptions()
 	{
 		Menu().OnClickedOption();
-		return Open<OptionPopup>(PopupManager.PopupType.OptionChina);	// Content.isOptionChina
+		return Lobby.Open<OptionPopup>(PopupManager.PopupType.OptionChina);	// Content.isOptionChina
 	}
 
 	static FriendItem Item(FriendPopup popup, string nick) => popup.m_parentFriendItem.GetComponentsInChildren<FriendItem>().Single(i => i.m_goName.text == nick);
@@ -83,11 +75,11 @@ public class SocialTests
 
 	static bool InviteEnabled(FriendItem card) => card.m_goBtnTabEnable[(int)FriendPopup.Tab.FriendAdd].activeSelf;
 
-	static string NoticeKey() => Open<Notice>(PopupManager.PopupType.NoticeSimple).m_goMessage.GetComponent<ExLocalize>().m_key;
+	static string NoticeKey() => Lobby.Open<Notice>(PopupManager.PopupType.NoticeSimple).m_goMessage.GetComponent<ExLocalize>().m_key;
 
 	static void CloseNotice()
 	{
-		Open<Notice>(PopupManager.PopupType.NoticeSimple).OnClickedOk();
+		Lobby.Open<Notice>(PopupManager.PopupType.NoticeSimple).OnClickedOk();
 		Lobby.Until(() => !PopupManager.Inst.IsActivePopup(PopupManager.PopupType.NoticeSimple));
 	}
 
@@ -102,7 +94,7 @@ public class SocialTests
 	public void FriendListShowsTheServersFriendsAndRequestsAndWhoIsOnline()
 	{
 		using StandInServer server = Lobby.Enter();
-		Player me = Me(server), on = Other(server, "On", me), off = Other(server, "Off", me), asks = Other(server, "Asks");
+		Player me = Lobby.Me(server), on = Other(server, "On", me), off = Other(server, "Off", me), asks = Other(server, "Asks");
 		lock (server.Store) me.Requests.Add(asks.MemberNo);
 		using TcpClient tcp = Online(server, on);
 		FriendPopup popup = OpenFriends();
@@ -142,7 +134,7 @@ public class SocialTests
 	public void SearchRefusesTextAndOffersNoRequestToYourselfOrAFriend()
 	{
 		using StandInServer server = Lobby.Enter();
-		Player friend = Other(server, "Friend", Me(server));
+		Player friend = Other(server, "Friend", Lobby.Me(server));
 		FriendPopup popup = OpenFriends();
 		Search(popup, "abc");
 		Assert.Equal(Const.StringKey(161), NoticeKey());
@@ -155,7 +147,7 @@ public class SocialTests
 	public void AcceptingARequestMakesBothFriendsAndDecliningDropsIt()
 	{
 		using StandInServer server = Lobby.Enter();
-		Player me = Me(server), yes = Other(server, "Yes"), no = Other(server, "No");
+		Player me = Lobby.Me(server), yes = Other(server, "Yes"), no = Other(server, "No");
 		lock (server.Store) me.Requests.AddRange(new[] { yes.MemberNo, no.MemberNo });
 		FriendPopup popup = OpenFriends();
 		popup.OnClickedFriendRequest();
@@ -176,7 +168,7 @@ public class SocialTests
 	public void AcceptingIsRefusedAtFiftyFriendsOnEitherSide()
 	{
 		using StandInServer server = Lobby.Enter();
-		Player me = Me(server), full = Other(server, "Full"), asks = Other(server, "Asks");
+		Player me = Lobby.Me(server), full = Other(server, "Full"), asks = Other(server, "Asks");
 		for (int i = 0; i < 50; i++)
 			Other(server, "F" + i, full);
 		lock (server.Store) me.Requests.AddRange(new[] { full.MemberNo, asks.MemberNo });
@@ -202,10 +194,10 @@ public class SocialTests
 	public void DeletingAFriendAfterYesRemovesItOnBothSides()
 	{
 		using StandInServer server = Lobby.Enter();
-		Player me = Me(server), gone = Other(server, "Gone", me);
+		Player me = Lobby.Me(server), gone = Other(server, "Gone", me);
 		FriendPopup popup = OpenFriends();
 		Item(popup, "Gone").OnClickedListDefriend();
-		Open<Notice>(PopupManager.PopupType.NoticeSimple).OnClickedYes();
+		Lobby.Open<Notice>(PopupManager.PopupType.NoticeSimple).OnClickedYes();
 		Lobby.Until(() => !UserData.Inst.friend.IsFriend(gone.MemberNo));
 		Assert.Empty(me.Friends);
 		Assert.Empty(gone.Friends);
@@ -221,7 +213,7 @@ public class SocialTests
 		UserRank rank = UserData.Inst.rank;
 		Assert.True(rank.isEnabled);
 		Assert.Equal(1, rank.myRank);
-		Assert.Equal(Me(server).Elo, rank.myEloNum);
+		Assert.Equal(Lobby.Me(server).Elo, rank.myEloNum);
 		LobbyStage.Inst.SetPage(LobbyStage.Page.Rank, false);
 		PageRank page = (PageRank)LobbyStage.Inst.pageList.pageList[(int)LobbyStage.Page.Rank];
 		FrameLoop.Step(2);
@@ -236,10 +228,10 @@ public class SocialTests
 	public void NickNameChangesFreeOnceThenForThePriceThenNotWithoutCash()
 	{
 		using StandInServer server = Lobby.Enter();
-		Player me = Me(server);
+		Player me = Lobby.Me(server);
 		OptionPopup option = OpenOptions();
 		option.OnClickedNickName();
-		Rename(Open<NickNamePopup>(PopupManager.PopupType.NickNameFreeChange), "Alice");
+		Rename(Lobby.Open<NickNamePopup>(PopupManager.PopupType.NickNameFreeChange), "Alice");
 		Lobby.Until(() => UserData.Inst.nickName == "Alice");
 		Assert.Equal(StringKey.change_nickname_complete, NoticeKey());
 		CloseNotice();
@@ -249,8 +241,8 @@ public class SocialTests
 
 		int cash = UserData.Inst.cash, price = (int)CSVManager.Inst.GetSystemValue(CSVSystemValue.Key.NickNameChangePrice);
 		option.OnClickedNickName();
-		Rename(Open<NickNamePopup>(PopupManager.PopupType.NickName), "Bob");
-		Open<Notice>(PopupManager.PopupType.NoticeSimple).OnClickedOk();	// the price confirmation
+		Rename(Lobby.Open<NickNamePopup>(PopupManager.PopupType.NickName), "Bob");
+		Lobby.Open<Notice>(PopupManager.PopupType.NoticeSimple).OnClickedOk();	// the price confirmation
 		Lobby.Until(() => UserData.Inst.nickName == "Bob");
 		CloseNotice();
 		Assert.Equal(cash - price, UserData.Inst.cash);
@@ -258,8 +250,8 @@ public class SocialTests
 		Assert.Equal(me.Ts, UserData.Inst.timestamp);
 
 		option.OnClickedNickName();
-		Rename(Open<NickNamePopup>(PopupManager.PopupType.NickName), "Carl");
-		Open<Notice>(PopupManager.PopupType.NoticeSimple).OnClickedOk();
+		Rename(Lobby.Open<NickNamePopup>(PopupManager.PopupType.NickName), "Carl");
+		Lobby.Open<Notice>(PopupManager.PopupType.NoticeSimple).OnClickedOk();
 		Lobby.Until(() => NoticeKey() == StringKey.popup_notice_nickname_change_lack_cash);	// after the confirmation closes
 		Assert.Equal("Bob", me.Nick);
 		Assert.Empty(Engine.Errors);
@@ -269,11 +261,11 @@ public class SocialTests
 	public void NamesWithSpacesTooLongFilteredAnAisOrTakenAreRefused()
 	{
 		using StandInServer server = Lobby.Enter();
-		Player me = Me(server);
+		Player me = Lobby.Me(server);
 		Other(server, "Taken");
 		string nick = me.Nick, ai = ExLocalization.Instance.GetString(Const.StringKey(CSVManager.Inst.GetAINameRandom(1)[0].nickNameKey));
 		OpenOptions().OnClickedNickName();
-		NickNamePopup popup = Open<NickNamePopup>(PopupManager.PopupType.NickNameFreeChange);
+		NickNamePopup popup = Lobby.Open<NickNamePopup>(PopupManager.PopupType.NickNameFreeChange);
 		foreach (string name in new[] { "Al ice", "ABCDEFGHIJK", "", "xFuCkx", ai })
 		{
 			Rename(popup, name);
@@ -308,7 +300,7 @@ public class SocialTests
 		UILabel grade = ((PagePVP)LobbyStage.Inst.pageList.pageList[(int)LobbyStage.Page.PVP]).m_goGradeText;
 		string english = grade.text;
 		OpenOptions().OnClickedLanguage();
-		LanguagePopup popup = Open<LanguagePopup>(PopupManager.PopupType.Language);
+		LanguagePopup popup = Lobby.Open<LanguagePopup>(PopupManager.PopupType.Language);
 		string korean = (900 + (int)ExLocalization.Language.Korean).ToString();	// LanguageItem's name keys
 		popup.m_parent.GetComponentsInChildren<LanguageItem>().Single(i => i.m_goLanguage[0].GetComponent<ExLocalize>().m_key == korean).OnClicked();
 		Assert.Equal(ExLocalization.Language.Korean, ExLocalization.Instance.CurrentLanguage);
