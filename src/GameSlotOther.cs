@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Collections;
 using System.Collections.Generic;
 
 /// <summary>
@@ -6,7 +7,12 @@ using System.Collections.Generic;
 /// </summary>
 public class GameSlotOther : GameSlot
 {
+	// AI 조준: 미리보기볼이 세는 최대 상자 수, 미리보기를 기다리는 최대 시간
+	const int PreBallCollisionBoxMax = 10;
+	const float PreBallWaitTimeMax = 5f;
+
 	CSVAILevelInfo m_aiLevelInfo;
+	int m_blockMapLineIdx;
 
 	public CSVAILevelInfo aiLevelInfo { get { return m_aiLevelInfo; } }
 
@@ -39,6 +45,106 @@ public class GameSlotOther : GameSlot
 			skillDatas[ i ].Init( list[ i % list.Count ].key, 0, 1 );
 		}
 		return skillDatas;
+	}
+
+	public override int GetInitBallCount() { return GameStage.Inst.gameStrategy.GetInitBallCount(); }
+
+	public override void InitUserBall( int ballId, int initBallCount )
+	{
+		base.InitUserBall( ballId, initBallCount );
+		m_goUserBall.InitBallSpeed( UserBallOther.BallSpeedScale );
+	}
+
+	/// <summary>
+	/// The AI plays its turns while its slot plays; an online player's slot follows its packets.
+	/// </summary>
+	public override void SetState( State state, int rank )
+	{
+		base.SetState( state, rank );
+		( ( GameSlotUIOther )m_gameSlotUI ).SetState( state, rank );
+
+		StopCoroutine( "CoPlayAI" );
+		if( state == State.Play && m_aiLevelInfo != null )
+		{
+			m_blockMapLineIdx = 0;
+			StartCoroutine( "CoPlayAI" );
+		}
+	}
+
+	/// <summary>
+	/// An AI turn: preview shots in candidate directions, the pick by selectBallPercent, the shot
+	/// (with the hidden added balls), then the turn end on its own board. Its blocks at the bottom
+	/// lose the game.
+	/// </summary>
+	IEnumerator CoPlayAI()
+	{
+		UserBallOther userBallOther = ( UserBallOther )m_goUserBall;
+		AddNextTurnLine( true );
+		// The balls' Start (the preview balls) runs on the next frame.
+		yield return null;
+
+		float angleMin = CSVManager.Inst.GetSystemValue( CSVSystemValue.Key.DragAngleMin ) * Mathf.Deg2Rad;
+		while( m_state == State.Play )
+		{
+			List<Vector2> force = new List<Vector2>();
+			for( int i = 0; i < UserBallOther.CreatePreBallCount; i++ )
+			{
+				float angle = Mathf.Lerp( angleMin, Mathf.PI - angleMin, i / ( UserBallOther.CreatePreBallCount - 1f ) );
+				force.Add( new Vector2( Mathf.Cos( angle ), Mathf.Sin( angle ) ) );
+			}
+			userBallOther.SetForce( force, 1f );
+			yield return userBallOther.StartCoroutine( "SetShowPreBall", PreBallCollisionBoxMax );
+			float waitTime = RealTime.time;
+			while( userBallOther.IsPlayingShowPreBall() && RealTime.time - waitTime < PreBallWaitTimeMax )
+			{
+				yield return null;
+			}
+			userBallOther.ResetPreBall();
+			userBallOther.SetForce( new List<Vector2> { userBallOther.GetForceByShowPreBallCollisionMax( force.Count, m_aiLevelInfo.selectBallPercent ) }, 1f );
+
+			ShotBall( GetInitBallCount() + m_aiLevelInfo.addBall );
+			while( userBallOther.shotBall || userBallOther.GetEnableBallCount() > 0 )
+			{
+				yield return null;
+			}
+
+			for( Block.TurnEndStep step = Block.TurnEndStep.StepNormal; step < Block.TurnEndStep.Max; step++ )
+			{
+				m_blockList.StartTurnEnd( step );
+				while( !m_blockList.IsEndTurnEnd() ) yield return null;
+			}
+			m_blockList.ReleaseUsedBlock();
+			AddNextTurnLine( false );
+			m_blockList.StartNextTurnEnd();
+			while( !m_blockList.IsEndNextTurnEnd() ) yield return null;
+
+			SetUserBallNextPos();
+			UpdateShowPoisonFogTurn();
+			UpdateBlackOutTurn();
+			CreateBlockByAttackedCombo();
+
+			if( m_blockList.IsGameOver() )
+			{
+				SetState( State.Lose, GameStage.Inst.gameStrategy.GetPlayingCount() );
+				GameStage.Inst.gameStrategy.SetGameLose( m_slotIdx );
+			}
+		}
+	}
+
+	/// <summary>
+	/// The AI's board takes the same lines as the player's, at its own line index (the strategy's
+	/// is the player's).
+	/// </summary>
+	void AddNextTurnLine( bool firstTurn )
+	{
+		GameStrategy gameStrategy = GameStage.Inst.gameStrategy;
+		int blockMapLineIdxMySelf = gameStrategy.blockMapLineIdx;
+		gameStrategy.blockMapLineIdx = m_blockMapLineIdx;
+		List<BlockInfo[]> lines;
+		int lineCount = gameStrategy.GetBlockNextTurn( out lines );
+		m_blockMapLineIdx = gameStrategy.blockMapLineIdx;
+		gameStrategy.blockMapLineIdx = blockMapLineIdxMySelf;
+		m_blockList.AddNextTurnLine( lines, lineCount, firstTurn );
 	}
 
 	/// <summary>

@@ -59,6 +59,8 @@ public class GameStage : MonoBehaviour, IGamePlayInput
 
 	void Awake()
 	{
+		gameSlotMySelf = m_goGameSlotMySelf;
+		gameSlotOthers = m_goGameSlotOthers;
 		m_goInput.Init(this);
 	}
 

@@ -926,14 +926,14 @@ public class GameStrategyPVP : GameStrategy
 
     public override int GetPlayLoseRankGameSlotMySelf()
     {
-        // A rank from the server takes precedence. Otherwise the rank is the number of other slots
-        // still playing, so a value of 0 can occur.
+        // A rank from the server takes precedence. Otherwise the rank is one behind the other
+        // slots still playing.
         if (GameStage.Inst.gameSlotMySelf.gamePlayRankByServer > 0)
         {
             return GameStage.Inst.gameSlotMySelf.gamePlayRankByServer;
         }
 
-        int rank = 0;
+        int rank = 1;
         for (int i = 0; i < 4; i++)
         {
             if (GameStage.Inst.gameSlots[i].isMySelf) continue;
@@ -1044,6 +1044,15 @@ public class GameStrategyPVPAI : GameStrategyPVP
                 }
 
                 GameSlotOther gameSlotOther = (GameSlotOther)gameSlot;
+                SkillData[] skillData = new SkillData[SkillData.MaxSkillCount];
+                bool[] isEnabled = new bool[SkillData.MaxSkillCount];
+                for (int skillIdx = 0; skillIdx < skillData.Length; skillIdx++)
+                {
+                    skillData[skillIdx] = new SkillData();
+                    skillData[skillIdx].Init(gameUserInfo[i].skillId[skillIdx], 0, gameUserInfo[i].skillLevel[skillIdx]);
+                    isEnabled[skillIdx] = true;
+                }
+                gameSlotOther.InitSkillInfo(skillData, isEnabled);
                 gameSlot.SetState(GameSlot.State.Ready, 0);
             }
         }
@@ -1054,6 +1063,12 @@ public class GameStrategyPVPAI : GameStrategyPVP
     public override void SetGameLose(int slotIdx)
     {
         base.SetGameLose(slotIdx);
+
+        // The player is out: the lose UI and its exit show while the others may still play.
+        if (slotIdx == GameStage.Inst.gameSlotMySelf.slotIdx)
+        {
+            GameStage.Inst.gameSlotMySelf.m_gameSlotUI.ShowGameCloseShutterAndGameOver(GetPlayLoseRankGameSlotMySelf());
+        }
 
         if (GameStage.Inst.gameMode == GameMode.PVPUserAI)
         {
