@@ -67,8 +67,8 @@ public class Ball : MonoBehaviour
 	}
 
 	/// <summary>
-	/// isMySelf: a ball of the player's own slot (stuck check, next shot position). The bottom wall
-	/// only counts after the ball has left the launch line (SetEnableCollisionWallBottom).
+	/// isMySelf: a ball of the player's own slot (stuck check). The bottom wall only counts after the
+	/// ball has left the launch line (SetEnableCollisionWallBottom).
 	/// </summary>
 	public virtual void Shot(Vector2 force, int ballIdx, bool isMySelf)
 	{
@@ -116,14 +116,11 @@ public class Ball : MonoBehaviour
 	}
 
 	/// <summary>
-	/// The ball leaves the board; a ball of the player's own slot gives its spot to the next shot.
+	/// The ball leaves the board; the first one back gives its spot to the slot's next shot.
 	/// </summary>
 	public virtual void CollisionWallBottom()
 	{
-		if (checkCollisionCount)
-		{
-			m_userBall.OnSetNextBallShotPos(this);
-		}
+		m_userBall.OnSetNextBallShotPos(this);
 		gameObject.SetActive(false);
 	}
 

@@ -341,6 +341,7 @@ public class GameSlot : MonoBehaviour {
 		m_gameResultRankByServer = 0;
 
 		InitGameBg();
+		SetShowGameOver();
 
 		// 스킬 초기화 
 		ResetSkillInfo();

@@ -7,9 +7,10 @@ using System.Collections.Generic;
 /// </summary>
 public class GameSlotOther : GameSlot
 {
-	// AI 조준: 미리보기볼이 세는 최대 상자 수, 미리보기를 기다리는 최대 시간
+	// AI 조준: 미리보기볼 수, 미리보기볼이 세는 최대 상자 수, 미리보기를 기다리는 최대 시간
+	const int PreBallCount = 20;
 	const int PreBallCollisionBoxMax = 10;
-	const float PreBallWaitTimeMax = 5f;
+	const float PreBallWaitTimeMax = 1f;
 
 	CSVAILevelInfo m_aiLevelInfo;
 	int m_blockMapLineIdx;
@@ -79,6 +80,7 @@ public class GameSlotOther : GameSlot
 	IEnumerator CoPlayAI()
 	{
 		UserBallOther userBallOther = ( UserBallOther )m_goUserBall;
+		InitBallUI( m_csvBallInfo.key, GetInitBallCount(), GetInitBallCount() + m_aiLevelInfo.addBall );
 		AddNextTurnLine( true );
 		// The balls' Start (the preview balls) runs on the next frame.
 		yield return null;
@@ -87,9 +89,9 @@ public class GameSlotOther : GameSlot
 		while( m_state == State.Play )
 		{
 			List<Vector2> force = new List<Vector2>();
-			for( int i = 0; i < UserBallOther.CreatePreBallCount; i++ )
+			for( int i = 0; i < PreBallCount; i++ )
 			{
-				float angle = Mathf.Lerp( angleMin, Mathf.PI - angleMin, i / ( UserBallOther.CreatePreBallCount - 1f ) );
+				float angle = Mathf.Lerp( angleMin, Mathf.PI - angleMin, i / ( PreBallCount - 1f ) );
 				force.Add( new Vector2( Mathf.Cos( angle ), Mathf.Sin( angle ) ) );
 			}
 			userBallOther.SetForce( force, 1f );

@@ -236,19 +236,22 @@ public class PvpTests
 	}
 
 	[Fact]
-	public void TrainingIsAnOfflineAIGameThatKeepsEloAndCoins()
+	public void TrainingFFA2IsWonWhenTheAIsBlocksReachTheBottomFirstAndLostWhenThePlayersDoAndKeepsEloAndCoins()
 	{
 		using (StandInServer server = EnterPvp())
 		{
 			int elo = UserData.Inst.eloNum, coin = UserData.Inst.coin;
-			PopupManager.Inst.AddPopup(new PopupParam(PopupManager.PopupType.LobbyMenu, null), false);
-			Lobby.Open<LobbyMenuPopup>(PopupManager.PopupType.LobbyMenu).OnClickedTraining();
-			Lobby.Open<TrainingModePopup>(PopupManager.PopupType.TrainingMode).OnClickedFFA2();
-			Lobby.Until(() => Lobby.InGame(GameMode.PVPAI, GameStage.Status.WaitInput));
+			AiTests.Training(p => p.OnClickedFFA2);
+			GameSlot ai = GameStage.Inst.gameSlots.Single(s => s != GameStage.Inst.gameSlotMySelf && s.state != GameSlot.State.Empty);
+			AiTests.Play(true, () => GameStage.Inst.status == GameStage.Status.ShowGameResultMySelf);
+			Assert.True(ai.blockList.IsGameOver());
+			Assert.Equal((GameSlot.State.Win, GameSlot.State.Lose), (GameStage.Inst.gameSlotMySelf.state, ai.state));
+			Lobby.Open<PVPGameResultPopup>(PopupManager.PopupType.PvpGameWin).OnClickedRetry();
 
-			GameSlot mySelf = GameStage.Inst.gameSlotMySelf;
-			mySelf.SetState(GameSlot.State.Lose, GameStage.Inst.gameStrategy.GetPlayLoseRankGameSlotMySelf());
-			GameStage.Inst.gameStrategy.SetGameLose(mySelf.slotIdx);
+			Lobby.Until(() => Lobby.InGame(GameMode.PVPAI, GameStage.Status.WaitInput));
+			AiTests.Play(false, () => GameStage.Inst.status == GameStage.Status.ShowGameResultMySelf);
+			Assert.True(GameStage.Inst.blockListMySelf.IsGameOver());
+			Assert.Equal((GameSlot.State.Lose, GameSlot.State.Win), (GameStage.Inst.gameSlotMySelf.state, ai.state));
 			Lobby.Open<PVPGameResultPopup>(PopupManager.PopupType.PvpGameLose);
 			FrameLoop.Step(30);
 			Assert.Equal((elo, coin), (UserData.Inst.eloNum, UserData.Inst.coin));

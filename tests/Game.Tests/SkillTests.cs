@@ -165,15 +165,17 @@ public class SkillTests
 
 	// #65
 	[Fact]
-	public void TutorialPlayStartsTheMatchAgainstTheAI()
+	public void TutorialMatchOneIsWonAgainstTheAIAndTheStepMovesOn()
 	{
 		using (StandInServer server = Lobby.Enter())
 		{
 			Assert.Equal(Const.TutorialStep.GamePlay01, UserData.Inst.dynamic.tutorialStep);
 			TutorialPage(Const.TutorialStep.GamePlay01).OnClickedPlay();
-			Lobby.Until(() => StageManager.Inst.currStage == StageManager.StageType.Game);
-			Assert.IsType<GameStrategyPVPAI>(GameStage.Inst.gameStrategy);
+			Lobby.Until(() => Lobby.InGame(GameMode.PVPAI, GameStage.Status.WaitInput));
 			Assert.True(GameStage.Inst.isPVPAI);
+			AiTests.Play(true, () => GameStage.Inst.status == GameStage.Status.ShowGameResultMySelf);
+			Assert.Equal(GameSlot.State.Win, GameStage.Inst.gameSlotMySelf.state);
+			Assert.Equal(Const.TutorialStep.LobbyRewardWait01, UserData.Inst.dynamic.tutorialStep);
 		}
 	}
 
