@@ -2,12 +2,14 @@
 // and fills their inspector fields the way the scene and prefab files would: a field of a
 // component type points at the owner's ancestor of that class, or gets a child carrying it; a
 // prefab field (m_prefab...) gets an object held outside the scene carrying the class its name
-// names; prefabs loaded by path (blocks, effects, skill cuts) are made the same way. Scenes and
+// names; prefabs loaded by path (blocks, effects, skill cuts) are made the same way; tweens call
+// the tween-end handlers their names name. Scenes and
 // art are not written: atlases and fonts are blank.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using UnityEngine;
 
 public static class FirstScene
@@ -58,10 +60,10 @@ public static class FirstScene
 	};
 	const int DefaultLength = 4;
 
-	// Objects ("Class.field") that the code reads several components of one class from.
-	static readonly Dictionary<string, (Type, int)> Components = new Dictionary<string, (Type, int)>
+	// Objects ("Class.field") that the code reads one component of a class from for each value of the class's nested enum.
+	static readonly Dictionary<string, (Type, string)> Components = new Dictionary<string, (Type, string)>
 	{
-		{ "PageSkill.m_goSkillInfoMoveTarget", (typeof(TweenPosition), 5) }, { "PageSkill.m_goFocusSkillSlotMoveTarget", (typeof(TweenPosition), 5) },
+		{ "PageSkill.m_goSkillInfoMoveTarget", (typeof(TweenPosition), "SkillInfoMoveState") }, { "PageSkill.m_goFocusSkillSlotMoveTarget", (typeof(TweenPosition), "SkillInfoMoveState") },
 	};
 
 	static readonly Type[] Scripts = typeof(StageManager).Assembly.GetTypes().Where(t => typeof(MonoBehaviour).IsAssignableFrom(t) && !t.IsAbstract).ToArray();
@@ -165,6 +167,15 @@ public static class FirstScene
 
 	static void Fill(Component owner, GameObject go)
 	{
+		// As the prefab nests them: the pages sit under the centring object inside the scroll view, placed by PageList itself.
+		if (owner is PageList pages)
+		{
+			pages.m_goScrollView = Child(go, "m_goScrollView").AddComponent<UIScrollView>();
+			Fill(pages.m_goScrollView, pages.m_goScrollView.gameObject);
+			pages.m_goPanel = pages.m_goScrollView.panel;
+			pages.m_goCenterOnChild = Child(pages.m_goScrollView.gameObject, "m_goCenterOnChild").AddComponent<UICenterOnChild>();
+			pages.m_parentPage = pages.m_goCenterOnChild.gameObject;
+		}
 		Fill((object)owner, go);
 		// What the code looks up on these objects rather than through a field.
 		if (owner is Ball)
@@ -192,6 +203,9 @@ public static class FirstScene
 			grid.maxPerLine = 4;
 		else if (owner is UIScrollView)
 			go.AddComponent<UIPanel>();
+		// A page's collider is one unit wide: PageList stretches it to the page width, so the page spans it.
+		else if (owner is PageListPage page)
+			page.m_goPageCollider.AddComponent<BoxCollider>().gameObject.AddComponent<UIWidget>().SetDimensions(1, 1920);
 	}
 
 	static void Fill(object owner, GameObject go)
@@ -222,11 +236,12 @@ public static class FirstScene
 				Fill(parent.AddComponent<UIGrid>(), parent);
 				return parent;
 			}
-			if (Components.TryGetValue(key, out (Type type, int count) parts))
+			if (Components.TryGetValue(key, out (Type type, string states) parts))
 			{
 				GameObject target = Child(go, name);
-				for (int i = 0; i < parts.count; i++)
-					target.AddComponent(parts.type);
+				Type states = declaring.GetNestedType(parts.states, BindingFlags.Public | BindingFlags.NonPublic);
+				for (int i = 0; i < (int)Enum.Parse(states, "Max"); i++)
+					JoinTweenEnd(owner, name, (UITweener)target.AddComponent(parts.type), Enum.GetName(states, i));
 				return target;
 			}
 			if (!name.StartsWith("m_prefab") && !name.StartsWith("prefab"))
@@ -256,8 +271,10 @@ public static class FirstScene
 				return child.transform;
 			Component made = child.AddComponent(Kind(type, owner));
 			Fill(made, child);
-			// The pages' lists scroll up and down; only the page list itself scrolls sideways.
-			if (made is UIScrollView scrollView && key != "PageList.m_goScrollView")
+			if (made is UITweener tween)
+				JoinTweenEnd(owner, name, tween);
+			// The pages' lists scroll up and down; only the page list itself (made in Fill) scrolls sideways.
+			if (made is UIScrollView scrollView)
 				scrollView.movement = UIScrollView.Movement.Vertical;
 			return made;
 		}
@@ -290,6 +307,25 @@ public static class FirstScene
 			return plain;
 		}
 		return null;
+	}
+
+	/// <summary>
+	/// Joins the owner's tween-end handler to the tween its name names, as the prefab does: OnCallbackTweenEnd[Stem] for the
+	/// field m_go[Tween][Stem][Move][Target]; for the tween of a state, OnCallbackTweenEnd[Stem]...[Word] where the state's
+	/// name starts with Word. A joined tween waits until the code plays it.
+	/// </summary>
+	static void JoinTweenEnd(object owner, string field, UITweener tween, string state = null)
+	{
+		string stem = Regex.Replace(field, "^m_go(Tween)?|(Move)?(Target)?$", "");
+		foreach (MethodInfo m in owner.GetType().GetMethods())
+		{
+			Match handler = Regex.Match(m.Name, "^OnCallbackTweenEnd" + stem + (state == null ? "$" : "\\w*?([A-Z][a-z]*)$"));
+			if (handler.Success && (state == null || state.StartsWith(handler.Groups[1].Value)) && m.GetParameters().Length == 0)
+			{
+				tween.onFinished.Add(new EventDelegate((MonoBehaviour)owner, m.Name));
+				tween.enabled = false;
+			}
+		}
 	}
 
 	/// <summary>

@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine API: Application, Screen, SystemInfo, Input and their enums.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Runtime.InteropServices;
 
@@ -70,6 +71,13 @@ namespace UnityEngine
 
 	public static class Input
 	{
-		public static bool GetKeyDown(KeyCode key) => false;
+		static readonly HashSet<KeyCode> pressed = new HashSet<KeyCode>();
+
+		public static bool GetKeyDown(KeyCode key) => pressed.Contains(key);
+
+		// Not Unity API: presses the key for the next frame (the start or a test stands in for the device).
+		public static void Press(KeyCode key) => pressed.Add(key);
+
+		internal static void EndFrame() => pressed.Clear();
 	}
 }

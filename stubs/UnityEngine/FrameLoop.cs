@@ -56,6 +56,7 @@ namespace UnityEngine
 					foreach (var o in list) DestroyNow(o);
 				}
 				inFrame = false;
+				Input.EndFrame();
 				SceneManager.LoadPending();
 			}
 		}
@@ -99,6 +100,7 @@ namespace UnityEngine
 			Time.frameCount = 0;
 			step = 1 / 30f;
 			inFrame = hold = false;
+			Input.EndFrame();
 			clock.Restart();
 		}
 
