@@ -145,7 +145,8 @@ public class QuestNavigationManager : MonoBehaviour
 							if(data.count != 0)
 							{
 								// Quest type 7 animates only when a card was received; a
-								// non-negative grade must match param01, -1 matches any grade.
+								// non-negative grade must match param01 unless param01 is -1 (any
+								// grade, as the quest counts it); grade -1 matches any quest.
 								if(m_questNavigation[i].csv.questType == 7)
 								{
 									if(isGetCard)
@@ -158,7 +159,7 @@ public class QuestNavigationManager : MonoBehaviour
 
 										if(grade != -1)
 										{
-											if(m_questNavigation[i].csv.param01 == grade)
+											if(m_questNavigation[i].csv.param01 == grade || m_questNavigation[i].csv.param01 == -1)
 											{
 												SetQuestNavigation(data,i);
 											}
@@ -199,7 +200,7 @@ public class QuestNavigationManager : MonoBehaviour
 									}
 									else if(grade != -1)
 									{
-										if(m_questNavigation[i].csv.param01 == grade)
+										if(m_questNavigation[i].csv.param01 == grade || m_questNavigation[i].csv.param01 == -1)
 										{
 											m_questComplete[i] = true;
 											isUpdateComplete = true;
@@ -296,7 +297,7 @@ public class QuestNavigationManager : MonoBehaviour
 						{
 							if(grade != -1)
 							{
-								if(m_questNavigation[i].csv.param01 == grade)
+								if(m_questNavigation[i].csv.param01 == grade || m_questNavigation[i].csv.param01 == -1)
 								{
 									isPlay = true;
 								}

@@ -102,6 +102,39 @@ public class LobbyTests
 		Assert.Empty(Engine.Errors);
 	}
 
+	// A drag that ends nearer the next page centres it, and the menu follows.
+	[Fact]
+	public void ASwipePastHalfAPageTurnsToTheNextPageAndTheMenuFollows()
+	{
+		using StandInServer server = EnterPlayed();
+		PageMenu menu = LobbyStage.Inst.pageMenu;
+		ClickPage(menu.OnClickedSkill, LobbyStage.Page.Skill);
+		UIScrollView view = LobbyStage.Inst.pageList.m_goScrollView;
+		Swipe(view, -900);	// under half a page: back to the Skill page
+		Assert.Equal(LobbyStage.Page.Skill, Page);
+		Swipe(view, -1200);
+		Assert.Equal(LobbyStage.Page.PVP, Page);
+		Assert.True(menu.m_goSelected[(int)LobbyStage.Page.PVP].activeSelf);
+		Assert.False(menu.m_goSelected[(int)LobbyStage.Page.Skill].activeSelf);
+		Lobby.Until(() => Mathf.Abs(view.panel.clipOffset.x - LobbyStage.Inst.pageList.currPage.transform.localPosition.x) < 1, 5);
+		Assert.Empty(Engine.Errors);
+	}
+
+	// A finger dragged sideways over the page list by the given UI units, then lifted, and the spring let settle.
+	static void Swipe(UIScrollView view, float units)
+	{
+		UICamera.currentTouch = new UICamera.MouseOrTouch { pos = new Vector2(360, 640) };
+		view.Press(true);
+		for (int i = 0; i < 10; i++)
+		{
+			UICamera.currentTouch.pos.x += units / 10 * UIRoot.multiRatio;
+			view.Drag();
+			FrameLoop.Step();
+		}
+		view.Press(false);
+		FrameLoop.Step(30);
+	}
+
 	[Fact]
 	public void TheLobbyMenuOpensEachPopupAndLoadsFriendsFirst()
 	{
@@ -156,22 +189,32 @@ public class LobbyTests
 		Assert.Empty(Engine.Errors);
 	}
 
+	static void Back()
+	{
+		Input.Press(KeyCode.Escape);
+		FrameLoop.Step();
+	}
+
 	[Fact]
-	public void TheBackKeyClosesTheTopPopupAndOnYesSavesAndQuits()
+	public void TheBackKeyClosesTheTopPopupThenAsksToQuitAndOnYesSavesAndQuits()
 	{
 		using StandInServer server = EnterPlayed();
 		Top.OnClickedMenu();
-		Assert.True(Popups.TryClosePopupAtLast());
+		FrameLoop.Step();
+		Back();
 		Lobby.Until(() => Popups.isPopupEmpty, 5);
-		Assert.False(Popups.TryClosePopupAtLast());	// nothing left: the quit question comes
 
 		bool quit = false;
 		UserData.Inst.gameObject.AddComponent<QuitProbe>().onQuit = () => quit = true;
 		UserData.Inst.timestamp = 12345;
-		LobbyStage.OnCallbackEscape((int)Notice.ReturnNotice.No);
+		Back();	// nothing left: the quit question comes
+		Lobby.Open<Notice>(PopupManager.PopupType.NoticeSimple).OnClickedNo();
+		Lobby.Until(() => Popups.isPopupEmpty, 5);
 		Assert.False(quit);
-		LobbyStage.OnCallbackEscape((int)Notice.ReturnNotice.Yes);
-		Assert.True(quit);
+		Back();
+		Assert.Equal(ExLocalization.Instance.GetString(Const.StringKey(67)), NoticeText);
+		Lobby.Open<Notice>(PopupManager.PopupType.NoticeSimple).OnClickedYes();
+		Lobby.Until(() => quit, 5);
 		Assert.Equal(12345, PlayerPrefs.GetInt("TimeStamp", 0));
 	}
 

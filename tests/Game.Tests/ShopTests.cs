@@ -58,6 +58,35 @@ public class ShopTests
 	}
 
 	[Fact]
+	public void ThePacksCardsTurnOneByOneOnTapAndTheCardQuestsBannerShows()
+	{
+		using (StandInServer server = Lobby.Enter())
+		{
+			// Today's card quest (slot 5 draws it or the pack quest), and the banners' snapshot as the lobby takes it.
+			const int Slot = 5;
+			UserData.Inst.userEvent.GetQuest(Slot).questId = CSVManager.Inst.questInfoGroup[Slot].First(q => q.questType == (int)Const.QuestType.SkillCardGet).key;
+			QuestNavigationManager.Inst.Reset();
+			QuestNavigationManager.Inst.SetBeforeQuestCount();
+			PageShop.Inst.OnClickedSkillGachaCoin();
+			ConfirmAndOpen();
+
+			SkillCardPackShowCard[] cards = Result.GetComponentsInChildren<SkillCardPackShowCard>();
+			QuestNavigation banner = QuestNavigationManager.Inst.m_parent.GetComponentsInChildren<QuestNavigation>(true)[Slot];
+			Assert.Equal(server.Store.Settings.CardPackCoinCards, cards.Length);
+			for (int i = 0; i < cards.Length; i++)
+			{
+				Lobby.Until(() => cards[i].state == SkillCardPackShowCard.State.WaitInput && !cards[i].isPlaying, 10);
+				Assert.All(cards.Skip(i + 1), c => Assert.NotEqual(SkillCardPackShowCard.State.WaitInput, c.state));
+				Result.OnClickedShowCardOpen();
+				Assert.Equal(SkillCardPackShowCard.State.Open, cards[i].state);
+				Assert.Equal(i == 0, banner.gameObject.activeSelf);	// the quest is done with the first card shown
+			}
+			Lobby.Until(() => Result.m_goState[(int)CardPackResultPopup.State.Result].activeSelf, 10);
+			Assert.Empty(Engine.Errors);
+		}
+	}
+
+	[Fact]
 	public void CashCardPackSpendsTheCashAndWithoutCashTheNextClickOnlyWarns()
 	{
 		using (StandInServer server = Lobby.Enter())

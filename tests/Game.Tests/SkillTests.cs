@@ -63,6 +63,27 @@ public class SkillTests
 		}
 	}
 
+	// The back key closes the open info: it hides once it has slid out, and the next back key asks to quit.
+	[Fact]
+	public void TheBackKeyClosesTheSkillInfoWhichHidesOnceItHasSlidOut()
+	{
+		using (StandInServer server = Lobby.Enter())
+		{
+			PageSkill page = SkillPage();
+			Card(page, 1).OnClicked();
+			FrameLoop.Step(40);
+			Input.Press(KeyCode.Escape);
+			FrameLoop.Step();
+			Assert.True(page.m_goSkillInfo.activeSelf);
+			Lobby.Until(() => !page.m_goSkillInfo.activeSelf, 5);
+			Assert.False(page.m_goFocusSkillSlot.activeSelf);
+
+			Input.Press(KeyCode.Escape);
+			Lobby.Open<Notice>(PopupManager.PopupType.NoticeSimple);
+			Assert.Empty(Engine.Errors);
+		}
+	}
+
 	// #39
 	[Fact]
 	public void EquippingACardFillsTheSlotAndLeavingThePageSavesItOnTheServer()
@@ -248,8 +269,7 @@ public class SkillTests
 
 			page.m_goTutorialSelectSkillParent.GetComponentInChildren<InvenSkill>().OnClicked();
 			Assert.True(page.m_goSkillInfo.activeSelf);
-			page.OnCallbackTweenEndSkillInfoEnable();
-			Assert.True(page.m_goTutorialLevelUp.activeSelf);
+			Lobby.Until(() => page.m_goTutorialLevelUp.activeSelf, 5);	// once the info has slid in
 
 			page.OnClickedLevelUp();
 			Lobby.Until(() => Shows(PopupManager.PopupType.SkillLevelUp));
