@@ -3,8 +3,8 @@
 // component type points at the owner's ancestor of that class, or gets a child carrying it; a
 // prefab field (m_prefab...) gets an object held outside the scene carrying the class its name
 // names; prefabs loaded by path (blocks, effects, skill cuts) are made the same way; tweens call
-// the tween-end handlers their names name. Scenes and
-// art are not written: atlases and fonts are blank.
+// the tween-end handlers their names name. Scenes and art are not written: atlases and fonts are
+// blank.
 using System;
 using System.Collections.Generic;
 using System.Linq;
