@@ -58,6 +58,14 @@ public static class FirstScene
 	};
 	const int DefaultLength = 4;
 
+	// Collider fields that carry a shape: a box block's square and a special's triangle are polygons, its round one a circle.
+	static readonly Dictionary<string, Type> ColliderClass = new Dictionary<string, Type>
+	{
+		{ "BlockBox.m_collider", typeof(PolygonCollider2D) }, { "BlockBoxSpecialOther.m_colliderTriangle", typeof(PolygonCollider2D) },
+		{ "BlockBoxSpecialOther.m_colliderCircle", typeof(CircleCollider2D) },
+	};
+	const float HalfCell = GameValue.BBTAN_BLOCK_X_SIZE / 2f, BallRadius = 15;
+
 	// Objects ("Class.field") that the code reads several components of one class from.
 	static readonly Dictionary<string, (Type, int)> Components = new Dictionary<string, (Type, int)>
 	{
@@ -165,19 +173,46 @@ public static class FirstScene
 
 	static void Fill(Component owner, GameObject go)
 	{
+		// An item's trigger circle is on the item itself, where its OnTriggerEnter2D is.
+		if (owner is BlockItem)
+			go.AddComponent<CircleCollider2D>().isTrigger = true;
 		Fill((object)owner, go);
 		// What the code looks up on these objects rather than through a field.
 		if (owner is Ball)
 		{
 			go.AddComponent<Rigidbody2D>();
 			go.tag = "Ball";
-			Child(go, "collider").AddComponent<BallCollider>().tag = "Ball";
+			GameObject collider = Child(go, "collider");
+			collider.AddComponent(owner is BallIron ? typeof(BallIronCollider) : typeof(BallCollider)).tag = "Ball";
+			// The normal ball's size (BallInfo.csv: 30); the iron ball (48) passes through and only triggers.
+			CircleCollider2D circle = collider.AddComponent<CircleCollider2D>();
+			circle.radius = owner is BallIron ? 24 : BallRadius;
+			circle.isTrigger = owner is BallIron;
 		}
 		else if (owner is BlockBox box && box.m_collider != null)
 		{
-			box.m_collider.tag = "BlockBox";
-			box.m_collider.gameObject.AddComponent<BlockBoxCollider>();
+			if (owner is BlockBoxSlime slime)
+			{
+				UnityEngine.Object.DestroyImmediate(box.m_collider.gameObject);
+				box.m_collider = slime.m_goColliderCircle;
+				Array.Fill(slime.m_colliderRadius, HalfCell);
+			}
+			foreach (Collider2D c in go.GetComponentsInChildren<Collider2D>(true))
+			{
+				c.tag = "BlockBox";
+				c.gameObject.AddComponent<BlockBoxCollider>();
+				(c as PolygonCollider2D)?.SetPath(0, c.name == "m_colliderTriangle" ? new[] { new Vector2(-HalfCell, -HalfCell), new Vector2(HalfCell, -HalfCell), new Vector2(-HalfCell, HalfCell) }
+					: new[] { new Vector2(-HalfCell, -HalfCell), new Vector2(HalfCell, -HalfCell), new Vector2(HalfCell, HalfCell), new Vector2(-HalfCell, HalfCell) });
+				if (c is CircleCollider2D round) round.radius = HalfCell;
+			}
 		}
+		else if (owner is BlockItem item)
+			Array.Fill(item.m_radius, GameValue.BBTAN_BLOCK_X_SIZE / 3f);
+		else if (owner is GameSlot slot)
+			Board(slot);
+		else if (owner is GameStage stage)
+			for (int i = 0; i < stage.m_goGameSlotOthers.Length; i++)
+				stage.m_goGameSlotOthers[i].transform.localPosition = new Vector3((i + 1) * 2 * GameValue.BBTAN_MAP_WIDTH, 0, 0);
 		else if (owner is Popup)
 		{
 			go.AddComponent<UIPanel>();
@@ -254,7 +289,7 @@ public static class FirstScene
 			GameObject child = Child(go, name);
 			if (type == typeof(Transform))
 				return child.transform;
-			Component made = child.AddComponent(Kind(type, owner));
+			Component made = child.AddComponent(ColliderClass.TryGetValue(key, out Type shape) ? shape : Kind(type, owner));
 			Fill(made, child);
 			// The pages' lists scroll up and down; only the page list itself scrolls sideways.
 			if (made is UIScrollView scrollView && key != "PageList.m_goScrollView")
@@ -300,6 +335,33 @@ public static class FirstScene
 		string kind = owner.GetType().Name.Contains("MySelf") ? "MySelf" : owner.GetType().Name.Contains("Other") ? "Other" : null;
 		Type kindType = kind == null ? null : Scripts.FirstOrDefault(t => t.Name == type.Name + kind && type.IsAssignableFrom(t));
 		return kindType ?? type;
+	}
+
+	/// <summary>
+	/// The board in the slot: its center at the slot's origin, the cells from the top left corner, the ball
+	/// launched from the bottom wall's middle, the walls around it and the hidden wall a little above the launch
+	/// line that lets a ball end at the bottom once it has left it.
+	/// </summary>
+	static void Board(GameSlot slot)
+	{
+		float w = GameValue.BBTAN_MAP_WIDTH / 2, h = GameValue.BBTAN_MAP_HEIGHT / 2;
+		slot.m_blockList.transform.localPosition = new Vector3(-w + GameValue.BBTAN_BLOCK_X_START + HalfCell, h - GameValue.BBTAN_BLOCK_Y_START - HalfCell, 0);
+		slot.m_goUserBall.transform.localPosition = slot.m_goUserBallShotPos.transform.localPosition = new Vector3(0, -h + BallRadius, 0);
+		Wall(slot, "WallLeft", new Vector2(-w, -h), new Vector2(-w, h));
+		Wall(slot, "WallRight", new Vector2(w, -h), new Vector2(w, h));
+		Wall(slot, "WallTop", new Vector2(-w, h), new Vector2(w, h));
+		Wall(slot, "WallBottom", new Vector2(-w, -h), new Vector2(w, -h));
+		Wall(slot, "WallHidden", new Vector2(-w, -h + 4 * BallRadius), new Vector2(w, -h + 4 * BallRadius)).AddComponent<WallHidden>();
+	}
+
+	static GameObject Wall(GameSlot slot, string tag, Vector2 from, Vector2 to)
+	{
+		GameObject wall = Child(slot.gameObject, tag);
+		wall.tag = tag;
+		EdgeCollider2D edge = wall.AddComponent<EdgeCollider2D>();
+		edge.points = new[] { from, to };
+		edge.isTrigger = tag == "WallHidden";
+		return wall;
 	}
 
 	static GameObject Child(GameObject parent, string name)

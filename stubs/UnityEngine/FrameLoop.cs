@@ -37,6 +37,7 @@ namespace UnityEngine
 				if (pace && ahead > 0) Thread.Sleep(TimeSpan.FromSeconds(ahead));
 				inFrame = true;
 				Phase("FixedUpdate");
+				Physics2DWorld.Step(Time.deltaTime);
 				Phase("Start");
 				Phase("Update");
 				foreach (var v in invokes.ToArray())
@@ -93,6 +94,7 @@ namespace UnityEngine
 			objects.Clear();
 			coroutines.Clear();
 			invokes.Clear();
+			Physics2DWorld.Reset();
 			SceneManager.Reset();
 			Time.scaled = Time.unscaled = Time.deltaTime = Time.unscaledDeltaTime = 0;
 			Time.timeScale = 1;

@@ -8,7 +8,7 @@ using Xunit;
 
 /// <summary>
 /// Stage mode: played from the lobby's stage page as the player joins it, and the game stage's
-/// rules offline (no login). The engine moves no ball, so a test hands the balls their hits.
+/// rules offline (no login). Balls are aimed and shot with the game stage's input; the engine flies them.
 /// </summary>
 public class GameStageTests
 {
@@ -37,39 +37,37 @@ public class GameStageTests
 		Assert.True(FrameLoop.RunUntil(() => GameStage.Inst.status == GameStage.Status.WaitInput, 300), string.Join("\n", Engine.Errors));
 	}
 
-	// Aims straight up and shoots; returns the balls once all are in the air.
-	static List<Ball> Shoot()
+	// Aims as the player does, pressing and dragging back from the way the balls are to fly, and lets go.
+	static void Shoot(Vector2 direction)
 	{
 		GameStage stage = GameStage.Inst;
-		stage.gameSlotMySelf.userBall.SetForce(new List<Vector2> { Vector2.up }, 1f);
 		stage.Press(true, Vector2.zero, Vector2.zero);
-		stage.Press(false, Vector2.zero, Vector2.zero);
-		Assert.True(FrameLoop.RunUntil(() => stage.status == GameStage.Status.WaitBallEnd, 300));
-		return stage.gameSlotMySelf.userBall.parentBall.GetComponentsInChildren<Ball>().Where(b => b.name.StartsWith("Ball_")).ToList();
+		FrameLoop.Step();
+		stage.Drag(Vector2.zero, direction * -200f);
+		stage.Press(false, Vector2.zero, direction * -200f);
+		Assert.Equal(GameStage.Status.ShotBall, stage.status);
 	}
 
-	static void Hit(Ball ball, BlockBox box)
+	static Vector2 Aim(float degrees)
 	{
-		box.m_collider.gameObject.SendMessage("OnCollisionEnter2D", new Collision2D(ball.gameObject));
+		return new Vector2(Mathf.Cos(degrees * Mathf.Deg2Rad), Mathf.Sin(degrees * Mathf.Deg2Rad));
 	}
 
-	static void ReturnBalls(List<Ball> balls)
+	// Shoots and lets the balls fly until they are all back and the turn has ended. Returns the
+	// points before a result adds its own.
+	static int PlayTurn(Vector2 direction, Action eachFrame = null)
 	{
-		GameObject wall = new GameObject("WallBottom") { tag = "WallBottom" };
-		foreach (Ball ball in balls)
+		GameStage stage = GameStage.Inst;
+		int points = stage.gamePoint;
+		Shoot(direction);
+		Assert.True(FrameLoop.RunUntil(() =>
 		{
-			ball.SetEnableCollisionWallBottom();
-			ball.GetComponentInChildren<BallCollider>().gameObject.SendMessage("OnCollisionEnter2D", new Collision2D(wall));
-		}
-	}
-
-	static List<BlockBox> Boxes()
-	{
-		BlockInfo[,] list = GameStage.Inst.blockListMySelf.list;
-		List<BlockBox> boxes = new List<BlockBox>();
-		foreach (BlockInfo info in list)
-			if (info.block is BlockBox box) boxes.Add(box);
-		return boxes;
+			eachFrame?.Invoke();
+			if (stage.status == GameStage.Status.ShowGameResultMySelf) return true;
+			points = stage.gamePoint;
+			return stage.status == GameStage.Status.WaitInput;
+		}, 30 * 120), Lobby.Log);
+		return points;
 	}
 
 	static PageStage StagePage()
@@ -97,21 +95,16 @@ public class GameStageTests
 		Lobby.Until(() => StageManager.Inst.currStage == StageManager.StageType.Game && GameStage.Inst.status == GameStage.Status.WaitInput);
 	}
 
-	// Plays turns to the result: each turn destroys every box (win) or hits none (lose). Returns the
-	// points of the hits (1 each) and destroyed boxes (10 each). No request is in flight: frames run free.
+	// Plays turns to the result: to win, low shots to either side that climb the walls and rattle
+	// among the boxes; to lose, straight up, one hit a ball. Returns the points of the hits and
+	// destroyed boxes. No request is in flight: frames run free.
 	static int PlayToResult(bool win)
 	{
 		GameStage stage = GameStage.Inst;
 		int points = 0;
 		FrameLoop.pace = false;
-		while (stage.status != GameStage.Status.ShowGameResultMySelf)
-		{
-			List<Ball> balls = Shoot();
-			foreach (BlockBox box in win ? Boxes() : new List<BlockBox>())
-				for (points += 10; box.duration > 0; points++) Hit(balls[0], box);
-			ReturnBalls(balls);
-			Lobby.Until(() => stage.status == GameStage.Status.WaitInput || stage.status == GameStage.Status.ShowGameResultMySelf);
-		}
+		for (int turn = 0; stage.status != GameStage.Status.ShowGameResultMySelf; turn++)
+			points = PlayTurn(win ? Aim(turn % 2 == 0 ? 15 : 165) : Vector2.up);
 		FrameLoop.pace = true;
 		Assert.Equal(win ? GameSlot.State.Win : GameSlot.State.Lose, stage.gameSlotMySelf.state);
 		return points;
@@ -221,6 +214,15 @@ public class GameStageTests
 		}
 	}
 
+	// The fixed stage offline, waiting for the first shot, its board emptied.
+	static BlockList ClearedBoard()
+	{
+		Boot();
+		PlayStage(FixedStage);
+		GameStage.Inst.blockListMySelf.InitList();
+		return GameStage.Inst.blockListMySelf;
+	}
+
 	static CSVBlockInfo Csv(int key)
 	{
 		return CSVManager.Inst.blockInfo[key];
@@ -229,10 +231,7 @@ public class GameStageTests
 	[Fact]
 	public void MovingTheBoardDropsItemsAtTheirLastRowAndABoxThereEndsTheGame()
 	{
-		Boot();
-		PlayStage(FixedStage);
-		BlockList blockList = GameStage.Inst.blockListMySelf;
-		blockList.InitList();
+		BlockList blockList = ClearedBoard();
 		Block item = blockList.ChangeBlock(0, 7, Csv(11), 0, 0, false);
 		BlockBox box = (BlockBox)blockList.ChangeBlock(1, 6, Csv(31), 5, 3, false);
 		Assert.Equal(3, box.duration);
@@ -249,13 +248,79 @@ public class GameStageTests
 		Assert.True(blockList.IsGameOver());
 	}
 
+	// On a cleared board, a box with two hits left high on the right and a column-line item on the
+	// way: a shot at 60 degrees passes through the item (a trigger: no bounce) and sets it off, bounces
+	// off the right wall, then off the box's bottom, with no loss of speed. The box breaks, the first
+	// ball back sets the next shot's spot, the turn ends and the stage's next line comes in.
+	[Fact]
+	public void AShotBallPassesAnItemBouncesOffTheWallAndABoxThatBreaksAndTheTurnEndsWhenAllAreBack()
+	{
+		BlockList blockList = ClearedBoard();
+		GameStage stage = GameStage.Inst;
+		BlockBox box = (BlockBox)blockList.ChangeBlock(5, 0, Csv(31), 2, 2, false);
+		BlockItem item = (BlockItem)blockList.ChangeBlock(5, 5, Csv(11), 0, 0, false);
+		Ball first = stage.gameSlotMySelf.userBall.parentBall.GetComponentsInChildren<Ball>(true).First(b => b.name == "Ball_00");
+		List<Vector2> turns = new List<Vector2>();
+		Vector2? atItem = null;
+		float landing = float.NaN;
+		bool broke = false;
+		PlayTurn(Aim(60), () =>
+		{
+			broke |= box.duration == 0;
+			if (first.gameObject.activeSelf)
+			{
+				Vector2 v = first.rigid.velocity;
+				if (turns.Count == 0 || (turns[turns.Count - 1] - v).magnitude > 1f) turns.Add(v);
+				if (item.IsUsed() && atItem == null) atItem = v;
+			}
+			else if (turns.Count > 0 && float.IsNaN(landing))
+				landing = first.transform.position.x;
+		});
+
+		Assert.Equal(3, turns.Count);
+		Vector2 shot = turns[0];
+		Assert.True(shot.x > 0 && shot.y > 0);
+		Assert.Equal(shot, atItem.Value);
+		Assert.Equal(new Vector2(-shot.x, shot.y), turns[1]);
+		Assert.Equal(new Vector2(-shot.x, -shot.y), turns[2]);
+		Assert.True(broke);
+		Assert.Null(blockList.list[1, 5].block);	// both used up and gone when the board moved down
+		Assert.Null(blockList.list[6, 5].block);
+		Assert.Equal(1, stage.gameTurn);
+		Assert.Equal(GameStage.Status.WaitInput, stage.status);
+		Assert.Contains(Enumerable.Range(0, GameValue.BBTAN_BLOCK_COUNT_X), x => blockList.list[0, x].block != null);
+		Assert.True(landing < 0);
+		Assert.Equal(landing, stage.gameSlotMySelf.userBall.transform.position.x, 1f);
+	}
+
+	// A ball fast enough to cross a box within one frame still hits it; a box whose collider is
+	// disabled or inactive lets the balls through to the top wall and back.
+	[Fact]
+	public void AFastBallStillHitsABoxAndADisabledOrInactiveColliderLetsItThrough()
+	{
+		BlockList blockList = ClearedBoard();
+		BlockBox box = (BlockBox)blockList.ChangeBlock(3, 2, Csv(31), 40, 40, false);
+		FrameLoop.step = 0.5f;	// a ball flies 900 a frame; the box is 115 deep
+		PlayTurn(Vector2.up);
+		FrameLoop.step = 1 / 30f;
+		Assert.Equal(40 - GameStage.Inst.gameStrategy.GetInitBallCount(), box.duration);	// each ball once, straight back down
+
+		blockList.InitList();
+		box = (BlockBox)blockList.ChangeBlock(3, 2, Csv(31), 40, 40, false);
+		box.m_collider.enabled = false;
+		PlayTurn(Vector2.up);
+		Assert.Equal(40, box.duration);
+
+		box.m_collider.enabled = true;
+		box.m_collider.gameObject.SetActive(false);
+		PlayTurn(Vector2.up);
+		Assert.Equal(40, box.duration);
+	}
+
 	[Fact]
 	public void ABombAtTheCornerHitsTheBoxesInRangeByPercentButNotItself()
 	{
-		Boot();
-		PlayStage(FixedStage);
-		BlockList blockList = GameStage.Inst.blockListMySelf;
-		blockList.InitList();
+		BlockList blockList = ClearedBoard();
 		BlockBox self = (BlockBox)blockList.ChangeBlock(0, 0, Csv(31), 40, 40, false);
 		BlockBox near = (BlockBox)blockList.ChangeBlock(1, 1, Csv(31), 40, 40, false);
 		BlockBox small = (BlockBox)blockList.ChangeBlock(0, 1, Csv(31), 3, 3, false);
