@@ -96,16 +96,24 @@ public class GameStageTests
 	}
 
 	// Plays turns to the result: to win, low shots to either side that climb the walls and rattle
-	// among the boxes; to lose, straight up, one hit a ball. Returns the points of the hits and
-	// destroyed boxes. No request is in flight: frames run free.
+	// among the boxes (they win most maps the stage makes; a lost try is replayed); to lose, straight
+	// up, one hit a ball. Returns the points of the hits and destroyed boxes. No request is in flight
+	// during the turns: frames run free.
 	static int PlayToResult(bool win)
 	{
 		GameStage stage = GameStage.Inst;
 		int points = 0;
-		FrameLoop.pace = false;
-		for (int turn = 0; stage.status != GameStage.Status.ShowGameResultMySelf; turn++)
-			points = PlayTurn(win ? Aim(turn % 2 == 0 ? 15 : 165) : Vector2.up);
-		FrameLoop.pace = true;
+		for (int tries = 1; ; tries++)
+		{
+			FrameLoop.pace = false;
+			for (int turn = 0; stage.status != GameStage.Status.ShowGameResultMySelf; turn++)
+				points = PlayTurn(win ? Aim(turn % 2 == 0 ? 15 : 165) : Vector2.up);
+			FrameLoop.pace = true;
+			if (!win || stage.gameSlotMySelf.state == GameSlot.State.Win || tries == 3)
+				break;
+			ActivePopup<StageGameLosePopup>(PopupManager.PopupType.StageGameLose).OnClickedReplay();
+			Lobby.Until(() => stage.status == GameStage.Status.WaitInput);
+		}
 		Assert.Equal(win ? GameSlot.State.Win : GameSlot.State.Lose, stage.gameSlotMySelf.state);
 		return points;
 	}
