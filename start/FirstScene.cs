@@ -223,7 +223,11 @@ public static class FirstScene
 			Board(slot);
 		else if (owner is GameStage stage)
 			for (int i = 0; i < stage.m_goGameSlotOthers.Length; i++)
+			{
+				// The other boards are drawn small, at the scale their balls' speed is set for.
 				stage.m_goGameSlotOthers[i].transform.localPosition = new Vector3((i + 1) * 2 * GameValue.BBTAN_MAP_WIDTH, 0, 0);
+				stage.m_goGameSlotOthers[i].transform.localScale = Vector3.one * UserBallOther.BallSpeedScale;
+			}
 		else if (owner is Popup)
 		{
 			go.AddComponent<UIPanel>();

@@ -27,14 +27,15 @@ public class AiTests
 	{
 		Vector2 direction = new Vector2(Mathf.Cos(degrees * Mathf.Deg2Rad), Mathf.Sin(degrees * Mathf.Deg2Rad));
 		Stage.Press(true, Vector2.zero, Vector2.zero);
-		try { Stage.Drag(Vector2.zero, direction * -200f); } catch (ArgumentOutOfRangeException) { }
+		FrameLoop.Step();
+		Stage.Drag(Vector2.zero, direction * -200f);
 		Stage.Press(false, Vector2.zero, direction * -200f);
 	}
 
 	/// <summary>
 	/// Plays the player's turns until the end holds. A good player takes its time (two shots of the
 	/// first AI's for one) and aims round the board; a bad one shoots straight up at once. No request is
-	/// in flight: frames run free.
+	/// in flight: frames run free, until the caller paces them for its next request.
 	/// </summary>
 	public static void Play(bool good, Func<bool> end)
 	{
@@ -42,7 +43,6 @@ public class AiTests
 		int turn = 0, aiShots = 0;
 		bool aiShooting = false;
 		FrameLoop.pace = false;
-		int f0 = Time.frameCount; var sw = System.Diagnostics.Stopwatch.StartNew();
 		Assert.True(FrameLoop.RunUntil(() =>
 		{
 			if (ai.userBall.shotBall && !aiShooting) aiShots++;
@@ -51,7 +51,6 @@ public class AiTests
 				Shoot(good ? 30 + turn++ * 37 % 120 : 90);
 			return end();
 		}, 30 * 60 * 5), Lobby.Log);
-		Console.WriteLine($"PLAY good={good} frames={Time.frameCount - f0} turns={turn} aiShots={aiShots} wall={sw.Elapsed.TotalSeconds:f1}");
 	}
 
 	static GameSlot[] Ais { get { return Stage.gameSlots.Where(s => s != Stage.gameSlotMySelf && s.state != GameSlot.State.Empty).ToArray(); } }
