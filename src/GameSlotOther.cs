@@ -7,7 +7,8 @@ using System.Collections.Generic;
 /// </summary>
 public class GameSlotOther : GameSlot
 {
-	// AI 조준: 미리보기볼 수, 미리보기볼이 세는 최대 상자 수, 미리보기를 기다리는 최대 시간
+	// The AI's aim: the preview shots, the distinct boxes a preview counts at most, and the seconds it
+	// waits for them after the last one is fired.
 	const int PreBallCount = 20;
 	const int PreBallCollisionBoxMax = 10;
 	const float PreBallWaitTimeMax = 1f;

@@ -243,6 +243,9 @@ public class PvpTests
 			int elo = UserData.Inst.eloNum, coin = UserData.Inst.coin;
 			AiTests.Training(p => p.OnClickedFFA2);
 			GameSlot ai = GameStage.Inst.gameSlots.Single(s => s != GameStage.Inst.gameSlotMySelf && s.state != GameSlot.State.Empty);
+			// Both boards start with the same line, and the AI holds the cards it was dealt.
+			Assert.Equal(Enumerable.Range(0, 7).Select(x => GameStage.Inst.blockListMySelf.list[0, x].csvBlockInfo), Enumerable.Range(0, 7).Select(x => ai.blockList.list[0, x].csvBlockInfo));
+			Assert.Equal(GameStage.Inst.gameStrategy.gameUserInfo[ai.slotIdx].skillId, Enumerable.Range(0, 3).Select(i => ai.gameSkillList.GetSkillData(i).skillId));
 			AiTests.Play(true, () => GameStage.Inst.status == GameStage.Status.ShowGameResultMySelf);
 			Assert.True(ai.blockList.IsGameOver());
 			Assert.Equal((GameSlot.State.Win, GameSlot.State.Lose), (GameStage.Inst.gameSlotMySelf.state, ai.state));
