@@ -277,6 +277,9 @@ public class GameStage : MonoBehaviour, IGamePlayInput
 		gameSlotMySelf.UpdateShowPoisonFogTurn();
 		gameSlotMySelf.UpdateBlackOutTurn();
 
+		// The other slots' losses may have ended the game during the turn end.
+		if (!gameSlotMySelf.isPlaying) yield break;
+
 		if (gameStrategy.CheckGameEndWinMySelf())
 		{
 			gameSlotMySelf.SetState(GameSlot.State.Win, GameValue.GameWinRank);
