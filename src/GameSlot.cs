@@ -73,6 +73,8 @@ public class GameSlot : MonoBehaviour {
 	protected Beyond m_beyond = null;
 
 	public GameObject m_prefabSkillAttackArrow;
+	public Blade m_goSkillBlade;
+	public GameObject m_prefabComboBlockAttackArrow;
 
 	// 결과
 	protected int m_gamePlayRankByServer;
@@ -341,6 +343,7 @@ public class GameSlot : MonoBehaviour {
 		m_gameResultRankByServer = 0;
 
 		InitGameBg();
+		m_gameSlotUI.Init( this, Const.EffectType.AttackedDiscount, Const.EffectType.AttackedDiscountByCreateBlock );
 
 		// 스킬 초기화 
 		ResetSkillInfo();
@@ -459,6 +462,44 @@ public class GameSlot : MonoBehaviour {
 
 		// 스킬사용할때 슬롯스킬카드 모두 비활성
 		m_goGameSkillList.UseGameSkillSlot( skillIdx, true );
+	}
+
+	/// <summary>
+	/// The cards used act by their kind: ball skills on the next shot (UserBall reads
+	/// lastUseSkillData), a board skill on this board, attack skills fly to the other slots' boards
+	/// and passives to their card cells. The player's card uses count for the quests.
+	/// </summary>
+	protected void ActUseSkillList()
+	{
+		foreach( SkillData skillData in m_useSkillData )
+		{
+			if( skillData.csv.specialType == 4 )	// 패시브형 스킬
+			{
+				ShowSkillPassiveArrow( skillData );
+				continue;
+			}
+
+			if( isMySelf )
+			{
+				UserData.Inst.AddQuest( Const.QuestType.SkillCardUse, 1, skillData.skillId, skillData.grade );
+			}
+			switch( skillData.skillType )
+			{
+			case Const.SkillType.Blade:
+				m_goSkillBlade.gameObject.SetActive( true );
+				m_goSkillBlade.Init( m_blockList, skillData.GetParam( 0 ), skillData.GetParam( 1 ) );
+				break;
+			case Const.SkillType.PoisonFog:
+			case Const.SkillType.BlackOut:
+			case Const.SkillType.SkillLock:
+			case Const.SkillType.Vortex:
+			case Const.SkillType.Gravity:
+			case Const.SkillType.Wall:
+			case Const.SkillType.Division:
+				ShowSkillAttackArrow( skillData );
+				break;
+			}
+		}
 	}
 
 	public virtual bool IsEnableUseSkill()
@@ -1217,6 +1258,74 @@ public class GameSlot : MonoBehaviour {
 	
 	public virtual void AddGameEvent( GameEvent gameEvent ) {}
 	
+	#endregion
+
+	#region Combo - Attack
+
+	List<ComboBlockAttackArrow> m_comboBlockAttackArrow = new List<ComboBlockAttackArrow>();
+
+	/// <summary>
+	/// The turn end's combo attack: the combo's attack blocks (the slot type's table) first take off
+	/// this slot's own attacked count, and what is left flies to every playing slot of another team;
+	/// a slot under Mirror sends it back. The combo then starts again.
+	/// </summary>
+	public void AttackByCombo()
+	{
+		int attack = GameSlotType.Inst.GetAttackedBlockCountByCombo( GameStage.Inst.slotType, GetCombo() );
+		if ( attack > 0 )
+		{
+			Vector2 discount = GameSlotType.Inst.GetDiscountForDestroyAttackedBlock( m_attackedCount, attack );
+			if ( discount.x > 0 )
+			{
+				DiscountAttacked( m_slotIdx, sendIdx, ( int )discount.x, false, false );
+			}
+			attack -= ( int )discount.y;
+
+			List<bool> isMirror = new List<bool>();
+			for ( int i = 0; i < Const.PlayerSlotMax; i++ )
+			{
+				GameSlot gameSlot = GameStage.Inst.gameSlots[ i ];
+				bool isTarget = attack > 0 && gameSlot != null && m_teamIdx != gameSlot.teamIdx && gameSlot.isPlaying;
+				isMirror.Add( isTarget && gameSlot.isMirror );
+				if ( !isTarget )
+				{
+					continue;
+				}
+
+				if ( gameSlot.isMirror )
+				{
+					gameSlot.ShowMirrorEffect();
+					ShowComboBlockAttackArrow( gameSlot, this, m_attackedCountSendIdx[ gameSlot.slotIdx ], attack, true );
+				}
+				else
+				{
+					ShowComboBlockAttackArrow( this, gameSlot, sendIdx, attack, false );
+				}
+			}
+			AddGameEvent( new GameEvent( GameEventType.SyncGameData, new GameEventSyncComboAttack( GameDataType.GameDataType_ComboAttack, attack, 0, 0, 0, isMirror ) ) );
+		}
+		ResetCombo();
+	}
+
+	/// <summary>
+	/// The arrow flies from the sender's combo gauge to the target's attacked block list, and the
+	/// target counts the attack when it lands. Arrows are pooled and reused once landed.
+	/// </summary>
+	private void ShowComboBlockAttackArrow( GameSlot from, GameSlot to, int arrowSendIdx, int attack, bool isMirror )
+	{
+		ComboBlockAttackArrow arrow = m_comboBlockAttackArrow.Find( a => !a.isPlaying );
+		if ( arrow == null )
+		{
+			arrow = NGUITools.AddChild( m_gameSlotUI.parentComboBlockEffect, m_prefabComboBlockAttackArrow ).GetComponent< ComboBlockAttackArrow >();
+			m_comboBlockAttackArrow.Add( arrow );
+		}
+		arrow.gameObject.SetActive( true );
+
+		Vector3 localPosFrom = m_gameSlotUI.GetComboBlockEffectFromWorldPosToLocalPos( from.m_gameSlotUI.goComboUI.goCenter.transform.position );
+		Vector3 localPosTo = m_gameSlotUI.GetComboBlockEffectFromWorldPosToLocalPos( to.m_gameSlotUI.worldPosAttackedBlockListCenter );
+		arrow.Init( from, to, localPosFrom, localPosTo, isMirror ? DurationMirror : DurationAttack, arrowSendIdx, attack, GameValue.GetComboGaugeStep( m_gameSlotUI.comboGaugeCount ), isMirror );
+	}
+
 	#endregion
 
 	#region Skill - Passive

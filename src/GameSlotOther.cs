@@ -90,6 +90,55 @@ public class GameSlotOther : GameSlot
 		}
 	}
 
+	/// <summary>
+	/// The cards used act as the player's do, and the slot shows them.
+	/// </summary>
+	public override void UseSkillList()
+	{
+		base.UseSkillList();
+		ActUseSkillList();
+		( ( GameSlotUIOther )m_gameSlotUI ).UseSkill( m_useSkillData );
+	}
+
+	/// <summary>
+	/// The AI counts its own combo: every box broken in its turn.
+	/// </summary>
+	public override void DestroyBox( BlockBox block )
+	{
+		SetCombo( m_comboCount + 1 );
+	}
+
+	/// <summary>
+	/// The AI's turn end: its combo attacks, then its attacked count comes in as attacked blocks.
+	/// </summary>
+	public override void CreateBlockByAttackedCombo()
+	{
+		AttackByCombo();
+		int attackedDiscount;
+		GetCreateBlockByAttackedCombo( out attackedDiscount );
+		if( attackedDiscount > 0 )
+		{
+			DiscountAttackedByCreateBlockMyself( attackedDiscount );
+		}
+	}
+
+	protected override void DiscountAttackedByCreateBlockMyself( int attackedDiscount )
+	{
+		DiscountAttacked( m_slotIdx, sendIdx++, attackedDiscount, true, false );
+	}
+
+	/// <summary>
+	/// This slot sends nothing, but counts its sends as the player's strategy does, so its attacks
+	/// keep rising sendIdx.
+	/// </summary>
+	public override void AddGameEvent( GameEvent gameEvent )
+	{
+		if( gameEvent.type == GameEventType.SyncGameData )
+		{
+			sendIdx++;
+		}
+	}
+
 	protected override void ChangeBlock( int x, int y, CSVBlockInfo csvBlockInfo, int initDuration, int duration, bool showCreateEffect )
 	{
 		m_blockList.ChangeBlock( x, y, csvBlockInfo, initDuration, duration, showCreateEffect );

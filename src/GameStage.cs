@@ -170,6 +170,7 @@ public class GameStage : MonoBehaviour, IGamePlayInput
 			if (gameSlots[i].state != GameSlot.State.Empty) gameSlots[i].SetState(GameSlot.State.Play, 0);
 		}
 		gameSlotMySelf.sendIdx = 1;
+		InitSkillInfo();
 
 		int ballCount = gameStrategy.GetInitBallCount();
 		gameSlotMySelf.InitBallInfo(UserData.Inst.ballId);
@@ -178,6 +179,33 @@ public class GameStage : MonoBehaviour, IGamePlayInput
 
 		AddNextTurnLine(true);
 		StartWaitInput();
+	}
+
+	/// <summary>
+	/// The cards of every used slot (the equipped ones, an AI's dealt ones), which online PVP has from
+	/// the server's session ready; a stage game disables the cards locked in stage mode. Passive
+	/// cards start with the game.
+	/// </summary>
+	void InitSkillInfo()
+	{
+		for (int i = 0; i < gameSlots.Length; i++)
+		{
+			if (gameSlots[i].state == GameSlot.State.Empty) continue;
+			if (!(gameStrategy is GameStrategyPVPUser))
+			{
+				SkillData[] skillData = new SkillData[SkillData.MaxSkillCount];
+				bool[] isEnabled = new bool[SkillData.MaxSkillCount];
+				for (int j = 0; j < skillData.Length; j++)
+				{
+					skillData[j] = new SkillData();
+					skillData[j].Init(gameStrategy.gameUserInfo[i].skillId[j], 0, gameStrategy.gameUserInfo[i].skillLevel[j]);
+					isEnabled[j] = gameMode != GameMode.Stage || !skillData[j].csv.isLockedInStageMode;
+				}
+				gameSlots[i].InitSkillInfo(skillData, isEnabled);
+			}
+			gameSlots[i].UseSkillPassive();
+			gameSlots[i].ResetSkillInfo();
+		}
 	}
 
 	public void Replay()
@@ -249,7 +277,8 @@ public class GameStage : MonoBehaviour, IGamePlayInput
 		SetStatus(Status.ShotBall);
 		boxDestroyCountInTurn = 0;
 		ResetWaitInputBallShotTime();
-		gameSlotMySelf.ShotBall(gameStrategy.GetInitBallCount());
+		int ballCount = gameStrategy.GetInitBallCount();
+		gameSlotMySelf.ShotBall(ballCount + ballCount * gameSlotMySelf.GetPlusBallCountPercent() / 100);
 	}
 
 	/// <summary>
@@ -259,6 +288,13 @@ public class GameStage : MonoBehaviour, IGamePlayInput
 	IEnumerator CoTurnEnd()
 	{
 		SetStatus(Status.WaitBallEndAfterTurnEnd);
+		int combo = gameSlotMySelf.GetCombo();
+		if (gameStrategy.isPVPStage && combo > 0)
+		{
+			UserData.Inst.AddQuest(Const.QuestType.PVPPlayCombo, 1, combo);
+			UserData.Inst.AddAchievement(Const.AchievementType.PVPComboCount, combo);
+		}
+		gameSlotMySelf.AttackByCombo();
 		for (Block.TurnEndStep step = Block.TurnEndStep.StepNormal; step < Block.TurnEndStep.Max; step++)
 		{
 			blockListMySelf.StartTurnEnd(step);
@@ -274,6 +310,8 @@ public class GameStage : MonoBehaviour, IGamePlayInput
 		gameSlotMySelf.SetUserBallNextPos();
 		gameSlotMySelf.UpdateShowPoisonFogTurn();
 		gameSlotMySelf.UpdateBlackOutTurn();
+		gameSlotMySelf.CreateBlockByAttackedCombo();
+		gameSlotMySelf.ResetSkillInfo();
 
 		if (gameStrategy.CheckGameEndWinMySelf())
 		{

@@ -55,6 +55,7 @@ public static class FirstScene
 		{ "TutorialGameInput.m_goStep", "Step" }, { "UFO.m_ufoBeamCreate", GameValue.BBTAN_BLOCK_COUNT_X },
 		{ "UserBallShotPos.m_goCannonMon", "CannonMonState" }, { "PageSkill.m_goInvenSkillBgTile", 6 },
 		{ "PageMenu.m_goMenu", (int)LobbyStage.Page.Max }, { "PageMenu.m_goSelected", (int)LobbyStage.Page.Max }, { "PageMenu.m_button", (int)LobbyStage.Page.Max }, { "UserBallShotPos.m_goCannon", "CannonState" },
+		{ "GameSkillList.m_goGameSkillSlot", SkillData.MaxSkillCount },
 	};
 	const int DefaultLength = 4;
 
@@ -166,6 +167,12 @@ public static class FirstScene
 	static void Fill(Component owner, GameObject go)
 	{
 		Fill((object)owner, go);
+		// A move tween (idle until played) ends in its owner's OnCallbackTweenEnd, as the prefabs wire it.
+		if (owner.GetType().GetMethod("OnCallbackTweenEnd", Type.EmptyTypes) != null && owner.GetType().GetField("m_goTweenMove")?.GetValue(owner) is UITweener move)
+		{
+			move.enabled = false;
+			move.onFinished.Add(new EventDelegate((MonoBehaviour)owner, "OnCallbackTweenEnd"));
+		}
 		// What the code looks up on these objects rather than through a field.
 		if (owner is Ball)
 		{
@@ -243,9 +250,10 @@ public static class FirstScene
 		{
 			if (type.IsAbstract || type == typeof(Component) || type == typeof(MonoBehaviour) || type == typeof(Behaviour))
 				return null;
-			// A reference to the owner's own ancestor, as a child's back-pointer to its slot or page.
-			bool vertical = type == typeof(UIScrollView) && name.Contains("Vertical");
-			for (Transform up = go.transform; up != null && !vertical; up = up.parent)
+			// A reference to the owner's own ancestor, as a child's back-pointer to its slot or page
+			// (a Transform field is a part of its own).
+			bool own = type == typeof(UIScrollView) && name.Contains("Vertical") || type == typeof(Transform);
+			for (Transform up = go.transform; up != null && !own; up = up.parent)
 			{
 				Component ancestor = up.gameObject.GetComponent(type);
 				if (ancestor != null)
