@@ -1,0 +1,94 @@
+using System.Linq;
+using GameServer;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Combos, combo attacks and skill cards in the game, played from the lobby a new guest reaches.
+/// </summary>
+public class GameSkillTests
+{
+	static GameStage Stage { get { return GameStage.Inst; } }
+	static GameSlot Me { get { return Stage.gameSlotMySelf; } }
+	static GameSlot AI { get { return Stage.gameSlots.First(s => s != Me && s.state == GameSlot.State.Play); } }
+
+	// A one-to-one training match (the player against an AI) from the lobby menu.
+	static StandInServer EnterTraining()
+	{
+		StandInServer server = Lobby.Enter();
+		UserData.Inst.dynamic.tutorialStep = Const.TutorialStep.Complete;
+		PopupManager.Inst.AddPopup(new PopupParam(PopupManager.PopupType.LobbyMenu, null), false);
+		Lobby.Open<LobbyMenuPopup>(PopupManager.PopupType.LobbyMenu).OnClickedTraining();
+		Lobby.Open<TrainingModePopup>(PopupManager.PopupType.TrainingMode).OnClickedFFA2();
+		Lobby.Until(() => Lobby.InGame(GameMode.PVPAI, GameStage.Status.WaitInput));
+		FrameLoop.pace = false;
+		return server;
+	}
+
+	static int AttackedBlocks(GameSlot slot)
+	{
+		return slot.blockList.list.Cast<BlockInfo>().Count(i => i.blockType == Const.BlockType.BoxAttacked || i.blockType == Const.BlockType.BoxAttackedDouble);
+	}
+
+	static string Exceptions { get { return string.Join("\n", Engine.Errors.Where(e => e.Contains("Exception"))); } }
+
+	// FFA2's combo table: 6 combo attack with 2 blocks, 10 with 3; an attacked block costs 1 attack.
+	[Fact]
+	public void AComboAttackFirstTakesOffTheAttackersOwnAttackedCountAndEveryLandedAttackCountsOnce()
+	{
+		using (EnterTraining())
+		{
+			GameSlot me = Me, ai = AI;
+			ai.SetCombo(6);
+			ai.AttackByCombo();
+			Assert.Equal(0, ai.GetCombo());
+			Lobby.Until(() => me.currAttackedCount == 2, 5);
+			ai.SetCombo(6);
+			ai.AttackByCombo();
+			Lobby.Until(() => me.currAttackedCount == 4, 5);
+
+			me.SetCombo(10);
+			me.AttackByCombo();
+			Assert.Equal(1, me.currAttackedCount);	// 3 of the 4 taken off, nothing left to send
+			FrameLoop.Step(90);
+			Assert.Equal(0, ai.currAttackedCount);
+
+			me.SetCombo(10);
+			me.AttackByCombo();
+			Assert.Equal(0, me.currAttackedCount);
+			Lobby.Until(() => ai.currAttackedCount == 2, 5);
+			Assert.Equal("", Exceptions);
+		}
+	}
+
+	[Fact]
+	public void TheAttackedCountComesInAsAttackedBlocksAtTheTurnEndTwelveAtMostAndTheRestWaits()
+	{
+		using (EnterTraining())
+		{
+			GameSlot me = Me, ai = AI;
+			me.blockList.InitList();
+			ai.blockList.InitList();
+			for (int i = 0; i < 4; i++)
+			{
+				ai.SetCombo(20);	// 6 blocks
+				ai.AttackByCombo();
+				me.SetCombo(6);
+				me.AttackByCombo();
+				FrameLoop.Step();	// the player's send goes out (and counts) at the frame's end
+			}
+			Lobby.Until(() => me.currAttackedCount == 24 && ai.currAttackedCount == 8, 5);
+
+			me.CreateBlockByAttackedCombo();
+			Assert.Equal(Const.AttackedLimitCount, AttackedBlocks(me));
+			Assert.Equal(24 - Const.AttackedLimitCount, me.currAttackedCount);
+
+			// The AI's turn end attacks with its combo first: 2 blocks off its 8, 6 in.
+			ai.SetCombo(6);
+			ai.CreateBlockByAttackedCombo();
+			Assert.Equal(6, AttackedBlocks(ai));
+			Assert.Equal(0, ai.currAttackedCount);
+			Assert.Equal("", Exceptions);
+		}
+	}
+}
