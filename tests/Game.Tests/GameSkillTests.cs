@@ -13,9 +13,10 @@ public class GameSkillTests
 	static GameSlot AI { get { return Stage.gameSlots.First(s => s != Me && s.state == GameSlot.State.Play); } }
 
 	// A one-to-one training match (the player against an AI) from the lobby menu.
-	static StandInServer EnterTraining()
+	static StandInServer EnterTraining(params int[] cards)
 	{
 		StandInServer server = Lobby.Enter();
+		for (int i = 0; i < cards.Length; i++) Equip(server, i, cards[i]);
 		UserData.Inst.dynamic.tutorialStep = Const.TutorialStep.Complete;
 		PopupManager.Inst.AddPopup(new PopupParam(PopupManager.PopupType.LobbyMenu, null), false);
 		Lobby.Open<LobbyMenuPopup>(PopupManager.PopupType.LobbyMenu).OnClickedTraining();
@@ -23,6 +24,28 @@ public class GameSkillTests
 		Lobby.Until(() => Lobby.InGame(GameMode.PVPAI, GameStage.Status.WaitInput));
 		FrameLoop.pace = false;
 		return server;
+	}
+
+	// Cards of a skill for the player, on the server and in UserData as a card pack gives them, equipped in the slot.
+	static void Equip(StandInServer server, int slot, int skillId)
+	{
+		lock (server.Store) server.Store.AddCards(Lobby.Me(server), skillId, 1);
+		UserData.Inst.PurchaseSkillByServer(CSVManager.Inst.skillInfo[skillId], 1);
+		UserData.Inst.SetSkillSlot(slot, skillId);
+	}
+
+	// The player's hand: a press opens it, then the card is pressed, dragged up past the use line and let go.
+	static void UseCard(int index)
+	{
+		GameSkillList hand = Me.gameSkillList;
+		GameSkillSlot card = hand.m_goGameSkillSlot[index];
+		Vector2 at = card.transform.position, up = hand.transform.TransformPoint(new Vector3(0f, 1500f, 0f));
+		card.Press(true, at, at);
+		card.Press(false, Vector2.zero, Vector2.zero);
+		card.Press(true, at, at);
+		card.Drag(up, up);
+		card.Press(false, Vector2.zero, Vector2.zero);
+		Lobby.Until(() => !card.gameObject.activeSelf && !hand.isUpdateUseSkill, 5);
 	}
 
 	static int AttackedBlocks(GameSlot slot)
@@ -88,6 +111,23 @@ public class GameSkillTests
 			ai.CreateBlockByAttackedCombo();
 			Assert.Equal(6, AttackedBlocks(ai));
 			Assert.Equal(0, ai.currAttackedCount);
+			Assert.Equal("", Exceptions);
+		}
+	}
+
+	[Fact]
+	public void AnAttackCardInTrainingFliesToTheAIsBoardAndActsThereAndTheCardUseCountsForTheQuest()
+	{
+		using (EnterTraining((int)Const.SkillType.BlackOut, (int)Const.SkillType.SkillLock))
+		{
+			QuestData quest = UserData.Inst.userEvent.questData[3];
+			quest.questId = 5;	// use 5 cards of any kind
+			GameSlot ai = AI;
+			UseCard(0);
+			Assert.Equal(Const.SkillType.BlackOut, Me.lastUseSkillData.skillType);
+			Lobby.Until(() => ai.isBlackOut, 5);
+			Assert.False(Me.isBlackOut);
+			Assert.Equal(1, quest.count);
 			Assert.Equal("", Exceptions);
 		}
 	}
