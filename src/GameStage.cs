@@ -183,15 +183,20 @@ public class GameStage : MonoBehaviour, IGamePlayInput
 
 	/// <summary>
 	/// The cards of every used slot (the equipped ones, an AI's dealt ones), which online PVP has from
-	/// the server's session ready; a stage game disables the cards locked in stage mode. Passive
-	/// cards start with the game.
+	/// the server's session ready; a stage game disables the cards locked in stage mode. The passive
+	/// cards of the slots played here start with the game.
 	/// </summary>
 	void InitSkillInfo()
 	{
 		for (int i = 0; i < gameSlots.Length; i++)
 		{
 			if (gameSlots[i].state == GameSlot.State.Empty) continue;
-			if (!(gameStrategy is GameStrategyPVPUser))
+			if (gameStrategy is GameStrategyPVPUser)
+			{
+				// An online player's own game starts its passive cards.
+				if (!gameSlots[i].isMySelf) continue;
+			}
+			else
 			{
 				SkillData[] skillData = new SkillData[SkillData.MaxSkillCount];
 				bool[] isEnabled = new bool[SkillData.MaxSkillCount];
@@ -278,7 +283,7 @@ public class GameStage : MonoBehaviour, IGamePlayInput
 		boxDestroyCountInTurn = 0;
 		ResetWaitInputBallShotTime();
 		int ballCount = gameStrategy.GetInitBallCount();
-		gameSlotMySelf.ShotBall(ballCount + ballCount * gameSlotMySelf.GetPlusBallCountPercent() / 100);
+		gameSlotMySelf.ShotBall(ballCount + ballCount * (gameSlotMySelf.GetPlusBallCountPercent() + gameSlotMySelf.GetAngryBallCountPercent()) / 100);
 	}
 
 	/// <summary>
@@ -294,6 +299,8 @@ public class GameStage : MonoBehaviour, IGamePlayInput
 			UserData.Inst.AddQuest(Const.QuestType.PVPPlayCombo, 1, combo);
 			UserData.Inst.AddAchievement(Const.AchievementType.PVPComboCount, combo);
 		}
+		int comboBombPercent = gameSlotMySelf.GetTurnEndComboBombPercent(combo);
+		if (comboBombPercent > 0 && gameSlotMySelf.IsTurnEndComboBomb()) blockListMySelf.SetBlockDiscountPercentAll(comboBombPercent, false);
 		gameSlotMySelf.AttackByCombo();
 		for (Block.TurnEndStep step = Block.TurnEndStep.StepNormal; step < Block.TurnEndStep.Max; step++)
 		{
