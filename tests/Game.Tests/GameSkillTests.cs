@@ -23,6 +23,9 @@ public class GameSkillTests
 		Lobby.Open<TrainingModePopup>(PopupManager.PopupType.TrainingMode).OnClickedFFA2();
 		Lobby.Until(() => Lobby.InGame(GameMode.PVPAI, GameStage.Status.WaitInput));
 		FrameLoop.pace = false;
+		// The AI's dealt passive cards have landed, and a Mirror among them (which sends attacks back) has run out.
+		FrameLoop.Step();
+		Lobby.Until(() => !AI.IsShowingEffect() && !AI.isMirror);
 		return server;
 	}
 
@@ -116,10 +119,14 @@ public class GameSkillTests
 	}
 
 	[Fact]
-	public void AnAttackCardInTrainingFliesToTheAIsBoardAndActsThereAndTheCardUseCountsForTheQuest()
+	public void APassiveCardStartsWithATrainingMatchAndAnAttackCardFliesToTheAIsBoardAndCountsForTheQuest()
 	{
-		using (EnterTraining((int)Const.SkillType.BlackOut, (int)Const.SkillType.SkillLock))
+		using (EnterTraining((int)Const.SkillType.BlackOut, (int)Const.SkillType.SkillLock, (int)Const.SkillType.PlusBall))
 		{
+			// The passive card starts with the game: it leaves the hand and flies to its cell.
+			Assert.False(Me.gameSkillList.m_goGameSkillSlot[2].gameObject.activeSelf);
+			Lobby.Until(() => Me.GetPassiveSkillData(Const.SkillType.PlusBall) != null, 5);
+
 			QuestData quest = UserData.Inst.userEvent.questData[3];
 			quest.questId = 5;	// use 5 cards of any kind
 			GameSlot ai = AI;
