@@ -9,6 +9,7 @@ public class GameSlotMySelf : GameSlot
 {
 	public GameObject m_prefabComboBlockCreateArrow;
 	List<ComboBlockCreateArrow> m_comboBlockCreateArrow = new List<ComboBlockCreateArrow>();
+	public SkillCharCut m_goSkillCharCut;
 
 	public override bool isMySelf { get { return true; } }
 	public override float waitBallTime { get { return GameStage.Inst.waitBallTime; } }
@@ -113,6 +114,7 @@ public class GameSlotMySelf : GameSlot
 	public override void UseSkillList()
 	{
 		base.UseSkillList();
+		m_goSkillCharCut.Init( m_useSkillData );
 		ActUseSkillList();
 	}
 

@@ -24,7 +24,8 @@ public static class FirstScene
 		{ "OptionChina", typeof(OptionPopup) },
 	};
 
-	// Prefab fields ("Class.field" or "field") whose name does not name the class their prefab carries.
+	// Prefab fields ("Class.field" or "field") and numbered prefab paths (their name without the number) whose name
+	// does not name the class their prefab carries.
 	static readonly Dictionary<string, Type> PrefabClass = new Dictionary<string, Type>
 	{
 		{ "m_prefabAudio", typeof(WaitAndCallback) }, { "m_prefabGameCloseShuter", typeof(GameCloseShutter) },
@@ -32,7 +33,7 @@ public static class FirstScene
 		{ "m_prefabBlackOutBubl", typeof(TweenController) }, { "LanguagePopup.m_prefab", typeof(LanguageItem) },
 		{ "UIImageLabel.m_prefab", typeof(UIImageChar) }, { "BlockCoin", typeof(BlockItem) },
 		{ "m_prefabAttendNormalItem", typeof(AttendItem) }, { "m_prefabAttendSpecialItem", typeof(AttendItem) },
-		{ "EloGradePopup.m_prefabItem", typeof(EloGradeItem) },
+		{ "EloGradePopup.m_prefabItem", typeof(EloGradeItem) }, { "GameCut", typeof(GameSkillCut) },
 	};
 
 	// Inspector arrays ("Class.field") whose length the code checks: a number, or the Max of the
@@ -144,7 +145,7 @@ public static class FirstScene
 		if (path.StartsWith("Prefabs/Effect"))
 			return Prefab(typeof(EffectParticle));
 		string name = path.Substring(path.LastIndexOf('/') + 1);
-		return Prefab(PrefabClass.TryGetValue(name, out Type c) ? c : ScriptNamed(name));
+		return Prefab(PrefabClass.TryGetValue(name.TrimEnd("0123456789".ToCharArray()), out Type c) ? c : ScriptNamed(name));
 	}
 
 	static Type ScriptNamed(string name, string suffix = "")
