@@ -179,12 +179,6 @@ public static class FirstScene
 			pages.m_parentPage = pages.m_goCenterOnChild.gameObject;
 		}
 		Fill((object)owner, go);
-		// A move tween (idle until played) ends in its owner's OnCallbackTweenEnd, as the prefabs wire it.
-		if (owner.GetType().GetMethod("OnCallbackTweenEnd", Type.EmptyTypes) != null && owner.GetType().GetField("m_goTweenMove")?.GetValue(owner) is UITweener move)
-		{
-			move.enabled = false;
-			move.onFinished.Add(new EventDelegate((MonoBehaviour)owner, "OnCallbackTweenEnd"));
-		}
 		// What the code looks up on these objects rather than through a field.
 		if (owner is Ball)
 		{
