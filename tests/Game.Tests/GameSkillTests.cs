@@ -138,4 +138,76 @@ public class GameSkillTests
 			Assert.Equal("", Exceptions);
 		}
 	}
+
+	// Turns aimed low to either side, which climb the walls and rattle among the boxes.
+	static void PlayTurn(int turn, System.Action eachFrame = null)
+	{
+		GameStageTests.PlayTurn(GameStageTests.Aim(turn % 2 == 0 ? 15 : 165), eachFrame);
+	}
+
+	static int BallPool()
+	{
+		return Me.userBall.parentBall.GetComponentsInChildren<Ball>(true).Count(b => System.Text.RegularExpressions.Regex.IsMatch(b.name, @"^Ball_\d+$"));
+	}
+
+	[Fact]
+	public void AComboInTrainingShowsItsGaugeAndItsAttackBlocksComeOnTheAIsBoardAndABigOneCountsForTheQuest()
+	{
+		using (EnterTraining())
+		{
+			QuestData quest = UserData.Inst.userEvent.questData[3];
+			quest.questId = 6;	// a combo of 5 or more, once
+			GameSlot me = Me, ai = AI;
+			int gauge = 0, bestCombo = 0;
+			for (int turn = 0; (ai.currAttackedCount == 0 || bestCombo < 5) && Stage.status == GameStage.Status.WaitInput; turn++)
+			{
+				int combo = 0;
+				PlayTurn(turn, () =>
+				{
+					combo = System.Math.Max(combo, me.GetCombo());
+					gauge = System.Math.Max(gauge, me.m_gameSlotUI.comboGaugeCount);
+				});
+				bestCombo = System.Math.Max(bestCombo, combo);
+				if (ai.currAttackedCount == 0 && combo >= 3) Lobby.Until(() => ai.currAttackedCount > 0, 5);
+			}
+			Assert.True(gauge > 0 && ai.currAttackedCount > 0, "gauge " + gauge);
+			// The balls fly as they may: a combo of 5 or more before the game ends counts once, a lesser one not.
+			Assert.Equal(bestCombo >= 5 ? 1 : 0, quest.count);
+
+			int attacked = ai.currAttackedCount;
+			ai.CreateBlockByAttackedCombo();
+			Assert.Equal(System.Math.Min(attacked, Const.AttackedLimitCount), AttackedBlocks(ai));
+			Assert.Equal("", Exceptions);
+		}
+	}
+
+	// #-: a stage's ball card changes the turn's shot, a board card on a later turn acts on the board.
+	[Fact]
+	public void InAStageABallCardDoublesItsTurnsShotAndABoardCardUsedOnALaterTurnHitsTheBoxes()
+	{
+		using (StandInServer server = Lobby.Enter())
+		{
+			Equip(server, 0, (int)Const.SkillType.DoubleBall);
+			Equip(server, 1, (int)Const.SkillType.Blade);
+			QuestData quest = UserData.Inst.userEvent.questData[3];
+			quest.questId = 5;	// use 5 cards of any kind
+			GameStageTests.PlayFromChapterList(1);
+			FrameLoop.pace = false;
+
+			UseCard(0);
+			int balls = Stage.gameStrategy.GetInitBallCount() * Me.lastUseSkillData.GetParam(0) / 100;
+			Assert.True(balls > Stage.gameStrategy.GetInitBallCount());
+			PlayTurn(0);
+			Assert.Equal(balls, BallPool());
+			Assert.Null(Me.lastUseSkillData);
+
+			System.Func<int> durations = () => Me.blockList.list.Cast<BlockInfo>().Select(i => i.block as BlockBox).Where(b => b != null).Sum(b => b.duration);
+			int before = durations();
+			UseCard(1);
+			Lobby.Until(() => durations() < before, 5);
+			PlayTurn(1);
+			Assert.Equal(2, quest.count);
+			Assert.Equal("", Exceptions);
+		}
+	}
 }

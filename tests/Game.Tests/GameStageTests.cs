@@ -48,14 +48,14 @@ public class GameStageTests
 		Assert.Equal(GameStage.Status.ShotBall, stage.status);
 	}
 
-	static Vector2 Aim(float degrees)
+	internal static Vector2 Aim(float degrees)
 	{
 		return new Vector2(Mathf.Cos(degrees * Mathf.Deg2Rad), Mathf.Sin(degrees * Mathf.Deg2Rad));
 	}
 
 	// Shoots and lets the balls fly until they are all back and the turn has ended. Returns the
 	// points before a result adds its own.
-	static int PlayTurn(Vector2 direction, Action eachFrame = null)
+	internal static int PlayTurn(Vector2 direction, Action eachFrame = null)
 	{
 		GameStage stage = GameStage.Inst;
 		int points = stage.gamePoint;
@@ -87,7 +87,7 @@ public class GameStageTests
 	}
 
 	// The stage page's chapter list: the stage's item opens its info popup, Play starts it.
-	static void PlayFromChapterList(int stageNum)
+	internal static void PlayFromChapterList(int stageNum)
 	{
 		LobbyStage.Inst.SetPage(LobbyStage.Page.Stage, false);
 		StageItem(stageNum).OnClickedStage();
