@@ -182,32 +182,30 @@ public class GameStage : MonoBehaviour, IGamePlayInput
 	}
 
 	/// <summary>
-	/// The cards of every used slot (the equipped ones, an AI's dealt ones), which online PVP has from
-	/// the server's session ready; a stage game disables the cards locked in stage mode. The passive
-	/// cards of the slots played here start with the game.
+	/// The player's equipped cards (a stage game disables those locked in stage mode); online PVP has
+	/// every slot's from the server's session ready, an AI game deals the AIs' at its start. The
+	/// passive cards of the slots played here start with the game.
 	/// </summary>
 	void InitSkillInfo()
 	{
+		bool isOnline = gameStrategy is GameStrategyPVPUser;
+		if (!isOnline)
+		{
+			GameUserInfo userInfo = gameStrategy.gameUserInfo[gameSlotMySelf.slotIdx];
+			SkillData[] skillData = new SkillData[SkillData.MaxSkillCount];
+			bool[] isEnabled = new bool[SkillData.MaxSkillCount];
+			for (int i = 0; i < skillData.Length; i++)
+			{
+				skillData[i] = new SkillData();
+				skillData[i].Init(userInfo.skillId[i], 0, userInfo.skillLevel[i]);
+				isEnabled[i] = gameMode != GameMode.Stage || !skillData[i].csv.isLockedInStageMode;
+			}
+			gameSlotMySelf.InitSkillInfo(skillData, isEnabled);
+		}
+
 		for (int i = 0; i < gameSlots.Length; i++)
 		{
-			if (gameSlots[i].state == GameSlot.State.Empty) continue;
-			if (gameStrategy is GameStrategyPVPUser)
-			{
-				// An online player's own game starts its passive cards.
-				if (!gameSlots[i].isMySelf) continue;
-			}
-			else
-			{
-				SkillData[] skillData = new SkillData[SkillData.MaxSkillCount];
-				bool[] isEnabled = new bool[SkillData.MaxSkillCount];
-				for (int j = 0; j < skillData.Length; j++)
-				{
-					skillData[j] = new SkillData();
-					skillData[j].Init(gameStrategy.gameUserInfo[i].skillId[j], 0, gameStrategy.gameUserInfo[i].skillLevel[j]);
-					isEnabled[j] = gameMode != GameMode.Stage || !skillData[j].csv.isLockedInStageMode;
-				}
-				gameSlots[i].InitSkillInfo(skillData, isEnabled);
-			}
+			if (gameSlots[i].state == GameSlot.State.Empty || (isOnline && !gameSlots[i].isMySelf)) continue;
 			gameSlots[i].UseSkillPassive();
 			gameSlots[i].ResetSkillInfo();
 		}
