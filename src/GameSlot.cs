@@ -74,6 +74,7 @@ public class GameSlot : MonoBehaviour {
 
 	public GameObject m_prefabSkillAttackArrow;
 	public Blade m_goSkillBlade;
+	public UFO m_goSkillUFO;
 	public GameObject m_prefabComboBlockAttackArrow;
 
 	// 결과
@@ -466,7 +467,7 @@ public class GameSlot : MonoBehaviour {
 
 	/// <summary>
 	/// The cards used act by their kind: ball skills on the next shot (UserBall reads
-	/// lastUseSkillData), a board skill on this board, attack skills fly to the other slots' boards
+	/// lastUseSkillData), a board skill on this board (the UFO's beams on random columns), attack skills fly to the other slots' boards
 	/// and passives to their card cells. The player's card uses count for the quests.
 	/// </summary>
 	protected void ActUseSkillList()
@@ -488,6 +489,16 @@ public class GameSlot : MonoBehaviour {
 			case Const.SkillType.Blade:
 				m_goSkillBlade.gameObject.SetActive( true );
 				m_goSkillBlade.Init( m_blockList, skillData.GetParam( 0 ), skillData.GetParam( 1 ) );
+				break;
+			case Const.SkillType.UFO:
+				List<int> attackLineX = new List<int>();
+				for( int x = 0; x < Const.BlockListX; x++ )
+				{
+					attackLineX.Add( x );
+				}
+				attackLineX.ShuffleList();
+				m_goSkillUFO.gameObject.SetActive( true );
+				m_goSkillUFO.Init( m_blockList, Vector3.zero, attackLineX.GetRange( 0, Mathf.Min( skillData.GetParam( 0 ), attackLineX.Count ) ), skillData.GetParam( 1 ) );
 				break;
 			case Const.SkillType.PoisonFog:
 			case Const.SkillType.BlackOut:

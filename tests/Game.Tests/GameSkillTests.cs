@@ -181,14 +181,15 @@ public class GameSkillTests
 		}
 	}
 
-	// #-: a stage's ball card changes the turn's shot, a board card on a later turn acts on the board.
+	// A stage's ball card changes the turn's shot, board cards on later turns act on the board.
 	[Fact]
-	public void InAStageABallCardDoublesItsTurnsShotAndABoardCardUsedOnALaterTurnHitsTheBoxes()
+	public void InAStageABallCardDoublesItsTurnsShotAndBoardCardsUsedOnLaterTurnsHitTheBoxes()
 	{
 		using (StandInServer server = Lobby.Enter())
 		{
 			Equip(server, 0, (int)Const.SkillType.DoubleBall);
 			Equip(server, 1, (int)Const.SkillType.Blade);
+			Equip(server, 2, (int)Const.SkillType.UFO);
 			QuestData quest = UserData.Inst.userEvent.questData[3];
 			quest.questId = 5;	// use 5 cards of any kind
 			GameStageTests.PlayFromChapterList(1);
@@ -206,7 +207,12 @@ public class GameSkillTests
 			UseCard(1);
 			Lobby.Until(() => durations() < before, 5);
 			PlayTurn(1);
-			Assert.Equal(2, quest.count);
+
+			before = durations();
+			UseCard(2);	// the UFO's beams on some columns
+			Lobby.Until(() => durations() < before, 5);
+			PlayTurn(0);
+			Assert.Equal(3, quest.count);
 			Assert.Equal("", Exceptions);
 		}
 	}
