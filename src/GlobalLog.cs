@@ -117,7 +117,7 @@ public class GlobalLog
 		
 		// Standard Base64 can contain '+', '/' and '='. The string is appended without
 		// URL-escaping, so the receiving side must accept it raw.
-		string strUrl = "http://bi.analytics.example/track/businessanalysis?data=" + Base64Encode( loginLogJson );
+		string strUrl = NetworkManager.Inst.m_logURL + "track/businessanalysis?data=" + Base64Encode( loginLogJson );
 		// The loop only waits for completion. w.error is never checked, so a failed send is
 		// silently dropped.
 		WWW w = new WWW(strUrl);
@@ -173,7 +173,7 @@ public class GlobalLog
 		// method.
 		string loginLogJson = JsonUtility.ToJson( rolebuildLog );
 		
-		string strUrl = "http://bi.analytics.example/track/businessanalysis?data=" + Base64Encode( loginLogJson );
+		string strUrl = NetworkManager.Inst.m_logURL + "track/businessanalysis?data=" + Base64Encode( loginLogJson );
 		WWW w = new WWW(strUrl);
 		while (!w.isDone) yield return null;
 	}
@@ -225,7 +225,7 @@ public class GlobalLog
 
 		string loginLogJson = JsonUtility.ToJson( roleloginLog );
 		
-		string strUrl = "http://bi.analytics.example/track/businessanalysis?data=" + Base64Encode( loginLogJson );
+		string strUrl = NetworkManager.Inst.m_logURL + "track/businessanalysis?data=" + Base64Encode( loginLogJson );
 		WWW w = new WWW(strUrl);
 		while (!w.isDone) yield return null;
 	}
@@ -275,7 +275,7 @@ public class GlobalLog
 
 		string loginLogJson = JsonUtility.ToJson( newstagesLog );
 		
-		string strUrl = "http://bi.analytics.example/track/businessanalysis?data=" + Base64Encode( loginLogJson );
+		string strUrl = NetworkManager.Inst.m_logURL + "track/businessanalysis?data=" + Base64Encode( loginLogJson );
 		WWW w = new WWW(strUrl);
 		while (!w.isDone) yield return null;
 	}
@@ -347,7 +347,7 @@ public class GlobalLog
 
 		string loginLogJson = JsonUtility.ToJson( rechargeLog );
 		
-		string strUrl = "http://bi.analytics.example/track/businessanalysis?data=" + Base64Encode( loginLogJson );
+		string strUrl = NetworkManager.Inst.m_logURL + "track/businessanalysis?data=" + Base64Encode( loginLogJson );
 		WWW w = new WWW(strUrl);
 		while (!w.isDone) yield return null;
 	}
@@ -405,7 +405,7 @@ public class GlobalLog
 
 		string loginLogJson = JsonUtility.ToJson( levelupLog );
 		
-		string strUrl = "http://bi.analytics.example/track/businessanalysis?data=" + Base64Encode( loginLogJson );
+		string strUrl = NetworkManager.Inst.m_logURL + "track/businessanalysis?data=" + Base64Encode( loginLogJson );
 		WWW w = new WWW(strUrl);
 		while (!w.isDone) yield return null;
 	}
@@ -485,7 +485,7 @@ public class GlobalLog
 
 		string loginLogJson = JsonUtility.ToJson( shoptradeLog );
 		
-		string strUrl = "http://bi.analytics.example/track/businessanalysis?data=" + Base64Encode( loginLogJson );
+		string strUrl = NetworkManager.Inst.m_logURL + "track/businessanalysis?data=" + Base64Encode( loginLogJson );
 		WWW w = new WWW(strUrl);
 		while (!w.isDone) yield return null;
 	}

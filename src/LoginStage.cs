@@ -88,6 +88,11 @@ public class LoginStage : MonoBehaviour
 			PopupManager.Inst.AddPopup(new PopupParam(PopupManager.PopupType.GotoMarket, null));
 			yield break;
 		}
+		if (m_ret == (int)GetVersionState.OkServerOff)
+		{
+			PopupManager.Inst.AddNoticeSimple(Notice.Type.Ok, Const.StringKey(230), StageManager.Inst.CallbackGotoLogin, false);
+			yield break;
+		}
 		if (m_ret != (int)GetVersionState.Ok)
 		{
 			Fail(Protocol.Max);
@@ -131,10 +136,13 @@ public class LoginStage : MonoBehaviour
 		ApplyServerData();
 
 		yield return StartCoroutine(ProtocolManager.Inst.GetServerInfo(OnResult));
+		GameServerManager.Inst.OnConnectAndLogin();
 		yield return StartCoroutine(ProtocolManager.Inst.GetUserReward(OnResult));
 		yield return StartCoroutine(ProtocolManager.Inst.GetUserRank(OnResult));
 		UserData.Inst.CheckAndUpdateData();
 		UserData.Inst.Save();
+		yield return StartCoroutine(GlobalLog.Inst.SendLoginLog());
+		yield return StartCoroutine(GlobalLog.Inst.SendRoleloginLog());
 
 		// Lobby
 		QuestNavigationManager.Inst.Reset();

@@ -35,6 +35,8 @@ public class NetworkManager : NetworkManagerBase
 
 	// Base URL of the web API, ending in '/'.
 	public string m_serverURL = "http://127.0.0.1:8080/";
+	// Base URL of the BI analytics server (GlobalLog), ending in '/'.
+	public string m_logURL = "http://127.0.0.1:8080/";
 
 	public GameServerType ServerType = GameServerType.Release;
 	public string ServerName = "Release";

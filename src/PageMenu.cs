@@ -37,17 +37,33 @@ public class PageMenu : MonoBehaviour
 		}
 	}
 
+	// During the tutorial the menu leads the way: the Skill page from MoveSkill to its level-up, otherwise the Tutorial page.
+	private LobbyStage.Page TutorialPage()
+	{
+		Const.TutorialStep step = UserData.Inst.@dynamic.tutorialStep;
+		return (step == Const.TutorialStep.LobbyRewardOk_MoveSkill || step == Const.TutorialStep.LobbySkillLevelUp) ? LobbyStage.Page.Skill : LobbyStage.Page.Tutorial;
+	}
+
 	public void UpdateTutorialStep()
 	{
 		bool isTutorial = UserData.Inst.@dynamic.isTutorial;
 		for (int i = 0; i < m_button.Length; i++)
 		{
-			m_button[i].isEnabled = (isTutorial == false || i == (int)LobbyStage.Page.Tutorial);
+			m_button[i].isEnabled = (isTutorial == false || i == (int)TutorialPage());
 		}
 	}
 
 	private void OnClickedPage(LobbyStage.Page page)
 	{
+		// Following the tutorial's way moves it on: the Skill page to its level-up, the Tutorial page to match 2.
+		if (UserData.Inst.@dynamic.isTutorial && page == TutorialPage())
+		{
+			if (UserData.Inst.@dynamic.tutorialStep == Const.TutorialStep.LobbyRewardOk_MoveSkill)
+				UserData.Inst.@dynamic.tutorialStep = Const.TutorialStep.LobbySkillLevelUp;
+			else if (UserData.Inst.@dynamic.tutorialStep == Const.TutorialStep.LobbySkillLevelUpOk_MoveTutorial)
+				UserData.Inst.@dynamic.tutorialStep = Const.TutorialStep.GamePlay02;
+			LobbyStage.Inst.UpdateTutorialStep();
+		}
 		if (m_page != page)
 			LobbyStage.Inst.SetPage(page);
 	}

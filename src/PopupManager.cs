@@ -421,7 +421,7 @@ public class PopupManager : MonoBehaviour
 		string strCode = string.Format("{0}:{1}:{2}", code, code02, code03);
 
 		string str = string.Format( ExLocalization.Instance.GetString(Const.StringKey(500)), strCode);
-		PopupManager.Inst.AddNoticeSimpleText(Notice.Type.Ok, str, null);
+		PopupManager.Inst.AddNoticeSimpleText(Notice.Type.Ok, str, callback);
 		Debug.LogError("[debug] Network Failed " + str);
 	}
 

@@ -13,6 +13,7 @@ using UnityEngine;
 public static class FirstScene
 {
 	public static string ApiUrl = "http://127.0.0.1:8080/";
+	public static string LogUrl = "http://127.0.0.1:8080/";
 	public static NetworkManager.GameServerType ServerType = NetworkManager.GameServerType.Release;
 
 	// The class each popup prefab carries, in PopupType order, where the type's name does not say it.
@@ -83,6 +84,7 @@ public static class FirstScene
 
 		NetworkManager network = Root<NetworkManager>("NetworkManager");
 		network.m_serverURL = ApiUrl;
+		network.m_logURL = LogUrl;
 		network.ServerType = ServerType;
 
 		foreach (Type t in new[] { typeof(SystemManager), typeof(StageManager), typeof(ProtocolManager), typeof(UserData),

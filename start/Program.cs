@@ -12,6 +12,7 @@ public static class Program
 	{
 		JsonElement settings = JsonDocument.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "settings.json"))).RootElement;
 		FirstScene.ApiUrl = settings.GetProperty("ApiUrl").GetString();
+		FirstScene.LogUrl = settings.GetProperty("LogUrl").GetString();
 		FirstScene.ServerType = Enum.Parse<NetworkManager.GameServerType>(settings.GetProperty("ServerType").GetString());
 
 		FirstScene.Register();

@@ -42,6 +42,8 @@ namespace GameServer
 		public int Binary { get; set; } = 927;
 		public string ResourceFolder { get; set; } = "res";
 		public int Resource { get; set; }
+		// The asset bundles a resource version above 0 lists and serves.
+		public string Bundles { get; set; } = Path.Combine(AppContext.BaseDirectory, "Bundles");
 		public bool ServerOff { get; set; }
 
 		public int StartCoin { get; set; } = 1000;

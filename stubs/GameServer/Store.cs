@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.Json;
 
 namespace GameServer
 {
@@ -37,6 +38,8 @@ namespace GameServer
 		// Only a test's own call puts anything here.
 		public List<Item> Gifts = new List<Item>();
 		public Dictionary<string, List<Item>> Purchases = new Dictionary<string, List<Item>>();
+		// The web session whose save last changed the data.
+		public string SavedBy;
 	}
 
 	public sealed class Store
@@ -44,6 +47,9 @@ namespace GameServer
 		public readonly Settings Settings;
 		public readonly Dictionary<int, Player> Players = new Dictionary<int, Player>();
 		readonly Dictionary<string, int> m_webSessions = new Dictionary<string, int>();
+		readonly Dictionary<string, int> m_webLoginTs = new Dictionary<string, int>();
+		// The BI analytics events received (decoded JSON), kept while the server runs.
+		public readonly List<JsonElement> Analytics = new List<JsonElement>();
 		readonly Random m_random = new Random();
 		int m_nextMemberNo = 10001;
 
@@ -127,16 +133,34 @@ namespace GameServer
 		{
 			string id = Guid.NewGuid().ToString("N");
 			m_webSessions[id] = p.MemberNo;
+			m_webLoginTs[id] = p.Ts;
 			return id;
 		}
 
 		// PS carries the whole Set-Cookie value ("SID=<id>; path=/").
+		static string WebSessionId(string ps)
+		{
+			string id = ps.Split(';')[0];
+			return id.Substring(id.IndexOf('=') + 1).Trim();
+		}
+
 		public Player FindWebSession(string ps)
 		{
 			if (string.IsNullOrEmpty(ps)) return null;
-			string id = ps.Split(';')[0];
-			id = id.Substring(id.IndexOf('=') + 1).Trim();
-			return m_webSessions.TryGetValue(id, out int no) ? Find(no) : null;
+			return m_webSessions.TryGetValue(WebSessionId(ps), out int no) ? Find(no) : null;
+		}
+
+		// A save is stale when another web session saved the player's data after this one logged in.
+		public bool IsStaleSave(string ps, Player p)
+		{
+			string id = WebSessionId(ps);
+			return p.SavedBy != null && p.SavedBy != id && p.Ts > m_webLoginTs[id];
+		}
+
+		public void Saved(string ps, Player p)
+		{
+			p.SavedBy = WebSessionId(ps);
+			Bump(p);
 		}
 
 		public int MaxLevel => Settings.LevelUpCards.Count + 1;

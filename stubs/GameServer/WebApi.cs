@@ -1,11 +1,14 @@
 // Stand-in for the game's PHP web API: "<name>.php" requests (form fields, or none for a plain GET),
 // replies <response><code>..</code>...</response> in XML. The last path segment names the endpoint.
+// Also the asset-bundle download (<folder>/<NNN>/ list and Android/ files) and the BI analytics
+// endpoint (track/businessanalysis?data=<Base64 JSON>), whose events it keeps in Store.Analytics.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
+using System.Text.Json;
 using System.Threading.Tasks;
 using System.Xml.Linq;
 
@@ -53,13 +56,13 @@ namespace GameServer
 				fields[WebUtility.UrlDecode(kv[0])] = kv.Length > 1 ? WebUtility.UrlDecode(kv[1]) : "";
 			}
 			string cookie = null;
-			XElement reply;
+			byte[] bytes;
 			lock (m_store)
 			{
 				f = fields;
-				reply = Dispatch(ctx.Request.Url.Segments.Last(), ref cookie);
+				bytes = Resource(ctx.Request.Url.AbsolutePath.TrimStart('/'))
+					?? Encoding.UTF8.GetBytes(Dispatch(ctx.Request.Url.Segments.Last(), ref cookie).ToString(SaveOptions.DisableFormatting));
 			}
-			byte[] bytes = Encoding.UTF8.GetBytes(reply.ToString(SaveOptions.DisableFormatting));
 			if (cookie != null) ctx.Response.AppendHeader("Set-Cookie", cookie);
 			ctx.Response.ContentType = "text/xml; charset=utf-8";
 			ctx.Response.ContentLength64 = bytes.Length;
@@ -84,6 +87,12 @@ namespace GameServer
 				return GetVersion();
 			if (name == "login.php")
 				return Login(ref cookie);
+			if (name == "businessanalysis")
+			{
+				// The Base64 comes unescaped, so the query's '+' reads as a space.
+				m_store.Analytics.Add(JsonSerializer.Deserialize<JsonElement>(Convert.FromBase64String(S("data").Replace(' ', '+'))));
+				return R(0);
+			}
 			Player p = m_store.FindWebSession(S("PS"));
 			if (p == null)
 				return R(-3);
@@ -110,7 +119,7 @@ namespace GameServer
 				case "get_userranking.php": return Ranking(p);
 				case "get_usersearch.php":
 					Player found = m_store.Find(I("fnid"));
-					return found == null ? R(2) : R(0, Data(Friend("search", found)));
+					return R(0, Data(found == null ? new XElement("search", A("nid", 0)) : Friend("search", found)));	// nid 0: no such user
 				case "save_userfriend_req.php": return FriendRequest(p, m_store.Find(I("fnid")));
 				case "get_userfriend.php": return R(0, Data(new XElement("friend_list", p.Friends.Select(n => Friend("friend", m_store.Find(n)))),
 					new XElement("request_list", p.Requests.Select(n => Friend("request", m_store.Find(n))))));
@@ -148,6 +157,21 @@ namespace GameServer
 					return R(0);
 			}
 			return R(-1);
+		}
+
+		// The asset-bundle list of the current resource version (its files when the version is above 0), or one of its files.
+		byte[] Resource(string path)
+		{
+			Settings s = m_store.Settings;
+			string folder = $"{s.ResourceFolder}/{s.Resource:000}/";
+			if (!path.StartsWith(folder))
+				return null;
+			string[] files = s.Resource > 0 ? Directory.GetFiles(s.Bundles).Select(Path.GetFileName).OrderBy(n => n).ToArray() : new string[0];
+			if (path == folder + "AssetBundlesFileList_Android.xml")
+				return Encoding.UTF8.GetBytes(new XElement("assetbundles", new XElement("version", A("resource", s.Resource), A("resourcefolder", s.ResourceFolder)),
+					files.Select(n => new XElement("file", A("name", Path.GetFileNameWithoutExtension(n)), A("bundlename", n), A("version", s.Resource), A("crc", 0)))).ToString());
+			string file = path.Substring(folder.Length);
+			return file.StartsWith("Android/") && files.Contains(file.Substring(8)) ? File.ReadAllBytes(Path.Combine(s.Bundles, file.Substring(8))) : null;
 		}
 
 		XElement GetVersion()
@@ -208,7 +232,7 @@ namespace GameServer
 		// and cash changes since the last save, added to the server's balance.
 		XElement SaveUserData(Player p)
 		{
-			if (TsDiffers(p))
+			if (TsDiffers(p) || m_store.IsStaleSave(S("PS"), p))
 				return R(-6);
 			foreach (KeyValuePair<string, string> kv in f.Where(kv => kv.Key.StartsWith("d_")))
 			{
@@ -231,13 +255,13 @@ namespace GameServer
 			if (I("achi") == 1)
 				for (int i = 0; i < I("achicount"); i++)
 					p.Achis[I($"achi_achitype[{i}]")] = new Achi { Idx = I($"achi_idx[{i}]"), Cnt = I($"achi_cnt[{i}]") };
-			m_store.Bump(p);
+			m_store.Saved(S("PS"), p);
 			return R(0, E("ts", p.Ts), Data(Part("save_userdata", UserData(p)), new XElement("save_userpvp", R(0, E("updateranking", 0)))));
 		}
 
 		XElement SaveUserStage(Player p)
 		{
-			if (TsDiffers(p))
+			if (TsDiffers(p) || m_store.IsStaleSave(S("PS"), p))
 				return R(-6);
 			List<XElement> saved = new List<XElement>();
 			for (int i = 0; i < Math.Min(I("stagecount"), 50); i++)
@@ -246,7 +270,7 @@ namespace GameServer
 				p.Stages[no] = Math.Max(p.Stages.GetValueOrDefault(no), I($"s_p[{i}]"));
 				saved.Add(new XElement("stage", A("num", no)));
 			}
-			m_store.Bump(p);
+			m_store.Saved(S("PS"), p);
 			return R(0, E("ts", p.Ts), Data(saved));
 		}
 

@@ -21,7 +21,7 @@ public static class Lobby
 	{
 		Engine.Reset();
 		StandInServer server = StandInServer.Start(0, 0, 0);
-		FirstScene.ApiUrl = "http://127.0.0.1:" + server.HttpPort + "/";
+		FirstScene.ApiUrl = FirstScene.LogUrl = "http://127.0.0.1:" + server.HttpPort + "/";
 		FirstScene.Register();
 		SceneManager.LoadScene(0);
 		FrameLoop.pace = true;
