@@ -131,6 +131,17 @@ public class LobbyTests
 		Assert.Empty(Engine.Errors);
 	}
 
+	// #52
+	[Fact]
+	public void EveryAchievementRowIsOfATypeTheGameCounts()
+	{
+		using StandInServer server = Enter();
+		// A type the game does not count is refused with an error, and its rows could never advance.
+		foreach (CSVAchievementInfo row in CSVManager.Inst.achiInfo)
+			UserData.Inst.AddAchievement((Const.AchievementType)row.achiType, 1);
+		Assert.Empty(Engine.Errors);
+	}
+
 	[Fact]
 	public void ThePvpPageShowsGiftNoticesThenAttendanceThenQuestsOnce()
 	{

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net.Http;
 using GameServer;
 using UnityEngine;
 using Xunit;
@@ -137,6 +138,30 @@ public class ServerTests
 			Assert.Equal(coin - server.Store.Settings.LevelUpCoin[0], UserData.Inst.coin);
 			Assert.Equal(me.Coin, UserData.Inst.coin);
 			Assert.Empty(Engine.Errors);
+		}
+	}
+	// #9
+	[Fact]
+	public void ASaveOverAnotherSessionsLaterSaveIsRefusedAndTheReloginLoadsTheServersData()
+	{
+		using (StandInServer server = Lobby.Enter())
+		using (HttpClient http = new HttpClient())
+		{
+			// The same account on another device logs in and saves.
+			string other;
+			lock (server.Store) other = server.Store.OpenWebSession(Lobby.Me(server));
+			Dictionary<string, string> save = new Dictionary<string, string> { ["PS"] = "SID=" + other, ["d_tutorialStep"] = ((int)Const.TutorialStep.Complete).ToString() };
+			Assert.True(http.PostAsync($"http://127.0.0.1:{server.HttpPort}/save_userdata_all.php", new FormUrlEncodedContent(save)).Result.IsSuccessStatusCode);
+
+			int memberNo = UserData.Inst.memberNo;
+			UserData.Inst.dynamic.tutorialStep = Const.TutorialStep.LobbyRewardWait01;
+			UserData.Inst.SaveToServer();
+			Lobby.Open<Notice>(PopupManager.PopupType.NoticeSimple).OnClickedOk();
+			Lobby.Until(() => !Lobby.InLobby(), 5);
+			Lobby.Until(Lobby.InLobby, 60);
+			Assert.Equal(memberNo, UserData.Inst.memberNo);
+			Assert.Equal(Const.TutorialStep.Complete, UserData.Inst.dynamic.tutorialStep);
+			Assert.Equal(((int)Const.TutorialStep.Complete).ToString(), Lobby.Me(server).Dynamic["tutorialStep"]);
 		}
 	}
 }

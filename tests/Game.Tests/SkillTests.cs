@@ -230,7 +230,53 @@ public class SkillTests
 		}
 	}
 
-	// #67
+	static LobbyStage.Page[] MenuOpen()
+	{
+		UIButton[] buttons = LobbyStage.Inst.pageMenu.m_button;
+		return Enumerable.Range(0, buttons.Length).Where(i => buttons[i].isEnabled).Select(i => (LobbyStage.Page)i).ToArray();
+	}
+
+	// A player's tap on the menu, after the saves in flight.
+	static void Go(System.Action click, LobbyStage.Page page)
+	{
+		Lobby.Until(() => !ProtocolManager.Inst.isWaiting, 5);
+		click();
+		Lobby.Until(() => LobbyStage.Inst.pageList.currPage.page == page, 5);
+		FrameLoop.Step(15);	// the rest of the transition
+	}
+
+	// #67: the menu leads the tutorial from the first card pack through the Skill page's level-up to match 2.
+	[Fact]
+	public void TheMenuLeadsTheTutorialFromTheFirstPackThroughTheSkillLevelUpToMatchTwo()
+	{
+		using (StandInServer server = Lobby.Enter())
+		{
+			GiveCards(server, 1, 2);
+			TutorialPage(Const.TutorialStep.LobbyRewardWait01).OnClickedCardPackTutorial();
+			Lobby.Until(() => Shows(PopupManager.PopupType.CardPackResult));
+			PopupManager.Inst.GetPopup(PopupManager.PopupType.CardPackResult).ClosePopup();
+			Lobby.Open<Notice>(PopupManager.PopupType.NoticeSimple).OnClickedOk();
+			Lobby.Until(() => UserData.Inst.dynamic.tutorialStep == Const.TutorialStep.LobbyRewardOk_MoveSkill, 5);
+			Assert.Equal(new[] { LobbyStage.Page.Skill }, MenuOpen());
+
+			PageMenu menu = LobbyStage.Inst.pageMenu;
+			Go(menu.OnClickedSkill, LobbyStage.Page.Skill);
+			Assert.Equal(Const.TutorialStep.LobbySkillLevelUp, UserData.Inst.dynamic.tutorialStep);
+			PageSkill page = PageSkill.Inst;
+			page.m_goTutorialSelectSkillParent.GetComponentInChildren<InvenSkill>().OnClicked();
+			page.OnCallbackTweenEndSkillInfoEnable();
+			page.OnClickedLevelUp();
+			Lobby.Until(() => Shows(PopupManager.PopupType.SkillLevelUp));
+			Assert.Equal(new[] { LobbyStage.Page.Tutorial }, MenuOpen());
+
+			PopupManager.Inst.ClosePopupAllImmediately();
+			Go(menu.OnClickedTutorial, LobbyStage.Page.Tutorial);
+			Assert.Equal(Const.TutorialStep.GamePlay02, UserData.Inst.dynamic.tutorialStep);
+			((PageTutorial)LobbyStage.Inst.pageList.currPage).OnClickedPlay();
+			Lobby.Until(() => StageManager.Inst.currStage == StageManager.StageType.Game);
+		}
+	}
+
 	[Fact]
 	public void TutorialLevelUpLeadsOnlyThroughTheTutorialCardAndIsFree()
 	{

@@ -108,6 +108,25 @@ public class SocialTests
 		Assert.Empty(Engine.Errors);
 	}
 
+	// #29/#31/#53/#74: the login links the player to the login server.
+	[Fact]
+	public void ALoggedInPlayerIsOnlineForAFriendAtOnceAndReceivesTheirInvitation()
+	{
+		using StandInServer server = Lobby.Enter();
+		UserData.Inst.dynamic.tutorialStep = Const.TutorialStep.Complete;
+		using Peer friend = new Peer(server, "Friend", Lobby.Me(server));
+		friend.Send(enGeneralClientPacket.kcReqConnectedUserList, w => { w.Encode1(1); w.Encode4((uint)UserData.Inst.memberNo); });
+		ReceivePacket online = friend.Wait(enGeneralServerPacket.ksResConnectedUserList);
+		Assert.Equal((1, UserData.Inst.memberNo), ((int)online.Decode1(), (int)online.Decode4()));
+
+		// The invitation waits for the friend list, which shows it.
+		friend.Send(enGeneralClientPacket.kcReqFriendlyMatch, w => { w.Encode4((uint)UserData.Inst.memberNo); w.Encode1((byte)GameSlotType.SlotType.FFA2); });
+		OpenFriends();
+		Lobby.Open<Notice>(PopupManager.PopupType.NoticeSimple).OnClickedYes();
+		ReceivePacket answer = friend.Wait(enGeneralServerPacket.ksResFriendlyMatch);
+		Assert.Equal((UserData.Inst.memberNo, 1), ((int)answer.Decode4(), (int)answer.Decode1()));
+	}
+
 	[Fact]
 	public void SearchByMemberNumberShowsThePlayersCard()
 	{
@@ -137,6 +156,9 @@ public class SocialTests
 		Player friend = Other(server, "Friend", Lobby.Me(server));
 		FriendPopup popup = OpenFriends();
 		Search(popup, "abc");
+		Assert.Equal(Const.StringKey(161), NoticeKey());
+		CloseNotice();
+		Search(popup, "99999");	// no such member
 		Assert.Equal(Const.StringKey(161), NoticeKey());
 		CloseNotice();
 		Assert.False(InviteEnabled(Search(popup, UserData.Inst.memberNo.ToString())));
@@ -176,6 +198,7 @@ public class SocialTests
 		popup.OnClickedFriendRequest();
 		Item(popup, "Full").OnClickedRequestAccept();
 		Assert.Equal(Const.StringKey(163), NoticeKey());	// the server's limit (code 16)
+		Assert.Equal("That player's friend list is full.", ExLocalization.Instance.GetString(Const.StringKey(163)));
 		CloseNotice();
 
 		for (int i = 0; i < 50; i++)
@@ -309,6 +332,28 @@ public class SocialTests
 		Assert.Equal(ExLocalization.Instance.GetString(grade.GetComponent<ExLocalize>().m_key), grade.text);
 		Lobby.Until(() => !PopupManager.Inst.IsActivePopup(PopupManager.PopupType.Language));
 		Assert.Empty(Engine.Errors);
+	}
+
+	// #62
+	[Fact]
+	public void ChoosingSimplifiedChineseOrJapaneseShowsThatLanguage()
+	{
+		using StandInServer server = Lobby.Enter();
+		UILabel grade = ((PagePVP)LobbyStage.Inst.pageList.pageList[(int)LobbyStage.Page.PVP]).m_goGradeText;
+		string english = grade.text;
+		OpenOptions().OnClickedLanguage();
+		LanguagePopup popup = Lobby.Open<LanguagePopup>(PopupManager.PopupType.Language);
+		string chinese = (900 + (int)ExLocalization.Language.ChineseSimplified).ToString();
+		popup.m_parent.GetComponentsInChildren<LanguageItem>().Single(i => i.m_goLanguage[0].GetComponent<ExLocalize>().m_key == chinese).OnClicked();
+		Assert.Equal(ExLocalization.Language.ChineseSimplified, ExLocalization.Instance.CurrentLanguage);
+		Assert.NotEqual(english, grade.text);
+		Assert.Equal("对方的好友列表已满。", ExLocalization.Instance.GetString(Const.StringKey(163)));
+
+		// Japanese comes with the device's language; the language switch (LanguageItem.OnClicked) sets it the same way.
+		ExLocalization.Instance.SetLanguage(ExLocalization.Language.Japanese);
+		Assert.Equal("相手のフレンドリストがいっぱいです。", ExLocalization.Instance.GetString(Const.StringKey(163)));
+		Assert.Equal(ExLocalization.Instance.GetString(grade.GetComponent<ExLocalize>().m_key), grade.text);
+		Assert.NotEqual(english, grade.text);
 	}
 
 	[Fact]
