@@ -316,17 +316,25 @@ public class SocialTests
 		Assert.Equal(0, SecurityPlayerPrefs.GetInt("StuffSfxOn", 1));
 	}
 
+	static UILabel GradeLabel() => ((PagePVP)LobbyStage.Inst.pageList.pageList[(int)LobbyStage.Page.PVP]).m_goGradeText;
+
+	// The language chosen in the options' language popup.
+	static void ChooseLanguage(ExLocalization.Language language)
+	{
+		OpenOptions().OnClickedLanguage();
+		LanguagePopup popup = Lobby.Open<LanguagePopup>(PopupManager.PopupType.Language);
+		string key = (900 + (int)language).ToString();	// LanguageItem's name keys
+		popup.m_parent.GetComponentsInChildren<LanguageItem>().Single(i => i.m_goLanguage[0].GetComponent<ExLocalize>().m_key == key).OnClicked();
+		Assert.Equal(language, ExLocalization.Instance.CurrentLanguage);
+	}
+
 	[Fact]
 	public void ChoosingKoreanSavesItAndRelabelsTheScreen()
 	{
 		using StandInServer server = Lobby.Enter();
-		UILabel grade = ((PagePVP)LobbyStage.Inst.pageList.pageList[(int)LobbyStage.Page.PVP]).m_goGradeText;
+		UILabel grade = GradeLabel();
 		string english = grade.text;
-		OpenOptions().OnClickedLanguage();
-		LanguagePopup popup = Lobby.Open<LanguagePopup>(PopupManager.PopupType.Language);
-		string korean = (900 + (int)ExLocalization.Language.Korean).ToString();	// LanguageItem's name keys
-		popup.m_parent.GetComponentsInChildren<LanguageItem>().Single(i => i.m_goLanguage[0].GetComponent<ExLocalize>().m_key == korean).OnClicked();
-		Assert.Equal(ExLocalization.Language.Korean, ExLocalization.Instance.CurrentLanguage);
+		ChooseLanguage(ExLocalization.Language.Korean);
 		Assert.Equal("Korean", SecurityPlayerPrefs.GetString("Language", ""));
 		Assert.NotEqual(english, grade.text);
 		Assert.Equal(ExLocalization.Instance.GetString(grade.GetComponent<ExLocalize>().m_key), grade.text);
@@ -339,13 +347,9 @@ public class SocialTests
 	public void ChoosingSimplifiedChineseOrJapaneseShowsThatLanguage()
 	{
 		using StandInServer server = Lobby.Enter();
-		UILabel grade = ((PagePVP)LobbyStage.Inst.pageList.pageList[(int)LobbyStage.Page.PVP]).m_goGradeText;
+		UILabel grade = GradeLabel();
 		string english = grade.text;
-		OpenOptions().OnClickedLanguage();
-		LanguagePopup popup = Lobby.Open<LanguagePopup>(PopupManager.PopupType.Language);
-		string chinese = (900 + (int)ExLocalization.Language.ChineseSimplified).ToString();
-		popup.m_parent.GetComponentsInChildren<LanguageItem>().Single(i => i.m_goLanguage[0].GetComponent<ExLocalize>().m_key == chinese).OnClicked();
-		Assert.Equal(ExLocalization.Language.ChineseSimplified, ExLocalization.Instance.CurrentLanguage);
+		ChooseLanguage(ExLocalization.Language.ChineseSimplified);
 		Assert.NotEqual(english, grade.text);
 		Assert.Equal("对方的好友列表已满。", ExLocalization.Instance.GetString(Const.StringKey(163)));
 
