@@ -38,8 +38,9 @@ namespace GameServer
 		// Only a test's own call puts anything here.
 		public List<Item> Gifts = new List<Item>();
 		public Dictionary<string, List<Item>> Purchases = new Dictionary<string, List<Item>>();
-		// The web session whose save last changed the data.
+		// The web session whose save last changed the data, and the data version it made.
 		public string SavedBy;
+		public int SavedTs;
 	}
 
 	public sealed class Store
@@ -154,13 +155,14 @@ namespace GameServer
 		public bool IsStaleSave(string ps, Player p)
 		{
 			string id = WebSessionId(ps);
-			return p.SavedBy != null && p.SavedBy != id && p.Ts > m_webLoginTs[id];
+			return p.SavedBy != null && p.SavedBy != id && p.SavedTs > m_webLoginTs[id];
 		}
 
 		public void Saved(string ps, Player p)
 		{
 			p.SavedBy = WebSessionId(ps);
 			Bump(p);
+			p.SavedTs = p.Ts;
 		}
 
 		public int MaxLevel => Settings.LevelUpCards.Count + 1;
