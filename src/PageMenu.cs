@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// Lobby bottom menu: one button per page in LobbyStage.Page order. The current page's button is
-/// marked, and during the tutorial only the tutorial page's button can be pressed.
+/// marked, and during the tutorial only the button of the page the tutorial leads to can be pressed.
 /// </summary>
 public class PageMenu : MonoBehaviour
 {
