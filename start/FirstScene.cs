@@ -2,12 +2,14 @@
 // and fills their inspector fields the way the scene and prefab files would: a field of a
 // component type points at the owner's ancestor of that class, or gets a child carrying it; a
 // prefab field (m_prefab...) gets an object held outside the scene carrying the class its name
-// names; prefabs loaded by path (blocks, effects, skill cuts) are made the same way. Scenes and
-// art are not written: atlases and fonts are blank.
+// names; prefabs loaded by path (blocks, effects, skill cuts) are made the same way; tweens call
+// the tween-end handlers their names name. Scenes and art are not written: atlases and fonts are
+// blank.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using UnityEngine;
 
 public static class FirstScene
@@ -59,10 +61,18 @@ public static class FirstScene
 	};
 	const int DefaultLength = 4;
 
-	// Objects ("Class.field") that the code reads several components of one class from.
-	static readonly Dictionary<string, (Type, int)> Components = new Dictionary<string, (Type, int)>
+	// Collider fields that carry a shape: a box block's square and a special's triangle are polygons, its round one a circle.
+	static readonly Dictionary<string, Type> ColliderClass = new Dictionary<string, Type>
 	{
-		{ "PageSkill.m_goSkillInfoMoveTarget", (typeof(TweenPosition), 5) }, { "PageSkill.m_goFocusSkillSlotMoveTarget", (typeof(TweenPosition), 5) },
+		{ "BlockBox.m_collider", typeof(PolygonCollider2D) }, { "BlockBoxSpecialOther.m_colliderTriangle", typeof(PolygonCollider2D) },
+		{ "BlockBoxSpecialOther.m_colliderCircle", typeof(CircleCollider2D) },
+	};
+	const float HalfCell = GameValue.BBTAN_BLOCK_X_SIZE / 2f, BallRadius = 15;
+
+	// Objects ("Class.field") that the code reads one component of a class from for each value of the class's nested enum.
+	static readonly Dictionary<string, (Type, string)> Components = new Dictionary<string, (Type, string)>
+	{
+		{ "PageSkill.m_goSkillInfoMoveTarget", (typeof(TweenPosition), "SkillInfoMoveState") }, { "PageSkill.m_goFocusSkillSlotMoveTarget", (typeof(TweenPosition), "SkillInfoMoveState") },
 	};
 
 	static readonly Type[] Scripts = typeof(StageManager).Assembly.GetTypes().Where(t => typeof(MonoBehaviour).IsAssignableFrom(t) && !t.IsAbstract).ToArray();
@@ -167,19 +177,55 @@ public static class FirstScene
 
 	static void Fill(Component owner, GameObject go)
 	{
+		// As the prefab nests them: the pages sit under the centring object inside the scroll view, placed by PageList itself.
+		if (owner is PageList pages)
+		{
+			pages.m_goScrollView = Child(go, "m_goScrollView").AddComponent<UIScrollView>();
+			Fill(pages.m_goScrollView, pages.m_goScrollView.gameObject);
+			pages.m_goPanel = pages.m_goScrollView.panel;
+			pages.m_goCenterOnChild = Child(pages.m_goScrollView.gameObject, "m_goCenterOnChild").AddComponent<UICenterOnChild>();
+			pages.m_parentPage = pages.m_goCenterOnChild.gameObject;
+		}
+		// An item's trigger circle is on the item itself, where its OnTriggerEnter2D is.
+		if (owner is BlockItem)
+			go.AddComponent<CircleCollider2D>().isTrigger = true;
 		Fill((object)owner, go);
 		// What the code looks up on these objects rather than through a field.
 		if (owner is Ball)
 		{
 			go.AddComponent<Rigidbody2D>();
 			go.tag = "Ball";
-			Child(go, "collider").AddComponent<BallCollider>().tag = "Ball";
+			GameObject collider = Child(go, "collider");
+			collider.AddComponent(owner is BallIron ? typeof(BallIronCollider) : typeof(BallCollider)).tag = "Ball";
+			// The normal ball's size (BallInfo.csv: 30); the iron ball (48) passes through and only triggers.
+			CircleCollider2D circle = collider.AddComponent<CircleCollider2D>();
+			circle.radius = owner is BallIron ? 24 : BallRadius;
+			circle.isTrigger = owner is BallIron;
 		}
 		else if (owner is BlockBox box && box.m_collider != null)
 		{
-			box.m_collider.tag = "BlockBox";
-			box.m_collider.gameObject.AddComponent<BlockBoxCollider>();
+			if (owner is BlockBoxSlime slime)
+			{
+				UnityEngine.Object.DestroyImmediate(box.m_collider.gameObject);
+				box.m_collider = slime.m_goColliderCircle;
+				Array.Fill(slime.m_colliderRadius, HalfCell);
+			}
+			foreach (Collider2D c in go.GetComponentsInChildren<Collider2D>(true))
+			{
+				c.tag = "BlockBox";
+				c.gameObject.AddComponent<BlockBoxCollider>();
+				(c as PolygonCollider2D)?.SetPath(0, c.name == "m_colliderTriangle" ? new[] { new Vector2(-HalfCell, -HalfCell), new Vector2(HalfCell, -HalfCell), new Vector2(-HalfCell, HalfCell) }
+					: new[] { new Vector2(-HalfCell, -HalfCell), new Vector2(HalfCell, -HalfCell), new Vector2(HalfCell, HalfCell), new Vector2(-HalfCell, HalfCell) });
+				if (c is CircleCollider2D round) round.radius = HalfCell;
+			}
 		}
+		else if (owner is BlockItem item)
+			Array.Fill(item.m_radius, GameValue.BBTAN_BLOCK_X_SIZE / 3f);
+		else if (owner is GameSlot slot)
+			Board(slot);
+		else if (owner is GameStage stage)
+			for (int i = 0; i < stage.m_goGameSlotOthers.Length; i++)
+				stage.m_goGameSlotOthers[i].transform.localPosition = new Vector3((i + 1) * 2 * GameValue.BBTAN_MAP_WIDTH, 0, 0);
 		else if (owner is Popup)
 		{
 			go.AddComponent<UIPanel>();
@@ -194,6 +240,9 @@ public static class FirstScene
 			grid.maxPerLine = 4;
 		else if (owner is UIScrollView)
 			go.AddComponent<UIPanel>();
+		// A page's collider is one unit wide: PageList stretches it to the page width, so the page spans it.
+		else if (owner is PageListPage page)
+			page.m_goPageCollider.AddComponent<BoxCollider>().gameObject.AddComponent<UIWidget>().SetDimensions(1, 1920);
 	}
 
 	static void Fill(object owner, GameObject go)
@@ -224,11 +273,12 @@ public static class FirstScene
 				Fill(parent.AddComponent<UIGrid>(), parent);
 				return parent;
 			}
-			if (Components.TryGetValue(key, out (Type type, int count) parts))
+			if (Components.TryGetValue(key, out (Type type, string states) parts))
 			{
 				GameObject target = Child(go, name);
-				for (int i = 0; i < parts.count; i++)
-					target.AddComponent(parts.type);
+				Type states = declaring.GetNestedType(parts.states, BindingFlags.Public | BindingFlags.NonPublic);
+				for (int i = 0; i < (int)Enum.Parse(states, "Max"); i++)
+					JoinTweenEnd(owner, name, (UITweener)target.AddComponent(parts.type), Enum.GetName(states, i));
 				return target;
 			}
 			if (!name.StartsWith("m_prefab") && !name.StartsWith("prefab"))
@@ -256,10 +306,12 @@ public static class FirstScene
 			GameObject child = Child(go, name);
 			if (type == typeof(Transform))
 				return child.transform;
-			Component made = child.AddComponent(Kind(type, owner));
+			Component made = child.AddComponent(ColliderClass.TryGetValue(key, out Type shape) ? shape : Kind(type, owner));
 			Fill(made, child);
-			// The pages' lists scroll up and down; only the page list itself scrolls sideways.
-			if (made is UIScrollView scrollView && key != "PageList.m_goScrollView")
+			if (made is UITweener tween)
+				JoinTweenEnd(owner, name, tween);
+			// The pages' lists scroll up and down; only the page list itself (made in Fill) scrolls sideways.
+			if (made is UIScrollView scrollView)
 				scrollView.movement = UIScrollView.Movement.Vertical;
 			return made;
 		}
@@ -295,6 +347,25 @@ public static class FirstScene
 	}
 
 	/// <summary>
+	/// Joins the owner's tween-end handler to the tween its name names, as the prefab does: OnCallbackTweenEnd[Stem] for the
+	/// field m_go[Tween][Stem][Move][Target]; for the tween of a state, OnCallbackTweenEnd[Stem]...[Word] where the state's
+	/// name starts with Word. A joined tween waits until the code plays it.
+	/// </summary>
+	static void JoinTweenEnd(object owner, string field, UITweener tween, string state = null)
+	{
+		string stem = Regex.Replace(field, "^m_go(Tween)?|(Move)?(Target)?$", "");
+		foreach (MethodInfo m in owner.GetType().GetMethods())
+		{
+			Match handler = Regex.Match(m.Name, "^OnCallbackTweenEnd" + stem + (state == null ? "$" : "\\w*?([A-Z][a-z]*)$"));
+			if (handler.Success && (state == null || state.StartsWith(handler.Groups[1].Value)) && m.GetParameters().Length == 0)
+			{
+				tween.onFinished.Add(new EventDelegate((MonoBehaviour)owner, m.Name));
+				tween.enabled = false;
+			}
+		}
+	}
+
+	/// <summary>
 	/// The player's own slot carries the MySelf kind of a part (UserBallMySelf, GameSlotUIMySelf), the others the Other kind.
 	/// </summary>
 	static Type Kind(Type type, object owner)
@@ -302,6 +373,33 @@ public static class FirstScene
 		string kind = owner.GetType().Name.Contains("MySelf") ? "MySelf" : owner.GetType().Name.Contains("Other") ? "Other" : null;
 		Type kindType = kind == null ? null : Scripts.FirstOrDefault(t => t.Name == type.Name + kind && type.IsAssignableFrom(t));
 		return kindType ?? type;
+	}
+
+	/// <summary>
+	/// The board in the slot: its center at the slot's origin, the cells from the top left corner, the ball
+	/// launched from the bottom wall's middle, the walls around it and the hidden wall a little above the launch
+	/// line that lets a ball end at the bottom once it has left it.
+	/// </summary>
+	static void Board(GameSlot slot)
+	{
+		float w = GameValue.BBTAN_MAP_WIDTH / 2, h = GameValue.BBTAN_MAP_HEIGHT / 2;
+		slot.m_blockList.transform.localPosition = new Vector3(-w + GameValue.BBTAN_BLOCK_X_START + HalfCell, h - GameValue.BBTAN_BLOCK_Y_START - HalfCell, 0);
+		slot.m_goUserBall.transform.localPosition = slot.m_goUserBallShotPos.transform.localPosition = new Vector3(0, -h + BallRadius, 0);
+		Wall(slot, "WallLeft", new Vector2(-w, -h), new Vector2(-w, h));
+		Wall(slot, "WallRight", new Vector2(w, -h), new Vector2(w, h));
+		Wall(slot, "WallTop", new Vector2(-w, h), new Vector2(w, h));
+		Wall(slot, "WallBottom", new Vector2(-w, -h), new Vector2(w, -h));
+		Wall(slot, "WallHidden", new Vector2(-w, -h + 4 * BallRadius), new Vector2(w, -h + 4 * BallRadius)).AddComponent<WallHidden>();
+	}
+
+	static GameObject Wall(GameSlot slot, string tag, Vector2 from, Vector2 to)
+	{
+		GameObject wall = Child(slot.gameObject, tag);
+		wall.tag = tag;
+		EdgeCollider2D edge = wall.AddComponent<EdgeCollider2D>();
+		edge.points = new[] { from, to };
+		edge.isTrigger = tag == "WallHidden";
+		return wall;
 	}
 
 	static GameObject Child(GameObject parent, string name)

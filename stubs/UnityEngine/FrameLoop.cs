@@ -37,6 +37,7 @@ namespace UnityEngine
 				if (pace && ahead > 0) Thread.Sleep(TimeSpan.FromSeconds(ahead));
 				inFrame = true;
 				Phase("FixedUpdate");
+				Physics2DWorld.Step(Time.deltaTime);
 				Phase("Start");
 				Phase("Update");
 				foreach (var v in invokes.ToArray())
@@ -56,6 +57,7 @@ namespace UnityEngine
 					foreach (var o in list) DestroyNow(o);
 				}
 				inFrame = false;
+				Input.EndFrame();
 				SceneManager.LoadPending();
 			}
 		}
@@ -93,12 +95,14 @@ namespace UnityEngine
 			objects.Clear();
 			coroutines.Clear();
 			invokes.Clear();
+			Physics2DWorld.Reset();
 			SceneManager.Reset();
 			Time.scaled = Time.unscaled = Time.deltaTime = Time.unscaledDeltaTime = 0;
 			Time.timeScale = 1;
 			Time.frameCount = 0;
 			step = 1 / 30f;
 			inFrame = hold = false;
+			Input.EndFrame();
 			clock.Restart();
 		}
 
