@@ -285,7 +285,7 @@ public class SkillTests
 			Assert.Equal(Const.TutorialStep.LobbySkillLevelUp, UserData.Inst.dynamic.tutorialStep);
 			PageSkill page = PageSkill.Inst;
 			page.m_goTutorialSelectSkillParent.GetComponentInChildren<InvenSkill>().OnClicked();
-			page.OnCallbackTweenEndSkillInfoEnable();
+			Lobby.Until(() => page.m_goTutorialLevelUp.activeSelf, 5);	// once the info has slid in
 			page.OnClickedLevelUp();
 			Lobby.Until(() => Shows(PopupManager.PopupType.SkillLevelUp));
 			Assert.Equal(new[] { LobbyStage.Page.Tutorial }, MenuOpen());
