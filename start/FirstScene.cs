@@ -15,6 +15,7 @@ using UnityEngine;
 public static class FirstScene
 {
 	public static string ApiUrl = "http://127.0.0.1:8080/";
+	public static string LogUrl = "http://127.0.0.1:8080/";
 	public static NetworkManager.GameServerType ServerType = NetworkManager.GameServerType.Release;
 
 	// The class each popup prefab carries, in PopupType order, where the type's name does not say it.
@@ -26,7 +27,8 @@ public static class FirstScene
 		{ "OptionChina", typeof(OptionPopup) },
 	};
 
-	// Prefab fields ("Class.field" or "field") whose name does not name the class their prefab carries.
+	// Prefab fields ("Class.field" or "field") and numbered prefab paths (their name without the number) whose name
+	// does not name the class their prefab carries.
 	static readonly Dictionary<string, Type> PrefabClass = new Dictionary<string, Type>
 	{
 		{ "m_prefabAudio", typeof(WaitAndCallback) }, { "m_prefabGameCloseShuter", typeof(GameCloseShutter) },
@@ -34,7 +36,7 @@ public static class FirstScene
 		{ "m_prefabBlackOutBubl", typeof(TweenController) }, { "LanguagePopup.m_prefab", typeof(LanguageItem) },
 		{ "UIImageLabel.m_prefab", typeof(UIImageChar) }, { "BlockCoin", typeof(BlockItem) },
 		{ "m_prefabAttendNormalItem", typeof(AttendItem) }, { "m_prefabAttendSpecialItem", typeof(AttendItem) },
-		{ "EloGradePopup.m_prefabItem", typeof(EloGradeItem) },
+		{ "EloGradePopup.m_prefabItem", typeof(EloGradeItem) }, { "GameCut", typeof(GameSkillCut) },
 	};
 
 	// Inspector arrays ("Class.field") whose length the code checks: a number, or the Max of the
@@ -57,6 +59,7 @@ public static class FirstScene
 		{ "TutorialGameInput.m_goStep", "Step" }, { "UFO.m_ufoBeamCreate", GameValue.BBTAN_BLOCK_COUNT_X },
 		{ "UserBallShotPos.m_goCannonMon", "CannonMonState" }, { "PageSkill.m_goInvenSkillBgTile", 6 },
 		{ "PageMenu.m_goMenu", (int)LobbyStage.Page.Max }, { "PageMenu.m_goSelected", (int)LobbyStage.Page.Max }, { "PageMenu.m_button", (int)LobbyStage.Page.Max }, { "UserBallShotPos.m_goCannon", "CannonState" },
+		{ "GameSkillList.m_goGameSkillSlot", SkillData.MaxSkillCount },
 	};
 	const int DefaultLength = 4;
 
@@ -93,6 +96,7 @@ public static class FirstScene
 
 		NetworkManager network = Root<NetworkManager>("NetworkManager");
 		network.m_serverURL = ApiUrl;
+		network.m_logURL = LogUrl;
 		network.ServerType = ServerType;
 
 		foreach (Type t in new[] { typeof(SystemManager), typeof(StageManager), typeof(ProtocolManager), typeof(UserData),
@@ -153,7 +157,7 @@ public static class FirstScene
 		if (path.StartsWith("Prefabs/Effect"))
 			return Prefab(typeof(EffectParticle));
 		string name = path.Substring(path.LastIndexOf('/') + 1);
-		return Prefab(PrefabClass.TryGetValue(name, out Type c) ? c : ScriptNamed(name));
+		return Prefab(PrefabClass.TryGetValue(name.TrimEnd("0123456789".ToCharArray()), out Type c) ? c : ScriptNamed(name));
 	}
 
 	static Type ScriptNamed(string name, string suffix = "")
@@ -297,9 +301,10 @@ public static class FirstScene
 		{
 			if (type.IsAbstract || type == typeof(Component) || type == typeof(MonoBehaviour) || type == typeof(Behaviour))
 				return null;
-			// A reference to the owner's own ancestor, as a child's back-pointer to its slot or page.
-			bool vertical = type == typeof(UIScrollView) && name.Contains("Vertical");
-			for (Transform up = go.transform; up != null && !vertical; up = up.parent)
+			// A reference to the owner's own ancestor, as a child's back-pointer to its slot or page
+			// (a Transform field is a part of its own).
+			bool own = type == typeof(UIScrollView) && name.Contains("Vertical") || type == typeof(Transform);
+			for (Transform up = go.transform; up != null && !own; up = up.parent)
 			{
 				Component ancestor = up.gameObject.GetComponent(type);
 				if (ancestor != null)

@@ -1,0 +1,219 @@
+using System.Linq;
+using GameServer;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Combos, combo attacks and skill cards in the game, played from the lobby a new guest reaches.
+/// </summary>
+public class GameSkillTests
+{
+	static GameStage Stage { get { return GameStage.Inst; } }
+	static GameSlot Me { get { return Stage.gameSlotMySelf; } }
+	static GameSlot AI { get { return Stage.gameSlots.First(s => s != Me && s.state == GameSlot.State.Play); } }
+
+	// A one-to-one training match (the player against an AI) from the lobby menu.
+	static StandInServer EnterTraining(params int[] cards)
+	{
+		StandInServer server = Lobby.Enter();
+		for (int i = 0; i < cards.Length; i++) Equip(server, i, cards[i]);
+		UserData.Inst.dynamic.tutorialStep = Const.TutorialStep.Complete;
+		PopupManager.Inst.AddPopup(new PopupParam(PopupManager.PopupType.LobbyMenu, null), false);
+		Lobby.Open<LobbyMenuPopup>(PopupManager.PopupType.LobbyMenu).OnClickedTraining();
+		Lobby.Open<TrainingModePopup>(PopupManager.PopupType.TrainingMode).OnClickedFFA2();
+		Lobby.Until(() => Lobby.InGame(GameMode.PVPAI, GameStage.Status.WaitInput));
+		FrameLoop.pace = false;
+		// The AI's dealt passive cards have landed, and a Mirror among them (which sends attacks back) has run out.
+		FrameLoop.Step();
+		Lobby.Until(() => !AI.IsShowingEffect() && !AI.isMirror);
+		return server;
+	}
+
+	// Cards of a skill for the player, on the server and in UserData as a card pack gives them, equipped in the slot.
+	static void Equip(StandInServer server, int slot, int skillId)
+	{
+		lock (server.Store) server.Store.AddCards(Lobby.Me(server), skillId, 1);
+		UserData.Inst.PurchaseSkillByServer(CSVManager.Inst.skillInfo[skillId], 1);
+		UserData.Inst.SetSkillSlot(slot, skillId);
+	}
+
+	// The player's hand: a press opens it, then the card is pressed, dragged up past the use line and let go.
+	static void UseCard(int index)
+	{
+		GameSkillList hand = Me.gameSkillList;
+		GameSkillSlot card = hand.m_goGameSkillSlot[index];
+		Vector2 at = card.transform.position, up = hand.transform.TransformPoint(new Vector3(0f, 1500f, 0f));
+		card.Press(true, at, at);
+		card.Press(false, Vector2.zero, Vector2.zero);
+		card.Press(true, at, at);
+		card.Drag(up, up);
+		card.Press(false, Vector2.zero, Vector2.zero);
+		Lobby.Until(() => !card.gameObject.activeSelf && !hand.isUpdateUseSkill, 5);
+	}
+
+	static int AttackedBlocks(GameSlot slot)
+	{
+		return slot.blockList.list.Cast<BlockInfo>().Count(i => i.blockType == Const.BlockType.BoxAttacked || i.blockType == Const.BlockType.BoxAttackedDouble);
+	}
+
+	static string Exceptions { get { return string.Join("\n", Engine.Errors.Where(e => e.Contains("Exception"))); } }
+
+	// FFA2's combo table: 6 combo attack with 2 blocks, 10 with 3; an attacked block costs 1 attack.
+	[Fact]
+	public void AComboAttackFirstTakesOffTheAttackersOwnAttackedCountAndEveryLandedAttackCountsOnce()
+	{
+		using (EnterTraining())
+		{
+			GameSlot me = Me, ai = AI;
+			ai.SetCombo(6);
+			ai.AttackByCombo();
+			Assert.Equal(0, ai.GetCombo());
+			Lobby.Until(() => me.currAttackedCount == 2, 5);
+			ai.SetCombo(6);
+			ai.AttackByCombo();
+			Lobby.Until(() => me.currAttackedCount == 4, 5);
+
+			me.SetCombo(10);
+			me.AttackByCombo();
+			Assert.Equal(1, me.currAttackedCount);	// 3 of the 4 taken off, nothing left to send
+			FrameLoop.Step(90);
+			Assert.Equal(0, ai.currAttackedCount);
+
+			me.SetCombo(10);
+			me.AttackByCombo();
+			Assert.Equal(0, me.currAttackedCount);
+			Lobby.Until(() => ai.currAttackedCount == 2, 5);
+			Assert.Equal("", Exceptions);
+		}
+	}
+
+	[Fact]
+	public void TheAttackedCountComesInAsAttackedBlocksAtTheTurnEndTwelveAtMostAndTheRestWaits()
+	{
+		using (EnterTraining())
+		{
+			GameSlot me = Me, ai = AI;
+			me.blockList.InitList();
+			ai.blockList.InitList();
+			for (int i = 0; i < 4; i++)
+			{
+				ai.SetCombo(20);	// 6 blocks
+				ai.AttackByCombo();
+				me.SetCombo(6);
+				me.AttackByCombo();
+				FrameLoop.Step();	// the player's send goes out (and counts) at the frame's end
+			}
+			Lobby.Until(() => me.currAttackedCount == 24 && ai.currAttackedCount == 8, 5);
+
+			me.CreateBlockByAttackedCombo();
+			Assert.Equal(Const.AttackedLimitCount, AttackedBlocks(me));
+			Assert.Equal(24 - Const.AttackedLimitCount, me.currAttackedCount);
+
+			// The AI's turn end attacks with its combo first: 2 blocks off its 8, 6 in.
+			ai.SetCombo(6);
+			ai.CreateBlockByAttackedCombo();
+			Assert.Equal(6, AttackedBlocks(ai));
+			Assert.Equal(0, ai.currAttackedCount);
+			Assert.Equal("", Exceptions);
+		}
+	}
+
+	[Fact]
+	public void APassiveCardStartsWithATrainingMatchAndAnAttackCardFliesToTheAIsBoardAndCountsForTheQuest()
+	{
+		using (EnterTraining((int)Const.SkillType.BlackOut, (int)Const.SkillType.SkillLock, (int)Const.SkillType.PlusBall))
+		{
+			// The passive card starts with the game: it leaves the hand and flies to its cell.
+			Assert.False(Me.gameSkillList.m_goGameSkillSlot[2].gameObject.activeSelf);
+			Lobby.Until(() => Me.GetPassiveSkillData(Const.SkillType.PlusBall) != null, 5);
+
+			QuestData quest = UserData.Inst.userEvent.questData[3];
+			quest.questId = 5;	// use 5 cards of any kind
+			GameSlot ai = AI;
+			UseCard(0);
+			Assert.Equal(Const.SkillType.BlackOut, Me.lastUseSkillData.skillType);
+			Lobby.Until(() => ai.isBlackOut, 5);
+			Assert.False(Me.isBlackOut);
+			Assert.Equal(1, quest.count);
+			Assert.Equal("", Exceptions);
+		}
+	}
+
+	// Turns aimed low to either side, which climb the walls and rattle among the boxes.
+	static void PlayTurn(int turn, System.Action eachFrame = null)
+	{
+		GameStageTests.PlayTurn(GameStageTests.Aim(turn % 2 == 0 ? 15 : 165), eachFrame);
+	}
+
+	static int BallPool()
+	{
+		return Me.userBall.parentBall.GetComponentsInChildren<Ball>(true).Count(b => System.Text.RegularExpressions.Regex.IsMatch(b.name, @"^Ball_\d+$"));
+	}
+
+	[Fact]
+	public void AComboInTrainingShowsItsGaugeAndItsAttackBlocksComeOnTheAIsBoardAndABigOneCountsForTheQuest()
+	{
+		using (EnterTraining())
+		{
+			QuestData quest = UserData.Inst.userEvent.questData[3];
+			quest.questId = 6;	// a combo of 5 or more, once
+			GameSlot me = Me, ai = AI;
+			int gauge = 0, bestCombo = 0;
+			for (int turn = 0; (ai.currAttackedCount == 0 || bestCombo < 5) && Stage.status == GameStage.Status.WaitInput; turn++)
+			{
+				int combo = 0;
+				PlayTurn(turn, () =>
+				{
+					combo = System.Math.Max(combo, me.GetCombo());
+					gauge = System.Math.Max(gauge, me.m_gameSlotUI.comboGaugeCount);
+				});
+				bestCombo = System.Math.Max(bestCombo, combo);
+				if (ai.currAttackedCount == 0 && combo >= 3) Lobby.Until(() => ai.currAttackedCount > 0, 5);
+			}
+			Assert.True(gauge > 0 && ai.currAttackedCount > 0, "gauge " + gauge);
+			// The balls fly as they may: a combo of 5 or more before the game ends counts once, a lesser one not.
+			Assert.Equal(bestCombo >= 5 ? 1 : 0, quest.count);
+
+			int attacked = ai.currAttackedCount;
+			ai.CreateBlockByAttackedCombo();
+			Assert.Equal(System.Math.Min(attacked, Const.AttackedLimitCount), AttackedBlocks(ai));
+			Assert.Equal("", Exceptions);
+		}
+	}
+
+	// A stage's ball card changes the turn's shot, board cards on later turns act on the board.
+	[Fact]
+	public void InAStageABallCardDoublesItsTurnsShotAndBoardCardsUsedOnLaterTurnsHitTheBoxes()
+	{
+		using (StandInServer server = Lobby.Enter())
+		{
+			Equip(server, 0, (int)Const.SkillType.DoubleBall);
+			Equip(server, 1, (int)Const.SkillType.Blade);
+			Equip(server, 2, (int)Const.SkillType.UFO);
+			QuestData quest = UserData.Inst.userEvent.questData[3];
+			quest.questId = 5;	// use 5 cards of any kind
+			GameStageTests.PlayFromChapterList(1);
+			FrameLoop.pace = false;
+
+			UseCard(0);
+			int balls = Stage.gameStrategy.GetInitBallCount() * Me.lastUseSkillData.GetParam(0) / 100;
+			Assert.True(balls > Stage.gameStrategy.GetInitBallCount());
+			PlayTurn(0);
+			Assert.Equal(balls, BallPool());
+			Assert.Null(Me.lastUseSkillData);
+
+			System.Func<int> durations = () => Me.blockList.list.Cast<BlockInfo>().Select(i => i.block as BlockBox).Where(b => b != null).Sum(b => b.duration);
+			int before = durations();
+			UseCard(1);
+			Lobby.Until(() => durations() < before, 5);
+			PlayTurn(1);
+
+			before = durations();
+			UseCard(2);	// the UFO's beams on some columns
+			Lobby.Until(() => durations() < before, 5);
+			PlayTurn(0);
+			Assert.Equal(3, quest.count);
+			Assert.Equal("", Exceptions);
+		}
+	}
+}
