@@ -34,8 +34,9 @@ public class AiTests
 
 	/// <summary>
 	/// Plays the player's turns until the end holds. A good player takes its time (two shots of the
-	/// first AI's for one) and aims round the board; a bad one shoots straight up at once. No request is
-	/// in flight: frames run free, until the caller paces them for its next request.
+	/// first AI's for one) and aims low to either side, climbing the walls to rattle among the boxes;
+	/// a bad one shoots straight up at once. No request is in flight: frames run free, until the
+	/// caller paces them for its next request.
 	/// </summary>
 	public static void Play(bool good, Func<bool> end)
 	{
@@ -48,7 +49,7 @@ public class AiTests
 			if (ai.userBall.shotBall && !aiShooting) aiShots++;
 			aiShooting = ai.userBall.shotBall;
 			if (Stage.status == GameStage.Status.WaitInput && (!good || aiShots >= 2 * turn))
-				Shoot(good ? 30 + turn++ * 37 % 120 : 90);
+				Shoot(good ? (turn++ % 2 == 0 ? 15 : 165) : 90);
 			return end();
 		}, 30 * 60 * 5), Lobby.Log);
 	}

@@ -158,25 +158,27 @@ public class GameSkillTests
 			QuestData quest = UserData.Inst.userEvent.questData[3];
 			quest.questId = 6;	// a combo of 5 or more, once
 			GameSlot me = Me, ai = AI;
-			int gauge = 0, bestCombo = 0;
-			for (int turn = 0; (ai.currAttackedCount == 0 || bestCombo < 5) && Stage.status == GameStage.Status.WaitInput; turn++)
+			int gauge = 0, bestCombo = 0, landed = 0;
+			// The AI plays too: its turn ends take its attacked count in, so the landings are watched.
+			for (int turn = 0; (landed == 0 || bestCombo < 5) && Stage.status == GameStage.Status.WaitInput; turn++)
 			{
 				int combo = 0;
 				PlayTurn(turn, () =>
 				{
 					combo = System.Math.Max(combo, me.GetCombo());
 					gauge = System.Math.Max(gauge, me.m_gameSlotUI.comboGaugeCount);
+					landed = System.Math.Max(landed, ai.currAttackedCount);
 				});
 				bestCombo = System.Math.Max(bestCombo, combo);
-				if (ai.currAttackedCount == 0 && combo >= 3) Lobby.Until(() => ai.currAttackedCount > 0, 5);
 			}
-			Assert.True(gauge > 0 && ai.currAttackedCount > 0, "gauge " + gauge);
+			Assert.True(gauge > 0 && landed > 0, "gauge " + gauge);
 			// The balls fly as they may: a combo of 5 or more before the game ends counts once, a lesser one not.
 			Assert.Equal(bestCombo >= 5 ? 1 : 0, quest.count);
 
-			int attacked = ai.currAttackedCount;
+			int attacked = ai.currAttackedCount, blocks = AttackedBlocks(ai);
+			ai.SetCombo(0);
 			ai.CreateBlockByAttackedCombo();
-			Assert.Equal(System.Math.Min(attacked, Const.AttackedLimitCount), AttackedBlocks(ai));
+			Assert.Equal(blocks + System.Math.Min(attacked, Const.AttackedLimitCount), AttackedBlocks(ai));
 			Assert.Equal("", Exceptions);
 		}
 	}
