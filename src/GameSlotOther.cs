@@ -43,7 +43,7 @@ public class GameSlotOther : GameSlot
 
 	/// <summary>
 	/// Applies the other player's game data (after the slot byte: u16 sendIdx, then the GameData) to this
-	/// board: the shot position and the blocks. Other types are read and dropped.
+	/// board: its shot replayed, its turn end, blocks, combo, attacks, skills and loss.
 	/// </summary>
 	public override void AddReceivePacket( ReceivePacket packet )
 	{
@@ -55,21 +55,119 @@ public class GameSlotOther : GameSlot
 			SetNextBallShotPos( ( ( GameDataCharacterPos )gameData ).pos );
 			break;
 		case GameDataType.GameDataType_ShotStart:
-			SetNextBallShotPos( ( ( GameDataShotStart )gameData ).pos );
+			ReplayShot( ( GameDataShotStart )gameData );
+			break;
+		case GameDataType.GameDataType_ShotEnd:
+			m_goUserBall.ResetBall();
+			m_goUserBallShotPos.EndShotBall( false );
+			break;
+		case GameDataType.GameDataType_TurnEnd:
+			// The sender's board moved down its turn's line (one in PVP); its new blocks follow as BlockCreate.
+			m_blockList.ReleaseUsedBlock();
+			m_blockList.AddNextTurnLine( new List<BlockInfo[]>(), 1, false );
 			break;
 		case GameDataType.GameDataType_Map:
+			SetCombo( ( ( GameDataMap )gameData ).combo );
 			ChangeBlocks( ( ( GameDataMap )gameData ).mapData, false );
 			break;
 		case GameDataType.GameDataType_BlockCreate:
 			ChangeBlocks( ( ( GameDataBlockCreate )gameData ).mapData, true );
 			break;
 		case GameDataType.GameDataType_BlockDestroy:
+			SetCombo( ( ( GameDataBlockDestroy )gameData ).combo );
 			ReleaseBlocks( ( ( GameDataBlockDestroy )gameData ).pos );
 			break;
 		case GameDataType.GameDataType_BlockDurationZero:
-			ReleaseBlocks( ( ( GameDataBlockDurationZero )gameData ).pos );
+			SetCombo( ( ( GameDataBlockDurationZero )gameData ).combo );
+			// The box plays its end, as the sender's did; the turn end clears it.
+			foreach( Vector2 p in ( ( GameDataBlockDurationZero )gameData ).pos )
+			{
+				BlockBox box = m_blockList.list[ ( int )p.y, ( int )p.x ].block as BlockBox;
+				if( box != null )
+				{
+					box.Discount( box.duration, false, false, false );
+				}
+			}
+			break;
+		case GameDataType.GameDataType_ComboAttack:
+			{
+				GameDataComboAttack attack = ( GameDataComboAttack )gameData;
+				SetCombo( attack.combo );
+				foreach( GameSlot gameSlot in GameStage.Inst.gameSlots )
+				{
+					if( gameSlot.isPlaying && gameSlot.teamIdx != m_teamIdx )
+					{
+						gameSlot.AddAttacked( m_slotIdx, attack.sendIdx, attack.attackedCount, attack.isMirror[ gameSlot.slotIdx ] );
+					}
+				}
+			}
+			break;
+		case GameDataType.GameDataType_AttackDiscountByCreateBlock:
+			DiscountAttacked( m_slotIdx, ( ( GameDataAttackDiscountByCreateBlock )gameData ).sendIdx, ( ( GameDataAttackDiscountByCreateBlock )gameData ).discount, true, false );
+			break;
+		case GameDataType.GameDataType_UseSkill:
+			AddUseSkillList( ( ( GameDataUseSkill )gameData ).skillIndex, m_goGameSkillList.GetSkillData( ( ( GameDataUseSkill )gameData ).skillIndex ) );
+			UseSkillList();
+			break;
+		case GameDataType.GameDataType_BlockMove:
+			{
+				GameDataBlockMove move = ( GameDataBlockMove )gameData;
+				BlockInfo from = m_blockList.list[ move.fromY, move.fromX ];
+				ChangeBlock( move.toX, move.toY, from.csvBlockInfo, from.initDuration, from.block is BlockBox ? ( ( BlockBox )from.block ).duration : from.initDuration, false );
+				ChangeBlock( move.fromX, move.fromY, null, 0, 0, false );
+			}
+			break;
+		case GameDataType.GameDataType_UpdateWallBox:
+			{
+				GameDataUpdateWallBox wall = ( GameDataUpdateWallBox )gameData;
+				BlockBox box = m_blockList.list[ wall.posY, wall.posX ].block as BlockBox;
+				if( box != null )
+				{
+					box.SetStatus( wall.isOn == 1 ? BlockBox.Status.Wall : BlockBox.Status.Enable );
+				}
+			}
+			break;
+		case GameDataType.GameDataType_Lose:
+			ReceiveLosePacket( ( ( GameDataLose )gameData ).rank );
 			break;
 		}
+	}
+
+	/// <summary>
+	/// The other player's shot from its position along its angles (degrees from straight up, right
+	/// negative), at the replay speed.
+	/// </summary>
+	void ReplayShot( GameDataShotStart shot )
+	{
+		SetNextBallShotPos( shot.pos );
+		SetUserBallNextPos();
+		List<Vector2> force = new List<Vector2>();
+		foreach( float angle in shot.angles )
+		{
+			force.Add( new Vector2( -Mathf.Sin( angle * Mathf.Deg2Rad ), Mathf.Cos( angle * Mathf.Deg2Rad ) ) );
+		}
+		m_goUserBall.InitBallSpeed( UserBallOther.BallSpeedScale );
+		m_goUserBall.SetForce( force, 1f );
+		ShotBall( GameStage.Inst.gameStrategy.GetInitBallCount() );
+		( ( GameSlotUIOther )m_gameSlotUI ).tweenBallShot.gameObject.SetActive( true );
+		( ( GameSlotUIOther )m_gameSlotUI ).tweenBallShot.PlayTweenOpenAnim();
+	}
+
+	public override void SetState( State state, int rank )
+	{
+		base.SetState( state, rank );
+		( ( GameSlotUIOther )m_gameSlotUI ).SetState( state, rank );
+	}
+
+	public override void ReceiveLosePacket( int rank )
+	{
+		SetState( State.Lose, rank );
+	}
+
+	// Disconnected, or back (false: reconnected, playing on).
+	public override void ReceiveDisconnectPacket( bool isDisconnect )
+	{
+		SetState( isDisconnect ? State.Disconnect : State.Play, 0 );
 	}
 
 	void ChangeBlocks( List<MapData> mapData, bool showCreateEffect )

@@ -177,6 +177,8 @@ public class GameStage : MonoBehaviour, IGamePlayInput
 		gameSlotMySelf.InitBallUI(gameSlotMySelf.csvBallInfo.key, ballCount, ballCount);
 
 		AddNextTurnLine(true);
+		// The others get the whole first board before the first shot.
+		m_goGameSlotMySelf.SendGameData(GameDataType.GameDataType_Map);
 		StartWaitInput();
 	}
 
@@ -249,6 +251,8 @@ public class GameStage : MonoBehaviour, IGamePlayInput
 		SetStatus(Status.ShotBall);
 		boxDestroyCountInTurn = 0;
 		ResetWaitInputBallShotTime();
+		m_goGameSlotMySelf.SendGameData(GameDataType.GameDataType_CharacterPos);
+		m_goGameSlotMySelf.SendGameData(GameDataType.GameDataType_ShotStart);
 		gameSlotMySelf.ShotBall(gameStrategy.GetInitBallCount());
 	}
 
@@ -259,15 +263,19 @@ public class GameStage : MonoBehaviour, IGamePlayInput
 	IEnumerator CoTurnEnd()
 	{
 		SetStatus(Status.WaitBallEndAfterTurnEnd);
+		m_goGameSlotMySelf.SendGameData(GameDataType.GameDataType_ShotEnd);
 		for (Block.TurnEndStep step = Block.TurnEndStep.StepNormal; step < Block.TurnEndStep.Max; step++)
 		{
 			blockListMySelf.StartTurnEnd(step);
 			while (!blockListMySelf.IsEndTurnEnd()) yield return null;
 		}
 		blockListMySelf.ReleaseUsedBlock();
+		gameSlotMySelf.AddGameEvent(new GameEvent(GameEventType.SyncBlockEvent, null));
+		yield return null;
 
 		gameTurn++;
 		AddNextTurnLine(false);
+		m_goGameSlotMySelf.SendTurnEnd();
 		blockListMySelf.StartNextTurnEnd();
 		while (!blockListMySelf.IsEndNextTurnEnd()) yield return null;
 

@@ -266,7 +266,7 @@ public class GameStrategy
         m_param = param;
     }
 
-    public void Reload()
+    public virtual void Reload()
     {
         Load(m_param);
     }

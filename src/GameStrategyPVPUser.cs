@@ -76,6 +76,20 @@ public class GameStrategyPVPUser : GameStrategyPVP
 		GameServerManager.Inst.OnGoOutGame();
 	}
 
+	// The player's blocks reached the bottom: the others learn it; the server's lose and result
+	// packets follow (the lose UI, then the result).
+	public override void SetGameLose(int slotIdx)
+	{
+		base.SetGameLose(slotIdx);
+		GameStage.Inst.m_goGameSlotMySelf.SendGameData(GameDataType.GameDataType_Lose, GameStage.Inst.gameSlotMySelf.gamePlayRankByServer);
+	}
+
+	// The server's session is over: Retry goes back to the PVP page to match again.
+	public override void Reload()
+	{
+		GotoLobby();
+	}
+
 	protected override void InitSlotType(GameSlotType.SlotType slotType)
 	{
 		base.InitSlotType(slotType);
@@ -361,7 +375,7 @@ public class GameStrategyPVPUser : GameStrategyPVP
 				break;
 			case GameDataType.GameDataType_Lose:
 				{
-
+					send.Encode1((byte)param00);
 				}
 				break;
 			case GameDataType.GameDataType_InteractiveTurnCount:

@@ -166,6 +166,11 @@ public class UserBallMySelf : UserBall
 			Debug.LogError(string.Format("[UserBall] Invalid m_guideBallList.Count : {0}, forceCount : {1}, GuideBallCount : {2}", m_guideBallList.Count, forceCount, guideBallCount));
 		}
 
+		// 가이드바가 부족하면 늘리기. (a drag in the frame the ball was shown comes before Start)
+		if(m_guideBarList.Count < forceCount) {
+			CreateGuideBar();
+		}
+
 		// 방향이 같은지 체크.
 		if(IsEqualForce(force, forceLength)) return;
 

@@ -192,6 +192,10 @@ public static class FirstScene
 			grid.maxPerLine = 4;
 		else if (owner is UIScrollView)
 			go.AddComponent<UIPanel>();
+		else if (owner is FadeInOutManager fade)
+			// Each slot type's match intro has a panel per player.
+			for (int i = 0; i < fade.m_goMatchMode.Length; i++)
+				Array.Resize(ref fade.m_goMatchMode[i].m_userInfo, GameSlotType.SlotCount[i]);
 	}
 
 	static void Fill(object owner, GameObject go)

@@ -259,7 +259,7 @@ namespace GameServer
 		}
 
 		// kcSessionData (u16 sendIdx, u16 GameDataType, body) goes to the others as ksSessionData: u8 fromSlot and
-		// the same bytes; a Lose (type 10) also gets the loser's rank appended.
+		// the same bytes; a Lose (type 10) puts the sender out.
 		void SessionData(Conn c, PacketReader r)
 		{
 			Session s = c.Session;
@@ -311,7 +311,7 @@ namespace GameServer
 				foreach (Seat x in s.Used.Where(x => x.Team == seat.Team)) Finish(s, x, rank);
 			if (s.Mode != GameMode.PVPUserAI)
 			{
-				if (loseData != null) Broadcast(s, loseData.U8(rank), seat.Entry.Conn);
+				if (loseData != null) Broadcast(s, loseData, seat.Entry.Conn);
 				Broadcast(s, new PacketWriter(ServerPacket.ksSessionLose).U8(seatNo).U8(rank), null);
 			}
 			if (alive.Count > 1)
@@ -344,6 +344,11 @@ namespace GameServer
 			int coin = friendly ? 0 : st.CoinByRank[Math.Min(rank, st.CoinByRank.Count) - 1];
 			seat.FromElo = p.Elo;
 			seat.FromCoin = p.Coin;
+			if (!friendly)
+			{
+				p.PlayCnt++;
+				if (rank == 1) p.WinCnt++;
+			}
 			elo = m_store.ApplyResult(p, elo, coin);
 			seat.ToElo = p.Elo;
 			seat.ToCoin = p.Coin;
