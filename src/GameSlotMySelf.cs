@@ -73,6 +73,13 @@ public class GameSlotMySelf : GameSlot
 		}
 	}
 
+	// A skill card used: the others replay it on this player's slot.
+	public override void UseSkillList()
+	{
+		base.UseSkillList();
+		SendGameData( GameDataType.GameDataType_UseSkill, lastUseSkillIdx, lastUseSkillData.skillId );
+	}
+
 	// The server's rank of the player's loss: the lose UI shows it, with its exit.
 	public override void ReceiveLosePacket( int rank )
 	{

@@ -293,7 +293,7 @@ public class GameStage : MonoBehaviour, IGamePlayInput
 			gameSlotMySelf.SetState(GameSlot.State.Lose, gameStrategy.GetPlayLoseRankGameSlotMySelf());
 			gameStrategy.SetGameLose(gameSlotMySelf.slotIdx);
 		}
-		else
+		else if (status == Status.WaitBallEndAfterTurnEnd)	// the server's result may have ended the game meanwhile
 		{
 			StartWaitInput();
 		}

@@ -201,8 +201,8 @@ public class UserBall : MonoBehaviour {
 		List<float> ret = new List<float>();
 
 		for (int i = 0; i < m_force.Count; i++) {
-			float a = Vector2.Angle(force[0], new Vector2(0f, 1f));
-			if (force[0].x > 0f) {
+			float a = Vector2.Angle(force[i], new Vector2(0f, 1f));
+			if (force[i].x > 0f) {
 				a = -a;
 			}
 			ret.Add(a);

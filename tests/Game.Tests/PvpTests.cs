@@ -256,22 +256,94 @@ public class PvpTests
 		}
 	}
 
+	// The other player's slot in a two-player match.
+	static GameSlotOther Other { get { return (GameSlotOther)GameStage.Inst.gameSlots.First(s => s != GameStage.Inst.gameSlotMySelf && s.state != GameSlot.State.Empty); } }
+
+	// kcSessionData: sendIdx, type, body.
+	static void SendData(Peer peer, ref int sendIdx, GameDataType type, Action<SendPacket> body)
+	{
+		int idx = sendIdx++;
+		peer.Send(enGeneralClientPacket.kcSessionData, w => { w.Encode2((ushort)idx); w.Encode2((ushort)type); body(w); });
+	}
+
+	// A block of Map or BlockCreate: x, y, csv key, initDuration, duration, wall turns.
+	static void Cell(SendPacket w, int x, int y, CSVBlockInfo csv, int duration)
+	{
+		w.Encode1((byte)x); w.Encode1((byte)y); w.Encode4((uint)csv.key); w.Encode2((ushort)duration); w.Encode2((ushort)duration); w.Encode1(0);
+	}
+
+	// A server packet as the game server's job hands it on (the header already read).
+	static ReceivePacket ServerPacket(Action<SendPacket> body)
+	{
+		SendPacket w = new SendPacket(enGeneralClientPacket.kcSessionData);
+		body(w);
+		w.PutPacket(0);
+		return new ReceivePacket(w.bytes, w.length, 0);
+	}
+
 	[Fact]
-	public void APeersBlockCreateAndDestroyShowOnItsSlotInTheMatch()
+	public void APeersBoardShotTurnEndAndLossPlayOnItsSlotAndThePlayerWinsTheServersResult()
 	{
 		using (StandInServer server = EnterPvp())
 		{
 			Peer peer = MatchWithPeers(server, GameSlotType.SlotType.FFA2, Pvp.OnClickedFFA2)[0];
-			GameSlot other = GameStage.Inst.gameSlots.First(s => s != GameStage.Inst.gameSlotMySelf && s.state != GameSlot.State.Empty);
+			GameSlotOther other = Other;
+			GameSlotUIOther ui = (GameSlotUIOther)other.m_gameSlotUI;
 			CSVBlockInfo box = CSVManager.Inst.blockGroup[Const.BlockType.Box][0];
-			// kcSessionData: sendIdx, type, count, then x, y, csv key, initDuration, duration, wall turns per block.
-			peer.Send(enGeneralClientPacket.kcSessionData, w => { w.Encode2(1); w.Encode2((ushort)GameDataType.GameDataType_BlockCreate); w.Encode2(1); w.Encode1(3); w.Encode1(2); w.Encode4((uint)box.key); w.Encode2(9); w.Encode2(5); w.Encode1(0); });
-			Lobby.Until(() => other.blockList.list[2, 3].block != null);
-			Assert.Equal((box.key, 9, 5), (other.blockList.list[2, 3].csvBlockInfo.key, ((BlockBox)other.blockList.list[2, 3].block).initDuration, ((BlockBox)other.blockList.list[2, 3].block).duration));
+			int sendIdx = 1;
+			FrameLoop.pace = false;
 
-			// kcSessionData: sendIdx, type, the sender's destroy count (its combo), count, then x, y per block.
-			peer.Send(enGeneralClientPacket.kcSessionData, w => { w.Encode2(2); w.Encode2((ushort)GameDataType.GameDataType_BlockDestroy); w.Encode2(4); w.Encode2(1); w.Encode1(3); w.Encode1(2); });
-			Lobby.Until(() => other.blockList.list[2, 3].block == null);
+			// Map: the sender's destroy count (its combo), count, blocks.
+			SendData(peer, ref sendIdx, GameDataType.GameDataType_Map, w => { w.Encode2(3); w.Encode2(2); Cell(w, 1, 0, box, 50); Cell(w, 2, 1, box, 50); });
+			Lobby.Until(() => other.blockList.list[1, 2].block != null);
+			Assert.Equal((box.key, 3), (other.blockList.list[0, 1].csvBlockInfo.key, other.GetCombo()));
+
+			// ShotStart: x, y, angles (degrees from straight up, right negative): the shot replays at the replay speed.
+			SendData(peer, ref sendIdx, GameDataType.GameDataType_ShotStart, w => { w.EncodeFloat(100); w.EncodeFloat(0); w.Encode1(1); w.EncodeFloat(-30); });
+			Lobby.Until(() => other.userBall.GetEnableBallCount() > 0);
+			Vector2 velocity = other.userBall.parentBall.GetComponentsInChildren<Ball>().First(b => b.gameObject.activeSelf).GetComponent<Rigidbody2D>().velocity;
+			Assert.Equal(new Vector2(100, 0), other.userBallShotPos.ballNextPos);
+			Assert.Equal(60f, Vector2.Angle(Vector2.right, velocity), 1);
+			Assert.Equal(CSVManager.Inst.ballInfo[other.csvBallInfo.key].speed * UserBallOther.BallSpeedScale, velocity.magnitude, 1);
+			Assert.True(ui.tweenBallShot.gameObject.activeSelf);
+
+			// BlockDurationZero: combo, count, x, y: the box plays its end and stays till the turn end.
+			SendData(peer, ref sendIdx, GameDataType.GameDataType_BlockDurationZero, w => { w.Encode2(4); w.Encode2(1); w.Encode1(1); w.Encode1(0); });
+			Lobby.Until(() => other.GetCombo() == 4);
+			Assert.Equal(0, ((BlockBox)other.blockList.list[0, 1].block).duration);
+
+			// ShotEnd ends the replay; TurnEnd moves the board down a line, and BlockCreate fills the new one.
+			SendData(peer, ref sendIdx, GameDataType.GameDataType_ShotEnd, w => { w.EncodeFloat(100); w.EncodeFloat(0); });
+			SendData(peer, ref sendIdx, GameDataType.GameDataType_TurnEnd, w => { });
+			SendData(peer, ref sendIdx, GameDataType.GameDataType_BlockCreate, w => { w.Encode2(1); Cell(w, 5, 0, box, 9); });
+			Lobby.Until(() => other.blockList.list[0, 5].block != null);
+			Assert.Equal(0, other.userBall.GetEnableBallCount());
+			Assert.Null(other.blockList.list[1, 1].block);
+			Assert.Equal(50, ((BlockBox)other.blockList.list[2, 2].block).duration);
+
+			// BlockDestroy: combo, count, x, y: the box goes at once.
+			SendData(peer, ref sendIdx, GameDataType.GameDataType_BlockDestroy, w => { w.Encode2(5); w.Encode2(1); w.Encode1(5); w.Encode1(0); });
+			Lobby.Until(() => other.blockList.list[0, 5].block == null);
+			Assert.Equal(5, other.GetCombo());
+
+			// The server's disconnect and reconnect of that player show on its slot.
+			GameSession.Inst.OnRecvDisconnectPacket(ServerPacket(w => w.Encode1((byte)other.slotIdx)));
+			Assert.Equal(GameSlot.State.Disconnect, other.state);
+			Assert.True(ui.m_goStateUI[(int)GameSlot.State.Disconnect].activeSelf);
+			GameSession.Inst.OnRecvReconnectPacket(ServerPacket(w => { w.Encode1((byte)other.slotIdx); for (int i = 0; i < 5; i++) w.Encode2(0); }));
+			Assert.Equal(GameSlot.State.Play, other.state);
+			Assert.True(ui.m_goStateUI[(int)GameSlot.State.Play].activeSelf);
+
+			// Lose: the sender's rank. It shows on its slot, and the player has won the match.
+			SendData(peer, ref sendIdx, GameDataType.GameDataType_Lose, w => w.Encode1(2));
+			Lobby.Open<PVPGameResultPopup>(PopupManager.PopupType.PvpGameWin);
+			FrameLoop.pace = true;
+			Assert.Equal((GameSlot.State.Lose, 2, GameSlot.State.Win), (other.state, other.gamePlayRankByServer, GameStage.Inst.gameSlotMySelf.state));
+			Assert.True(ui.m_goStateUI[(int)GameSlot.State.Lose].activeSelf);
+			Player me = Lobby.Me(server);
+			Lobby.Until(() => UserData.Inst.eloNum == me.Elo);
+			Assert.Equal((me.Elo, me.Coin), (GameStage.Inst.gameSlotMySelf.gameResultToEloNum, GameStage.Inst.gameSlotMySelf.gameResultToCoin));
+			Assert.Equal((me.Elo, me.Coin, 1, 1, 1, 0), (UserData.Inst.eloNum, UserData.Inst.coin, me.PlayCnt, me.WinCnt, peer.Player.PlayCnt, peer.Player.WinCnt));
 			peer.Dispose();
 		}
 	}
