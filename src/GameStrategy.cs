@@ -926,14 +926,14 @@ public class GameStrategyPVP : GameStrategy
 
     public override int GetPlayLoseRankGameSlotMySelf()
     {
-        // A rank from the server takes precedence. Otherwise the rank is the number of other slots
-        // still playing, so a value of 0 can occur.
+        // A rank from the server takes precedence. Otherwise the rank is one behind the other
+        // slots still playing.
         if (GameStage.Inst.gameSlotMySelf.gamePlayRankByServer > 0)
         {
             return GameStage.Inst.gameSlotMySelf.gamePlayRankByServer;
         }
 
-        int rank = 0;
+        int rank = 1;
         for (int i = 0; i < 4; i++)
         {
             if (GameStage.Inst.gameSlots[i].isMySelf) continue;
