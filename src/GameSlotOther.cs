@@ -78,7 +78,6 @@ public class GameSlotOther : GameSlot
 			ReleaseBlocks( ( ( GameDataBlockDestroy )gameData ).pos );
 			break;
 		case GameDataType.GameDataType_BlockDurationZero:
-			SetCombo( ( ( GameDataBlockDurationZero )gameData ).combo );
 			// The box plays its end, as the sender's did; the turn end clears it.
 			foreach( Vector2 p in ( ( GameDataBlockDurationZero )gameData ).pos )
 			{
@@ -88,16 +87,22 @@ public class GameSlotOther : GameSlot
 					box.Discount( box.duration, false, false, false );
 				}
 			}
+			SetCombo( ( ( GameDataBlockDurationZero )gameData ).combo );
 			break;
 		case GameDataType.GameDataType_ComboAttack:
 			{
 				GameDataComboAttack attack = ( GameDataComboAttack )gameData;
 				SetCombo( attack.combo );
+				// Each target takes the attack; one under Mirror sends it back to this slot.
 				foreach( GameSlot gameSlot in GameStage.Inst.gameSlots )
 				{
-					if( gameSlot.isPlaying && gameSlot.teamIdx != m_teamIdx )
+					if( attack.isMirror[ gameSlot.slotIdx ] )
 					{
-						gameSlot.AddAttacked( m_slotIdx, attack.sendIdx, attack.attackedCount, attack.isMirror[ gameSlot.slotIdx ] );
+						AddAttacked( gameSlot.slotIdx, attack.sendIdx, attack.attackedCount, true );
+					}
+					else if( gameSlot.isPlaying && gameSlot.teamIdx != m_teamIdx )
+					{
+						gameSlot.AddAttacked( m_slotIdx, attack.sendIdx, attack.attackedCount, false );
 					}
 				}
 			}

@@ -326,6 +326,17 @@ public class PvpTests
 			Lobby.Until(() => other.blockList.list[0, 5].block == null);
 			Assert.Equal(5, other.GetCombo());
 
+			// ComboAttack: sendIdx, combo, attack by combo, attack, two amplifiers, a Mirror flag per slot. The
+			// player takes the attack; a Mirror sends it back. AttackDiscountByCreateBlock: sendIdx, discount.
+			GameSlot mySelf = GameStage.Inst.gameSlotMySelf;
+			SendData(peer, ref sendIdx, GameDataType.GameDataType_ComboAttack, w => { w.Encode2(6); w.Encode2(6); w.Encode2(5); w.Encode2(5); w.Encode2(0); w.Encode2(0); for (int i = 0; i < 4; i++) w.Encode1(0); });
+			Lobby.Until(() => mySelf.currAttackedCount == 5);
+			SendData(peer, ref sendIdx, GameDataType.GameDataType_ComboAttack, w => { w.Encode2(8); w.Encode2(6); w.Encode2(4); w.Encode2(4); w.Encode2(0); w.Encode2(0); for (int i = 0; i < 4; i++) w.Encode1((byte)(i == mySelf.slotIdx ? 1 : 0)); });
+			Lobby.Until(() => other.currAttackedCount == 4);
+			SendData(peer, ref sendIdx, GameDataType.GameDataType_AttackDiscountByCreateBlock, w => { w.Encode2(9); w.Encode2(3); });
+			Lobby.Until(() => other.currAttackedCount == 1);
+			Assert.Equal(5, mySelf.currAttackedCount);
+
 			// The server's disconnect and reconnect of that player show on its slot.
 			GameSession.Inst.OnRecvDisconnectPacket(ServerPacket(w => w.Encode1((byte)other.slotIdx)));
 			Assert.Equal(GameSlot.State.Disconnect, other.state);
@@ -336,14 +347,166 @@ public class PvpTests
 
 			// Lose: the sender's rank. It shows on its slot, and the player has won the match.
 			SendData(peer, ref sendIdx, GameDataType.GameDataType_Lose, w => w.Encode1(2));
-			Lobby.Open<PVPGameResultPopup>(PopupManager.PopupType.PvpGameWin);
+			PVPGameResultPopup popup = Lobby.Open<PVPGameResultPopup>(PopupManager.PopupType.PvpGameWin);
 			FrameLoop.pace = true;
-			Assert.Equal((GameSlot.State.Lose, 2, GameSlot.State.Win), (other.state, other.gamePlayRankByServer, GameStage.Inst.gameSlotMySelf.state));
+			Assert.Equal((GameSlot.State.Lose, 2, GameSlot.State.Win), (other.state, other.gamePlayRankByServer, mySelf.state));
 			Assert.True(ui.m_goStateUI[(int)GameSlot.State.Lose].activeSelf);
 			Player me = Lobby.Me(server);
 			Lobby.Until(() => UserData.Inst.eloNum == me.Elo);
-			Assert.Equal((me.Elo, me.Coin), (GameStage.Inst.gameSlotMySelf.gameResultToEloNum, GameStage.Inst.gameSlotMySelf.gameResultToCoin));
+			Assert.Equal((me.Elo, me.Coin), (mySelf.gameResultToEloNum, mySelf.gameResultToCoin));
 			Assert.Equal((me.Elo, me.Coin, 1, 1, 1, 0), (UserData.Inst.eloNum, UserData.Inst.coin, me.PlayCnt, me.WinCnt, peer.Player.PlayCnt, peer.Player.WinCnt));
+
+			// Retry: the server's session is over, so back to the PVP page to match again.
+			popup.OnClickedRetry();
+			Lobby.Until(() => Lobby.InLobby() && LobbyStage.Inst.pageList.currPage.page == LobbyStage.Page.PVP);
+			Assert.False(GameSession.Inst.IsEnable());
+			peer.Dispose();
+		}
+	}
+
+	// A player's board as the others learn it from its game data: csv key and ended flag by cell.
+	sealed class BoardModel
+	{
+		public readonly Dictionary<(int X, int Y), (int Key, bool Ended)> Cells = new Dictionary<(int, int), (int, bool)>();
+		public int Combo, LastIdx, LoseRank;
+
+		public void Apply(ReceivePacket p)
+		{
+			p.Decode1();
+			LastIdx = p.Decode2();
+			switch ((GameDataType)p.Decode2())
+			{
+			case GameDataType.GameDataType_Map:
+				Combo = p.Decode2();
+				Cells.Clear();
+				ReadBlocks(p);
+				break;
+			case GameDataType.GameDataType_BlockCreate:
+				ReadBlocks(p);
+				break;
+			case GameDataType.GameDataType_BlockDurationZero:
+			case GameDataType.GameDataType_BlockDestroy:
+				Combo = p.Decode2();
+				for (int n = p.Decode2(); n > 0; n--) End((p.Decode1(), p.Decode1()));
+				break;
+			case GameDataType.GameDataType_TurnEnd:
+				TurnEnd();
+				break;
+			case GameDataType.GameDataType_Lose:
+				LoseRank = p.Decode1();
+				break;
+			}
+		}
+
+		void ReadBlocks(ReceivePacket p)
+		{
+			for (int n = p.Decode2(); n > 0; n--)
+			{
+				Cells[(p.Decode1(), p.Decode1())] = ((int)p.Decode4(), false);
+				p.Decode2(); p.Decode2(); p.Decode1();
+			}
+		}
+
+		public void End((int X, int Y) cell) { Cells[cell] = (Cells[cell].Key, true); }
+
+		// Ended blocks go, the rest move down a line (off the board at the bottom).
+		public void TurnEnd()
+		{
+			var moved = Cells.Where(c => !c.Value.Ended && c.Key.Y + 1 < Const.BLOCK_MAX_Y).ToList();
+			Cells.Clear();
+			foreach (var c in moved) Cells[(c.Key.X, c.Key.Y + 1)] = c.Value;
+		}
+
+		// The boxes (the others learn of taken items only when they leave the board).
+		public IEnumerable<KeyValuePair<(int X, int Y), int>> Boxes()
+		{
+			return Cells.Where(c => !c.Value.Ended && Const.Inst.IsBlockBox((Const.BlockType)CSVManager.Inst.blockInfo[c.Value.Key].blockType)).ToDictionary(c => c.Key, c => c.Value.Key).OrderBy(c => c.Key);
+		}
+	}
+
+	static IEnumerable<KeyValuePair<(int X, int Y), int>> Boxes(GameSlot slot)
+	{
+		Dictionary<(int, int), int> boxes = new Dictionary<(int, int), int>();
+		for (int y = 0; y < Const.BLOCK_MAX_Y; y++)
+			for (int x = 0; x < Const.BLOCK_MAX_X; x++)
+				if (Const.Inst.IsBlockBox(slot.blockList.list[y, x].blockType) && ((BlockBox)slot.blockList.list[y, x].block).duration > 0)
+					boxes[(x, y)] = slot.blockList.list[y, x].csvBlockInfo.key;
+		return boxes.OrderBy(c => c.Key);
+	}
+
+	[Fact]
+	public void TwoPlayersPlayFFA2TillOnesBlocksReachTheBottomEachSeeingTheOthersBoardAndBothGetTheServersResult()
+	{
+		using (StandInServer server = EnterPvp())
+		{
+			Peer peer = MatchWithPeers(server, GameSlotType.SlotType.FFA2, Pvp.OnClickedFFA2)[0];
+			GameStage stage = GameStage.Inst;
+			GameSlot mySelf = stage.gameSlotMySelf;
+			GameSlotOther other = Other;
+			CSVBlockInfo box = CSVManager.Inst.blockGroup[Const.BlockType.Box][0];
+			BoardModel mine = new BoardModel(), peers = new BoardModel();
+			int sendIdx = 1;
+			Assert.DoesNotContain(Engine.Errors, e => e.Contains("[SkillData] Invalid"));
+			SendData(peer, ref sendIdx, GameDataType.GameDataType_Map, w => { w.Encode2(0); w.Encode2(1); Cell(w, 0, 0, box, 99); });
+			peers.Cells[(0, 0)] = (box.key, false);
+
+			for (int turn = 1; ; turn++)
+			{
+				Assert.True(turn < 60, "no loss in 60 turns");
+				// The player aims (drags back, to either side) and shoots; the engine moves and collides the balls.
+				FrameLoop.pace = false;
+				Vector2 drag = new Vector2(turn % 2 == 0 ? 120 : -120, -300);
+				stage.Press(true, Vector2.zero, Vector2.zero);
+				stage.Drag(Vector2.zero, drag);
+				stage.Press(false, Vector2.zero, drag);
+				Lobby.Until(() => stage.status == GameStage.Status.WaitInput || mySelf.state == GameSlot.State.Lose, 300);
+				bool lost = mySelf.state == GameSlot.State.Lose;
+
+				// The peer's turn: its shot, its oldest box ended (its combo), its turn end and two new boxes.
+				int x0 = turn % 7, x1 = (turn + 3) % 7;
+				if (!lost)
+				{
+					(int X, int Y) ended = peers.Cells.Keys.OrderBy(c => c.Y).Last();
+					SendData(peer, ref sendIdx, GameDataType.GameDataType_ShotStart, w => { w.EncodeFloat(0); w.EncodeFloat(0); w.Encode1(1); w.EncodeFloat(20); });
+					SendData(peer, ref sendIdx, GameDataType.GameDataType_BlockDurationZero, w => { w.Encode2((ushort)turn); w.Encode2(1); w.Encode1((byte)ended.X); w.Encode1((byte)ended.Y); });
+					SendData(peer, ref sendIdx, GameDataType.GameDataType_ShotEnd, w => { w.EncodeFloat(0); w.EncodeFloat(0); });
+					SendData(peer, ref sendIdx, GameDataType.GameDataType_TurnEnd, w => { });
+					SendData(peer, ref sendIdx, GameDataType.GameDataType_BlockCreate, w => { w.Encode2(2); Cell(w, x0, 0, box, 99); Cell(w, x1, 0, box, 99); });
+					peers.End(ended);
+					peers.TurnEnd();
+					peers.Cells[(x0, 0)] = peers.Cells[(x1, 0)] = (box.key, false);
+				}
+
+				// Each sees the other's board: the player's from the data it sent, the peer's on the player's screen.
+				FrameLoop.pace = true;
+				Lobby.Until(() =>
+				{
+					for (ReceivePacket p; (p = peer.Take(enGeneralServerPacket.ksSessionData)) != null; ) mine.Apply(p);
+					return mine.LastIdx == mySelf.sendIdx - 1 && (lost || other.blockList.list[0, x0].block != null && other.blockList.list[0, x1].block != null);
+				});
+				Assert.Equal(mine.Boxes(), Boxes(mySelf));
+				if (lost)
+					break;
+				Assert.Equal(peers.Boxes(), Boxes(other));
+				Assert.Equal(turn, other.GetCombo());
+			}
+
+			// The player lost: the others learn it with its rank; the lose UI shows the server's rank, then both get the server's result.
+			Assert.Equal((2, 2), (mine.LoseRank, mySelf.gamePlayRankByServer));
+			Lobby.Open<PVPGameResultPopup>(PopupManager.PopupType.PvpGameLose);
+			Player me = Lobby.Me(server);
+			Lobby.Until(() => UserData.Inst.eloNum == me.Elo);
+			Assert.Equal((me.Elo, me.Coin, me.Elo, me.Coin), (mySelf.gameResultToEloNum, mySelf.gameResultToCoin, UserData.Inst.eloNum, UserData.Inst.coin));
+			// ksSessionResult: per slot u8 state, u8 rank, u8 result type, u32 from elo, to elo, from coin, to coin.
+			ReceivePacket result = peer.Wait(enGeneralServerPacket.ksSessionResult);
+			for (int n = 0; n < other.slotIdx * 19; n++) result.Decode1();
+			Assert.Equal((GameSlot.State.Win, 1), ((GameSlot.State)result.Decode1(), (int)result.Decode1()));
+			result.Decode1();
+			result.Decode4();
+			int toElo = (int)result.Decode4();
+			result.Decode4();
+			Assert.Equal((peer.Player.Elo, peer.Player.Coin), (toElo, (int)result.Decode4()));
+			Assert.Equal((1, 0, 1, 1), (me.PlayCnt, me.WinCnt, peer.Player.PlayCnt, peer.Player.WinCnt));
 			peer.Dispose();
 		}
 	}
