@@ -51,8 +51,8 @@ public class GameSlotMySelf : GameSlot
 	}
 
 	/// <summary>
-	/// The turn's end: the block changes of the turn go out first (a frame later the turn end
-	/// follows), then the new top line's blocks as BlockCreate.
+	/// The turn end (the others' copy of the board moves down its line), then the new top line's
+	/// blocks as BlockCreate.
 	/// </summary>
 	public void SendTurnEnd()
 	{

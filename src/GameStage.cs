@@ -270,6 +270,7 @@ public class GameStage : MonoBehaviour, IGamePlayInput
 			while (!blockListMySelf.IsEndTurnEnd()) yield return null;
 		}
 		blockListMySelf.ReleaseUsedBlock();
+		// The turn's ended boxes go out (on the next frame's events) before the turn end.
 		gameSlotMySelf.AddGameEvent(new GameEvent(GameEventType.SyncBlockEvent, null));
 		yield return null;
 
