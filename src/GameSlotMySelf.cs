@@ -73,11 +73,15 @@ public class GameSlotMySelf : GameSlot
 		}
 	}
 
-	// A skill card used: the others replay it on this player's slot.
+	// A skill card used: the others replay it on this player's slot (passives start with the game
+	// on every slot).
 	public override void UseSkillList()
 	{
 		base.UseSkillList();
-		SendGameData( GameDataType.GameDataType_UseSkill, lastUseSkillIdx, lastUseSkillData.skillId );
+		if( lastUseSkillData.csv.specialType != 4 )
+		{
+			SendGameData( GameDataType.GameDataType_UseSkill, lastUseSkillIdx, lastUseSkillData.skillId );
+		}
 	}
 
 	// The server's rank of the player's loss: the lose UI shows it, with its exit.
