@@ -142,28 +142,25 @@ namespace UnityEngine
 						if (now.Add((circle, s.collider)) && !touching.Contains((circle, s.collider))) entered.Add(s.collider);
 				t.position += (Vector3)(d * first);
 				dt *= 1 - first;
-				if (hit != null)
-				{
-					body.velocity = v - normal * (2 * Dot(v, normal));
-					now.Add((circle, hit.collider));
-					Send(circle, hit.collider, "OnCollisionEnter2D", new Collision2D(Other(hit.collider)), new Collision2D(Other(circle)));
-				}
+				// The triggers passed on the way come before the contact that ends the move.
 				foreach (var c in entered)
-					Send(circle, c, "OnTriggerEnter2D", c, circle);
+					Send(body, circle, c, "OnTriggerEnter2D", c, circle);
 				if (hit == null) break;
+				// A trigger's script that sent the ball elsewhere or another way leaves this contact unmade.
+				if (body.velocity != v || ((Vector2)circle.transform.position - (from + d * first)).magnitude > 0.01f) continue;
+				body.velocity = v - normal * (2 * Dot(v, normal));
+				Send(body, circle, hit.collider, "OnCollisionEnter2D", new Collision2D(hit.collider.gameObject), new Collision2D(body.gameObject));
 			}
 		}
 
-		// The object a collision names: the other collider's body if it has one, else the collider's own object.
-		static GameObject Other(Collider2D c) => (c.GetComponentInParent<Rigidbody2D>()?.gameObject) ?? c.gameObject;
-
-		// The message goes to the scripts of each collider's object and of the body it belongs to.
-		static void Send(Collider2D mover, Collider2D other, string message, object toMover, object toOther)
+		// The message goes to the scripts of each collider's object and of the body the mover belongs to,
+		// while they are still in play.
+		static void Send(Rigidbody2D body, Collider2D mover, Collider2D other, string message, object toMover, object toOther)
 		{
-			var body = mover.GetComponentInParent<Rigidbody2D>().gameObject;
+			if (!Live(mover) || !Live(other)) return;
 			other.gameObject.SendMessage(message, toOther, SendMessageOptions.DontRequireReceiver);
 			mover.gameObject.SendMessage(message, toMover, SendMessageOptions.DontRequireReceiver);
-			if (body != mover.gameObject) body.SendMessage(message, toMover, SendMessageOptions.DontRequireReceiver);
+			if (body.gameObject != mover.gameObject) body.gameObject.SendMessage(message, toMover, SendMessageOptions.DontRequireReceiver);
 		}
 
 		// The earliest fraction of the move d (from p, radius r) at which the circle meets the shape while moving

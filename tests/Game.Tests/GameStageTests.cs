@@ -269,26 +269,24 @@ public class GameStageTests
 		BlockItem item = (BlockItem)blockList.ChangeBlock(5, 5, Csv(11), 0, 0, false);
 		Ball first = stage.gameSlotMySelf.userBall.parentBall.GetComponentsInChildren<Ball>(true).First(b => b.name == "Ball_00");
 		List<Vector2> turns = new List<Vector2>();
-		Vector2? atItem = null;
+		Action track = Track(turns);
+		int atItem = -1;
 		float landing = float.NaN;
 		bool broke = false;
 		PlayTurn(Aim(60), () =>
 		{
+			track();
 			broke |= box.duration == 0;
-			if (first.gameObject.activeSelf)
-			{
-				Vector2 v = first.rigid.velocity;
-				if (turns.Count == 0 || (turns[turns.Count - 1] - v).magnitude > 1f) turns.Add(v);
-				if (item.IsUsed() && atItem == null) atItem = v;
-			}
-			else if (turns.Count > 0 && float.IsNaN(landing))
+			if (item.IsUsed() && atItem < 0)
+				atItem = turns.Count;
+			if (!first.gameObject.activeSelf && turns.Count > 0 && float.IsNaN(landing))
 				landing = first.transform.position.x;
 		});
 
 		Assert.Equal(3, turns.Count);
 		Vector2 shot = turns[0];
 		Assert.True(shot.x > 0 && shot.y > 0);
-		Assert.Equal(shot, atItem.Value);
+		Assert.Equal(1, atItem);	// still on its first course
 		Assert.Equal(new Vector2(-shot.x, shot.y), turns[1]);
 		Assert.Equal(new Vector2(-shot.x, -shot.y), turns[2]);
 		Assert.True(broke);
@@ -301,10 +299,24 @@ public class GameStageTests
 		Assert.Equal(landing, stage.gameSlotMySelf.userBall.transform.position.x, 1f);
 	}
 
-	// A ball fast enough to cross a box within one frame still hits it; a box whose collider is
-	// disabled or inactive lets the balls through to the top wall and back.
+	// The velocity of the first ball each time it changes, while it flies.
+	static Action Track(List<Vector2> velocities)
+	{
+		Ball first = GameStage.Inst.gameSlotMySelf.userBall.parentBall.GetComponentsInChildren<Ball>(true).First(b => b.name == "Ball_00");
+		return () =>
+		{
+			Vector2 v = first.rigid.velocity;
+			if (first.gameObject.activeSelf && (velocities.Count == 0 || (velocities[velocities.Count - 1] - v).magnitude > 1f))
+				velocities.Add(v);
+		};
+	}
+
+	// Balls shot straight up (coming straight back down to the same spot): one fast enough to cross
+	// a box within one frame still hits it; a box whose collider is disabled or inactive lets them
+	// through; off a box turned by 30 degrees, a ball leaves the slanted side at 60 degrees from
+	// straight down, as fast as it came.
 	[Fact]
-	public void AFastBallStillHitsABoxAndADisabledOrInactiveColliderLetsItThrough()
+	public void AFastBallHitsABoxADisabledOrInactiveColliderLetsItThroughAndASlantedSideTurnsIt()
 	{
 		BlockList blockList = ClearedBoard();
 		BlockBox box = (BlockBox)blockList.ChangeBlock(3, 2, Csv(31), 40, 40, false);
@@ -323,6 +335,15 @@ public class GameStageTests
 		box.m_collider.gameObject.SetActive(false);
 		PlayTurn(Vector2.up);
 		Assert.Equal(40, box.duration);
+
+		blockList.InitList();
+		box = (BlockBox)blockList.ChangeBlock(3, 2, Csv(31), 40, 40, false);
+		box.transform.localRotation = Quaternion.Euler(0, 0, 30);
+		List<Vector2> velocities = new List<Vector2>();
+		PlayTurn(Vector2.up, Track(velocities));
+		Assert.Equal(0f, Vector2.Angle(Vector2.up, velocities[0]), 0.1f);
+		Assert.Equal(60f, Vector2.Angle(Vector2.down, velocities[1]), 0.1f);
+		Assert.Equal(velocities[0].magnitude, velocities[1].magnitude, 0.1f);
 	}
 
 	[Fact]
