@@ -98,7 +98,7 @@ public class GameStageTests
 	// Plays turns to the result: to win, low shots to either side that climb the walls and rattle
 	// among the boxes (they win most maps the stage makes; a lost try is replayed); to lose, straight
 	// up, one hit a ball. Returns the points of the hits and destroyed boxes. No request is in flight
-	// during the turns: frames run free.
+	// during the turns: frames of a tenth of a second run free.
 	static int PlayToResult(bool win)
 	{
 		GameStage stage = GameStage.Inst;
@@ -106,8 +106,10 @@ public class GameStageTests
 		for (int tries = 1; ; tries++)
 		{
 			FrameLoop.pace = false;
+			FrameLoop.step = 0.1f;
 			for (int turn = 0; stage.status != GameStage.Status.ShowGameResultMySelf; turn++)
 				points = PlayTurn(win ? Aim(turn % 2 == 0 ? 15 : 165) : Vector2.up);
+			FrameLoop.step = 1 / 30f;
 			FrameLoop.pace = true;
 			if (!win || stage.gameSlotMySelf.state == GameSlot.State.Win || tries == 3)
 				break;
