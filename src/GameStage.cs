@@ -170,6 +170,7 @@ public class GameStage : MonoBehaviour, IGamePlayInput
 			if (gameSlots[i].state != GameSlot.State.Empty) gameSlots[i].SetState(GameSlot.State.Play, 0);
 		}
 		gameSlotMySelf.sendIdx = 1;
+		InitSkillInfo();
 
 		int ballCount = gameStrategy.GetInitBallCount();
 		gameSlotMySelf.InitBallInfo(UserData.Inst.ballId);
@@ -180,6 +181,36 @@ public class GameStage : MonoBehaviour, IGamePlayInput
 		// The others get the whole first board before the first shot.
 		m_goGameSlotMySelf.SendGameData(GameDataType.GameDataType_Map);
 		StartWaitInput();
+	}
+
+	/// <summary>
+	/// The player's equipped cards (a stage game disables those locked in stage mode); online PVP has
+	/// every slot's from the server's session ready, an AI game deals the AIs' at its start. The
+	/// passive cards of the slots played here start with the game.
+	/// </summary>
+	void InitSkillInfo()
+	{
+		bool isOnline = gameStrategy is GameStrategyPVPUser;
+		if (!isOnline)
+		{
+			GameUserInfo userInfo = gameStrategy.gameUserInfo[gameSlotMySelf.slotIdx];
+			SkillData[] skillData = new SkillData[SkillData.MaxSkillCount];
+			bool[] isEnabled = new bool[SkillData.MaxSkillCount];
+			for (int i = 0; i < skillData.Length; i++)
+			{
+				skillData[i] = new SkillData();
+				skillData[i].Init(userInfo.skillId[i], 0, userInfo.skillLevel[i]);
+				isEnabled[i] = gameMode != GameMode.Stage || !skillData[i].csv.isLockedInStageMode;
+			}
+			gameSlotMySelf.InitSkillInfo(skillData, isEnabled);
+		}
+
+		for (int i = 0; i < gameSlots.Length; i++)
+		{
+			if (gameSlots[i].state == GameSlot.State.Empty || (isOnline && !gameSlots[i].isMySelf)) continue;
+			gameSlots[i].UseSkillPassive();
+			gameSlots[i].ResetSkillInfo();
+		}
 	}
 
 	public void Replay()
@@ -253,7 +284,8 @@ public class GameStage : MonoBehaviour, IGamePlayInput
 		ResetWaitInputBallShotTime();
 		m_goGameSlotMySelf.SendGameData(GameDataType.GameDataType_CharacterPos);
 		m_goGameSlotMySelf.SendGameData(GameDataType.GameDataType_ShotStart);
-		gameSlotMySelf.ShotBall(gameStrategy.GetInitBallCount());
+		int ballCount = gameStrategy.GetInitBallCount();
+		gameSlotMySelf.ShotBall(ballCount + ballCount * (gameSlotMySelf.GetPlusBallCountPercent() + gameSlotMySelf.GetAngryBallCountPercent()) / 100);
 	}
 
 	/// <summary>
@@ -264,6 +296,15 @@ public class GameStage : MonoBehaviour, IGamePlayInput
 	{
 		SetStatus(Status.WaitBallEndAfterTurnEnd);
 		m_goGameSlotMySelf.SendGameData(GameDataType.GameDataType_ShotEnd);
+		int combo = gameSlotMySelf.GetCombo();
+		if (gameStrategy.isPVPStage && combo > 0)
+		{
+			UserData.Inst.AddQuest(Const.QuestType.PVPPlayCombo, 1, combo);
+			UserData.Inst.AddAchievement(Const.AchievementType.PVPComboCount, combo);
+		}
+		int comboBombPercent = gameSlotMySelf.GetTurnEndComboBombPercent(combo);
+		if (comboBombPercent > 0 && gameSlotMySelf.IsTurnEndComboBomb()) blockListMySelf.SetBlockDiscountPercentAll(comboBombPercent, false);
+		gameSlotMySelf.AttackByCombo();
 		for (Block.TurnEndStep step = Block.TurnEndStep.StepNormal; step < Block.TurnEndStep.Max; step++)
 		{
 			blockListMySelf.StartTurnEnd(step);
@@ -283,6 +324,8 @@ public class GameStage : MonoBehaviour, IGamePlayInput
 		gameSlotMySelf.SetUserBallNextPos();
 		gameSlotMySelf.UpdateShowPoisonFogTurn();
 		gameSlotMySelf.UpdateBlackOutTurn();
+		gameSlotMySelf.CreateBlockByAttackedCombo();
+		gameSlotMySelf.ResetSkillInfo();
 
 		if (gameStrategy.CheckGameEndWinMySelf())
 		{
