@@ -199,7 +199,7 @@ public class Const
 		ComboGaugeChange, ComboGaugeCombine, SkillLockDestroy, SkillAttackArrowMy, SkillAttackArrowOpp, BoxHiveBeeAttack, BoxIceFlowerDefault,
 		BoxIceFlowerAttack, SkillMineSoldierAttack, BoxAngelMiniAttack, BoxDevilMiniAttack, BoxDevilMiniDurationInc, BoxPairGoldenBeetleAttack, GradeUp,
 		SkillRPGMissileTail, BoxCannonAttack, SkillAttackArrowIcon, BoxSwordStart, BoxSwordStop, BoxShieldStart, BoxShieldStop, BoxVolcanoFireDefault,
-		BoxVolcanoFireAttack,
+		BoxVolcanoFireAttack, BoxPoisonFogCreate,
 	}
 
 	// Keys of the sound table.

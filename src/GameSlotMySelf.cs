@@ -1,4 +1,6 @@
 using UnityEngine;
+using System.Collections;
+using System.Collections.Generic;
 
 /// <summary>
 /// The player's own slot: the bottom board of the game stage, played by touch. Its score, turn and
@@ -6,7 +8,16 @@ using UnityEngine;
 /// </summary>
 public class GameSlotMySelf : GameSlot
 {
+	// Cannon: missiles from the player's ball to the boxes it hits. Dragon: made once from its prefab.
+	public GameObject m_prefabRPGMissile;
+	List<RPGMissile> m_cannonAttack = new List<RPGMissile>();
+	bool m_isShowCannon;
+	public GameObject m_prefabDragon;
+	Dragon m_dragon;
+	EffectParticle m_effectClaymoreBallDestroy;
+
 	public override bool isMySelf { get { return true; } }
+	public override bool isPressed { get { return GameStage.Inst.isPressed; } }
 	public override float waitBallTime { get { return GameStage.Inst.waitBallTime; } }
 
 	public override void AddGamePointEvent( GameStage.GamePointEvent gameEvent )
@@ -32,4 +43,137 @@ public class GameSlotMySelf : GameSlot
 	{
 		m_blockList.ChangeBlock( x, y, csvBlockInfo, initDuration, duration, showCreateEffect );
 	}
+
+	protected override void Awake()
+	{
+		base.Awake();
+		LoadDragonFire();
+	}
+
+	public override void InitGameFrame( GameSlotType.SlotType slotType, bool isTeamMySelf )
+	{
+		m_gameSlotUI.InitGameFrame( slotType, isTeamMySelf );
+	}
+
+	/// <summary>
+	/// A black-out stage hides the boxes' durations from the start.
+	/// </summary>
+	public void InitSpecialStage( bool isBlackOut, bool isComboAttack )
+	{
+		m_isBlackOutStage = isBlackOut;
+	}
+
+	protected override int GetSpecialBlockBallCount()
+	{
+		int count = 0;
+		foreach ( BlockInfo info in m_blockList.list )
+		{
+			BlockBoxSpecial special = info.block as BlockBoxSpecial;
+			if ( special != null ) count += special.GetCreateBallCount();
+		}
+		return count;
+	}
+
+	public override void AddBlock( Vector2 posInBlockList, CSVBlockInfo csv, int initDuration )
+	{
+		AddGameEvent( new GameEvent( GameEventType.BlockCreate, new GameEventBlockData( ( int )posInBlockList.x, ( int )posInBlockList.y, csv, initDuration, initDuration ) ) );
+	}
+
+	public override void LoadPoisonFogCreate()
+	{
+		base.LoadPoisonFogCreate();
+		if ( m_effectBoxPoisonFogCreate == null )
+		{
+			Const.Inst.LoadEffect( Const.EffectType.BoxPoisonFogCreate, m_parentScreenEffect, m_effectDepthTop, out m_effectBoxPoisonFogCreate );
+			m_effectBoxPoisonFogCreate.gameObject.SetActive( false );
+		}
+	}
+
+	#region Cannon, Dragon
+
+	public override void LoadCannonAttack( int count )
+	{
+		while ( m_cannonAttack.Count < count )
+		{
+			GameObject go = NGUITools.AddChild( m_blockList.gameObject, m_prefabRPGMissile );
+			go.SetActive( false );
+			m_cannonAttack.Add( go.GetComponent< RPGMissile >() );
+		}
+	}
+
+	public override void ShowCannon( CSVBlockInfo csv )
+	{
+		m_isShowCannon = true;
+		StartCoroutine( "CoShowCannon", csv );
+	}
+
+	public override bool IsShowCannon() { return m_isShowCannon; }
+
+	/// <summary>
+	/// The cannon fires at param1 percent of the normal boxes (rounded up, as GetAttackCountMax
+	/// counts), each losing param0 percent of its full durability.
+	/// </summary>
+	IEnumerator CoShowCannon( CSVBlockInfo csv )
+	{
+		List< BlockInfo > targets = m_blockList.GetBlockBoxNormalEnableList( 0, Const.BLOCK_MAX_X - 1, 0, Const.BLOCK_MAX_Y - 1 );
+		BaseShuffle.ShuffleList< BlockInfo >( targets );
+		int count = Mathf.CeilToInt( targets.Count * csv.param[ 1 ].Data / 100f );
+		LoadCannonAttack( count );
+
+		Vector3 from = m_blockList.transform.InverseTransformPoint( m_goUserBall.transform.position );
+		for ( int i = 0; i < count; i++ )
+		{
+			Block block = targets[ i ].block;
+			m_cannonAttack[ i ].gameObject.SetActive( true );
+			m_cannonAttack[ i ].Init( m_blockList, from, block.transform.localPosition, block.posInBlockList, csv.param[ 0 ].Data );
+		}
+		yield return null;
+		while ( m_cannonAttack.Exists( o => o.isPlaying ) )
+		{
+			yield return null;
+		}
+		m_isShowCannon = false;
+	}
+
+	public override void LoadDragonFire()
+	{
+		if ( m_dragon == null )
+		{
+			m_dragon = NGUITools.AddChild( m_parentSkillEffect, m_prefabDragon ).GetComponent< Dragon >();
+		}
+	}
+
+	public override void ShowDragon( CSVBlockInfo csv )
+	{
+		m_dragon.PlayAttack( m_blockList, csv.param[ 0 ].Data );
+	}
+
+	public override bool IsShowDragon() { return m_dragon.isPlaying; }
+
+	#endregion
+
+	#region Effect
+
+	public override void ShowSkillEffectClaymoreBallDestroy( Vector3 worldPos )
+	{
+		if ( m_effectClaymoreBallDestroy == null )
+		{
+			Const.Inst.LoadEffect( Const.EffectType.BoxClaymoreDestroy, m_parentSkillEffect, m_effectDepth, out m_effectClaymoreBallDestroy );
+		}
+		m_effectClaymoreBallDestroy.transform.position = worldPos;
+		m_effectClaymoreBallDestroy.gameObject.SetActive( true );
+		m_effectClaymoreBallDestroy.Play();
+		SoundManager.Inst.PlaySfx( Const.SoundType.BoxClaymoreDestroy );
+	}
+
+	public override void ShowSkillWaveAttackEffect( int x, int y )
+	{
+		BlockBox box = m_blockList.list[ y, x ].block as BlockBox;
+		if ( box != null )
+		{
+			box.ShowEffectHit();
+		}
+	}
+
+	#endregion
 }

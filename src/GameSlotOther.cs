@@ -10,6 +10,19 @@ public class GameSlotOther : GameSlot
 
 	public CSVAILevelInfo aiLevelInfo { get { return m_aiLevelInfo; } }
 
+	GameSlotUIOther slotUI { get { return ( GameSlotUIOther )m_gameSlotUI; } }
+
+	public override void SetUserId( string userId, string countryCode )
+	{
+		slotUI.InitUserInfo( userId, countryCode );
+	}
+
+	public override void InitGameFrame( GameSlotType.SlotType slotType, bool isTeamMySelf )
+	{
+		slotUI.InitGameFrame( slotType, isTeamMySelf );
+		slotUI.InitTeamIcon( slotType, isTeamMySelf, System.Array.IndexOf( GameStage.Inst.gameSlotOthers, this ) );
+	}
+
 	/// <summary>
 	/// Sets the AI level of this slot and deals it three random skill cards at level 1. Jackpot and
 	/// shield cards are dealt only when enableJackpot is set (one AI of a match may hold them).

@@ -53,6 +53,7 @@ public class GameStage : MonoBehaviour, IGamePlayInput
 	float m_waitInputTime;
 	float m_waitInputBallShotTime;
 
+	public bool isPressed { get { return m_isPressed; } }
 	public List<Vector2> force { get { return gameSlotMySelf.userBall.force; } }
 	// Seconds since the balls were shot (or a skill reset the wait).
 	public float waitBallTime { get { return RealTime.time - m_waitInputBallShotTime; } }
@@ -64,6 +65,12 @@ public class GameStage : MonoBehaviour, IGamePlayInput
 
 	void Update()
 	{
+		// During play the back key closes the top popup, or else opens the pause popup.
+		if (Input.GetKeyDown(KeyCode.Escape) && status >= Status.WaitInput && status < Status.ShowGameResultMySelf && !PopupManager.Inst.TryClosePopupAtLast())
+		{
+			PopupManager.Inst.AddPopup(new PopupParam(PopupManager.PopupType.GamePause, OnCallbackGamePause), false);
+		}
+
 		switch (status)
 		{
 		case Status.Ready:
@@ -139,6 +146,8 @@ public class GameStage : MonoBehaviour, IGamePlayInput
 			{
 				gameSlot.InitTeam(gameUserInfo[i].teamIdx);
 				gameSlot.SetState(GameSlot.State.Wait, 0);
+				gameSlot.SetUserId(gameUserInfo[i].nickName, gameUserInfo[i].countryCode);
+				gameSlot.InitGameFrame(slotType, gameUserInfo[i].teamIdx == gameUserInfo[slotIdxMySelf].teamIdx);
 			}
 		}
 	}
@@ -159,6 +168,9 @@ public class GameStage : MonoBehaviour, IGamePlayInput
 		{
 			if (gameSlots[i].state != GameSlot.State.Empty) gameSlots[i].Init();
 		}
+		bool isBlackOut, isComboAttack;
+		gameStrategy.InitSpecialStage(out isBlackOut, out isComboAttack);
+		m_goGameSlotMySelf.InitSpecialStage(isBlackOut, isComboAttack);
 		gameStrategy.InitBlockMap();
 		status = Status.Ready;
 	}
@@ -183,6 +195,15 @@ public class GameStage : MonoBehaviour, IGamePlayInput
 	public void Replay()
 	{
 		gameStrategy.Reload();
+	}
+
+	void OnCallbackGamePause(int ret)
+	{
+		switch ((GamePausePopup.ReturnGamePause)ret)
+		{
+		case GamePausePopup.ReturnGamePause.GotoLobby:	gameStrategy.GotoLobby();	break;
+		case GamePausePopup.ReturnGamePause.Replay:		Replay();					break;
+		}
 	}
 
 	// There is no interstitial ad to show here; the flag is kept for the strategies' calls.

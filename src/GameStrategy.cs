@@ -689,6 +689,7 @@ public class GameStrategyPVP : GameStrategy
         }
         else
         {
+            AddPlayQuest(true);
             // Server-reported Elo and coin values are used only in user-backed PVP modes. Other
             // non-tutorial modes show the values unchanged.
             bool resultSendOk = m_param.mode == GameMode.PVPUser || m_param.mode == GameMode.PVPUserAI;
@@ -740,6 +741,24 @@ public class GameStrategyPVP : GameStrategy
         GameStage.Inst.PlayGameResultWinAni();
     }
 
+    /// <summary>
+    /// The daily quests of a finished match: a friendly match counts as played with a friend; a
+    /// ranked one (where SetCurrPlay counts it) as played, by its slot type and rank, and as a win
+    /// or, on a loss, the end of the win run.
+    /// </summary>
+    private void AddPlayQuest(bool win)
+    {
+        if (m_param.mode == GameMode.PVPUserFriendly)
+        {
+            UserData.Inst.AddQuest(Const.QuestType.PVPPlayWithFriend, 1);
+        }
+        if (m_param.mode != GameMode.PVPUser && m_param.mode != GameMode.PVPUserAI) return;
+
+        UserData.Inst.AddQuest(Const.QuestType.PVPPlay, 1, (int)m_param.slotType, 0, m_resultRank);
+        UserData.Inst.AddQuest(Const.QuestType.PVPPlayResult, 1, (int)m_param.slotType, m_resultRank);
+        UserData.Inst.AddQuest(Const.QuestType.PVPPlayWin, win ? 1 : 0, (int)m_param.slotType);
+    }
+
     public override void ShowGameResultWin()
     {
         SetGameCloseShutterWin(1);
@@ -780,6 +799,7 @@ public class GameStrategyPVP : GameStrategy
         }
         else
         {
+            AddPlayQuest(false);
             bool resultSendOk = m_param.mode == GameMode.PVPUser || m_param.mode == GameMode.PVPUserAI;
             if (resultSendOk)
             {
