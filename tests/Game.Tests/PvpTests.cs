@@ -141,6 +141,28 @@ public class PvpTests
 	}
 
 	[Fact]
+	public void AMatchWonWhenThePeerLeavesClosesTheShuttersAndAdvancesThePlayAndWinQuests()
+	{
+		using (StandInServer server = EnterPvp())
+		{
+			List<QuestData> quests = UserData.Inst.userEvent.questData;
+			quests[2].questId = CSVManager.Inst.questInfo.Values.First(q => q.questType == (int)Const.QuestType.PVPPlay).key;
+			quests[3].questId = CSVManager.Inst.questInfo.Values.First(q => q.questType == (int)Const.QuestType.PVPPlayWin).key;
+			int allClear = quests[0].count;
+			Peer peer = MatchWithPeers(server, GameSlotType.SlotType.FFA2, Pvp.OnClickedFFA2)[0];
+			GameSlot other = GameStage.Inst.gameSlots.First(s => s != GameStage.Inst.gameSlotMySelf && s.state != GameSlot.State.Empty);
+			GameCloseShutter shutter = GameStage.Inst.gameSlotMySelf.m_gameSlotUI.GetComponentInChildren<GameCloseShutter>();
+			Assert.False(shutter.m_goEffectMySelf.gameObject.activeSelf || shutter.m_goFrameTeamEnemy.activeSelf);	// set up for the player's own board
+			peer.Send(enGeneralClientPacket.kcSessionOut, w => { });
+			Lobby.Open<PVPGameResultPopup>(PopupManager.PopupType.PvpGameWin);
+			Lobby.Until(() => shutter.m_goEffectMySelf.gameObject.activeSelf);
+			Assert.Equal((GameCloseShutter.ShutterState.Win, GameCloseShutter.ShutterState.Lose), (shutter.state, other.GetShutterState()));
+			Assert.Equal((1, 1, allClear + 1), (quests[2].count, quests[3].count, quests[0].count));
+			peer.Dispose();
+		}
+	}
+
+	[Fact]
 	public void GradeButtonOpensTheTableWithARowPerGrade()
 	{
 		using (StandInServer server = EnterPvp())
