@@ -13,6 +13,7 @@ using Xunit;
 public class GameStageTests
 {
 	const int FixedStage = 4;	// a stage with a fixed block table (StageFixedTable.csv)
+	const int CannonStage = 16;	// a black-out stage whose fixed table holds a cannon and a dragon
 
 	// The first scene without its login: tables, user data and popups loaded, and the lobby and
 	// game stages created.
@@ -219,6 +220,16 @@ public class GameStageTests
 			ActivePopup<StageInfoPopup>(PopupManager.PopupType.StageInfo).OnClickedSkillChange();
 			Lobby.Until(() => LobbyStage.Inst.pageList.currPage.page == LobbyStage.Page.Skill && !PopupManager.Inst.IsActivePopup(PopupManager.PopupType.StageInfo));
 		}
+	}
+
+	[Fact]
+	public void ABlackOutStageShowsItsBoxesDark()
+	{
+		Boot();
+		PlayStage(CannonStage);
+		List<BlockBoxNormal> boxes = Boxes().OfType<BlockBoxNormal>().ToList();
+		Assert.NotEmpty(boxes);
+		Assert.All(boxes, b => Assert.True(b.m_goBgBlackout.gameObject.activeSelf && !b.m_goBgSprite.gameObject.activeSelf));
 	}
 
 	static CSVBlockInfo Csv(int key)
