@@ -28,6 +28,7 @@ public class BlockList : MonoBehaviour
 	GameSlot m_gameSlot;
 	BlockObjectPool m_blockObjectPool;
 	bool m_isGameOver;
+	Block.TurnEndStep m_turnEndStep = Block.TurnEndStep.Max;
 
 	List<Vector2> m_pairList = new List<Vector2>();
 	BlockBoxCharGroup[] m_charGroup = new BlockBoxCharGroup[(int)BlockBoxChar.Type.Max];
@@ -475,17 +476,22 @@ public class BlockList : MonoBehaviour
 
 	public void StartTurnEnd(Block.TurnEndStep step)
 	{
+		m_turnEndStep = step;
 		foreach (BlockInfo info in list)
 		{
 			if (info.block != null && info.block.GetTurnEndStep() == step) info.block.StartTurnEnd();
 		}
 	}
 
+	/// <summary>
+	/// The blocks of the steps started so far have ended theirs; later steps (a broken cannon
+	/// waiting to fire) are not waited for yet.
+	/// </summary>
 	public bool IsEndTurnEnd()
 	{
 		foreach (BlockInfo info in list)
 		{
-			if (info.block != null && !info.block.IsEndTurnEnd()) return false;
+			if (info.block != null && info.block.GetTurnEndStep() <= m_turnEndStep && !info.block.IsEndTurnEnd()) return false;
 		}
 		return true;
 	}

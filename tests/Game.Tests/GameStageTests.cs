@@ -232,6 +232,22 @@ public class GameStageTests
 		Assert.All(boxes, b => Assert.True(b.m_goBgBlackout.gameObject.activeSelf && !b.m_goBgSprite.gameObject.activeSelf));
 	}
 
+	[Fact]
+	public void ABrokenCannonFiresAtHalfTheNormalBoxesAndTakesHalfTheirDurability()
+	{
+		Boot();
+		PlayStage(CannonStage);
+		BlockBoxCannon cannon = Boxes().OfType<BlockBoxCannon>().Single();
+		List<BlockBoxNormal> boxes = Boxes().OfType<BlockBoxNormal>().ToList();
+		Assert.Equal(new[] { 10, 10 }, boxes.Select(b => b.duration));
+
+		List<Ball> balls = Shoot();
+		Hit(balls[0], cannon);
+		ReturnBalls(balls);
+		Lobby.Until(() => GameStage.Inst.status == GameStage.Status.WaitInput);
+		Assert.Equal(new[] { 5, 10 }, boxes.Select(b => b.duration).OrderBy(d => d));
+	}
+
 	static CSVBlockInfo Csv(int key)
 	{
 		return CSVManager.Inst.blockInfo[key];
