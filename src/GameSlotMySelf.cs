@@ -89,6 +89,24 @@ public class GameSlotMySelf : GameSlot
 		}
 	}
 
+	/// <summary>
+	/// Points the tooltip at the first special block on the board whose tooltip has not been shown
+	/// its count of times yet (the UI skips it while one shows, in the tutorial's start and in tests).
+	/// </summary>
+	public void ShowSpecialBlockTooltip()
+	{
+		GameSlotUIMySelf slotUI = ( GameSlotUIMySelf )m_gameSlotUI;
+		foreach ( BlockInfo info in m_blockList.list )
+		{
+			if ( info.block != null && info.blockType >= Const.BlockType.BoxSpecial && !UserData.Inst.userStuff.GetSpecialBlockTooltipUsed( info.csvBlockInfo.blockIndex ) )
+			{
+				slotUI.specialBlockInfo = info;
+				slotUI.PlaySpecialBlockTooltip();
+				return;
+			}
+		}
+	}
+
 	#region Cannon, Dragon
 
 	public override void LoadCannonAttack( int count )

@@ -78,6 +78,11 @@ public class GameStage : MonoBehaviour, IGamePlayInput
 			gameStrategy.WaitGameStart();
 			break;
 		case Status.WaitInput:
+			// Waiting the tooltip time without a shot shows a special block's tooltip.
+			if (RealTime.time - m_waitInputTime > CSVManager.Inst.GetSystemValue(CSVSystemValue.Key.SpecialBlockTooltipTime))
+			{
+				m_goGameSlotMySelf.ShowSpecialBlockTooltip();
+			}
 			// PVP: the turn may not wait for ever, the ball goes straight up.
 			if (gameStrategy.isPVPStage && RealTime.time - m_waitInputTime > CSVManager.Inst.GetSystemValue(CSVSystemValue.Key.PvpTurnEndWaitTime))
 			{

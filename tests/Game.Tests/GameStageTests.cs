@@ -248,6 +248,30 @@ public class GameStageTests
 		Assert.Equal(new[] { 5, 10 }, boxes.Select(b => b.duration).OrderBy(d => d));
 	}
 
+	[Fact]
+	public void WaitingToShootShowsASpecialBlocksTooltipItsCountOfTimes()
+	{
+		Boot();
+		PlayStage(CannonStage);
+		GameSlotUIMySelf ui = (GameSlotUIMySelf)GameStage.Inst.gameSlotMySelf.m_gameSlotUI;
+		Assert.False(ui.m_goSpecialBlockTooltip.activeSelf);
+		Lobby.Until(() => ui.m_goSpecialBlockTooltip.activeSelf, 5);
+		Block special = ui.m_goSpecialBlockTooltipGlow.parent.GetComponent<Block>();
+		Assert.Contains(special.csvBlockInfo.key, new[] { 111, 121 });
+		Assert.Equal(ExLocalization.Instance.GetString(special.csvBlockInfo.blockTextKey.ToString()), ui.m_goSpecialBlockTooltipText.text);
+
+		// Shown three times, then the other special block's turn.
+		for (int shown = 1; shown < 3; shown++)
+		{
+			Lobby.Until(() => !ui.m_goSpecialBlockTooltip.activeSelf, 5);
+			Lobby.Until(() => ui.m_goSpecialBlockTooltip.activeSelf, 5);
+			Assert.Same(special.transform, ui.m_goSpecialBlockTooltipGlow.parent);
+		}
+		Lobby.Until(() => !ui.m_goSpecialBlockTooltip.activeSelf, 5);
+		Lobby.Until(() => ui.m_goSpecialBlockTooltip.activeSelf, 5);
+		Assert.NotSame(special.transform, ui.m_goSpecialBlockTooltipGlow.parent);
+	}
+
 	static CSVBlockInfo Csv(int key)
 	{
 		return CSVManager.Inst.blockInfo[key];
