@@ -195,6 +195,13 @@ public class GameStage : MonoBehaviour, IGamePlayInput
 
 		AddNextTurnLine(true);
 		StartWaitInput();
+
+		// The first tutorial game shows once how to shoot.
+		if (UserData.Inst.dynamic.tutorialStep == Const.TutorialStep.GamePlay01 && !UserData.Inst.userStuff.tutorialGamePlay)
+		{
+			UserData.Inst.userStuff.tutorialGamePlay = true;
+			PopupManager.Inst.AddPopup(new PopupParam(PopupManager.PopupType.TutorialGamePlay, null), false);
+		}
 	}
 
 	public void Replay()

@@ -272,6 +272,18 @@ public class GameStageTests
 		Assert.NotSame(special.transform, ui.m_goSpecialBlockTooltipGlow.parent);
 	}
 
+	[Fact]
+	public void TheFirstTutorialGameOpensWithHowToShoot()
+	{
+		using (Lobby.Enter())
+		{
+			Assert.Equal(Const.TutorialStep.GamePlay01, UserData.Inst.dynamic.tutorialStep);
+			((PageTutorial)LobbyStage.Inst.pageList.pageList[(int)LobbyStage.Page.Tutorial]).OnClickedPlay();
+			Lobby.Until(() => Lobby.InGame(GameMode.PVPAI, GameStage.Status.WaitInput));
+			Lobby.Open<TutorialGamePlayPopup>(PopupManager.PopupType.TutorialGamePlay);
+		}
+	}
+
 	static CSVBlockInfo Csv(int key)
 	{
 		return CSVManager.Inst.blockInfo[key];
