@@ -197,7 +197,7 @@ public class GameStage : MonoBehaviour, IGamePlayInput
 		StartWaitInput();
 
 		// The first tutorial game shows once how to shoot.
-		if (UserData.Inst.dynamic.tutorialStep == Const.TutorialStep.GamePlay01 && !UserData.Inst.userStuff.tutorialGamePlay)
+		if (gameStrategy.isPVPStage && UserData.Inst.dynamic.tutorialStep == Const.TutorialStep.GamePlay01 && !UserData.Inst.userStuff.tutorialGamePlay)
 		{
 			UserData.Inst.userStuff.tutorialGamePlay = true;
 			PopupManager.Inst.AddPopup(new PopupParam(PopupManager.PopupType.TutorialGamePlay, null), false);

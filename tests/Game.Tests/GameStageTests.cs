@@ -183,6 +183,26 @@ public class GameStageTests
 	}
 
 	[Fact]
+	public void TheBackKeyInAStageOpensThePausePopupWhichGoesBackToTheGameOrToTheStagePage()
+	{
+		using (Lobby.Enter())
+		{
+			PlayFromChapterList(1);
+			Input.Press(KeyCode.Escape);
+			ActivePopup<GamePausePopup>(PopupManager.PopupType.GamePause).OnClickedClose();
+			Lobby.Until(() => !PopupManager.Inst.IsActivePopup(PopupManager.PopupType.GamePause));
+			FrameLoop.Step(2);
+			Assert.True(Lobby.InGame(GameMode.Stage, GameStage.Status.WaitInput));
+
+			Input.Press(KeyCode.Escape);
+			ActivePopup<GamePausePopup>(PopupManager.PopupType.GamePause).OnClickedLobby();
+			Lobby.Until(Lobby.InLobby);
+			FrameLoop.Step(2);
+			Assert.Equal(LobbyStage.Page.Stage, LobbyStage.Inst.pageList.currPage.page);
+		}
+	}
+
+	[Fact]
 	public void TheHardTabOpensOnceTheNextStageIsAHardOneAndShowsOnlyHardChapters()
 	{
 		using (Lobby.Enter())
