@@ -253,19 +253,23 @@ public class GameStageTests
 	}
 
 	[Fact]
-	public void ABrokenCannonFiresAtHalfTheNormalBoxesAndTakesHalfTheirDurability()
+	public void ABrokenCannonFiresAtHalfTheNormalBoxesAndABrokenDragonBurnsThemAll()
 	{
 		Boot();
 		PlayStage(CannonStage);
 		BlockBoxCannon cannon = Boxes().OfType<BlockBoxCannon>().Single();
+		BlockBoxDragon dragon = Boxes().OfType<BlockBoxDragon>().Single();
 		List<BlockBoxNormal> boxes = Boxes().OfType<BlockBoxNormal>().ToList();
 		Assert.Equal(new[] { 10, 10 }, boxes.Select(b => b.duration));
 
 		List<Ball> balls = Shoot();
 		Hit(balls[0], cannon);
+		Hit(balls[1], dragon);
+		Hit(balls[2], dragon);
 		ReturnBalls(balls);
 		Lobby.Until(() => GameStage.Inst.status == GameStage.Status.WaitInput);
-		Assert.Equal(new[] { 5, 10 }, boxes.Select(b => b.duration).OrderBy(d => d));
+		// The cannon takes 5 off one of the two boxes, the dragon 3 off both.
+		Assert.Equal(new[] { 2, 7 }, boxes.Select(b => b.duration).OrderBy(d => d));
 	}
 
 	[Fact]
