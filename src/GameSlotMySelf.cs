@@ -151,7 +151,7 @@ public class GameSlotMySelf : GameSlot
 	/// <summary>
 	/// A black-out stage hides the boxes' durations from the start.
 	/// </summary>
-	public void InitSpecialStage( bool isBlackOut, bool isComboAttack )
+	public void InitSpecialStage( bool isBlackOut )
 	{
 		m_isBlackOutStage = isBlackOut;
 	}
@@ -184,7 +184,7 @@ public class GameSlotMySelf : GameSlot
 
 	/// <summary>
 	/// Points the tooltip at the first special block on the board whose tooltip has not been shown
-	/// its count of times yet (the UI skips it while one shows, in the tutorial's start and in tests).
+	/// its count of times yet (the UI skips it while one shows, at the tutorial's start and in Test mode).
 	/// </summary>
 	public void ShowSpecialBlockTooltip()
 	{

@@ -175,7 +175,7 @@ public class GameStage : MonoBehaviour, IGamePlayInput
 		}
 		bool isBlackOut, isComboAttack;
 		gameStrategy.InitSpecialStage(out isBlackOut, out isComboAttack);
-		m_goGameSlotMySelf.InitSpecialStage(isBlackOut, isComboAttack);
+		m_goGameSlotMySelf.InitSpecialStage(isBlackOut);
 		gameStrategy.InitBlockMap();
 		status = Status.Ready;
 	}
