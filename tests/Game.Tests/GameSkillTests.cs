@@ -216,4 +216,26 @@ public class GameSkillTests
 			Assert.Equal("", Exceptions);
 		}
 	}
+
+	[Fact]
+	public void InTheTutorialGameTheOpenHandShowsHowToUseACardExceptWhileOneIsHeld()
+	{
+		using (Lobby.Enter())
+		{
+			UserData.Inst.dynamic.tutorialStep = Const.TutorialStep.GamePlay01;
+			((PageTutorial)LobbyStage.Inst.pageList.pageList[(int)LobbyStage.Page.Tutorial]).OnClickedPlay();
+			Lobby.Until(() => Lobby.InGame(GameMode.PVPAI, GameStage.Status.WaitInput));
+			GameObject hint = ((GameSlotUIMySelf)Me.m_gameSlotUI).goTutorialSkillUsing.gameObject;
+			GameSkillSlot card = Me.gameSkillList.m_goGameSkillSlot[0];
+			Vector2 at = card.transform.position;
+
+			card.Press(true, at, at);
+			card.Press(false, Vector2.zero, Vector2.zero);
+			card.Press(true, at, at);
+			Assert.NotNull(Me.gameSkillList.GetPressedSkillCard());
+			Assert.False(hint.activeSelf);
+			card.Press(false, Vector2.zero, Vector2.zero);	// let go below the use line: the card goes back
+			Lobby.Until(() => hint.activeSelf, 2);
+		}
+	}
 }
