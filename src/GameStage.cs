@@ -184,12 +184,11 @@ public class GameStage : MonoBehaviour, IGamePlayInput
 	/// <summary>
 	/// The player's equipped cards (a stage game disables those locked in stage mode); online PVP has
 	/// every slot's from the server's session ready, an AI game deals the AIs' at its start. The
-	/// passive cards of the slots played here start with the game.
+	/// passive cards of every slot start with the game.
 	/// </summary>
 	void InitSkillInfo()
 	{
-		bool isOnline = gameStrategy is GameStrategyPVPUser;
-		if (!isOnline)
+		if (!(gameStrategy is GameStrategyPVPUser))
 		{
 			GameUserInfo userInfo = gameStrategy.gameUserInfo[gameSlotMySelf.slotIdx];
 			SkillData[] skillData = new SkillData[SkillData.MaxSkillCount];
@@ -205,7 +204,7 @@ public class GameStage : MonoBehaviour, IGamePlayInput
 
 		for (int i = 0; i < gameSlots.Length; i++)
 		{
-			if (gameSlots[i].state == GameSlot.State.Empty || (isOnline && !gameSlots[i].isMySelf)) continue;
+			if (gameSlots[i].state == GameSlot.State.Empty) continue;
 			gameSlots[i].UseSkillPassive();
 			gameSlots[i].ResetSkillInfo();
 		}
