@@ -295,6 +295,8 @@ public class GameStage : MonoBehaviour, IGamePlayInput
 		{
 			UserData.Inst.AddQuest(Const.QuestType.PVPPlayCombo, 1, combo);
 			UserData.Inst.AddAchievement(Const.AchievementType.PVPComboCount, combo);
+			// The combo broke every box on the board.
+			if (blockListMySelf.GetBlockEnableCount() == 0) UserData.Inst.AddAchievement(Const.AchievementType.PVPComboPerfect);
 		}
 		int comboBombPercent = gameSlotMySelf.GetTurnEndComboBombPercent(combo);
 		if (comboBombPercent > 0 && gameSlotMySelf.IsTurnEndComboBomb()) blockListMySelf.SetBlockDiscountPercentAll(comboBombPercent, false);

@@ -158,7 +158,8 @@ public class GameSkillTests
 			QuestData quest = UserData.Inst.userEvent.questData[3];
 			quest.questId = 6;	// a combo of 5 or more, once
 			GameSlot me = Me, ai = AI;
-			int gauge = 0, bestCombo = 0;
+			AchievementData achievement = UserData.Inst.userEvent.GetAchievementData(Const.AchievementType.PVPComboCount);
+			int gauge = 0, bestCombo = 0, fives = achievement.count;
 			for (int turn = 0; (ai.currAttackedCount == 0 || bestCombo < 5) && Stage.status == GameStage.Status.WaitInput; turn++)
 			{
 				int combo = 0;
@@ -168,11 +169,13 @@ public class GameSkillTests
 					gauge = System.Math.Max(gauge, me.m_gameSlotUI.comboGaugeCount);
 				});
 				bestCombo = System.Math.Max(bestCombo, combo);
+				if (combo >= 5) fives++;
 				if (ai.currAttackedCount == 0 && combo >= 3) Lobby.Until(() => ai.currAttackedCount > 0, 5);
 			}
 			Assert.True(gauge > 0 && ai.currAttackedCount > 0, "gauge " + gauge);
-			// The balls fly as they may: a combo of 5 or more before the game ends counts once, a lesser one not.
+			// The balls fly as they may: a combo of 5 or more before the game ends counts once for the quest, a lesser one not.
 			Assert.Equal(bestCombo >= 5 ? 1 : 0, quest.count);
+			Assert.Equal(fives, achievement.count);	// the achievement counts every one
 
 			int attacked = ai.currAttackedCount;
 			ai.CreateBlockByAttackedCombo();
