@@ -65,6 +65,7 @@ public class GameSkillTests
 		using (EnterTraining())
 		{
 			GameSlot me = Me, ai = AI;
+			ai.StopAllCoroutines();	// the AI plays no turns of its own: only the test's combos attack
 			ai.SetCombo(6);
 			ai.AttackByCombo();
 			Assert.Equal(0, ai.GetCombo());
@@ -93,6 +94,7 @@ public class GameSkillTests
 		using (EnterTraining())
 		{
 			GameSlot me = Me, ai = AI;
+			ai.StopAllCoroutines();	// the AI plays no turns of its own: only the test's combos attack
 			me.blockList.InitList();
 			ai.blockList.InitList();
 			for (int i = 0; i < 4; i++)
