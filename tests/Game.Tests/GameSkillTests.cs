@@ -65,6 +65,7 @@ public class GameSkillTests
 		using (EnterTraining())
 		{
 			GameSlot me = Me, ai = AI;
+			ai.StopAllCoroutines();	// the AI plays no turns of its own: only the test's combos attack
 			ai.SetCombo(6);
 			ai.AttackByCombo();
 			Assert.Equal(0, ai.GetCombo());
@@ -93,6 +94,7 @@ public class GameSkillTests
 		using (EnterTraining())
 		{
 			GameSlot me = Me, ai = AI;
+			ai.StopAllCoroutines();	// the AI plays no turns of its own: only the test's combos attack
 			me.blockList.InitList();
 			ai.blockList.InitList();
 			for (int i = 0; i < 4; i++)
@@ -158,7 +160,8 @@ public class GameSkillTests
 			QuestData quest = UserData.Inst.userEvent.questData[3];
 			quest.questId = 6;	// a combo of 5 or more, once
 			GameSlot me = Me, ai = AI;
-			int gauge = 0, bestCombo = 0;
+			AchievementData achievement = UserData.Inst.userEvent.GetAchievementData(Const.AchievementType.PVPComboCount);
+			int gauge = 0, bestCombo = 0, fives = achievement.count;
 			for (int turn = 0; (ai.currAttackedCount == 0 || bestCombo < 5) && Stage.status == GameStage.Status.WaitInput; turn++)
 			{
 				int combo = 0;
@@ -168,11 +171,13 @@ public class GameSkillTests
 					gauge = System.Math.Max(gauge, me.m_gameSlotUI.comboGaugeCount);
 				});
 				bestCombo = System.Math.Max(bestCombo, combo);
+				if (combo >= 5) fives++;
 				if (ai.currAttackedCount == 0 && combo >= 3) Lobby.Until(() => ai.currAttackedCount > 0, 5);
 			}
 			Assert.True(gauge > 0 && ai.currAttackedCount > 0, "gauge " + gauge);
-			// The balls fly as they may: a combo of 5 or more before the game ends counts once, a lesser one not.
+			// The balls fly as they may: a combo of 5 or more before the game ends counts once for the quest, a lesser one not.
 			Assert.Equal(bestCombo >= 5 ? 1 : 0, quest.count);
+			Assert.Equal(fives, achievement.count);	// the achievement counts every one
 
 			int attacked = ai.currAttackedCount;
 			ai.CreateBlockByAttackedCombo();
@@ -214,6 +219,28 @@ public class GameSkillTests
 			PlayTurn(0);
 			Assert.Equal(3, quest.count);
 			Assert.Equal("", Exceptions);
+		}
+	}
+
+	[Fact]
+	public void InTheTutorialGameTheOpenHandShowsHowToUseACardExceptWhileOneIsHeld()
+	{
+		using (Lobby.Enter())
+		{
+			UserData.Inst.dynamic.tutorialStep = Const.TutorialStep.GamePlay01;
+			((PageTutorial)LobbyStage.Inst.pageList.pageList[(int)LobbyStage.Page.Tutorial]).OnClickedPlay();
+			Lobby.Until(() => Lobby.InGame(GameMode.PVPAI, GameStage.Status.WaitInput));
+			GameObject hint = ((GameSlotUIMySelf)Me.m_gameSlotUI).goTutorialSkillUsing.gameObject;
+			GameSkillSlot card = Me.gameSkillList.m_goGameSkillSlot[0];
+			Vector2 at = card.transform.position;
+
+			card.Press(true, at, at);
+			card.Press(false, Vector2.zero, Vector2.zero);
+			card.Press(true, at, at);
+			Assert.NotNull(Me.gameSkillList.GetPressedSkillCard());
+			Assert.False(hint.activeSelf);
+			card.Press(false, Vector2.zero, Vector2.zero);	// let go below the use line: the card goes back
+			Lobby.Until(() => hint.activeSelf, 2);
 		}
 	}
 }
