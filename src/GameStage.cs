@@ -53,6 +53,7 @@ public class GameStage : MonoBehaviour, IGamePlayInput
 	float m_waitInputTime;
 	float m_waitInputBallShotTime;
 
+	public bool isPressed { get { return m_isPressed; } }
 	public List<Vector2> force { get { return gameSlotMySelf.userBall.force; } }
 	// Seconds since the balls were shot (or a skill reset the wait).
 	public float waitBallTime { get { return RealTime.time - m_waitInputBallShotTime; } }
@@ -64,6 +65,12 @@ public class GameStage : MonoBehaviour, IGamePlayInput
 
 	void Update()
 	{
+		// During play the back key closes the top popup, or else opens the pause popup.
+		if (Input.GetKeyDown(KeyCode.Escape) && status >= Status.WaitInput && status < Status.ShowGameResultMySelf && !PopupManager.Inst.TryClosePopupAtLast())
+		{
+			PopupManager.Inst.AddPopup(new PopupParam(PopupManager.PopupType.GamePause, OnCallbackGamePause), false);
+		}
+
 		switch (status)
 		{
 		case Status.Ready:
@@ -71,6 +78,11 @@ public class GameStage : MonoBehaviour, IGamePlayInput
 			gameStrategy.WaitGameStart();
 			break;
 		case Status.WaitInput:
+			// Waiting the tooltip time without a shot shows a special block's tooltip.
+			if (RealTime.time - m_waitInputTime > CSVManager.Inst.GetSystemValue(CSVSystemValue.Key.SpecialBlockTooltipTime))
+			{
+				m_goGameSlotMySelf.ShowSpecialBlockTooltip();
+			}
 			// PVP: the turn may not wait for ever, the ball goes straight up.
 			if (gameStrategy.isPVPStage && RealTime.time - m_waitInputTime > CSVManager.Inst.GetSystemValue(CSVSystemValue.Key.PvpTurnEndWaitTime))
 			{
@@ -139,6 +151,8 @@ public class GameStage : MonoBehaviour, IGamePlayInput
 			{
 				gameSlot.InitTeam(gameUserInfo[i].teamIdx);
 				gameSlot.SetState(GameSlot.State.Wait, 0);
+				gameSlot.SetUserId(gameUserInfo[i].nickName, gameUserInfo[i].countryCode);
+				gameSlot.InitGameFrame(slotType, gameUserInfo[i].teamIdx == gameUserInfo[slotIdxMySelf].teamIdx);
 			}
 		}
 	}
@@ -159,6 +173,9 @@ public class GameStage : MonoBehaviour, IGamePlayInput
 		{
 			if (gameSlots[i].state != GameSlot.State.Empty) gameSlots[i].Init();
 		}
+		bool isBlackOut, isComboAttack;
+		gameStrategy.InitSpecialStage(out isBlackOut, out isComboAttack);
+		m_goGameSlotMySelf.InitSpecialStage(isBlackOut);
 		gameStrategy.InitBlockMap();
 		status = Status.Ready;
 	}
@@ -181,17 +198,23 @@ public class GameStage : MonoBehaviour, IGamePlayInput
 		// The others get the whole first board before the first shot.
 		m_goGameSlotMySelf.SendGameData(GameDataType.GameDataType_Map);
 		StartWaitInput();
+
+		// The first tutorial game shows once how to shoot.
+		if (gameStrategy.isPVPStage && UserData.Inst.dynamic.tutorialStep == Const.TutorialStep.GamePlay01 && !UserData.Inst.userStuff.tutorialGamePlay)
+		{
+			UserData.Inst.userStuff.tutorialGamePlay = true;
+			PopupManager.Inst.AddPopup(new PopupParam(PopupManager.PopupType.TutorialGamePlay, null), false);
+		}
 	}
 
 	/// <summary>
 	/// The player's equipped cards (a stage game disables those locked in stage mode); online PVP has
 	/// every slot's from the server's session ready, an AI game deals the AIs' at its start. The
-	/// passive cards of the slots played here start with the game.
+	/// passive cards of every slot start with the game.
 	/// </summary>
 	void InitSkillInfo()
 	{
-		bool isOnline = gameStrategy is GameStrategyPVPUser;
-		if (!isOnline)
+		if (!(gameStrategy is GameStrategyPVPUser))
 		{
 			GameUserInfo userInfo = gameStrategy.gameUserInfo[gameSlotMySelf.slotIdx];
 			SkillData[] skillData = new SkillData[SkillData.MaxSkillCount];
@@ -207,7 +230,7 @@ public class GameStage : MonoBehaviour, IGamePlayInput
 
 		for (int i = 0; i < gameSlots.Length; i++)
 		{
-			if (gameSlots[i].state == GameSlot.State.Empty || (isOnline && !gameSlots[i].isMySelf)) continue;
+			if (gameSlots[i].state == GameSlot.State.Empty) continue;
 			gameSlots[i].UseSkillPassive();
 			gameSlots[i].ResetSkillInfo();
 		}
@@ -216,6 +239,15 @@ public class GameStage : MonoBehaviour, IGamePlayInput
 	public void Replay()
 	{
 		gameStrategy.Reload();
+	}
+
+	void OnCallbackGamePause(int ret)
+	{
+		switch ((GamePausePopup.ReturnGamePause)ret)
+		{
+		case GamePausePopup.ReturnGamePause.GotoLobby:	gameStrategy.GotoLobby();	break;
+		case GamePausePopup.ReturnGamePause.Replay:		Replay();					break;
+		}
 	}
 
 	// There is no interstitial ad to show here; the flag is kept for the strategies' calls.
@@ -301,6 +333,8 @@ public class GameStage : MonoBehaviour, IGamePlayInput
 		{
 			UserData.Inst.AddQuest(Const.QuestType.PVPPlayCombo, 1, combo);
 			UserData.Inst.AddAchievement(Const.AchievementType.PVPComboCount, combo);
+			// The combo broke every box on the board.
+			if (blockListMySelf.GetBlockEnableCount() == 0) UserData.Inst.AddAchievement(Const.AchievementType.PVPComboPerfect);
 		}
 		int comboBombPercent = gameSlotMySelf.GetTurnEndComboBombPercent(combo);
 		if (comboBombPercent > 0 && gameSlotMySelf.IsTurnEndComboBomb()) blockListMySelf.SetBlockDiscountPercentAll(comboBombPercent, false);
