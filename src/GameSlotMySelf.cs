@@ -42,12 +42,6 @@ public class GameSlotMySelf : GameSlot
 		GameStage.Inst.gameStrategy.AddGameEvent( gameEvent );
 	}
 
-	// A block created on the board goes to the others with the next BlockCreate.
-	public override void AddBlock( Vector2 posInBlockList, CSVBlockInfo csv, int initDuration )
-	{
-		AddGameEvent( new GameEvent( GameEventType.BlockCreate, new GameEventBlockData( ( int )posInBlockList.x, ( int )posInBlockList.y, csv, initDuration, initDuration ) ) );
-	}
-
 	protected override void MoveBlock( Vector2 from, Vector2 to, Block block )
 	{
 		SendGameData( GameDataType.GameDataType_BlockMove, ( int )from.x, ( int )from.y, ( int )to.x, ( int )to.y );
