@@ -167,14 +167,14 @@ public class GameSlotOther : GameSlot
 		m_goUserBall.InitBallSpeed( UserBallOther.BallSpeedScale );
 		m_goUserBall.SetForce( force, 1f );
 		ShotBall( GameStage.Inst.gameStrategy.GetInitBallCount() );
-		( ( GameSlotUIOther )m_gameSlotUI ).tweenBallShot.gameObject.SetActive( true );
-		( ( GameSlotUIOther )m_gameSlotUI ).tweenBallShot.PlayTweenOpenAnim();
+		slotUI.tweenBallShot.gameObject.SetActive( true );
+		slotUI.tweenBallShot.PlayTweenOpenAnim();
 	}
 
 	public override void SetState( State state, int rank )
 	{
 		base.SetState( state, rank );
-		( ( GameSlotUIOther )m_gameSlotUI ).SetState( state, rank );
+		slotUI.SetState( state, rank );
 	}
 
 	public override void ReceiveLosePacket( int rank )
