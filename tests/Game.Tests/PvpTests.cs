@@ -361,8 +361,9 @@ public class PvpTests
 
 			// UseSkill: card index, skill id, mirror time: the slot shows the card it used.
 			SendData(peer, ref sendIdx, GameDataType.GameDataType_UseSkill, w => { w.Encode1(0); w.Encode2((ushort)peer.Player.SkillSlots[0]); w.Encode2(0); });
-			Lobby.Until(() => ui.m_useSkillButton.gameObject.activeSelf);
+			Lobby.Until(() => other.lastUseSkillData != null);
 			Assert.Equal(peer.Player.SkillSlots[0], other.lastUseSkillData.skillId);
+			Assert.True(ui.m_useSkillButton.gameObject.activeSelf);
 
 			// The server's disconnect and reconnect of that player show on its slot.
 			GameSession.Inst.OnRecvDisconnectPacket(ServerPacket(w => w.Encode1((byte)other.slotIdx)));
