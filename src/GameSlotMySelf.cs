@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Collections;
 using System.Collections.Generic;
 
 /// <summary>
@@ -7,11 +8,19 @@ using System.Collections.Generic;
 /// </summary>
 public class GameSlotMySelf : GameSlot
 {
+	// Cannon: missiles from the player's ball to the boxes it hits. Dragon: made once from its prefab.
+	public GameObject m_prefabRPGMissile;
+	List<RPGMissile> m_cannonAttack = new List<RPGMissile>();
+	bool m_isShowCannon;
+	public GameObject m_prefabDragon;
+	Dragon m_dragon;
+	EffectParticle m_effectClaymoreBallDestroy;
 	public GameObject m_prefabComboBlockCreateArrow;
 	List<ComboBlockCreateArrow> m_comboBlockCreateArrow = new List<ComboBlockCreateArrow>();
 	public SkillCharCut m_goSkillCharCut;
 
 	public override bool isMySelf { get { return true; } }
+	public override bool isPressed { get { return GameStage.Inst.isPressed; } }
 	public override float waitBallTime { get { return GameStage.Inst.waitBallTime; } }
 
 	public override void AddGamePointEvent( GameStage.GamePointEvent gameEvent )
@@ -33,6 +42,46 @@ public class GameSlotMySelf : GameSlot
 		GameStage.Inst.gameStrategy.AddGameEvent( gameEvent );
 	}
 
+	protected override void MoveBlock( Vector2 from, Vector2 to, Block block )
+	{
+		SendGameData( GameDataType.GameDataType_BlockMove, ( int )from.x, ( int )from.y, ( int )to.x, ( int )to.y );
+	}
+
+	public void SendGameData( GameDataType type, int param00 = 0, int param01 = 0, int param02 = 0, int param03 = 0 )
+	{
+		AddGameEvent( new GameEvent( GameEventType.SyncGameData, new GameEventSync( type, param00, param01, param02, param03 ) ) );
+	}
+
+	/// <summary>
+	/// The turn end (the others' copy of the board moves down its line), then the new top line's
+	/// blocks as BlockCreate.
+	/// </summary>
+	public void SendTurnEnd()
+	{
+		SendGameData( GameDataType.GameDataType_TurnEnd );
+		bool created = false;
+		for( int x = 0; x < Const.BlockListX; x++ )
+		{
+			BlockInfo info = m_blockList.list[ 0, x ];
+			if( !Const.Inst.IsBlockBlank( info.blockType ) )
+			{
+				AddBlock( new Vector2( x, 0 ), info.csvBlockInfo, info.initDuration );
+				created = true;
+			}
+		}
+		if( created )
+		{
+			SendGameData( GameDataType.GameDataType_BlockCreate );
+		}
+	}
+
+	// The server's rank of the player's loss: the lose UI shows it, with its exit.
+	public override void ReceiveLosePacket( int rank )
+	{
+		SetState( State.Lose, rank );
+		m_gameSlotUI.ShowGameCloseShutterAndGameOver( rank );
+	}
+
 	/// <summary>
 	/// A broken box raises the combo (the boxes broken in the turn, this one counted right after
 	/// the hook) and sends an arrow from the box to the combo gauge, which fills when it lands.
@@ -51,6 +100,8 @@ public class GameSlotMySelf : GameSlot
 		Vector3 from = m_gameSlotUI.GetComboBlockEffectFromWorldPosToLocalPos( block.transform.position );
 		Vector3 to = m_gameSlotUI.GetComboBlockEffectFromWorldPosToLocalPos( m_gameSlotUI.goComboUI.goCenter.transform.position );
 		arrow.Init( this, from, to, GetCombo() );
+		// The others clear it (BlockDurationZero, from BlockList, plays its end).
+		AddGameEvent( new GameEvent( GameEventType.BlockDestroy, new GameEventBlockPos( ( int )block.posInBlockList.x, ( int )block.posInBlockList.y ) ) );
 	}
 
 	/// <summary>
@@ -116,6 +167,11 @@ public class GameSlotMySelf : GameSlot
 		base.UseSkillList();
 		m_goSkillCharCut.Init( m_useSkillData );
 		ActUseSkillList();
+		// The others replay it on this player's slot (passives start with the game on every slot).
+		if( lastUseSkillData.csv.specialType != 4 )
+		{
+			SendGameData( GameDataType.GameDataType_UseSkill, lastUseSkillIdx, lastUseSkillData.skillId );
+		}
 	}
 
 	public override void SetEnableTutorialSkillUsing( bool isEnabled )
@@ -127,4 +183,155 @@ public class GameSlotMySelf : GameSlot
 	{
 		m_blockList.ChangeBlock( x, y, csvBlockInfo, initDuration, duration, showCreateEffect );
 	}
+
+	protected override void Awake()
+	{
+		base.Awake();
+		LoadDragonFire();
+	}
+
+	public override void InitGameFrame( GameSlotType.SlotType slotType, bool isTeamMySelf )
+	{
+		m_gameSlotUI.InitGameFrame( slotType, isTeamMySelf );
+	}
+
+	/// <summary>
+	/// A black-out stage hides the boxes' durations from the start.
+	/// </summary>
+	public void InitSpecialStage( bool isBlackOut )
+	{
+		m_isBlackOutStage = isBlackOut;
+	}
+
+	protected override int GetSpecialBlockBallCount()
+	{
+		int count = 0;
+		foreach ( BlockInfo info in m_blockList.list )
+		{
+			BlockBoxSpecial special = info.block as BlockBoxSpecial;
+			if ( special != null ) count += special.GetCreateBallCount();
+		}
+		return count;
+	}
+
+	public override void AddBlock( Vector2 posInBlockList, CSVBlockInfo csv, int initDuration )
+	{
+		AddGameEvent( new GameEvent( GameEventType.BlockCreate, new GameEventBlockData( ( int )posInBlockList.x, ( int )posInBlockList.y, csv, initDuration, initDuration ) ) );
+	}
+
+	public override void LoadPoisonFogCreate()
+	{
+		base.LoadPoisonFogCreate();
+		if ( m_effectBoxPoisonFogCreate == null )
+		{
+			Const.Inst.LoadEffect( Const.EffectType.BoxPoisonFogCreate, m_parentScreenEffect, m_effectDepthTop, out m_effectBoxPoisonFogCreate );
+			m_effectBoxPoisonFogCreate.gameObject.SetActive( false );
+		}
+	}
+
+	/// <summary>
+	/// Points the tooltip at the first special block on the board whose tooltip has not been shown
+	/// its count of times yet (the UI skips it while one shows, at the tutorial's start and in Test mode).
+	/// </summary>
+	public void ShowSpecialBlockTooltip()
+	{
+		GameSlotUIMySelf slotUI = ( GameSlotUIMySelf )m_gameSlotUI;
+		foreach ( BlockInfo info in m_blockList.list )
+		{
+			if ( info.block != null && info.blockType >= Const.BlockType.BoxSpecial && !UserData.Inst.userStuff.GetSpecialBlockTooltipUsed( info.csvBlockInfo.blockIndex ) )
+			{
+				slotUI.specialBlockInfo = info;
+				slotUI.PlaySpecialBlockTooltip();
+				return;
+			}
+		}
+	}
+
+	#region Cannon, Dragon
+
+	public override void LoadCannonAttack( int count )
+	{
+		while ( m_cannonAttack.Count < count )
+		{
+			GameObject go = NGUITools.AddChild( m_blockList.gameObject, m_prefabRPGMissile );
+			go.SetActive( false );
+			m_cannonAttack.Add( go.GetComponent< RPGMissile >() );
+		}
+	}
+
+	public override void ShowCannon( CSVBlockInfo csv )
+	{
+		m_isShowCannon = true;
+		StartCoroutine( "CoShowCannon", csv );
+	}
+
+	public override bool IsShowCannon() { return m_isShowCannon; }
+
+	/// <summary>
+	/// The cannon fires at param1 percent of the normal boxes (rounded up, as GetAttackCountMax
+	/// counts), each losing param0 percent of its full durability.
+	/// </summary>
+	IEnumerator CoShowCannon( CSVBlockInfo csv )
+	{
+		List< BlockInfo > targets = m_blockList.GetBlockBoxNormalEnableList( 0, Const.BLOCK_MAX_X - 1, 0, Const.BLOCK_MAX_Y - 1 );
+		BaseShuffle.ShuffleList< BlockInfo >( targets );
+		int count = Mathf.CeilToInt( targets.Count * csv.param[ 1 ].Data / 100f );
+		LoadCannonAttack( count );
+
+		Vector3 from = m_blockList.transform.InverseTransformPoint( m_goUserBall.transform.position );
+		for ( int i = 0; i < count; i++ )
+		{
+			Block block = targets[ i ].block;
+			m_cannonAttack[ i ].gameObject.SetActive( true );
+			m_cannonAttack[ i ].Init( m_blockList, from, block.transform.localPosition, block.posInBlockList, csv.param[ 0 ].Data );
+		}
+		yield return null;
+		while ( m_cannonAttack.Exists( o => o.isPlaying ) )
+		{
+			yield return null;
+		}
+		m_isShowCannon = false;
+	}
+
+	public override void LoadDragonFire()
+	{
+		if ( m_dragon == null )
+		{
+			m_dragon = NGUITools.AddChild( m_parentSkillEffect, m_prefabDragon ).GetComponent< Dragon >();
+		}
+	}
+
+	public override void ShowDragon( CSVBlockInfo csv )
+	{
+		m_dragon.PlayAttack( m_blockList, csv.param[ 0 ].Data );
+	}
+
+	public override bool IsShowDragon() { return m_dragon.isPlaying; }
+
+	#endregion
+
+	#region Effect
+
+	public override void ShowSkillEffectClaymoreBallDestroy( Vector3 worldPos )
+	{
+		if ( m_effectClaymoreBallDestroy == null )
+		{
+			Const.Inst.LoadEffect( Const.EffectType.BoxClaymoreDestroy, m_parentSkillEffect, m_effectDepth, out m_effectClaymoreBallDestroy );
+		}
+		m_effectClaymoreBallDestroy.transform.position = worldPos;
+		m_effectClaymoreBallDestroy.gameObject.SetActive( true );
+		m_effectClaymoreBallDestroy.Play();
+		SoundManager.Inst.PlaySfx( Const.SoundType.BoxClaymoreDestroy );
+	}
+
+	public override void ShowSkillWaveAttackEffect( int x, int y )
+	{
+		BlockBox box = m_blockList.list[ y, x ].block as BlockBox;
+		if ( box != null )
+		{
+			box.ShowEffectHit();
+		}
+	}
+
+	#endregion
 }

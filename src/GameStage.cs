@@ -53,6 +53,7 @@ public class GameStage : MonoBehaviour, IGamePlayInput
 	float m_waitInputTime;
 	float m_waitInputBallShotTime;
 
+	public bool isPressed { get { return m_isPressed; } }
 	public List<Vector2> force { get { return gameSlotMySelf.userBall.force; } }
 	// Seconds since the balls were shot (or a skill reset the wait).
 	public float waitBallTime { get { return RealTime.time - m_waitInputBallShotTime; } }
@@ -66,6 +67,12 @@ public class GameStage : MonoBehaviour, IGamePlayInput
 
 	void Update()
 	{
+		// During play the back key closes the top popup, or else opens the pause popup.
+		if (Input.GetKeyDown(KeyCode.Escape) && status >= Status.WaitInput && status < Status.ShowGameResultMySelf && !PopupManager.Inst.TryClosePopupAtLast())
+		{
+			PopupManager.Inst.AddPopup(new PopupParam(PopupManager.PopupType.GamePause, OnCallbackGamePause), false);
+		}
+
 		switch (status)
 		{
 		case Status.Ready:
@@ -73,6 +80,11 @@ public class GameStage : MonoBehaviour, IGamePlayInput
 			gameStrategy.WaitGameStart();
 			break;
 		case Status.WaitInput:
+			// Waiting the tooltip time without a shot shows a special block's tooltip.
+			if (RealTime.time - m_waitInputTime > CSVManager.Inst.GetSystemValue(CSVSystemValue.Key.SpecialBlockTooltipTime))
+			{
+				m_goGameSlotMySelf.ShowSpecialBlockTooltip();
+			}
 			// PVP: the turn may not wait for ever, the ball goes straight up.
 			if (gameStrategy.isPVPStage && RealTime.time - m_waitInputTime > CSVManager.Inst.GetSystemValue(CSVSystemValue.Key.PvpTurnEndWaitTime))
 			{
@@ -141,6 +153,8 @@ public class GameStage : MonoBehaviour, IGamePlayInput
 			{
 				gameSlot.InitTeam(gameUserInfo[i].teamIdx);
 				gameSlot.SetState(GameSlot.State.Wait, 0);
+				gameSlot.SetUserId(gameUserInfo[i].nickName, gameUserInfo[i].countryCode);
+				gameSlot.InitGameFrame(slotType, gameUserInfo[i].teamIdx == gameUserInfo[slotIdxMySelf].teamIdx);
 			}
 		}
 	}
@@ -161,6 +175,9 @@ public class GameStage : MonoBehaviour, IGamePlayInput
 		{
 			if (gameSlots[i].state != GameSlot.State.Empty) gameSlots[i].Init();
 		}
+		bool isBlackOut, isComboAttack;
+		gameStrategy.InitSpecialStage(out isBlackOut, out isComboAttack);
+		m_goGameSlotMySelf.InitSpecialStage(isBlackOut);
 		gameStrategy.InitBlockMap();
 		status = Status.Ready;
 	}
@@ -180,18 +197,26 @@ public class GameStage : MonoBehaviour, IGamePlayInput
 		gameSlotMySelf.InitBallUI(gameSlotMySelf.csvBallInfo.key, ballCount, ballCount);
 
 		AddNextTurnLine(true);
+		// The others get the whole first board before the first shot.
+		m_goGameSlotMySelf.SendGameData(GameDataType.GameDataType_Map);
 		StartWaitInput();
+
+		// The first tutorial game shows once how to shoot.
+		if (gameStrategy.isPVPStage && UserData.Inst.dynamic.tutorialStep == Const.TutorialStep.GamePlay01 && !UserData.Inst.userStuff.tutorialGamePlay)
+		{
+			UserData.Inst.userStuff.tutorialGamePlay = true;
+			PopupManager.Inst.AddPopup(new PopupParam(PopupManager.PopupType.TutorialGamePlay, null), false);
+		}
 	}
 
 	/// <summary>
 	/// The player's equipped cards (a stage game disables those locked in stage mode); online PVP has
 	/// every slot's from the server's session ready, an AI game deals the AIs' at its start. The
-	/// passive cards of the slots played here start with the game.
+	/// passive cards of every slot start with the game.
 	/// </summary>
 	void InitSkillInfo()
 	{
-		bool isOnline = gameStrategy is GameStrategyPVPUser;
-		if (!isOnline)
+		if (!(gameStrategy is GameStrategyPVPUser))
 		{
 			GameUserInfo userInfo = gameStrategy.gameUserInfo[gameSlotMySelf.slotIdx];
 			SkillData[] skillData = new SkillData[SkillData.MaxSkillCount];
@@ -207,7 +232,7 @@ public class GameStage : MonoBehaviour, IGamePlayInput
 
 		for (int i = 0; i < gameSlots.Length; i++)
 		{
-			if (gameSlots[i].state == GameSlot.State.Empty || (isOnline && !gameSlots[i].isMySelf)) continue;
+			if (gameSlots[i].state == GameSlot.State.Empty) continue;
 			gameSlots[i].UseSkillPassive();
 			gameSlots[i].ResetSkillInfo();
 		}
@@ -216,6 +241,15 @@ public class GameStage : MonoBehaviour, IGamePlayInput
 	public void Replay()
 	{
 		gameStrategy.Reload();
+	}
+
+	void OnCallbackGamePause(int ret)
+	{
+		switch ((GamePausePopup.ReturnGamePause)ret)
+		{
+		case GamePausePopup.ReturnGamePause.GotoLobby:	gameStrategy.GotoLobby();	break;
+		case GamePausePopup.ReturnGamePause.Replay:		Replay();					break;
+		}
 	}
 
 	// There is no interstitial ad to show here; the flag is kept for the strategies' calls.
@@ -282,6 +316,8 @@ public class GameStage : MonoBehaviour, IGamePlayInput
 		SetStatus(Status.ShotBall);
 		boxDestroyCountInTurn = 0;
 		ResetWaitInputBallShotTime();
+		m_goGameSlotMySelf.SendGameData(GameDataType.GameDataType_CharacterPos);
+		m_goGameSlotMySelf.SendGameData(GameDataType.GameDataType_ShotStart);
 		int ballCount = gameStrategy.GetInitBallCount();
 		gameSlotMySelf.ShotBall(ballCount + ballCount * (gameSlotMySelf.GetPlusBallCountPercent() + gameSlotMySelf.GetAngryBallCountPercent()) / 100);
 	}
@@ -293,11 +329,14 @@ public class GameStage : MonoBehaviour, IGamePlayInput
 	IEnumerator CoTurnEnd()
 	{
 		SetStatus(Status.WaitBallEndAfterTurnEnd);
+		m_goGameSlotMySelf.SendGameData(GameDataType.GameDataType_ShotEnd);
 		int combo = gameSlotMySelf.GetCombo();
 		if (gameStrategy.isPVPStage && combo > 0)
 		{
 			UserData.Inst.AddQuest(Const.QuestType.PVPPlayCombo, 1, combo);
 			UserData.Inst.AddAchievement(Const.AchievementType.PVPComboCount, combo);
+			// The combo broke every box on the board.
+			if (blockListMySelf.GetBlockEnableCount() == 0) UserData.Inst.AddAchievement(Const.AchievementType.PVPComboPerfect);
 		}
 		int comboBombPercent = gameSlotMySelf.GetTurnEndComboBombPercent(combo);
 		if (comboBombPercent > 0 && gameSlotMySelf.IsTurnEndComboBomb()) blockListMySelf.SetBlockDiscountPercentAll(comboBombPercent, false);
@@ -308,9 +347,13 @@ public class GameStage : MonoBehaviour, IGamePlayInput
 			while (!blockListMySelf.IsEndTurnEnd()) yield return null;
 		}
 		blockListMySelf.ReleaseUsedBlock();
+		// The turn's ended boxes go out (on the next frame's events) before the turn end.
+		gameSlotMySelf.AddGameEvent(new GameEvent(GameEventType.SyncBlockEvent, null));
+		yield return null;
 
 		gameTurn++;
 		AddNextTurnLine(false);
+		m_goGameSlotMySelf.SendTurnEnd();
 		blockListMySelf.StartNextTurnEnd();
 		while (!blockListMySelf.IsEndNextTurnEnd()) yield return null;
 
@@ -333,7 +376,7 @@ public class GameStage : MonoBehaviour, IGamePlayInput
 			gameSlotMySelf.SetState(GameSlot.State.Lose, gameStrategy.GetPlayLoseRankGameSlotMySelf());
 			gameStrategy.SetGameLose(gameSlotMySelf.slotIdx);
 		}
-		else
+		else if (status == Status.WaitBallEndAfterTurnEnd)	// the server's result may have ended the game meanwhile
 		{
 			StartWaitInput();
 		}

@@ -65,6 +65,7 @@ public class GameSkillTests
 		using (EnterTraining())
 		{
 			GameSlot me = Me, ai = AI;
+			ai.StopAllCoroutines();	// the AI plays no turns of its own: only the test's combos attack
 			ai.SetCombo(6);
 			ai.AttackByCombo();
 			Assert.Equal(0, ai.GetCombo());
@@ -93,6 +94,7 @@ public class GameSkillTests
 		using (EnterTraining())
 		{
 			GameSlot me = Me, ai = AI;
+			ai.StopAllCoroutines();	// the AI plays no turns of its own: only the test's combos attack
 			me.blockList.InitList();
 			ai.blockList.InitList();
 			for (int i = 0; i < 4; i++)
@@ -158,7 +160,8 @@ public class GameSkillTests
 			QuestData quest = UserData.Inst.userEvent.questData[3];
 			quest.questId = 6;	// a combo of 5 or more, once
 			GameSlot me = Me, ai = AI;
-			int gauge = 0, bestCombo = 0, landed = 0;
+			AchievementData achievement = UserData.Inst.userEvent.GetAchievementData(Const.AchievementType.PVPComboCount);
+			int gauge = 0, bestCombo = 0, fives = achievement.count, landed = 0;
 			// The AI plays too: its turn ends take its attacked count in, so the landings are watched.
 			for (int turn = 0; (landed == 0 || bestCombo < 5) && Stage.status == GameStage.Status.WaitInput; turn++)
 			{
@@ -170,10 +173,12 @@ public class GameSkillTests
 					landed = System.Math.Max(landed, ai.currAttackedCount);
 				});
 				bestCombo = System.Math.Max(bestCombo, combo);
+				if (combo >= 5) fives++;
 			}
 			Assert.True(gauge > 0 && landed > 0, "gauge " + gauge);
-			// The balls fly as they may: a combo of 5 or more before the game ends counts once, a lesser one not.
+			// The balls fly as they may: a combo of 5 or more before the game ends counts once for the quest, a lesser one not.
 			Assert.Equal(bestCombo >= 5 ? 1 : 0, quest.count);
+			Assert.Equal(fives, achievement.count);	// the achievement counts every one
 
 			int attacked = ai.currAttackedCount, blocks = AttackedBlocks(ai);
 			ai.SetCombo(0);
@@ -216,6 +221,28 @@ public class GameSkillTests
 			PlayTurn(0);
 			Assert.Equal(3, quest.count);
 			Assert.Equal("", Exceptions);
+		}
+	}
+
+	[Fact]
+	public void InTheTutorialGameTheOpenHandShowsHowToUseACardExceptWhileOneIsHeld()
+	{
+		using (Lobby.Enter())
+		{
+			UserData.Inst.dynamic.tutorialStep = Const.TutorialStep.GamePlay01;
+			((PageTutorial)LobbyStage.Inst.pageList.pageList[(int)LobbyStage.Page.Tutorial]).OnClickedPlay();
+			Lobby.Until(() => Lobby.InGame(GameMode.PVPAI, GameStage.Status.WaitInput));
+			GameObject hint = ((GameSlotUIMySelf)Me.m_gameSlotUI).goTutorialSkillUsing.gameObject;
+			GameSkillSlot card = Me.gameSkillList.m_goGameSkillSlot[0];
+			Vector2 at = card.transform.position;
+
+			card.Press(true, at, at);
+			card.Press(false, Vector2.zero, Vector2.zero);
+			card.Press(true, at, at);
+			Assert.NotNull(Me.gameSkillList.GetPressedSkillCard());
+			Assert.False(hint.activeSelf);
+			card.Press(false, Vector2.zero, Vector2.zero);	// let go below the use line: the card goes back
+			Lobby.Until(() => hint.activeSelf, 2);
 		}
 	}
 }
