@@ -44,19 +44,21 @@ namespace UnityEngine
 	public class MonoBehaviour : Behaviour
 	{
 		internal bool awoken, onEnabled, started;
+		// The script's place in the scene when FrameLoop last listed the scene's scripts.
+		internal int order;
 
 		// Awake once, then OnEnable, when the object is live in the scene.
 		internal void Wake()
 		{
 			if (FrameLoop.hold || !gameObject.live || destroyed) return;
 			if (!awoken) { awoken = true; Send("Awake"); }
-			if (m_enabled && !onEnabled && gameObject.live) { onEnabled = true; Send("OnEnable"); }
+			if (m_enabled && !onEnabled && gameObject.live) { onEnabled = true; FrameLoop.toggled.Add(this); Send("OnEnable"); }
 		}
 
 		internal void Sleep(bool stopCoroutines)
 		{
 			if (stopCoroutines) StopAllCoroutines();
-			if (onEnabled) { onEnabled = false; Send("OnDisable"); }
+			if (onEnabled) { onEnabled = false; FrameLoop.toggled.Add(this); Send("OnDisable"); }
 		}
 
 		internal void Send(string message)

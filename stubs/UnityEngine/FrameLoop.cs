@@ -93,6 +93,7 @@ namespace UnityEngine
 			foreach (var p in prefabs.ToArray()) Kill(p);
 			prefabs.Clear();
 			objects.Clear();
+			changed = true;
 			coroutines.Clear();
 			invokes.Clear();
 			Physics2DWorld.Reset();
@@ -120,16 +121,56 @@ namespace UnityEngine
 				if (g.transform.m_parent is null) g.Refresh();
 		}
 
+		// Per message the scene's enabled scripts whose class has its method ("Start": all of them), in scene order.
+		// Made again when the scene's objects or their components change; scripts enabled or disabled since are
+		// put in or taken out by their place in the scene. A list is replaced, not changed, so a phase going
+		// through one sees it as it was when the phase began.
+		internal static bool changed = true;
+		internal static readonly List<MonoBehaviour> toggled = new List<MonoBehaviour>();
+		static readonly Dictionary<string, List<MonoBehaviour>> receivers = new Dictionary<string, List<MonoBehaviour>>();
+		static readonly Comparer<MonoBehaviour> byOrder = Comparer<MonoBehaviour>.Create((a, b) => a.order.CompareTo(b.order));
+
+		static bool Receives(MonoBehaviour mb, string message) => message == "Start" || Method(mb.GetType(), message, 0) != null;
+
 		static void Phase(string message)
 		{
-			var list = new List<MonoBehaviour>();
-			foreach (var g in objects)
-				foreach (var c in g.components)
-					if (c is MonoBehaviour mb && mb.onEnabled && mb.started == (message != "Start")) list.Add(mb);
-			foreach (var mb in list)
-				if (mb.onEnabled)
+			if (changed)
+			{
+				changed = false;
+				toggled.Clear();
+				receivers.Clear();
+				var enabled = receivers["Start"] = new List<MonoBehaviour>();
+				int order = 0;
+				foreach (var g in objects)
+					foreach (var c in g.components)
+						if (c is MonoBehaviour mb)
+						{
+							mb.order = order++;
+							if (mb.onEnabled) enabled.Add(mb);
+						}
+			}
+			else if (toggled.Count > 0)
+			{
+				foreach (var key in new List<string>(receivers.Keys))
 				{
-					if (message == "Start") { if (mb.started) continue; mb.started = true; }
+					var copy = new List<MonoBehaviour>(receivers[key]);
+					foreach (var mb in toggled)
+					{
+						int at = copy.BinarySearch(mb, byOrder);
+						bool want = mb.onEnabled && Receives(mb, key);
+						if (at >= 0 && !want) copy.RemoveAt(at);
+						else if (at < 0 && want) copy.Insert(~at, mb);
+					}
+					receivers[key] = copy;
+				}
+				toggled.Clear();
+			}
+			if (!receivers.TryGetValue(message, out var list))
+				receivers[message] = list = receivers["Start"].FindAll(mb => Receives(mb, message));
+			foreach (var mb in list)
+				if (mb.onEnabled && mb.started == (message != "Start"))
+				{
+					if (message == "Start") mb.started = true;
 					mb.Send(message);
 				}
 		}
@@ -159,6 +200,7 @@ namespace UnityEngine
 			if (g.inScene == scene) return;
 			g.inScene = scene;
 			if (scene) objects.Add(g); else objects.Remove(g);
+			changed = true;
 			foreach (var t in g.transform.children) SetScene(t.gameObject, scene);
 		}
 
@@ -166,7 +208,7 @@ namespace UnityEngine
 		{
 			if (o is GameObject g) Kill(g);
 			else if (o is MonoBehaviour mb) Kill(mb);
-			else if (o is Component c) { if (!(c is Transform)) { c.destroyed = true; c.gameObject.components.Remove(c); } }
+			else if (o is Component c) { if (!(c is Transform)) { c.destroyed = true; c.gameObject.components.Remove(c); changed = true; } }
 			else if (o != null) o.destroyed = true;
 		}
 
@@ -178,6 +220,7 @@ namespace UnityEngine
 			if (mb.awoken) mb.Send("OnDestroy");
 			mb.destroyed = true;
 			mb.gameObject.components.Remove(mb);
+			changed = true;
 			invokes.RemoveAll(v => ReferenceEquals(v.mb, mb));
 		}
 
@@ -199,6 +242,7 @@ namespace UnityEngine
 				foreach (var c in x.components) c.destroyed = true;
 				if (x.inScene) objects.Remove(x);
 			}
+			changed = true;
 			invokes.RemoveAll(v => v.mb.destroyed);
 		}
 

@@ -19,7 +19,7 @@ namespace UnityEngine
 			m_name = name;
 			transform = new Transform { gameObject = this };
 			components.Add(transform);
-			if (inScene = scene) FrameLoop.objects.Add(this);
+			if (inScene = scene) { FrameLoop.objects.Add(this); FrameLoop.changed = true; }
 		}
 
 		public Transform transform { get; }
@@ -52,6 +52,7 @@ namespace UnityEngine
 			var c = (Component)Activator.CreateInstance(componentType, true);
 			c.gameObject = this;
 			components.Add(c);
+			FrameLoop.changed = true;
 			(c as MonoBehaviour)?.Wake();
 			return c;
 		}
