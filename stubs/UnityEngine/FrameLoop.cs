@@ -13,8 +13,10 @@ namespace UnityEngine
 	{
 		// Simulated seconds per frame.
 		public static float step = 1 / 30f;
-		// When true each frame waits so simulated unscaled time never runs ahead of the real clock.
+		// When true each frame waits so simulated unscaled time never runs ahead of the real clock; the time
+		// frames ran ahead while it was false is not waited for.
 		public static bool pace;
+		static double ranAhead;
 
 		internal static readonly List<GameObject> objects = new List<GameObject>(), prefabs = new List<GameObject>();
 		internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
@@ -33,8 +35,9 @@ namespace UnityEngine
 				Time.deltaTime = step * Time.timeScale;
 				Time.scaled += Time.deltaTime;
 				Time.unscaled += step;
-				double ahead = Time.unscaled - clock.Elapsed.TotalSeconds;
-				if (pace && ahead > 0) Thread.Sleep(TimeSpan.FromSeconds(ahead));
+				double ahead = Time.unscaled - ranAhead - clock.Elapsed.TotalSeconds;
+				if (!pace && ahead > 0) ranAhead += ahead;
+				else if (ahead > 0) Thread.Sleep(TimeSpan.FromSeconds(ahead));
 				inFrame = true;
 				Phase("FixedUpdate");
 				Physics2DWorld.Step(Time.deltaTime);
@@ -105,6 +108,7 @@ namespace UnityEngine
 			inFrame = hold = false;
 			Input.EndFrame();
 			clock.Restart();
+			ranAhead = 0;
 		}
 
 		// Tears down every scene object (with OnDisable / OnDestroy).
