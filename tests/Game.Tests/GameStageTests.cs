@@ -13,6 +13,7 @@ using Xunit;
 public class GameStageTests
 {
 	const int FixedStage = 4;	// a stage with a fixed block table (StageFixedTable.csv)
+	const int CannonStage = 16;	// a black-out stage whose fixed table holds a cannon and a dragon
 
 	// The first scene without its login: tables, user data and popups loaded, and the lobby and
 	// game stages created.
@@ -185,6 +186,26 @@ public class GameStageTests
 	}
 
 	[Fact]
+	public void TheBackKeyInAStageOpensThePausePopupWhichGoesBackToTheGameOrToTheStagePage()
+	{
+		using (Lobby.Enter())
+		{
+			PlayFromChapterList(1);
+			Input.Press(KeyCode.Escape);
+			ActivePopup<GamePausePopup>(PopupManager.PopupType.GamePause).OnClickedClose();
+			Lobby.Until(() => !PopupManager.Inst.IsActivePopup(PopupManager.PopupType.GamePause));
+			FrameLoop.Step(2);
+			Assert.True(Lobby.InGame(GameMode.Stage, GameStage.Status.WaitInput));
+
+			Input.Press(KeyCode.Escape);
+			ActivePopup<GamePausePopup>(PopupManager.PopupType.GamePause).OnClickedLobby();
+			Lobby.Until(Lobby.InLobby);
+			FrameLoop.Step(2);
+			Assert.Equal(LobbyStage.Page.Stage, LobbyStage.Inst.pageList.currPage.page);
+		}
+	}
+
+	[Fact]
 	public void TheHardTabOpensOnceTheNextStageIsAHardOneAndShowsOnlyHardChapters()
 	{
 		using (Lobby.Enter())
@@ -221,6 +242,75 @@ public class GameStageTests
 			StageItem(1).OnClickedStage();
 			ActivePopup<StageInfoPopup>(PopupManager.PopupType.StageInfo).OnClickedSkillChange();
 			Lobby.Until(() => LobbyStage.Inst.pageList.currPage.page == LobbyStage.Page.Skill && !PopupManager.Inst.IsActivePopup(PopupManager.PopupType.StageInfo));
+		}
+	}
+
+	static List<BlockBox> Boxes()
+	{
+		return GameStage.Inst.blockListMySelf.list.Cast<BlockInfo>().Select(i => i.block).OfType<BlockBox>().ToList();
+	}
+
+	[Fact]
+	public void ABlackOutStageShowsItsBoxesDark()
+	{
+		Boot();
+		PlayStage(CannonStage);
+		List<BlockBoxNormal> boxes = Boxes().OfType<BlockBoxNormal>().ToList();
+		Assert.NotEmpty(boxes);
+		Assert.All(boxes, b => Assert.True(b.m_goBgBlackout.gameObject.activeSelf && !b.m_goBgSprite.gameObject.activeSelf));
+	}
+
+	[Fact]
+	public void ABrokenCannonFiresAtHalfTheNormalBoxesAndABrokenDragonBurnsThemAll()
+	{
+		Boot();
+		PlayStage(CannonStage);
+		BlockBoxCannon cannon = Boxes().OfType<BlockBoxCannon>().Single();
+		BlockBoxDragon dragon = Boxes().OfType<BlockBoxDragon>().Single();
+		List<BlockBoxNormal> boxes = Boxes().OfType<BlockBoxNormal>().ToList();
+		Assert.Equal(new[] { 10, 10 }, boxes.Select(b => b.duration));
+
+		// Straight up the first ball breaks the cannon, the next two the dragon above it; the balls
+		// never reach the two boxes in the corners.
+		PlayTurn(Vector2.up);
+		Assert.Equal((0, 0), (cannon.duration, dragon.duration));
+		// The cannon takes 5 off one of the two boxes, the dragon 3 off both.
+		Assert.Equal(new[] { 2, 7 }, boxes.Select(b => b.duration).OrderBy(d => d));
+	}
+
+	[Fact]
+	public void WaitingToShootShowsASpecialBlocksTooltipItsCountOfTimes()
+	{
+		Boot();
+		PlayStage(CannonStage);
+		GameSlotUIMySelf ui = (GameSlotUIMySelf)GameStage.Inst.gameSlotMySelf.m_gameSlotUI;
+		Assert.False(ui.m_goSpecialBlockTooltip.activeSelf);
+		Lobby.Until(() => ui.m_goSpecialBlockTooltip.activeSelf, 5);
+		Block special = ui.m_goSpecialBlockTooltipGlow.parent.GetComponent<Block>();
+		Assert.Contains(special.csvBlockInfo.key, new[] { 111, 121 });
+		Assert.Equal(ExLocalization.Instance.GetString(special.csvBlockInfo.blockTextKey.ToString()), ui.m_goSpecialBlockTooltipText.text);
+
+		// Shown three times, then the other special block's turn.
+		for (int shown = 1; shown < 3; shown++)
+		{
+			Lobby.Until(() => !ui.m_goSpecialBlockTooltip.activeSelf, 5);
+			Lobby.Until(() => ui.m_goSpecialBlockTooltip.activeSelf, 5);
+			Assert.Same(special.transform, ui.m_goSpecialBlockTooltipGlow.parent);
+		}
+		Lobby.Until(() => !ui.m_goSpecialBlockTooltip.activeSelf, 5);
+		Lobby.Until(() => ui.m_goSpecialBlockTooltip.activeSelf, 5);
+		Assert.NotSame(special.transform, ui.m_goSpecialBlockTooltipGlow.parent);
+	}
+
+	[Fact]
+	public void TheFirstTutorialGameOpensWithHowToShoot()
+	{
+		using (Lobby.Enter())
+		{
+			Assert.Equal(Const.TutorialStep.GamePlay01, UserData.Inst.dynamic.tutorialStep);
+			((PageTutorial)LobbyStage.Inst.pageList.pageList[(int)LobbyStage.Page.Tutorial]).OnClickedPlay();
+			Lobby.Until(() => Lobby.InGame(GameMode.PVPAI, GameStage.Status.WaitInput));
+			Lobby.Open<TutorialGamePlayPopup>(PopupManager.PopupType.TutorialGamePlay);
 		}
 	}
 
