@@ -262,7 +262,7 @@ public class GameSlotOther : GameSlot
 
 	/// <summary>
 	/// The other player's shot from its position along its angles (degrees from straight up, right
-	/// negative), at the replay speed.
+	/// negative), at the replay speed (InitUserBall).
 	/// </summary>
 	void ReplayShot( GameDataShotStart shot )
 	{
@@ -273,9 +273,8 @@ public class GameSlotOther : GameSlot
 		{
 			force.Add( new Vector2( -Mathf.Sin( angle * Mathf.Deg2Rad ), Mathf.Cos( angle * Mathf.Deg2Rad ) ) );
 		}
-		m_goUserBall.InitBallSpeed( UserBallOther.BallSpeedScale );
 		m_goUserBall.SetForce( force, 1f );
-		ShotBall( GameStage.Inst.gameStrategy.GetInitBallCount() );
+		ShotBall( GetInitBallCount() );
 		slotUI.tweenBallShot.gameObject.SetActive( true );
 		slotUI.tweenBallShot.PlayTweenOpenAnim();
 	}
