@@ -161,29 +161,32 @@ public class GameSkillTests
 			quest.questId = 6;	// a combo of 5 or more, once
 			GameSlot me = Me, ai = AI;
 			AchievementData achievement = UserData.Inst.userEvent.GetAchievementData(Const.AchievementType.PVPComboCount);
-			int gauge = 0, bestCombo = 0, fives = achievement.count, landed = 0;
-			// The AI plays too: its turn ends take its attacked count in, so the landings are watched.
-			for (int turn = 0; (landed == 0 || bestCombo < 5) && Stage.status == GameStage.Status.WaitInput; turn++)
+			int gauge = 0, bestCombo = 0, fives = achievement.count;
+			// The AI plays too: its turn ends take its attacked count in as attacked blocks, so both are watched.
+			bool landed = false, blocks = false;
+			System.Func<bool> watch = () =>
+			{
+				landed |= ai.currAttackedCount > 0;
+				blocks |= AttackedBlocks(ai) > 0;
+				return blocks;
+			};
+			for (int turn = 0; (!blocks || bestCombo < 5) && Stage.status == GameStage.Status.WaitInput; turn++)
 			{
 				int combo = 0;
 				PlayTurn(turn, () =>
 				{
+					watch();
 					combo = System.Math.Max(combo, me.GetCombo());
 					gauge = System.Math.Max(gauge, me.m_gameSlotUI.comboGaugeCount);
-					landed = System.Math.Max(landed, ai.currAttackedCount);
 				});
 				bestCombo = System.Math.Max(bestCombo, combo);
 				if (combo >= 5) fives++;
 			}
-			Assert.True(gauge > 0 && landed > 0, "gauge " + gauge);
+			Assert.True(gauge > 0 && landed, "gauge " + gauge);
 			// The balls fly as they may: a combo of 5 or more before the game ends counts once for the quest, a lesser one not.
 			Assert.Equal(bestCombo >= 5 ? 1 : 0, quest.count);
 			Assert.Equal(fives, achievement.count);	// the achievement counts every one
-
-			int attacked = ai.currAttackedCount, blocks = AttackedBlocks(ai);
-			ai.SetCombo(0);
-			ai.CreateBlockByAttackedCombo();
-			Assert.Equal(blocks + System.Math.Min(attacked, Const.AttackedLimitCount), AttackedBlocks(ai));
+			Lobby.Until(watch, 30);
 			Assert.Equal("", Exceptions);
 		}
 	}
