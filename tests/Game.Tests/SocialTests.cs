@@ -328,8 +328,9 @@ public class SocialTests
 		Assert.Equal(language, ExLocalization.Instance.CurrentLanguage);
 	}
 
+	// #62: each language's table holds that language.
 	[Fact]
-	public void ChoosingKoreanSavesItAndRelabelsTheScreen()
+	public void ChoosingKoreanSimplifiedChineseOrJapaneseSavesItAndRelabelsTheScreenInThatLanguage()
 	{
 		using StandInServer server = Lobby.Enter();
 		UILabel grade = GradeLabel();
@@ -339,25 +340,15 @@ public class SocialTests
 		Assert.NotEqual(english, grade.text);
 		Assert.Equal(ExLocalization.Instance.GetString(grade.GetComponent<ExLocalize>().m_key), grade.text);
 		Lobby.Until(() => !PopupManager.Inst.IsActivePopup(PopupManager.PopupType.Language));
-		Assert.Empty(Engine.Errors);
-	}
 
-	// #62
-	[Fact]
-	public void ChoosingSimplifiedChineseOrJapaneseShowsThatLanguage()
-	{
-		using StandInServer server = Lobby.Enter();
-		UILabel grade = GradeLabel();
-		string english = grade.text;
 		ChooseLanguage(ExLocalization.Language.ChineseSimplified);
-		Assert.NotEqual(english, grade.text);
 		Assert.Equal("对方的好友列表已满。", ExLocalization.Instance.GetString(Const.StringKey(163)));
-
 		// Japanese comes with the device's language; the language switch (LanguageItem.OnClicked) sets it the same way.
 		ExLocalization.Instance.SetLanguage(ExLocalization.Language.Japanese);
 		Assert.Equal("相手のフレンドリストがいっぱいです。", ExLocalization.Instance.GetString(Const.StringKey(163)));
 		Assert.Equal(ExLocalization.Instance.GetString(grade.GetComponent<ExLocalize>().m_key), grade.text);
 		Assert.NotEqual(english, grade.text);
+		Assert.Empty(Engine.Errors);
 	}
 
 	[Fact]
