@@ -139,7 +139,7 @@ public class GameSlotMySelf : GameSlot
 		}
 		if( eventBlockList.Count > 0 )
 		{
-			AddGameEvent( new GameEvent( GameEventType.SyncGameData, new GameEventSync( GameDataType.GameDataType_BlockCreate ) ) );
+			SendGameData( GameDataType.GameDataType_BlockCreate );
 		}
 		if( attackedDiscount > 0 )
 		{
@@ -150,7 +150,7 @@ public class GameSlotMySelf : GameSlot
 	protected override void DiscountAttackedByCreateBlockMyself( int attackedDiscount )
 	{
 		DiscountAttacked( m_slotIdx, sendIdx, attackedDiscount, true, false );
-		AddGameEvent( new GameEvent( GameEventType.SyncGameData, new GameEventSync( GameDataType.GameDataType_AttackDiscountByCreateBlock, attackedDiscount ) ) );
+		SendGameData( GameDataType.GameDataType_AttackDiscountByCreateBlock, attackedDiscount );
 	}
 
 	/// <summary>

@@ -315,7 +315,7 @@ public class GameSlotOther : GameSlot
 	{
 		base.UseSkillList();
 		ActUseSkillList();
-		( ( GameSlotUIOther )m_gameSlotUI ).UseSkill( m_useSkillData );
+		slotUI.UseSkill( m_useSkillData );
 	}
 
 	/// <summary>
