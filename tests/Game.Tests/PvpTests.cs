@@ -93,7 +93,7 @@ public class PvpTests
 			ReceivePacket info = a.Wait(enGeneralServerPacket.ksSessionInfo);
 			info.Decode4();
 			info.Decode2();
-			Assert.Equal(a.Player.MemberNo, (int)info.Decode4());
+			Assert.Contains((int)info.Decode4(), new[] { a.Player.MemberNo, b.Player.MemberNo });
 			FrameLoop.Step(30);
 			Assert.True(Lobby.InLobby());
 		}

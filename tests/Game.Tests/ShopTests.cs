@@ -67,12 +67,14 @@ public class ShopTests
 			UserData.Inst.userEvent.GetQuest(Slot).questId = CSVManager.Inst.questInfoGroup[Slot].First(q => q.questType == (int)Const.QuestType.SkillCardGet).key;
 			QuestNavigationManager.Inst.Reset();
 			QuestNavigationManager.Inst.SetBeforeQuestCount();
+			Dictionary<int, int> before = UserData.Inst.inven.skillData.ToDictionary(s => s.skillId, s => s.count);
 			PageShop.Inst.OnClickedSkillGachaCoin();
 			ConfirmAndOpen();
 
+			// One card a drawn skill (the server gives a skill drawn twice as one card of two).
 			SkillCardPackShowCard[] cards = Result.GetComponentsInChildren<SkillCardPackShowCard>();
 			QuestNavigation banner = QuestNavigationManager.Inst.m_parent.GetComponentsInChildren<QuestNavigation>(true)[Slot];
-			Assert.Equal(server.Store.Settings.CardPackCoinCards, cards.Length);
+			Assert.Equal(UserData.Inst.inven.skillData.Count(s => s.count != before.GetValueOrDefault(s.skillId)), cards.Length);
 			for (int i = 0; i < cards.Length; i++)
 			{
 				Lobby.Until(() => cards[i].state == SkillCardPackShowCard.State.WaitInput && !cards[i].isPlaying, 10);
