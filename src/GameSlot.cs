@@ -75,6 +75,7 @@ public class GameSlot : MonoBehaviour {
 	public GameObject m_prefabSkillAttackArrow;
 	public Blade m_goSkillBlade;
 	public UFO m_goSkillUFO;
+	public SkillWave m_goSkillWave;
 	public GameObject m_prefabComboBlockAttackArrow;
 
 	// 결과
@@ -468,7 +469,8 @@ public class GameSlot : MonoBehaviour {
 
 	/// <summary>
 	/// The cards used act by their kind: ball skills on the next shot (UserBall reads
-	/// lastUseSkillData), a board skill on this board (the UFO's beams on random columns), attack skills fly to the other slots' boards
+	/// lastUseSkillData), a board skill on this board (the UFO's beams on random columns, the wave up the ball's column, the player's
+	/// RPG missiles from the ball to random boxes and its mine soldier that attacks at a later turn end), attack skills fly to the other slots' boards
 	/// and passives to their card cells. The player's card uses count for the quests.
 	/// </summary>
 	protected void ActUseSkillList()
@@ -500,6 +502,18 @@ public class GameSlot : MonoBehaviour {
 				attackLineX.ShuffleList();
 				m_goSkillUFO.gameObject.SetActive( true );
 				m_goSkillUFO.Init( m_blockList, Vector3.zero, attackLineX.GetRange( 0, Mathf.Min( skillData.GetParam( 0 ), attackLineX.Count ) ), skillData.GetParam( 1 ) );
+				break;
+			case Const.SkillType.Wave:
+				m_goSkillWave.transform.position = m_goUserBall.transform.position;
+				m_goSkillWave.gameObject.SetActive( true );
+				m_goSkillWave.Init( m_blockList, Mathf.Clamp( Mathf.RoundToInt( m_blockList.transform.InverseTransformPoint( m_goUserBall.transform.position ).x / GameValue.BBTAN_BLOCK_WIDTH ), 0, Const.BlockListX - 1 ), skillData.GetParam( 0 ), skillData.GetParam( 1 ) );
+				m_goSkillWave.ShowWave();
+				break;
+			case Const.SkillType.MineSoldier:
+				ShowMineSoldier( skillData.GetParam( 3 ), skillData.GetParam( 1 ) );
+				break;
+			case Const.SkillType.RPG:
+				ShowRPGMissile( m_blockList.GetBlockBoxEnableList( 0, Const.BLOCK_MAX_X - 1, 0, Const.BLOCK_MAX_Y - 1 ), skillData.GetParam( 0 ), skillData.GetParam( 1 ) );
 				break;
 			case Const.SkillType.PoisonFog:
 			case Const.SkillType.BlackOut:
@@ -1093,6 +1107,10 @@ public class GameSlot : MonoBehaviour {
 	public virtual void ShowCannon( CSVBlockInfo csv ) {}
 	
 	public virtual bool IsShowCannon() { return false; }
+
+	public virtual void ShowRPGMissile( List<BlockInfo> targets, int count, int percent ) {}
+
+	public virtual void ShowMineSoldier( int leftTurn, int percent ) {}
 	
 	public virtual void ShowDragon( CSVBlockInfo csv ) {}
 	

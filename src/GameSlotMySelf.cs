@@ -18,6 +18,8 @@ public class GameSlotMySelf : GameSlot
 	public GameObject m_prefabComboBlockCreateArrow;
 	List<ComboBlockCreateArrow> m_comboBlockCreateArrow = new List<ComboBlockCreateArrow>();
 	public SkillCharCut m_goSkillCharCut;
+	public MineSoldier m_goSkillMineSoldier;
+	int m_mineSoldierLeftTurn;
 
 	public override bool isMySelf { get { return true; } }
 	public override bool isPressed { get { return GameStage.Inst.isPressed; } }
@@ -259,23 +261,31 @@ public class GameSlotMySelf : GameSlot
 		}
 	}
 
+	/// <summary>
+	/// The cannon fires at param1 percent of the normal boxes (rounded up, as GetAttackCountMax
+	/// counts), each losing param0 percent of its full durability.
+	/// </summary>
 	public override void ShowCannon( CSVBlockInfo csv )
 	{
-		m_isShowCannon = true;
-		StartCoroutine( "CoShowCannon", csv );
+		List< BlockInfo > targets = m_blockList.GetBlockBoxNormalEnableList( 0, Const.BLOCK_MAX_X - 1, 0, Const.BLOCK_MAX_Y - 1 );
+		ShowRPGMissile( targets, Mathf.CeilToInt( targets.Count * csv.param[ 1 ].Data / 100f ), csv.param[ 0 ].Data );
 	}
 
 	public override bool IsShowCannon() { return m_isShowCannon; }
 
 	/// <summary>
-	/// The cannon fires at param1 percent of the normal boxes (rounded up, as GetAttackCountMax
-	/// counts), each losing param0 percent of its full durability.
+	/// Missiles fly from the player's ball to count of the targets, at random; each hit takes percent
+	/// of the box's full durability.
 	/// </summary>
-	IEnumerator CoShowCannon( CSVBlockInfo csv )
+	public override void ShowRPGMissile( List< BlockInfo > targets, int count, int percent )
 	{
-		List< BlockInfo > targets = m_blockList.GetBlockBoxNormalEnableList( 0, Const.BLOCK_MAX_X - 1, 0, Const.BLOCK_MAX_Y - 1 );
+		m_isShowCannon = true;
+		StartCoroutine( CoShowRPGMissile( targets, Mathf.Min( count, targets.Count ), percent ) );
+	}
+
+	IEnumerator CoShowRPGMissile( List< BlockInfo > targets, int count, int percent )
+	{
 		BaseShuffle.ShuffleList< BlockInfo >( targets );
-		int count = Mathf.CeilToInt( targets.Count * csv.param[ 1 ].Data / 100f );
 		LoadCannonAttack( count );
 
 		Vector3 from = m_blockList.transform.InverseTransformPoint( m_goUserBall.transform.position );
@@ -283,7 +293,7 @@ public class GameSlotMySelf : GameSlot
 		{
 			Block block = targets[ i ].block;
 			m_cannonAttack[ i ].gameObject.SetActive( true );
-			m_cannonAttack[ i ].Init( m_blockList, from, block.transform.localPosition, block.posInBlockList, csv.param[ 0 ].Data );
+			m_cannonAttack[ i ].Init( m_blockList, from, block.transform.localPosition, block.posInBlockList, percent );
 		}
 		yield return null;
 		while ( m_cannonAttack.Exists( o => o.isPlaying ) )
@@ -291,6 +301,43 @@ public class GameSlotMySelf : GameSlot
 			yield return null;
 		}
 		m_isShowCannon = false;
+	}
+
+	/// <summary>
+	/// The mine soldier stands on the board for its turns, shown on it, and attacks at the last one's end.
+	/// </summary>
+	public override void ShowMineSoldier( int leftTurn, int percent )
+	{
+		m_mineSoldierLeftTurn = leftTurn;
+		m_goSkillMineSoldier.gameObject.SetActive( true );
+		m_goSkillMineSoldier.Init( m_blockList, percent );
+		m_goSkillMineSoldier.SetLeftTurn( leftTurn );
+	}
+
+	/// <summary>
+	/// At the player's turn end: true where the mine soldier's last turn has ended and it attacks every
+	/// box; it gives the input back itself.
+	/// </summary>
+	public bool IsTurnEndMineSoldier()
+	{
+		if ( m_mineSoldierLeftTurn <= 0 )
+		{
+			return false;
+		}
+		m_goSkillMineSoldier.SetLeftTurn( --m_mineSoldierLeftTurn );
+		if ( m_mineSoldierLeftTurn == 0 )
+		{
+			m_goSkillMineSoldier.ShowAttack();
+		}
+		return m_goSkillMineSoldier.isAttack;
+	}
+
+	// A new game has no mine soldier standing.
+	protected override void StopEffect()
+	{
+		base.StopEffect();
+		m_mineSoldierLeftTurn = 0;
+		m_goSkillMineSoldier.gameObject.SetActive( false );
 	}
 
 	public override void LoadDragonFire()

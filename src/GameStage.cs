@@ -378,7 +378,9 @@ public class GameStage : MonoBehaviour, IGamePlayInput
 		}
 		else if (status == Status.WaitBallEndAfterTurnEnd)	// the server's result may have ended the game meanwhile
 		{
-			StartWaitInput();
+			// A mine soldier's attack gives the input back itself.
+			if (m_goGameSlotMySelf.IsTurnEndMineSoldier()) SetStatus(Status.WaitBallEndBySkill);
+			else StartWaitInput();
 		}
 	}
 

@@ -248,4 +248,53 @@ public class GameSkillTests
 			Lobby.Until(() => hint.activeSelf, 2);
 		}
 	}
+
+	// In a stage the wave rises up the ball's column and breaks its boxes there, the RPG's missiles hit some boxes, and the
+	// mine soldier attacks every box at the turn end while the input waits for it.
+	[Fact]
+	public void InAStageTheWaveHitsTheBallsColumnTheRPGHitsBoxesAndTheMineSoldierAttacksAtTheTurnEnd()
+	{
+		using (StandInServer server = Lobby.Enter())
+		{
+			Equip(server, 0, (int)Const.SkillType.Wave);
+			Equip(server, 1, (int)Const.SkillType.RPG);
+			Equip(server, 2, (int)Const.SkillType.MineSoldier);
+			GameStageTests.PlayFromChapterList(1);
+			FrameLoop.pace = false;
+			System.Func<System.Collections.Generic.Dictionary<BlockBox, int>> boxes = () => Me.blockList.list.Cast<BlockInfo>()
+				.Select(i => i.block as BlockBox).Where(b => b != null && b.duration > 0).ToDictionary(b => b, b => b.duration);
+
+			var before = boxes();
+			UseCard(1);
+			Lobby.Until(() => !Me.IsShowCannon(), 5);
+			Assert.InRange(before.Count(b => b.Key.duration < b.Value), 1, Me.lastUseSkillData.GetParam(0));
+			PlayTurn(0);
+
+			// The wave waits for a turn with a box in the ball's column.
+			System.Func<int> column = () => Mathf.RoundToInt(Me.blockList.transform.InverseTransformPoint(Me.userBall.transform.position).x / GameValue.BBTAN_BLOCK_WIDTH);
+			for (int turn = 1; !boxes().Keys.Any(b => (int)b.posInBlockList.x == column()); turn++) PlayTurn(turn);
+			before = boxes();
+			UseCard(0);
+			Lobby.Until(() => !Me.m_goSkillWave.isPlaying, 5);
+			var hit = before.Where(b => b.Key.duration < b.Value).Select(b => (int)b.Key.posInBlockList.x).ToList();
+			Assert.NotEmpty(hit);
+			Assert.All(hit, x => Assert.Equal(column(), x));
+			PlayTurn(1);
+
+			UseCard(2);
+			bool waited = false;
+			PlayTurn(0, () =>
+			{
+				if (Stage.status == GameStage.Status.WaitBallEndBySkill && !waited)
+				{
+					waited = true;
+					before = boxes();
+				}
+			});
+			Assert.True(waited);
+			Assert.NotEmpty(before);
+			Assert.All(before, b => Assert.True(b.Key.duration < b.Value));
+			Assert.Equal("", Exceptions);
+		}
+	}
 }
