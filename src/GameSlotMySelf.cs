@@ -18,6 +18,7 @@ public class GameSlotMySelf : GameSlot
 	public GameObject m_prefabComboBlockCreateArrow;
 	List<ComboBlockCreateArrow> m_comboBlockCreateArrow = new List<ComboBlockCreateArrow>();
 	public SkillCharCut m_goSkillCharCut;
+	public ComboSideWeapon m_goComboSideWeapon;
 
 	public override bool isMySelf { get { return true; } }
 	public override bool isPressed { get { return GameStage.Inst.isPressed; } }
@@ -171,6 +172,20 @@ public class GameSlotMySelf : GameSlot
 		if( lastUseSkillData.csv.specialType != 4 )
 		{
 			SendGameData( GameDataType.GameDataType_UseSkill, lastUseSkillIdx, lastUseSkillData.skillId );
+		}
+	}
+
+	/// <summary>
+	/// Combo Side Attack at the turn end: the weapon comes in from the sides, and the boxes of the two
+	/// side columns lose the percent of their full durability.
+	/// </summary>
+	public void ShowComboSideAttack( int percent )
+	{
+		m_goComboSideWeapon.Init();
+		for( int y = 0; y <= Const.BlockListY; y++ )
+		{
+			m_blockList.SetBlockDiscountPercent( 0, y, percent, false );
+			m_blockList.SetBlockDiscountPercent( Const.BlockListX - 1, y, percent, false );
 		}
 	}
 

@@ -340,6 +340,8 @@ public class GameStage : MonoBehaviour, IGamePlayInput
 		}
 		int comboBombPercent = gameSlotMySelf.GetTurnEndComboBombPercent(combo);
 		if (comboBombPercent > 0 && gameSlotMySelf.IsTurnEndComboBomb()) blockListMySelf.SetBlockDiscountPercentAll(comboBombPercent, false);
+		int comboSideAttackPercent = gameSlotMySelf.GetTurnEndComboSideAttackPercent(combo);
+		if (comboSideAttackPercent > 0 && gameSlotMySelf.IsTurnEndComboSideAttack()) m_goGameSlotMySelf.ShowComboSideAttack(comboSideAttackPercent);
 		gameSlotMySelf.AttackByCombo();
 		for (Block.TurnEndStep step = Block.TurnEndStep.StepNormal; step < Block.TurnEndStep.Max; step++)
 		{

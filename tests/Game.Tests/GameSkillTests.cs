@@ -248,4 +248,43 @@ public class GameSkillTests
 			Lobby.Until(() => hint.activeSelf, 2);
 		}
 	}
+
+	// Combo Side Attack at level 1 acts from a combo of 3, 1 percent a combo: the turn end sends the
+	// weapon in from the sides, and the boxes of the two side columns lose that percent of their full durability.
+	[Fact]
+	public void AComboSideAttackCardHitsTheSideColumnsBoxesAtTheEndOfATurnWithABigEnoughCombo()
+	{
+		using (EnterTraining((int)Const.SkillType.ComboSideAttack))
+		{
+			GameSlotMySelf me = Stage.m_goGameSlotMySelf;
+			Lobby.Until(() => me.GetPassiveSkillData(Const.SkillType.ComboSideAttack) != null, 5);
+			bool hit = false;
+			for (int turn = 0; !hit && Stage.status == GameStage.Status.WaitInput; turn++)
+			{
+				int combo = 0;
+				BlockBox[] boxes = null;
+				int[] before = null;
+				PlayTurn(turn, () =>
+				{
+					if (Stage.status == GameStage.Status.ShotBall || Stage.status == GameStage.Status.WaitBallEnd)
+					{
+						combo = me.GetCombo();
+						boxes = me.blockList.GetBlockBoxEnableList(0, 0, 0, Const.BlockListY).Concat(me.blockList.GetBlockBoxEnableList(Const.BlockListX - 1, Const.BlockListX - 1, 0, Const.BlockListY))
+							.Select(i => (BlockBox)i.block).ToArray();
+						before = boxes.Select(b => b.duration).ToArray();
+					}
+					else if (boxes != null && combo >= 3)
+					{
+						Assert.True(me.m_goComboSideWeapon.isPlaying);
+						for (int i = 0; i < boxes.Length; i++)
+							Assert.True(boxes[i].duration <= System.Math.Max(0, before[i] - System.Math.Max(1, boxes[i].initDuration * combo / 100)));
+						hit = boxes.Length > 0;
+						boxes = null;
+					}
+				});
+			}
+			Assert.True(hit);
+			Assert.Equal("", Exceptions);
+		}
+	}
 }
