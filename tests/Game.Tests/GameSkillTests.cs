@@ -192,6 +192,18 @@ public class GameSkillTests
 	}
 
 	// A stage's ball card changes the turn's shot, board cards on later turns act on the board.
+	// A board card's object plays to its end; then the boxes on the cells it hits have lost durability, the others not.
+	static void AssertHits(System.Action use, GameObject skill, System.Func<int, int, bool> hits)
+	{
+		System.Func<int, int, int> duration = (x, y) => (Me.blockList.list[y, x].block as BlockBox)?.duration ?? 0;
+		int[,] before = new int[Const.BLOCK_MAX_X, Const.BLOCK_MAX_Y];
+		for (int x = 0; x < Const.BLOCK_MAX_X; x++) for (int y = 0; y < Const.BLOCK_MAX_Y; y++) before[x, y] = duration(x, y);
+		use();
+		Lobby.Until(() => !skill.activeSelf, 10);
+		for (int x = 0; x < Const.BLOCK_MAX_X; x++) for (int y = 0; y < Const.BLOCK_MAX_Y; y++)
+			Assert.True((hits(x, y) && before[x, y] > 0) == duration(x, y) < before[x, y], x + "," + y);
+	}
+
 	[Fact]
 	public void InAStageABallCardDoublesItsTurnsShotAndBoardCardsUsedOnLaterTurnsHitTheBoxes()
 	{
@@ -212,15 +224,11 @@ public class GameSkillTests
 			Assert.Equal(balls, BallPool());
 			Assert.Null(Me.lastUseSkillData);
 
-			System.Func<int> durations = () => Me.blockList.list.Cast<BlockInfo>().Select(i => i.block as BlockBox).Where(b => b != null).Sum(b => b.duration);
-			int before = durations();
-			UseCard(1);
-			Lobby.Until(() => durations() < before, 5);
+			// The Blade's diagonal cuts, then the UFO's beams on some columns: the boxes there, and only there, lose durability.
+			int lines = UserData.Inst.inven.GetSkillData((int)Const.SkillType.Blade).GetParam(0);
+			AssertHits(() => UseCard(1), Me.m_goSkillBlade.gameObject, (x, y) => y - x >= 1 - lines / 2 && y - x < 1 - lines / 2 + lines);
 			PlayTurn(1);
-
-			before = durations();
-			UseCard(2);	// the UFO's beams on some columns
-			Lobby.Until(() => durations() < before, 5);
+			AssertHits(() => UseCard(2), Me.m_goSkillUFO.gameObject, (x, y) => Me.m_goSkillUFO.GetComponentsInChildren<UFOBeam>(true)[x].gameObject.activeSelf);
 			PlayTurn(0);
 			Assert.Equal(3, quest.count);
 			Assert.Equal("", Exceptions);
