@@ -468,7 +468,8 @@ public class GameSlot : MonoBehaviour {
 
 	/// <summary>
 	/// The cards used act by their kind: ball skills on the next shot (UserBall reads
-	/// lastUseSkillData), a board skill on this board (the UFO's beams on random columns), attack skills fly to the other slots' boards
+	/// lastUseSkillData), a board skill on this board (the UFO's beams on random columns; a targeting card and Time Traveller
+	/// on the player's), attack skills fly to the other slots' boards
 	/// and passives to their card cells. The player's card uses count for the quests.
 	/// </summary>
 	protected void ActUseSkillList()
@@ -501,6 +502,12 @@ public class GameSlot : MonoBehaviour {
 				m_goSkillUFO.gameObject.SetActive( true );
 				m_goSkillUFO.Init( m_blockList, Vector3.zero, attackLineX.GetRange( 0, Mathf.Min( skillData.GetParam( 0 ), attackLineX.Count ) ), skillData.GetParam( 1 ) );
 				break;
+			case Const.SkillType.DemolitionMan:
+			case Const.SkillType.GrenadeLaunch:
+			case Const.SkillType.Grinder:
+			case Const.SkillType.TimeTraveller:
+				UseSkillMySelf( skillData );
+				break;
 			case Const.SkillType.PoisonFog:
 			case Const.SkillType.BlackOut:
 			case Const.SkillType.SkillLock:
@@ -513,6 +520,9 @@ public class GameSlot : MonoBehaviour {
 			}
 		}
 	}
+
+	// The cards that act on the player's own board only: a targeting card (the player picks its cell) and Time Traveller.
+	protected virtual void UseSkillMySelf( SkillData skillData ) {}
 
 	public virtual bool IsEnableUseSkill()
 	{

@@ -18,6 +18,9 @@ public class GameSlotMySelf : GameSlot
 	public GameObject m_prefabComboBlockCreateArrow;
 	List<ComboBlockCreateArrow> m_comboBlockCreateArrow = new List<ComboBlockCreateArrow>();
 	public SkillCharCut m_goSkillCharCut;
+	public CountItemPosList m_goCountItemPosList;
+	// The turn as the player shot last (GameStage's shot): Time Traveller brings it back.
+	GameTurnData m_turnData = new GameTurnData();
 
 	public override bool isMySelf { get { return true; } }
 	public override bool isPressed { get { return GameStage.Inst.isPressed; } }
@@ -172,6 +175,115 @@ public class GameSlotMySelf : GameSlot
 		{
 			SendGameData( GameDataType.GameDataType_UseSkill, lastUseSkillIdx, lastUseSkillData.skillId );
 		}
+	}
+
+	public override void Init()
+	{
+		base.Init();
+		m_turnData.Reset();
+	}
+
+	public override void ResetSkillInfo()
+	{
+		base.ResetSkillInfo();
+		m_goCountItemPosList.gameObject.SetActive( false );
+	}
+
+	public bool isSelectSkillTarget { get { return m_goCountItemPosList.gameObject.activeSelf; } }
+
+	protected override void UseSkillMySelf( SkillData skillData )
+	{
+		if( skillData.skillType != Const.SkillType.TimeTraveller )
+		{
+			m_goCountItemPosList.gameObject.SetActive( true );
+			m_goCountItemPosList.Init( m_blockList, skillData.skillType );
+		}
+		else if( m_turnData.blockMapLineIdx >= 0 )	// a shot to go back to
+		{
+			LoadTurnData();
+		}
+	}
+
+	/// <summary>
+	/// A press or drag on the board picks the targeting card's cell; letting go on a picked cell
+	/// throws the card there: the grenade takes its percent (param 2) off the boxes of its cells, the
+	/// Demolition Man breaks its boxes and the Grinder grinds its box away. Then the player aims.
+	/// </summary>
+	public void SelectSkillTarget( bool pressOn, Vector2 worldPos )
+	{
+		SkillData skillData = lastUseSkillData;
+		if( pressOn )
+		{
+			Vector3 pos = m_blockList.transform.InverseTransformPoint( worldPos );
+			int x = Mathf.Clamp( Mathf.RoundToInt( pos.x / GameValue.BBTAN_BLOCK_WIDTH ), 0, Const.BlockListX - 1 );
+			int y = Mathf.Clamp( Mathf.RoundToInt( -pos.y / GameValue.BBTAN_BLOCK_HEIGHT ), 0, Const.BlockListY );
+			switch( skillData.skillType )
+			{
+			case Const.SkillType.DemolitionMan:
+				m_goCountItemPosList.SetDemolitionManSelectPos( x, y, skillData.GetParam( 2 ) );
+				break;
+			case Const.SkillType.GrenadeLaunch:
+				m_goCountItemPosList.SetGrenadeLaunchSelectPos( x, y, skillData.skillType, skillData.GetParam( 0 ), skillData.GetParam( 1 ) );
+				break;
+			case Const.SkillType.Grinder:
+				m_goCountItemPosList.SetGrinderSelectPos( x, y, skillData.skillType, 1, Const.BlockListY - 1 );
+				break;
+			}
+			return;
+		}
+		if( m_goCountItemPosList.targetPos.Count == 0 )
+		{
+			return;
+		}
+		foreach( Vector2 pos in m_goCountItemPosList.targetPos )
+		{
+			if( skillData.skillType == Const.SkillType.Grinder )
+			{
+				m_blockList.list[ ( int )pos.y, ( int )pos.x ].block.ShowEffectGrinder();
+			}
+			m_blockList.SetBlockDiscountPercent( ( int )pos.x, ( int )pos.y, skillData.skillType == Const.SkillType.GrenadeLaunch ? skillData.GetParam( 2 ) : 100, false );
+		}
+		m_goCountItemPosList.gameObject.SetActive( false );
+	}
+
+	public void SaveTurnData()
+	{
+		m_turnData.turn = GameStage.Inst.gameTurn;
+		m_turnData.blockMapLineIdx = GameStage.Inst.gameStrategy.blockMapLineIdx;
+		m_turnData.ballStartPos = m_goUserBall.transform.localPosition;
+		for( int y = 0; y < GameValue.BBTAN_BLOCK_COUNT_Y; y++ )
+		{
+			for( int x = 0; x < GameValue.BBTAN_BLOCK_COUNT_X; x++ )
+			{
+				BlockInfo info = m_blockList.list[ y, x ];
+				BlockBox box = info.block as BlockBox;
+				m_turnData.blockDataList[ y, x ].blockInfoKey = info.csvBlockInfo == null ? 0 : info.csvBlockInfo.key;
+				m_turnData.blockDataList[ y, x ].initDuration = info.initDuration;
+				m_turnData.blockDataList[ y, x ].param[ 0 ] = box == null ? info.initDuration : box.duration;
+			}
+		}
+	}
+
+	/// <summary>
+	/// Time Traveller: the turn, the board and the ball come back as they were at the last shot, and
+	/// the others get the board.
+	/// </summary>
+	void LoadTurnData()
+	{
+		GameStage.Inst.gameTurn = m_turnData.turn;
+		GameStage.Inst.gameStrategy.blockMapLineIdx = m_turnData.blockMapLineIdx;
+		SetUserBallPos( m_turnData.ballStartPos );
+		for( int y = 0; y < GameValue.BBTAN_BLOCK_COUNT_Y; y++ )
+		{
+			for( int x = 0; x < GameValue.BBTAN_BLOCK_COUNT_X; x++ )
+			{
+				BlockData data = m_turnData.blockDataList[ y, x ];
+				CSVBlockInfo csv;
+				CSVManager.Inst.blockInfo.TryGetValue( data.blockInfoKey, out csv );
+				ChangeBlock( x, y, csv, data.initDuration, data.param[ 0 ], false );
+			}
+		}
+		SendGameData( GameDataType.GameDataType_Map );
 	}
 
 	public override void SetEnableTutorialSkillUsing( bool isEnabled )

@@ -285,6 +285,12 @@ public class GameStage : MonoBehaviour, IGamePlayInput
 	public void Press(bool pressOn, Vector2 worldPos, Vector2 dragPos)
 	{
 		if (status != Status.WaitInput) return;
+		// A targeting card picks its cell on the board first.
+		if (m_goGameSlotMySelf.isSelectSkillTarget)
+		{
+			m_goGameSlotMySelf.SelectSkillTarget(pressOn, worldPos);
+			return;
+		}
 		if (pressOn)
 		{
 			m_isPressed = true;
@@ -298,6 +304,7 @@ public class GameStage : MonoBehaviour, IGamePlayInput
 
 	public void Drag(Vector2 worldPos, Vector2 dragPos)
 	{
+		if (status == Status.WaitInput && m_goGameSlotMySelf.isSelectSkillTarget) m_goGameSlotMySelf.SelectSkillTarget(true, worldPos);
 		if (status != Status.WaitInput || !m_isPressed) return;
 
 		Vector2 delta = m_pressPos - dragPos;
@@ -313,6 +320,7 @@ public class GameStage : MonoBehaviour, IGamePlayInput
 
 	void ShotBall()
 	{
+		m_goGameSlotMySelf.SaveTurnData();
 		SetStatus(Status.ShotBall);
 		boxDestroyCountInTurn = 0;
 		ResetWaitInputBallShotTime();

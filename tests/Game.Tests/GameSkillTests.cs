@@ -248,4 +248,74 @@ public class GameSkillTests
 			Lobby.Until(() => hint.activeSelf, 2);
 		}
 	}
+
+	// The boxes on the player's board, by cell, with their durations.
+	static System.Collections.Generic.Dictionary<Vector2, int> Boxes()
+	{
+		return Me.blockList.list.Cast<BlockInfo>().Select(i => i.block as BlockBox).Where(b => b != null).ToDictionary(b => b.posInBlockList, b => b.duration);
+	}
+
+	// A targeting card waits for its cell: the player presses on a box, drags onto another and lets go there, then aims and shoots.
+	[Fact]
+	public void InAStageAGrenadeAndAGrinderHitTheBoxesOfTheCellThePlayerPicksOnTheBoardBeforeTheShot()
+	{
+		using (StandInServer server = Lobby.Enter())
+		{
+			Equip(server, 0, (int)Const.SkillType.GrenadeLaunch);
+			Equip(server, 1, (int)Const.SkillType.Grinder);
+			GameStageTests.PlayFromChapterList(1);
+			FrameLoop.pace = false;
+
+			foreach (int card in new[] { 0, 1 })
+			{
+				UseCard(card);
+				SkillData skill = Me.lastUseSkillData;
+				System.Collections.Generic.Dictionary<Vector2, int> before = Boxes();
+				Vector2 target = before.Keys.First(p => p.y >= 1 && p.y <= 7), other = before.Keys.Last(p => p.y >= 1 && p.y <= 7);
+				Stage.Press(true, Me.blockList.list[(int)other.y, (int)other.x].block.transform.position, Vector2.zero);
+				Stage.Drag(Me.blockList.list[(int)target.y, (int)target.x].block.transform.position, Vector2.zero);
+				Stage.Press(false, Vector2.zero, Vector2.zero);
+				System.Collections.Generic.Dictionary<Vector2, int> after = Boxes();
+				// The grenade's cells: the picked one and its reach in its directions, each losing its percent; the grinder's its box.
+				CountItemPosList list = ((GameSlotMySelf)Me).m_goCountItemPosList;
+				System.Collections.Generic.List<Vector2> cells = new System.Collections.Generic.List<Vector2> { target };
+				for (int n = 1; card == 0 && n <= skill.GetParam(0); n++)
+					for (int d = 0; d < skill.GetParam(1); d++)
+						cells.Add(target + list.GetDirection((CountItemPosList.Direction)d) * n);
+				foreach (Vector2 p in before.Keys)
+				{
+					Block box = Me.blockList.list[(int)p.y, (int)p.x].block;
+					int lost = cells.Contains(p) ? Mathf.Max(1, ((BlockBox)box).initDuration * (card == 0 ? skill.GetParam(2) : 100) / 100) : 0;
+					Assert.Equal(Mathf.Max(0, before[p] - lost), after[p]);
+				}
+				Assert.Equal(0, after[target]);
+				PlayTurn(card);
+			}
+			Assert.Equal("", Exceptions);
+		}
+	}
+
+	// Time Traveller brings back the turn as the player shot it last: the board, the turn count and the ball.
+	[Fact]
+	public void InAStageTimeTravellerBringsBackTheBoardAndTheTurnOfTheLastShot()
+	{
+		using (StandInServer server = Lobby.Enter())
+		{
+			Equip(server, 0, (int)Const.SkillType.TimeTraveller);
+			GameStageTests.PlayFromChapterList(1);
+			FrameLoop.pace = false;
+			System.Collections.Generic.Dictionary<Vector2, int> board = Boxes();
+			int leftTurn = Stage.gameStrategy.leftTurn;
+			Vector3 ball = Me.userBall.transform.localPosition;
+
+			PlayTurn(0);
+			Assert.NotEqual(board, Boxes());
+			UseCard(0);
+			Assert.Equal(board, Boxes());
+			Assert.Equal(leftTurn, Stage.gameStrategy.leftTurn);
+			Assert.Equal(ball, Me.userBall.transform.localPosition);
+			PlayTurn(0);
+			Assert.Equal("", Exceptions);
+		}
+	}
 }
