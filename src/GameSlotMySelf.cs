@@ -21,6 +21,7 @@ public class GameSlotMySelf : GameSlot
 	public CountItemPosList m_goCountItemPosList;
 	// The turn as the player shot last (GameStage's shot): Time Traveller brings it back.
 	GameTurnData m_turnData = new GameTurnData();
+	public ComboSideWeapon m_goComboSideWeapon;
 
 	public override bool isMySelf { get { return true; } }
 	public override bool isPressed { get { return GameStage.Inst.isPressed; } }
@@ -284,6 +285,20 @@ public class GameSlotMySelf : GameSlot
 			}
 		}
 		SendGameData( GameDataType.GameDataType_Map );
+	}
+
+	/// <summary>
+	/// Combo Side Attack at the turn end: the weapon comes in from the sides, and the boxes of the two
+	/// side columns lose the percent of their full durability.
+	/// </summary>
+	public void ShowComboSideAttack( int percent )
+	{
+		m_goComboSideWeapon.Init();
+		for( int y = 0; y <= Const.BlockListY; y++ )
+		{
+			m_blockList.SetBlockDiscountPercent( 0, y, percent, false );
+			m_blockList.SetBlockDiscountPercent( Const.BlockListX - 1, y, percent, false );
+		}
 	}
 
 	public override void SetEnableTutorialSkillUsing( bool isEnabled )

@@ -192,6 +192,18 @@ public class GameSkillTests
 	}
 
 	// A stage's ball card changes the turn's shot, board cards on later turns act on the board.
+	// A board card's object plays to its end; then the boxes on the cells it hits have lost durability, the others not.
+	static void AssertHits(System.Action use, GameObject skill, System.Func<int, int, bool> hits)
+	{
+		System.Func<int, int, int> duration = (x, y) => (Me.blockList.list[y, x].block as BlockBox)?.duration ?? 0;
+		int[,] before = new int[Const.BLOCK_MAX_X, Const.BLOCK_MAX_Y];
+		for (int x = 0; x < Const.BLOCK_MAX_X; x++) for (int y = 0; y < Const.BLOCK_MAX_Y; y++) before[x, y] = duration(x, y);
+		use();
+		Lobby.Until(() => !skill.activeSelf, 10);
+		for (int x = 0; x < Const.BLOCK_MAX_X; x++) for (int y = 0; y < Const.BLOCK_MAX_Y; y++)
+			Assert.True((hits(x, y) && before[x, y] > 0) == duration(x, y) < before[x, y], x + "," + y);
+	}
+
 	[Fact]
 	public void InAStageABallCardDoublesItsTurnsShotAndBoardCardsUsedOnLaterTurnsHitTheBoxes()
 	{
@@ -212,15 +224,11 @@ public class GameSkillTests
 			Assert.Equal(balls, BallPool());
 			Assert.Null(Me.lastUseSkillData);
 
-			System.Func<int> durations = () => Me.blockList.list.Cast<BlockInfo>().Select(i => i.block as BlockBox).Where(b => b != null).Sum(b => b.duration);
-			int before = durations();
-			UseCard(1);
-			Lobby.Until(() => durations() < before, 5);
+			// The Blade's diagonal cuts, then the UFO's beams on some columns: the boxes there, and only there, lose durability.
+			int lines = UserData.Inst.inven.GetSkillData((int)Const.SkillType.Blade).GetParam(0);
+			AssertHits(() => UseCard(1), Me.m_goSkillBlade.gameObject, (x, y) => y - x >= 1 - lines / 2 && y - x < 1 - lines / 2 + lines);
 			PlayTurn(1);
-
-			before = durations();
-			UseCard(2);	// the UFO's beams on some columns
-			Lobby.Until(() => durations() < before, 5);
+			AssertHits(() => UseCard(2), Me.m_goSkillUFO.gameObject, (x, y) => Me.m_goSkillUFO.GetComponentsInChildren<UFOBeam>(true)[x].gameObject.activeSelf);
 			PlayTurn(0);
 			Assert.Equal(3, quest.count);
 			Assert.Equal("", Exceptions);
@@ -315,6 +323,45 @@ public class GameSkillTests
 			Assert.Equal(leftTurn, Stage.gameStrategy.leftTurn);
 			Assert.Equal(ball, Me.userBall.transform.localPosition);
 			PlayTurn(0);
+			Assert.Equal("", Exceptions);
+		}
+	}
+
+	// Combo Side Attack at level 1 acts from a combo of 3, 1 percent a combo: the turn end sends the
+	// weapon in from the sides, and the boxes of the two side columns lose that percent of their full durability.
+	[Fact]
+	public void AComboSideAttackCardHitsTheSideColumnsBoxesAtTheEndOfATurnWithABigEnoughCombo()
+	{
+		using (EnterTraining((int)Const.SkillType.ComboSideAttack))
+		{
+			GameSlotMySelf me = Stage.m_goGameSlotMySelf;
+			Lobby.Until(() => me.GetPassiveSkillData(Const.SkillType.ComboSideAttack) != null, 5);
+			bool hit = false;
+			for (int turn = 0; !hit && Stage.status == GameStage.Status.WaitInput; turn++)
+			{
+				int combo = 0;
+				BlockBox[] boxes = null;
+				int[] before = null;
+				PlayTurn(turn, () =>
+				{
+					if (Stage.status == GameStage.Status.ShotBall || Stage.status == GameStage.Status.WaitBallEnd)
+					{
+						combo = me.GetCombo();
+						boxes = me.blockList.GetBlockBoxEnableList(0, 0, 0, Const.BlockListY).Concat(me.blockList.GetBlockBoxEnableList(Const.BlockListX - 1, Const.BlockListX - 1, 0, Const.BlockListY))
+							.Select(i => (BlockBox)i.block).ToArray();
+						before = boxes.Select(b => b.duration).ToArray();
+					}
+					else if (boxes != null && combo >= 3)
+					{
+						Assert.True(me.m_goComboSideWeapon.isPlaying);
+						for (int i = 0; i < boxes.Length; i++)
+							Assert.True(boxes[i].duration <= System.Math.Max(0, before[i] - System.Math.Max(1, boxes[i].initDuration * combo / 100)));
+						hit = boxes.Length > 0;
+						boxes = null;
+					}
+				});
+			}
+			Assert.True(hit);
 			Assert.Equal("", Exceptions);
 		}
 	}
