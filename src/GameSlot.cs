@@ -469,8 +469,9 @@ public class GameSlot : MonoBehaviour {
 
 	/// <summary>
 	/// The cards used act by their kind: ball skills on the next shot (UserBall reads
-	/// lastUseSkillData), a board skill on this board (the UFO's beams on random columns, the wave up the ball's column, the player's
-	/// RPG missiles from the ball to random boxes and its mine soldier that attacks at a later turn end), attack skills fly to the other slots' boards
+	/// lastUseSkillData), a board skill on this board (the UFO's beams on random columns, the wave up the ball's column; a targeting
+	/// card, Time Traveller, RPG missiles from the ball to random boxes and a mine soldier that attacks at a later turn end on the
+	/// player's), attack skills fly to the other slots' boards
 	/// and passives to their card cells. The player's card uses count for the quests.
 	/// </summary>
 	protected void ActUseSkillList()
@@ -515,6 +516,12 @@ public class GameSlot : MonoBehaviour {
 			case Const.SkillType.RPG:
 				ShowRPGMissile( m_blockList.GetBlockBoxEnableList( 0, Const.BLOCK_MAX_X - 1, 0, Const.BLOCK_MAX_Y - 1 ), skillData.GetParam( 0 ), skillData.GetParam( 1 ) );
 				break;
+			case Const.SkillType.DemolitionMan:
+			case Const.SkillType.GrenadeLaunch:
+			case Const.SkillType.Grinder:
+			case Const.SkillType.TimeTraveller:
+				UseSkillMySelf( skillData );
+				break;
 			case Const.SkillType.PoisonFog:
 			case Const.SkillType.BlackOut:
 			case Const.SkillType.SkillLock:
@@ -527,6 +534,9 @@ public class GameSlot : MonoBehaviour {
 			}
 		}
 	}
+
+	// The cards that act on the player's own board only: a targeting card (the player picks its cell) and Time Traveller.
+	protected virtual void UseSkillMySelf( SkillData skillData ) {}
 
 	public virtual bool IsEnableUseSkill()
 	{
