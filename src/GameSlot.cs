@@ -511,11 +511,7 @@ public class GameSlot : MonoBehaviour {
 				m_goSkillWave.ShowWave();
 				break;
 			case Const.SkillType.MineSoldier:
-				ShowMineSoldier( skillData.GetParam( 3 ), skillData.GetParam( 1 ) );
-				break;
 			case Const.SkillType.RPG:
-				ShowRPGMissile( m_blockList.GetBlockBoxEnableList( 0, Const.BLOCK_MAX_X - 1, 0, Const.BLOCK_MAX_Y - 1 ), skillData.GetParam( 0 ), skillData.GetParam( 1 ) );
-				break;
 			case Const.SkillType.DemolitionMan:
 			case Const.SkillType.GrenadeLaunch:
 			case Const.SkillType.Grinder:
@@ -535,7 +531,7 @@ public class GameSlot : MonoBehaviour {
 		}
 	}
 
-	// The cards that act on the player's own board only: a targeting card (the player picks its cell) and Time Traveller.
+	// The cards that act on the player's own board only: a targeting card (the player picks its cell), Time Traveller, RPG and Mine Soldier.
 	protected virtual void UseSkillMySelf( SkillData skillData ) {}
 
 	public virtual bool IsEnableUseSkill()
@@ -1117,10 +1113,6 @@ public class GameSlot : MonoBehaviour {
 	public virtual void ShowCannon( CSVBlockInfo csv ) {}
 	
 	public virtual bool IsShowCannon() { return false; }
-
-	public virtual void ShowRPGMissile( List<BlockInfo> targets, int count, int percent ) {}
-
-	public virtual void ShowMineSoldier( int leftTurn, int percent ) {}
 	
 	public virtual void ShowDragon( CSVBlockInfo csv ) {}
 	

@@ -196,7 +196,15 @@ public class GameSlotMySelf : GameSlot
 
 	protected override void UseSkillMySelf( SkillData skillData )
 	{
-		if( skillData.skillType != Const.SkillType.TimeTraveller )
+		if( skillData.skillType == Const.SkillType.MineSoldier )
+		{
+			ShowMineSoldier( skillData.GetParam( 3 ), skillData.GetParam( 1 ) );
+		}
+		else if( skillData.skillType == Const.SkillType.RPG )
+		{
+			ShowRPGMissile( m_blockList.GetBlockBoxEnableList( 0, Const.BLOCK_MAX_X - 1, 0, Const.BLOCK_MAX_Y - 1 ), skillData.GetParam( 0 ), skillData.GetParam( 1 ) );
+		}
+		else if( skillData.skillType != Const.SkillType.TimeTraveller )
 		{
 			m_goCountItemPosList.gameObject.SetActive( true );
 			m_goCountItemPosList.Init( m_blockList, skillData.skillType );
@@ -404,7 +412,7 @@ public class GameSlotMySelf : GameSlot
 	/// Missiles fly from the player's ball to count of the targets, at random; each hit takes percent
 	/// of the box's full durability.
 	/// </summary>
-	public override void ShowRPGMissile( List< BlockInfo > targets, int count, int percent )
+	void ShowRPGMissile( List< BlockInfo > targets, int count, int percent )
 	{
 		m_isShowCannon = true;
 		StartCoroutine( CoShowRPGMissile( targets, Mathf.Min( count, targets.Count ), percent ) );
@@ -433,7 +441,7 @@ public class GameSlotMySelf : GameSlot
 	/// <summary>
 	/// The mine soldier stands on the board for its turns, shown on it, and attacks at the last one's end.
 	/// </summary>
-	public override void ShowMineSoldier( int leftTurn, int percent )
+	void ShowMineSoldier( int leftTurn, int percent )
 	{
 		m_mineSoldierLeftTurn = leftTurn;
 		m_goSkillMineSoldier.gameObject.SetActive( true );

@@ -158,10 +158,10 @@ public class GameSkillTests
 		using (EnterTraining())
 		{
 			QuestData quest = UserData.Inst.userEvent.questData[3];
-			quest.questId = 6;	// a combo of 5 or more, once
+			quest.questId = 6;	// combos of 5 or more, twice
 			GameSlot me = Me, ai = AI;
 			AchievementData achievement = UserData.Inst.userEvent.GetAchievementData(Const.AchievementType.PVPComboCount);
-			int gauge = 0, bestCombo = 0, fives = achievement.count;
+			int gauge = 0, bestCombo = 0, fives = achievement.count, fivesBefore = fives;
 			// The AI plays too: its turn ends take its attacked count in as attacked blocks, so both are watched.
 			bool landed = false, blocks = false;
 			System.Func<bool> watch = () =>
@@ -183,8 +183,8 @@ public class GameSkillTests
 				if (combo >= 5) fives++;
 			}
 			Assert.True(gauge > 0 && landed, "gauge " + gauge);
-			// The balls fly as they may: a combo of 5 or more before the game ends counts once for the quest, a lesser one not.
-			Assert.Equal(bestCombo >= 5 ? 1 : 0, quest.count);
+			// The balls fly as they may: each combo of 5 or more before the game ends counts for the quest up to its count, a lesser one not.
+			Assert.Equal(System.Math.Min(fives - fivesBefore, quest.csvQuestInfo.count), quest.count);
 			Assert.Equal(fives, achievement.count);	// the achievement counts every one
 			Lobby.Until(watch, 30);
 			Assert.Equal("", Exceptions);
