@@ -169,7 +169,7 @@ public class Const
 	}
 
 	public enum BoxColorType { Normal, Double, DoublePointFive, Half, Attacked, AttackedDouble }
-	public enum BoxDemolitionManType { None = 0 }
+	public enum BoxDemolitionManType { None = 0, Square, Triangle }
 	public enum BoxSpecialType { CandyJelly, Blackhole, Whitehole, Sword, Shield }
 
 	// Item blocks cast their blockIndex to this; Max sizes the per-type arrays.

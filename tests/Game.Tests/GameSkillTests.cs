@@ -265,12 +265,13 @@ public class GameSkillTests
 
 	// A targeting card waits for its cell: the player presses on a box, drags onto another and lets go there, then aims and shoots.
 	[Fact]
-	public void InAStageAGrenadeAndAGrinderHitTheBoxesOfTheCellThePlayerPicksOnTheBoardBeforeTheShot()
+	public void InAStageTheTargetingCardsHitTheBoxesOfTheCellsThePlayerPicksOnTheBoardBeforeTheShot()
 	{
 		using (StandInServer server = Lobby.Enter())
 		{
 			Equip(server, 0, (int)Const.SkillType.GrenadeLaunch);
 			Equip(server, 1, (int)Const.SkillType.Grinder);
+			Equip(server, 2, (int)Const.SkillType.DemolitionMan);
 			GameStageTests.PlayFromChapterList(1);
 			FrameLoop.pace = false;
 
@@ -299,6 +300,22 @@ public class GameSkillTests
 				Assert.Equal(0, after[target]);
 				PlayTurn(card);
 			}
+
+			// The Demolition Man breaks the picked box and its percent (param 2) of the boxes of its kind on rows 1 to 7.
+			UseCard(2);
+			int percent = Me.lastUseSkillData.GetParam(2);
+			System.Collections.Generic.Dictionary<Vector2, int> boxes = Boxes();
+			System.Func<Vector2, int> kind = p => Me.blockList.list[(int)p.y, (int)p.x].csvBlockInfo.demolitionManType;
+			System.Func<Vector2, Vector2[]> sameKind = at => boxes.Keys.Where(p => p != at && p.y >= 1 && p.y <= 7 && kind(p) == kind(at)).ToArray();
+			Vector2 pick = boxes.Keys.OrderBy(p => -sameKind(p).Length).First();
+			Vector2[] same = sameKind(pick);
+			Stage.Press(true, Me.blockList.list[(int)pick.y, (int)pick.x].block.transform.position, Vector2.zero);
+			Stage.Press(false, Vector2.zero, Vector2.zero);
+			System.Collections.Generic.Dictionary<Vector2, int> left = Boxes();
+			Assert.Equal(0, left[pick]);
+			Assert.Equal(same.Length == 0 ? 0 : same.Length - Mathf.CeilToInt((same.Length + 1) * (1f - percent / 100f)), same.Count(p => left[p] == 0));
+			Assert.All(boxes.Keys.Except(same).Where(p => p != pick), p => Assert.Equal(boxes[p], left[p]));
+			PlayTurn(2);
 			Assert.Equal("", Exceptions);
 		}
 	}
