@@ -428,6 +428,13 @@ public class BlockBox : Block
 		{
 			return;
 		}
+
+		// A wall counts down its turns, then is a box again.
+		if(IsWall() && --m_wallTurnCount<=0)
+		{
+			m_blockList.gameSlot.SetWallBox(this, false);
+			ShowEffectWall(BlockBox.WallEffect.Destroy);
+		}
 	}
 
 	public virtual void CreateWallEffect()

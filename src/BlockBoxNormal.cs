@@ -166,8 +166,7 @@ public class BlockBoxNormal : BlockBox {
 	// 턴
 	//=========================================================================
 	public override void StartNextTurnEnd() {
-		// Calls StartTurnEnd rather than StartNextTurnEnd on the base.
-		base.StartTurnEnd();
+		base.StartNextTurnEnd();
 		// Ice advances one step per turn only on a live iced box; once frozen the duration drops
 		// to 1 so the next hit breaks it.
 		if(m_duration != 0 && m_stateIce && m_stateIce.IsIced()) {

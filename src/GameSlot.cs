@@ -1956,6 +1956,50 @@ public class GameSlot : MonoBehaviour {
 	}
 
 	/// <summary>
+	/// At this slot's turn end the count attacks it took act on as many of its normal boxes, picked at
+	/// random, and their icons go: Wall makes them walls, Gravity pulls each with a blank cell under it
+	/// one row down.
+	/// </summary>
+	public void UseSkillAttackCount()
+	{
+		foreach ( int idx in GetOnTurnAndCountAttackSkillList() )
+		{
+			Const.SkillType skillType = m_attackSkillIcon[ idx ].skillData.skillType;
+			if ( skillType != Const.SkillType.Wall && skillType != Const.SkillType.Gravity )
+			{
+				continue;
+			}
+			List<BlockInfo> boxes = m_blockList.GetBlockBoxNormalEnableList( 0, Const.BLOCK_MAX_X - 1, 0, Const.BlockListY - 1 );
+			boxes.RemoveAll( b => skillType == Const.SkillType.Gravity && !Const.Inst.IsBlockBlank( m_blockList.list[ ( int )b.block.posInBlockList.y + 1, ( int )b.block.posInBlockList.x ].blockType ) );
+			boxes.ShuffleList();
+			for ( int i = 0; i < Mathf.Min( ( int )m_attackSkillIcon[ idx ].param, boxes.Count ); i++ )
+			{
+				BlockBox box = ( BlockBox )boxes[ i ].block;
+				Vector2 from = box.posInBlockList, to = from + Vector2.up;
+				if ( skillType == Const.SkillType.Wall )
+				{
+					SetWallBox( box, true );
+					continue;
+				}
+				m_blockList.list[ ( int )to.y, ( int )to.x ] = boxes[ i ];
+				m_blockList.list[ ( int )from.y, ( int )from.x ].Reset();
+				box.SetPosInBlockList( ( int )to.x, ( int )to.y );
+				box.ShowTargetingEffect( skillType );
+				box.PlayMoveTween( box.transform.localPosition + new Vector3( 0f, -GameValue.BBTAN_BLOCK_HEIGHT, 0f ), m_blockList.m_goTweenSkillGravityDummy.duration );
+				MoveBlock( from, to, box );
+			}
+			SetDisableSkillAttack( idx );
+		}
+	}
+
+	// A box of this board becomes a wall or a box again, and the others are told.
+	public void SetWallBox( BlockBox box, bool isOn )
+	{
+		box.SetStatus( isOn ? BlockBox.Status.Wall : BlockBox.Status.Enable );
+		AddGameEvent( new GameEvent( GameEventType.SyncGameData, new GameEventSync( GameDataType.GameDataType_UpdateWallBox, ( int )box.posInBlockList.x, ( int )box.posInBlockList.y, isOn ? 1 : 0 ) ) );
+	}
+
+	/// <summary>
 	/// Hiding an icon also ends its effect: fog off, blackout time cleared and skill lock released.
 	/// </summary>
 	private void SetDisableSkillAttack( int idx )

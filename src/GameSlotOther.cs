@@ -137,6 +137,7 @@ public class GameSlotOther : GameSlot
 			SetUserBallNextPos();
 			UpdateShowPoisonFogTurn();
 			UpdateBlackOutTurn();
+			UseSkillAttackCount();
 			CreateBlockByAttackedCombo();
 
 			if( m_blockList.IsGameOver() )

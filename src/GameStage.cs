@@ -370,6 +370,7 @@ public class GameStage : MonoBehaviour, IGamePlayInput
 		gameSlotMySelf.SetUserBallNextPos();
 		gameSlotMySelf.UpdateShowPoisonFogTurn();
 		gameSlotMySelf.UpdateBlackOutTurn();
+		gameSlotMySelf.UseSkillAttackCount();
 		gameSlotMySelf.CreateBlockByAttackedCombo();
 		gameSlotMySelf.ResetSkillInfo();
 

@@ -30,6 +30,8 @@ public class SkillAttackArrow : MonoBehaviour {
 
 	public void Init(Const.EffectType effectType, GameSlot gameSlotTo,
 			Vector3 from, Vector3 to, SkillData skillData) {
+		// An arrow taken again while it still shows its end (ShowSkillAttackArrow takes them in order) starts anew.
+		StopCoroutine("ShowEffectEnd");
 		m_gameSlotTo = gameSlotTo;
 		m_skillData = skillData;
 

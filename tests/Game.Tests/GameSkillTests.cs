@@ -431,4 +431,48 @@ public class GameSkillTests
 			Assert.Equal("", Exceptions);
 		}
 	}
+
+	static BlockBox[] BoxesOf(GameSlot slot)
+	{
+		return slot.blockList.list.Cast<BlockInfo>().Select(i => i.block as BlockBox).Where(b => b != null).ToArray();
+	}
+
+	// The card's count (3 at level 1) of the AI's boxes become walls at its turn end; balls don't hurt them, and two turns later they are boxes again.
+	[Fact]
+	public void AWallCardTurnsBoxesOnTheAIsBoardIntoWallsAtItsTurnEndForTwoTurns()
+	{
+		using (EnterTraining((int)Const.SkillType.Wall))
+		{
+			GameSlot ai = AI;
+			UseCard(0);
+			Lobby.Until(() => ai.GetOnTurnAndCountAttackSkillList().Count > 0, 10);
+			Lobby.Until(() => BoxesOf(ai).Any(b => b.IsWall()), 30);
+			BlockBox[] walls = BoxesOf(ai).Where(b => b.IsWall()).ToArray();
+			int[] durations = walls.Select(b => b.duration).ToArray();
+			Assert.InRange(walls.Length, 1, 3);
+			Assert.Empty(ai.GetOnTurnAndCountAttackSkillList());
+			Lobby.Until(() => !walls.Any(b => b.IsWall()), 60);
+			Assert.Equal(durations, walls.Select(b => b.duration).ToArray());
+			Assert.Equal("", Exceptions);
+		}
+	}
+
+	// The card's count of the AI's boxes with a blank cell under them fall one row at its turn end.
+	[Fact]
+	public void AGravityCardPullsBoxesOnTheAIsBoardOneRowDownAtItsTurnEnd()
+	{
+		using (EnterTraining((int)Const.SkillType.Gravity))
+		{
+			GameSlot ai = AI;
+			UseCard(0);
+			Lobby.Until(() => ai.GetOnTurnAndCountAttackSkillList().Count > 0, 10);
+			Lobby.Until(() => ai.GetOnTurnAndCountAttackSkillList().Count == 0, 30);
+			BlockBox[] falling = BoxesOf(ai).Where(b => b.IsPlayingMoveTween()).ToArray();
+			Assert.InRange(falling.Length, 1, 3);
+			Assert.All(falling, b => Assert.True(Const.Inst.IsBlockBlank(ai.blockList.list[(int)b.posInBlockList.y - 1, (int)b.posInBlockList.x].blockType)));
+			Lobby.Until(() => !falling.Any(b => b.IsPlayingMoveTween()), 5);
+			Assert.All(falling, b => Assert.Equal(-GameValue.BBTAN_BLOCK_HEIGHT * b.posInBlockList.y, b.transform.localPosition.y, 1));
+			Assert.Equal("", Exceptions);
+		}
+	}
 }
