@@ -234,9 +234,9 @@ public class Const
 
 	// The skill table's specialType column: SkillSpecial for cards, SpecialType for AI jackpot cards. The
 	// game reads 2 (timer), 3 (count), 4 (passive), 6 (timer) and 7 (turn) as the kinds of the cards'
-	// icons, so the kinds a copy card takes come after those.
+	// icons, so the kinds a copy card and an AI jackpot card take come after those.
 	public enum SkillSpecial { None = 0, Add = 1, Damage_All = 10, Damage_Target, Break_Target_All, Drop_Item_Plus, Break_Black }
-	public enum SpecialType { Jackpot = 7, BigJackpot, Shield }
+	public enum SpecialType { Jackpot = 15, BigJackpot, Shield }
 
 	public enum InvenSkillStatus { NoPurchased, Empty, LevelUpAndUnequip, LevelMaxAndUnequip, LevelUpAndEquip, LevelMaxAndEquip }
 

@@ -1958,15 +1958,20 @@ public class GameSlot : MonoBehaviour {
 	/// <summary>
 	/// At this slot's turn end the count attacks it took act on as many of its normal boxes, picked at
 	/// random, and their icons go: Wall makes them walls, Gravity pulls each with a blank cell under it
-	/// one row down.
+	/// one row down. A turn attack (Division) counts a turn down. The others are told the counts left.
 	/// </summary>
 	public void UseSkillAttackCount()
 	{
 		foreach ( int idx in GetOnTurnAndCountAttackSkillList() )
 		{
 			Const.SkillType skillType = m_attackSkillIcon[ idx ].skillData.skillType;
+			if ( skillType == Const.SkillType.Division )
+			{
+				m_attackSkillIcon[ idx ].param--;
+			}
 			if ( skillType != Const.SkillType.Wall && skillType != Const.SkillType.Gravity )
 			{
+				SendInteractiveTurnCount( idx );
 				continue;
 			}
 			List<BlockInfo> boxes = m_blockList.GetBlockBoxNormalEnableList( 0, Const.BLOCK_MAX_X - 1, 0, Const.BlockListY - 1 );
@@ -1989,7 +1994,13 @@ public class GameSlot : MonoBehaviour {
 				MoveBlock( from, to, box );
 			}
 			SetDisableSkillAttack( idx );
+			SendInteractiveTurnCount( idx );
 		}
+	}
+
+	private void SendInteractiveTurnCount( int idx )
+	{
+		AddGameEvent( new GameEvent( GameEventType.SyncGameData, new GameEventSync( GameDataType.GameDataType_InteractiveTurnCount, m_attackSkillIcon[ idx ].skillData.skillId, ( int )m_attackSkillIcon[ idx ].param ) ) );
 	}
 
 	// A box of this board becomes a wall or a box again, and the others are told.

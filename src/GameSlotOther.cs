@@ -255,6 +255,16 @@ public class GameSlotOther : GameSlot
 				}
 			}
 			break;
+		case GameDataType.GameDataType_InteractiveTurnCount:
+			{
+				// The sender's count or turns left of an attack it took; UpdateSkillAttack hides the icon at 0.
+				SkillIcon icon = GetSkillAttackIcon( ( ( GameDataInteractiveTurnCount )gameData ).skillId );
+				if( icon != null )
+				{
+					icon.param = ( ( GameDataInteractiveTurnCount )gameData ).itemCount;
+				}
+			}
+			break;
 		case GameDataType.GameDataType_Lose:
 			ReceiveLosePacket( ( ( GameDataLose )gameData ).rank );
 			break;

@@ -437,15 +437,22 @@ public class GameSkillTests
 		return slot.blockList.list.Cast<BlockInfo>().Select(i => i.block as BlockBox).Where(b => b != null).ToArray();
 	}
 
+	// The first card is used on the AI, whose slot has the card's icon on once the attack lands.
+	static GameSlot UseTheAttackCard()
+	{
+		GameSlot ai = AI;
+		UseCard(0);
+		Lobby.Until(() => ai.GetOnTurnAndCountAttackSkillList().Count > 0, 10);
+		return ai;
+	}
+
 	// The card's count (3 at level 1) of the AI's boxes become walls at its turn end; balls don't hurt them, and two turns later they are boxes again.
 	[Fact]
 	public void AWallCardTurnsBoxesOnTheAIsBoardIntoWallsAtItsTurnEndForTwoTurns()
 	{
 		using (EnterTraining((int)Const.SkillType.Wall))
 		{
-			GameSlot ai = AI;
-			UseCard(0);
-			Lobby.Until(() => ai.GetOnTurnAndCountAttackSkillList().Count > 0, 10);
+			GameSlot ai = UseTheAttackCard();
 			Lobby.Until(() => BoxesOf(ai).Any(b => b.IsWall()), 30);
 			BlockBox[] walls = BoxesOf(ai).Where(b => b.IsWall()).ToArray();
 			int[] durations = walls.Select(b => b.duration).ToArray();
@@ -457,15 +464,29 @@ public class GameSkillTests
 		}
 	}
 
+	// A Division card's turns (one more than its param 1) count down at each of the AI's turn ends, and its icon goes after the last.
+	[Fact]
+	public void ADivisionCardsTurnsCountDownAtEachOfTheAIsTurnEndsTillItsIconGoes()
+	{
+		using (EnterTraining((int)Const.SkillType.Division))
+		{
+			GameSlot ai = UseTheAttackCard();
+			SkillIcon icon = ai.m_gameSlotUI.parentSkillAttack.GetComponentsInChildren<SkillIcon>().Single();
+			System.Collections.Generic.List<int> seen = new System.Collections.Generic.List<int> { (int)icon.param };
+			Lobby.Until(() => { if ((int)icon.param != seen.Last()) seen.Add((int)icon.param); return !icon.gameObject.activeSelf; }, 120);
+			int turns = UserData.Inst.inven.GetSkillData((int)Const.SkillType.Division).GetParam(1) + 1;
+			Assert.Equal(Enumerable.Range(1, turns).Reverse(), seen.Where(p => p > 0));
+			Assert.Equal("", Exceptions);
+		}
+	}
+
 	// The card's count of the AI's boxes with a blank cell under them fall one row at its turn end.
 	[Fact]
 	public void AGravityCardPullsBoxesOnTheAIsBoardOneRowDownAtItsTurnEnd()
 	{
 		using (EnterTraining((int)Const.SkillType.Gravity))
 		{
-			GameSlot ai = AI;
-			UseCard(0);
-			Lobby.Until(() => ai.GetOnTurnAndCountAttackSkillList().Count > 0, 10);
+			GameSlot ai = UseTheAttackCard();
 			Lobby.Until(() => ai.GetOnTurnAndCountAttackSkillList().Count == 0, 30);
 			BlockBox[] falling = BoxesOf(ai).Where(b => b.IsPlayingMoveTween()).ToArray();
 			Assert.InRange(falling.Length, 1, 3);
