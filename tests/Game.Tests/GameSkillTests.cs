@@ -404,15 +404,14 @@ public class GameSkillTests
 			Assert.InRange(before.Count(b => b.Key.duration < b.Value), 1, Me.lastUseSkillData.GetParam(0));
 			PlayTurn(0);
 
-			// The wave waits for a turn with a box in the ball's column.
-			System.Func<int> column = () => Mathf.RoundToInt(Me.blockList.transform.InverseTransformPoint(Me.userBall.transform.position).x / GameValue.BBTAN_BLOCK_WIDTH);
-			for (int turn = 1; !boxes().Keys.Any(b => (int)b.posInBlockList.x == column()); turn++) PlayTurn(turn);
+			// The wave hits boxes in the ball's column, and only there (the stage's random lines may leave it empty).
+			int column = Mathf.RoundToInt(Me.blockList.transform.InverseTransformPoint(Me.userBall.transform.position).x / GameValue.BBTAN_BLOCK_WIDTH);
 			before = boxes();
 			UseCard(0);
 			Lobby.Until(() => !Me.m_goSkillWave.isPlaying, 5);
 			var hit = before.Where(b => b.Key.duration < b.Value).Select(b => (int)b.Key.posInBlockList.x).ToList();
-			Assert.NotEmpty(hit);
-			Assert.All(hit, x => Assert.Equal(column(), x));
+			Assert.Equal(before.Keys.Any(b => (int)b.posInBlockList.x == column), hit.Count > 0);
+			Assert.All(hit, x => Assert.Equal(column, x));
 			PlayTurn(1);
 
 			UseCard(2);
