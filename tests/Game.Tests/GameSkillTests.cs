@@ -29,6 +29,16 @@ public class GameSkillTests
 		return server;
 	}
 
+	// Stage 1 from the lobby's chapter list, with the cards equipped.
+	static StandInServer EnterStage(params int[] cards)
+	{
+		StandInServer server = Lobby.Enter();
+		for (int i = 0; i < cards.Length; i++) Equip(server, i, cards[i]);
+		GameStageTests.PlayFromChapterList(1);
+		FrameLoop.pace = false;
+		return server;
+	}
+
 	// Cards of a skill for the player, on the server and in UserData as a card pack gives them, equipped in the slot.
 	static void Equip(StandInServer server, int slot, int skillId)
 	{
@@ -207,15 +217,10 @@ public class GameSkillTests
 	[Fact]
 	public void InAStageABallCardDoublesItsTurnsShotAndBoardCardsUsedOnLaterTurnsHitTheBoxes()
 	{
-		using (StandInServer server = Lobby.Enter())
+		using (EnterStage((int)Const.SkillType.DoubleBall, (int)Const.SkillType.Blade, (int)Const.SkillType.UFO))
 		{
-			Equip(server, 0, (int)Const.SkillType.DoubleBall);
-			Equip(server, 1, (int)Const.SkillType.Blade);
-			Equip(server, 2, (int)Const.SkillType.UFO);
 			QuestData quest = UserData.Inst.userEvent.questData[3];
 			quest.questId = 5;	// use 5 cards of any kind
-			GameStageTests.PlayFromChapterList(1);
-			FrameLoop.pace = false;
 
 			UseCard(0);
 			int balls = Stage.gameStrategy.GetInitBallCount() * Me.lastUseSkillData.GetParam(0) / 100;
@@ -267,13 +272,8 @@ public class GameSkillTests
 	[Fact]
 	public void InAStageTheTargetingCardsHitTheBoxesOfTheCellsThePlayerPicksOnTheBoardBeforeTheShot()
 	{
-		using (StandInServer server = Lobby.Enter())
+		using (EnterStage((int)Const.SkillType.GrenadeLaunch, (int)Const.SkillType.Grinder, (int)Const.SkillType.DemolitionMan))
 		{
-			Equip(server, 0, (int)Const.SkillType.GrenadeLaunch);
-			Equip(server, 1, (int)Const.SkillType.Grinder);
-			Equip(server, 2, (int)Const.SkillType.DemolitionMan);
-			GameStageTests.PlayFromChapterList(1);
-			FrameLoop.pace = false;
 
 			foreach (int card in new[] { 0, 1 })
 			{
@@ -324,11 +324,8 @@ public class GameSkillTests
 	[Fact]
 	public void InAStageTimeTravellerBringsBackTheBoardAndTheTurnOfTheLastShot()
 	{
-		using (StandInServer server = Lobby.Enter())
+		using (EnterStage((int)Const.SkillType.TimeTraveller))
 		{
-			Equip(server, 0, (int)Const.SkillType.TimeTraveller);
-			GameStageTests.PlayFromChapterList(1);
-			FrameLoop.pace = false;
 			System.Collections.Generic.Dictionary<Vector2, int> board = Boxes();
 			int leftTurn = Stage.gameStrategy.leftTurn;
 			Vector3 ball = Me.userBall.transform.localPosition;
@@ -388,13 +385,8 @@ public class GameSkillTests
 	[Fact]
 	public void InAStageTheWaveHitsTheBallsColumnTheRPGHitsBoxesAndTheMineSoldierAttacksAtTheTurnEnd()
 	{
-		using (StandInServer server = Lobby.Enter())
+		using (EnterStage((int)Const.SkillType.Wave, (int)Const.SkillType.RPG, (int)Const.SkillType.MineSoldier))
 		{
-			Equip(server, 0, (int)Const.SkillType.Wave);
-			Equip(server, 1, (int)Const.SkillType.RPG);
-			Equip(server, 2, (int)Const.SkillType.MineSoldier);
-			GameStageTests.PlayFromChapterList(1);
-			FrameLoop.pace = false;
 			System.Func<System.Collections.Generic.Dictionary<BlockBox, int>> boxes = () => Me.blockList.list.Cast<BlockInfo>()
 				.Select(i => i.block as BlockBox).Where(b => b != null && b.duration > 0).ToDictionary(b => b, b => b.duration);
 
