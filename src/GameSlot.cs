@@ -507,7 +507,7 @@ public class GameSlot : MonoBehaviour {
 			case Const.SkillType.Wave:
 				m_goSkillWave.transform.position = m_goUserBall.transform.position;
 				m_goSkillWave.gameObject.SetActive( true );
-				m_goSkillWave.Init( m_blockList, Mathf.Clamp( Mathf.RoundToInt( m_blockList.transform.InverseTransformPoint( m_goUserBall.transform.position ).x / GameValue.BBTAN_BLOCK_WIDTH ), 0, Const.BlockListX - 1 ), skillData.GetParam( 0 ), skillData.GetParam( 1 ) );
+				m_goSkillWave.Init( m_blockList, ( int )GetPosInBlockList( m_goUserBall.transform.position ).x, skillData.GetParam( 0 ), skillData.GetParam( 1 ) );
 				m_goSkillWave.ShowWave();
 				break;
 			case Const.SkillType.MineSoldier:
@@ -529,6 +529,13 @@ public class GameSlot : MonoBehaviour {
 				break;
 			}
 		}
+	}
+
+	// The board's cell under a world position (cells are centred on multiples of the block size), kept on the board.
+	protected Vector2 GetPosInBlockList( Vector3 worldPos )
+	{
+		Vector3 pos = m_blockList.transform.InverseTransformPoint( worldPos );
+		return new Vector2( Mathf.Clamp( Mathf.RoundToInt( pos.x / GameValue.BBTAN_BLOCK_WIDTH ), 0, Const.BlockListX - 1 ), Mathf.Clamp( Mathf.RoundToInt( -pos.y / GameValue.BBTAN_BLOCK_HEIGHT ), 0, Const.BlockListY ) );
 	}
 
 	// The cards that act on the player's own board only: a targeting card (the player picks its cell), Time Traveller, RPG and Mine Soldier.

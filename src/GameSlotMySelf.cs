@@ -196,22 +196,24 @@ public class GameSlotMySelf : GameSlot
 
 	protected override void UseSkillMySelf( SkillData skillData )
 	{
-		if( skillData.skillType == Const.SkillType.MineSoldier )
+		switch( skillData.skillType )
 		{
+		case Const.SkillType.MineSoldier:
 			ShowMineSoldier( skillData.GetParam( 3 ), skillData.GetParam( 1 ) );
-		}
-		else if( skillData.skillType == Const.SkillType.RPG )
-		{
+			break;
+		case Const.SkillType.RPG:
 			ShowRPGMissile( m_blockList.GetBlockBoxEnableList( 0, Const.BLOCK_MAX_X - 1, 0, Const.BLOCK_MAX_Y - 1 ), skillData.GetParam( 0 ), skillData.GetParam( 1 ) );
-		}
-		else if( skillData.skillType != Const.SkillType.TimeTraveller )
-		{
+			break;
+		case Const.SkillType.TimeTraveller:
+			if( m_turnData.blockMapLineIdx >= 0 )	// a shot to go back to
+			{
+				LoadTurnData();
+			}
+			break;
+		default:	// a targeting card
 			m_goCountItemPosList.gameObject.SetActive( true );
 			m_goCountItemPosList.Init( m_blockList, skillData.skillType );
-		}
-		else if( m_turnData.blockMapLineIdx >= 0 )	// a shot to go back to
-		{
-			LoadTurnData();
+			break;
 		}
 	}
 
@@ -225,9 +227,8 @@ public class GameSlotMySelf : GameSlot
 		SkillData skillData = lastUseSkillData;
 		if( pressOn )
 		{
-			Vector3 pos = m_blockList.transform.InverseTransformPoint( worldPos );
-			int x = Mathf.Clamp( Mathf.RoundToInt( pos.x / GameValue.BBTAN_BLOCK_WIDTH ), 0, Const.BlockListX - 1 );
-			int y = Mathf.Clamp( Mathf.RoundToInt( -pos.y / GameValue.BBTAN_BLOCK_HEIGHT ), 0, Const.BlockListY );
+			Vector2 cell = GetPosInBlockList( worldPos );
+			int x = ( int )cell.x, y = ( int )cell.y;
 			switch( skillData.skillType )
 			{
 			case Const.SkillType.DemolitionMan:
