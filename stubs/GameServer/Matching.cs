@@ -279,11 +279,14 @@ namespace GameServer
 			if (s != null && !s.Seats[c.Seat].Lost)
 				Eliminate(s, c.Seat);
 			Seat seat = s?.Seats[c.Seat];
-			if (seat == null || !seat.Done)
+			if (seat == null)
 			{
-				c.Send(w.U8(0));	// no result yet: the team mate still plays
+				c.Send(w.U8(0));
 				return;
 			}
+			// a player out while the team mate still plays leaves with the rank its team has if it goes out next
+			if (!seat.Done)
+				Finish(s, seat, seat.Rank);
 			c.Send(w.U8(1).U8(seat.Rank == 1 ? StateWin : StateLose).U8(seat.Rank).U8(seat.Rank).U32(seat.FromElo).U32(seat.ToElo).U32(seat.FromCoin).U32(seat.ToCoin));
 		}
 
@@ -306,9 +309,9 @@ namespace GameServer
 			seat.Lost = true;
 			List<int> alive = s.Used.Where(x => !x.Lost).Select(x => x.Team).Distinct().ToList();
 			// a player whose team mate still plays gets the rank the team has if it goes out next
-			int rank = alive.Contains(seat.Team) ? alive.Count : alive.Count + 1;
+			int rank = seat.Rank = alive.Contains(seat.Team) ? alive.Count : alive.Count + 1;
 			if (!alive.Contains(seat.Team))
-				foreach (Seat x in s.Used.Where(x => x.Team == seat.Team)) Finish(s, x, rank);
+				foreach (Seat x in s.Used.Where(x => x.Team == seat.Team && !x.Done)) Finish(s, x, rank);
 			if (s.Mode != GameMode.PVPUserAI)
 			{
 				if (loseData != null) Broadcast(s, loseData, seat.Entry.Conn);

@@ -49,7 +49,7 @@ namespace GameServer
 		public int StartCoin { get; set; } = 1000;
 		public int StartCash { get; set; } = 100;
 		public int StartFreePremiumPack { get; set; } = 1;
-		public int StartElo { get; set; } = 1000;
+		public int StartElo { get; set; } = 200;	// inside the lowest grade of GradeRewardInfo.csv (0..400)
 		public int NickNameFreeChange { get; set; } = 1;
 		public int NickNamePrice { get; set; } = 100;	// SystemValue key 49 (NickNameChangePrice)
 		public int FriendLimit { get; set; } = 50;

@@ -201,7 +201,7 @@ namespace GameServer
 			Player p = c.Player;
 			Settings s = m_store.Settings;
 			SkillPackType type = (SkillPackType)r.U8();
-			int param = (int)r.U32(), coin = 0, cash = 0, premium = 0, cards = s.RewardPackCards, chapter = 0, tutorial = 0;
+			int param = (int)r.U32(), coin = 0, cash = 0, premium = 0, cards = s.RewardPackCards, chapter = 0, tutorial = 0, skillId = 0;
 			ErrRetCode rc = ErrRetCode.kSuccess;
 			switch (type)
 			{
@@ -221,6 +221,8 @@ namespace GameServer
 				case SkillPackType.Tutorial02:
 					tutorial = type == SkillPackType.Tutorial01 ? 1 : 2;
 					if ((p.TutorialReward & tutorial) != 0) rc = ErrRetCode.kErrInvalidRewardParam;
+					// the first pack holds the skill the tutorial levels up (SystemValue 350, TutorialCardPack01_SkillType00; -1: none)
+					if (type == SkillPackType.Tutorial01) skillId = m_store.Table("SystemValue").Find(x => x["key"] == 350)["value"];
 					break;
 				default: rc = ErrRetCode.kErrGacha; break;
 			}
@@ -236,7 +238,7 @@ namespace GameServer
 			p.FreePremiumPack -= premium;
 			p.TutorialReward |= tutorial;
 			if (chapter > 0) p.StageRewards.Add(chapter);
-			List<Drawn> drawn = m_store.Draw(p, cards);
+			List<Drawn> drawn = m_store.Draw(p, cards, skillId);
 			m_store.Bump(p);
 			c.Send(Cards(new PacketWriter(ServerPacket.ksResSkillPackGacha).U8(0).U32(p.Ts).U32(coin).U32(cash).U16(premium).U8(p.TutorialReward).U32(chapter), drawn));
 		}

@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine API: audio sources and clips that keep their settings and play nothing.
+// Stand-in for the Unity engine API: audio sources and clips that keep their settings and play nothing; a source
+// that does not loop is playing until its clip's length has passed in real time (a blank clip: to the frame's end).
 namespace UnityEngine
 {
 	public class AudioClip : Object
@@ -9,12 +10,14 @@ namespace UnityEngine
 	public class AudioSource : Behaviour
 	{
 		public AudioClip clip { get; set; }
-		public bool isPlaying { get; private set; }
+		bool m_playing;
+		double m_end;
+		public bool isPlaying => m_playing && (loop || Time.unscaled <= m_end);
 		public bool loop { get; set; }
 		public bool mute { get; set; }
 		public float volume { get; set; } = 1;
-		public void Play() { isPlaying = true; }
-		public void Pause() { isPlaying = false; }
-		public void Stop() { isPlaying = false; }
+		public void Play() { m_playing = true; m_end = Time.unscaled + (clip != null ? clip.length : 0); }
+		public void Pause() { m_playing = false; }
+		public void Stop() { m_playing = false; }
 	}
 }

@@ -118,6 +118,7 @@ public class GameStageTests
 			Lobby.Until(() => stage.status == GameStage.Status.WaitInput);
 		}
 		Assert.Equal(win ? GameSlot.State.Win : GameSlot.State.Lose, stage.gameSlotMySelf.state);
+		Assert.DoesNotContain(Engine.Errors, e => e.Contains("m_audioSfx is playing All"));	// the sound pool's sources end their clips
 		return points;
 	}
 

@@ -29,12 +29,11 @@ public class LobbyTests
 		return server;
 	}
 
-	// The lobby after the tutorial, without a pending grade reward (its popup would come first).
+	// The lobby after the tutorial.
 	static StandInServer EnterPlayed()
 	{
 		StandInServer server = Enter();
 		UserData.Inst.dynamic.tutorialStep = Const.TutorialStep.Complete;
-		UserData.Inst.pvp.gradeRewardCount = (int)Const.Inst.GetEloGrade(UserData.Inst.pvp.eloNum);
 		LobbyStage.Inst.UpdateTutorialStep();
 		return server;
 	}

@@ -141,6 +141,38 @@ public class PvpTests
 	}
 
 	[Fact]
+	public void ATeam4PlayerLeavingWhileItsMateStillPlaysGetsTheServersResultAndGoesBackWhileTheMatchGoesOn()
+	{
+		using (StandInServer server = EnterPvp())
+		{
+			Peer[] peers = MatchWithPeers(server, GameSlotType.SlotType.Team4, () =>
+			{
+				Pvp.OnClickedTeam4();
+				Lobby.Open<TeamMatchPopup>(PopupManager.PopupType.TeamMatch).OnClickedTeam4();
+			});
+			((GameSlotUIMySelf)GameStage.Inst.gameSlotMySelf.m_gameSlotUI).OnClickedExit();
+			PVPGameResultPopup popup = Lobby.Open<PVPGameResultPopup>(PopupManager.PopupType.PvpGameLose);
+			Player me = Lobby.Me(server);
+			Lobby.Until(() => UserData.Inst.eloNum == me.Elo);
+			Assert.Equal((2, me.Elo, me.Coin), (GameStage.Inst.gameSlotMySelf.gameResultRankByServer, UserData.Inst.eloNum, UserData.Inst.coin));
+
+			// The others play on: their data reaches the player on the result and on the way out.
+			int sendIdx = 1;
+			Action play = () => Array.ForEach(peers, p => SendData(p, ref sendIdx, GameDataType.GameDataType_CharacterPos, w => { w.EncodeFloat(0); w.EncodeFloat(0); }));
+			play();
+			popup.OnClickedOk();
+			for (int i = 0; i < 30 && !Lobby.InLobby(); i++)
+			{
+				play();
+				FrameLoop.Step();
+			}
+			Lobby.Until(() => Lobby.InLobby() && LobbyStage.Inst.pageList.currPage.page == LobbyStage.Page.PVP);
+			Assert.Equal("", string.Join("\n", Engine.Errors.Where(e => e.Contains("Exception"))));
+			Array.ForEach(peers, p => p.Dispose());
+		}
+	}
+
+	[Fact]
 	public void AMatchWonWhenThePeerLeavesClosesTheShuttersAndAdvancesThePlayAndWinQuests()
 	{
 		using (StandInServer server = EnterPvp())

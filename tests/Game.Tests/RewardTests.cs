@@ -114,6 +114,13 @@ public class RewardTests
 	{
 		using (StandInServer server = Lobby.Enter())
 		{
+			// The player has risen to the second grade since its last start.
+			lock (server.Store)
+			{
+				Lobby.Me(server).Elo = CSVManager.Inst.gradeRewardInfo[1].eloMin;
+				server.Store.Bump(Lobby.Me(server));
+			}
+			Relogin();
 			UserData.Inst.dynamic.tutorialStep = Const.TutorialStep.Complete;
 			LobbyStage.Inst.SetPage(LobbyStage.Page.PVP);
 			EloGradeChangePopup popup = Lobby.Open<EloGradeChangePopup>(PopupManager.PopupType.EloGradeChange);

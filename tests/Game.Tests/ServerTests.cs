@@ -156,7 +156,9 @@ public class ServerTests
 			int memberNo = UserData.Inst.memberNo;
 			UserData.Inst.dynamic.tutorialStep = Const.TutorialStep.LobbyRewardWait01;
 			UserData.Inst.SaveToServer();
-			Lobby.Open<Notice>(PopupManager.PopupType.NoticeSimple).OnClickedOk();
+			Notice notice = Lobby.Open<Notice>(PopupManager.PopupType.NoticeSimple);
+			Assert.Contains("loaded again", notice.m_goMessage.text);
+			notice.OnClickedOk();
 			Lobby.Until(() => !Lobby.InLobby(), 5);
 			Lobby.Until(Lobby.InLobby, 60);
 			Assert.Equal(memberNo, UserData.Inst.memberNo);

@@ -206,8 +206,7 @@ public class SkillTests
 	{
 		using (StandInServer server = Lobby.Enter())
 		{
-			// With 3 cards of the tutorial skill the first pack leads to the deck notice.
-			GiveCards(server, 1, 2);
+			// The first pack draws the tutorial skill, so a new guest's card can level up: it leads to the deck notice.
 			PageTutorial page = TutorialPage(Const.TutorialStep.LobbyRewardWait01);
 			page.OnClickedCardPackTutorial();
 			Lobby.Until(() => Shows(PopupManager.PopupType.CardPackResult));
@@ -274,7 +273,6 @@ public class SkillTests
 	{
 		using (StandInServer server = Lobby.Enter())
 		{
-			GiveCards(server, 1, 2);
 			TutorialPage(Const.TutorialStep.LobbyRewardWait01).OnClickedCardPackTutorial();
 			Lobby.Until(() => Shows(PopupManager.PopupType.CardPackResult));
 			PopupManager.Inst.GetPopup(PopupManager.PopupType.CardPackResult).ClosePopup();

@@ -32,6 +32,9 @@ public class StartTests
 			int memberNo = UserData.Inst.memberNo;
 			Assert.True(memberNo > 0);
 			Assert.Empty(Engine.Errors);
+			// A new player starts at the lowest grade: no grade change to show.
+			FrameLoop.Step(60);
+			Assert.False(PopupManager.Inst.IsActivePopup(PopupManager.PopupType.EloGradeChange));
 
 			// The next run of the program logs the same player in.
 			Restart();
