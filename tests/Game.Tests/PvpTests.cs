@@ -44,6 +44,16 @@ public class PvpTests
 		Lobby.Until(() => Lobby.InGame(mode, GameStage.Status.WaitInput));
 	}
 
+	// A Team4 match from the team popup.
+	static Peer[] MatchTeam4(StandInServer server)
+	{
+		return MatchWithPeers(server, GameSlotType.SlotType.Team4, () =>
+		{
+			Pvp.OnClickedTeam4();
+			Lobby.Open<TeamMatchPopup>(PopupManager.PopupType.TeamMatch).OnClickedTeam4();
+		});
+	}
+
 	[Fact]
 	public void FFA4StartsAFourPlayerMatch()
 	{
@@ -62,11 +72,7 @@ public class PvpTests
 	{
 		using (StandInServer server = EnterPvp())
 		{
-			Peer[] peers = MatchWithPeers(server, GameSlotType.SlotType.Team4, () =>
-			{
-				Pvp.OnClickedTeam4();
-				Lobby.Open<TeamMatchPopup>(PopupManager.PopupType.TeamMatch).OnClickedTeam4();
-			});
+			Peer[] peers = MatchTeam4(server);
 			Assert.Equal(GameSlotType.SlotType.Team4, GameStage.Inst.slotType);
 			Assert.Equal(new[] { 2, 2 }, GameStage.Inst.gameSlots.GroupBy(s => s.teamIdx).Select(g => g.Count()));
 			Array.ForEach(peers, p => p.Dispose());
@@ -145,11 +151,7 @@ public class PvpTests
 	{
 		using (StandInServer server = EnterPvp())
 		{
-			Peer[] peers = MatchWithPeers(server, GameSlotType.SlotType.Team4, () =>
-			{
-				Pvp.OnClickedTeam4();
-				Lobby.Open<TeamMatchPopup>(PopupManager.PopupType.TeamMatch).OnClickedTeam4();
-			});
+			Peer[] peers = MatchTeam4(server);
 			((GameSlotUIMySelf)GameStage.Inst.gameSlotMySelf.m_gameSlotUI).OnClickedExit();
 			PVPGameResultPopup popup = Lobby.Open<PVPGameResultPopup>(PopupManager.PopupType.PvpGameLose);
 			Player me = Lobby.Me(server);
