@@ -52,6 +52,7 @@ public class GameStage : MonoBehaviour, IGamePlayInput
 	Vector2 m_pressPos;
 	float m_waitInputTime;
 	float m_waitInputBallShotTime;
+	float m_timeScaleBeforePause;
 
 	public bool isPressed { get { return m_isPressed; } }
 	public List<Vector2> force { get { return gameSlotMySelf.userBall.force; } }
@@ -67,9 +68,12 @@ public class GameStage : MonoBehaviour, IGamePlayInput
 
 	void Update()
 	{
-		// During play the back key closes the top popup, or else opens the pause popup.
+		// During play the back key closes the top popup, or else opens the pause popup, which stops
+		// the game's time until it closes.
 		if (Input.GetKeyDown(KeyCode.Escape) && status >= Status.WaitInput && status < Status.ShowGameResultMySelf && !PopupManager.Inst.TryClosePopupAtLast())
 		{
+			m_timeScaleBeforePause = Time.timeScale;
+			Time.timeScale = 0f;
 			PopupManager.Inst.AddPopup(new PopupParam(PopupManager.PopupType.GamePause, OnCallbackGamePause), false);
 		}
 
@@ -245,6 +249,7 @@ public class GameStage : MonoBehaviour, IGamePlayInput
 
 	void OnCallbackGamePause(int ret)
 	{
+		Time.timeScale = m_timeScaleBeforePause;
 		switch ((GamePausePopup.ReturnGamePause)ret)
 		{
 		case GamePausePopup.ReturnGamePause.GotoLobby:	gameStrategy.GotoLobby();	break;

@@ -39,8 +39,12 @@ namespace UnityEngine
 				if (!pace && ahead > 0) ranAhead += ahead;
 				else if (ahead > 0) Thread.Sleep(TimeSpan.FromSeconds(ahead));
 				inFrame = true;
-				Phase("FixedUpdate");
-				Physics2DWorld.Step(Time.deltaTime);
+				// As in Unity, no fixed step runs while the time scale is 0.
+				if (Time.timeScale > 0)
+				{
+					Phase("FixedUpdate");
+					Physics2DWorld.Step(Time.deltaTime);
+				}
 				Phase("Start");
 				Phase("Update");
 				foreach (var v in invokes.ToArray())

@@ -186,16 +186,26 @@ public class GameStageTests
 	}
 
 	[Fact]
-	public void TheBackKeyInAStageOpensThePausePopupWhichGoesBackToTheGameOrToTheStagePage()
+	public void TheBackKeyInAStageOpensThePausePopupWhichHoldsTheGameTillItGoesBackToItOrToTheStagePage()
 	{
 		using (Lobby.Enter())
 		{
 			PlayFromChapterList(1);
+			GameStage stage = GameStage.Inst;
+			Func<Vector3[]> balls = () => stage.gameSlotMySelf.userBall.parentBall.GetComponentsInChildren<Ball>().Select(b => b.transform.position).ToArray();
+			Shoot(Vector2.up);
+			Lobby.Until(() => balls().Length > 0);
 			Input.Press(KeyCode.Escape);
-			ActivePopup<GamePausePopup>(PopupManager.PopupType.GamePause).OnClickedClose();
-			Lobby.Until(() => !PopupManager.Inst.IsActivePopup(PopupManager.PopupType.GamePause));
-			FrameLoop.Step(2);
-			Assert.True(Lobby.InGame(GameMode.Stage, GameStage.Status.WaitInput));
+			GamePausePopup pause = ActivePopup<GamePausePopup>(PopupManager.PopupType.GamePause);
+			Vector3[] held = balls();
+			FrameLoop.Step(60);
+			Assert.Equal(held, balls());
+			Assert.Equal(0, stage.gameTurn);
+
+			pause.OnClickedClose();
+			Lobby.Until(() => !balls().SequenceEqual(held));
+			Lobby.Until(() => Lobby.InGame(GameMode.Stage, GameStage.Status.WaitInput));
+			Assert.Equal(1, stage.gameTurn);
 
 			Input.Press(KeyCode.Escape);
 			ActivePopup<GamePausePopup>(PopupManager.PopupType.GamePause).OnClickedLobby();
