@@ -78,7 +78,7 @@ public static class FirstScene
 	};
 
 	static readonly Type[] Scripts = typeof(StageManager).Assembly.GetTypes().Where(t => typeof(MonoBehaviour).IsAssignableFrom(t) && !t.IsAbstract).ToArray();
-	static readonly Dictionary<Type, GameObject> Prefabs = new Dictionary<Type, GameObject>();
+	static readonly Dictionary<(Type, string), GameObject> Prefabs = new Dictionary<(Type, string), GameObject>();
 	static UIAtlas BlankAtlas;
 	static UIFont BlankFont;
 
@@ -135,16 +135,16 @@ public static class FirstScene
 	}
 
 	/// <summary>
-	/// A prefab carrying the class, made once per class and shared by every field that names it.
+	/// A prefab carrying the class, made once per class (or per name given) and shared by every field that names it.
 	/// </summary>
-	public static GameObject Prefab(Type type)
+	public static GameObject Prefab(Type type, string name = null)
 	{
 		if (type == null)
 			return FrameLoop.Prefab("Prefab");
-		if (Prefabs.TryGetValue(type, out GameObject prefab))
+		if (Prefabs.TryGetValue((type, name), out GameObject prefab))
 			return prefab;
-		prefab = FrameLoop.Prefab(type.Name);
-		Prefabs[type] = prefab;
+		prefab = FrameLoop.Prefab(name ?? type.Name);
+		Prefabs[(type, name)] = prefab;
 		Fill(prefab.AddComponent(type), prefab);
 		return prefab;
 	}
@@ -157,6 +157,13 @@ public static class FirstScene
 		if (path.StartsWith("Prefabs/Effect"))
 			return Prefab(typeof(EffectParticle));
 		string name = path.Substring(path.LastIndexOf('/') + 1);
+		// An item's prefab, one for each kind, is named for the kind it carries (BlockItemLine_LR).
+		if (name.StartsWith(nameof(BlockItem)) && Enum.TryParse(name.Substring(nameof(BlockItem).Length), out Const.ItemType kind))
+		{
+			GameObject item = Prefab(typeof(BlockItem), name);
+			item.GetComponent<BlockItem>().m_initItemType = kind;
+			return item;
+		}
 		return Prefab(PrefabClass.TryGetValue(name.TrimEnd("0123456789".ToCharArray()), out Type c) ? c : ScriptNamed(name));
 	}
 

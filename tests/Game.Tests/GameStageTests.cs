@@ -391,6 +391,33 @@ public class GameStageTests
 		Assert.Equal(landing, stage.gameSlotMySelf.userBall.transform.position.x, 1f);
 	}
 
+	// Shots straight up on a cleared board. Each ball passes a column-line item low in the middle
+	// column and a row-line item above it, bounces off a box at the top and passes both again on the
+	// way down: the row line hits the box at its row's end, the column line the top box (besides the
+	// ball's own hit), neither the other's boxes. A random-bounce item there turns the balls aside.
+	[Fact]
+	public void EachItemKindActsAsItsKind()
+	{
+		BlockList blockList = ClearedBoard();
+		blockList.ChangeBlock(3, 6, Csv(11), 0, 0, false);
+		blockList.ChangeBlock(3, 3, Csv(12), 0, 0, false);
+		BlockBox top = (BlockBox)blockList.ChangeBlock(3, 0, Csv(31), 40, 40, false);
+		BlockBox lineRow = (BlockBox)blockList.ChangeBlock(0, 3, Csv(31), 40, 40, false);
+		BlockBox columnRow = (BlockBox)blockList.ChangeBlock(0, 6, Csv(31), 40, 40, false);
+		int balls = GameStage.Inst.gameStrategy.GetInitBallCount();
+		PlayTurn(Vector2.up);
+		Assert.Equal(40 - 3 * balls, top.duration);
+		Assert.Equal(40 - 2 * balls, lineRow.duration);
+		Assert.Equal(40, columnRow.duration);
+
+		blockList.InitList();
+		blockList.ChangeBlock(3, 5, Csv(13), 0, 0, false);
+		Ball[] shot = GameStage.Inst.gameSlotMySelf.userBall.parentBall.GetComponentsInChildren<Ball>(true);
+		bool aside = false;
+		PlayTurn(Vector2.up, () => aside |= shot.Any(b => b.gameObject.activeSelf && Mathf.Abs(b.rigid.velocity.x) > 1f));
+		Assert.True(aside);
+	}
+
 	// The velocity of the first ball each time it changes, while it flies.
 	static Action Track(List<Vector2> velocities)
 	{
