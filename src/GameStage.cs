@@ -48,6 +48,9 @@ public class GameStage : MonoBehaviour, IGamePlayInput
 	public int boxDestroyCountInTurn;
 	public Status status = Status.None;
 
+	// Degrees between the directions of a card that shoots several (no table gives a spread).
+	const float MultiShotAngle = 10f;
+
 	bool m_isPressed;
 	Vector2 m_pressPos;
 	float m_waitInputTime;
@@ -312,8 +315,13 @@ public class GameStage : MonoBehaviour, IGamePlayInput
 		if (delta.y > 0 && delta.magnitude >= CSVManager.Inst.GetSystemValue(CSVSystemValue.Key.GuideBallEnableDragMin))
 		{
 			float angleMin = CSVManager.Inst.GetSystemValue(CSVSystemValue.Key.DragAngleMin);
-			float angle = Mathf.Min(Mathf.Max(Vector2.Angle(Vector2.right, delta), angleMin), 180f - angleMin) * Mathf.PI / 180f;
-			shotForce.Add(new Vector2(Mathf.Cos(angle), Mathf.Sin(angle)));
+			// A card's several directions (Multi Shot, Iron Ball) fan out about the dragged one, MultiShotAngle apart.
+			int count = gameSlotMySelf.userBall.shotDirectionCount;
+			for (int i = 0; i < count; i++)
+			{
+				float angle = Mathf.Min(Mathf.Max(Vector2.Angle(Vector2.right, delta) + (i - (count - 1) / 2f) * MultiShotAngle, angleMin), 180f - angleMin) * Mathf.PI / 180f;
+				shotForce.Add(new Vector2(Mathf.Cos(angle), Mathf.Sin(angle)));
+			}
 		}
 		((UserBallMySelf)gameSlotMySelf.userBall).SetGuideBallForce(shotForce, shotForce, delta.magnitude);
 	}

@@ -38,6 +38,15 @@ public class UserBall : MonoBehaviour {
 		get { return m_gameSlot.lastUseSkillData; }
 	}
 
+	// The directions a shot takes, one ball each a tick: Multi Shot's copies and Iron Ball's iron balls (params in hundreds).
+	public int shotDirectionCount {
+		get {
+			if (currSkillData != null && currSkillData.skillType == Const.SkillType.MultiShot) return currSkillData.GetParam(0) / 100;
+			if (currSkillData != null && currSkillData.skillType == Const.SkillType.IronBall) return currSkillData.GetParam(1) / 100;
+			return 1;
+		}
+	}
+
 	public GameObject m_parentBall;
 	public GameObject m_prefabBall;
 	public GameObject m_prefabBallIron;
@@ -214,7 +223,7 @@ public class UserBall : MonoBehaviour {
 		Const.Inst.UpdateTimeScale();
 
 		// info: 특수볼 적용
-		int countMax = 1;
+		int countMax = shotDirectionCount;
 		// Skill params are percentages scaled by 100; for example count 30 with a MultiShot param
 		// of 150 gives 45, and a param of 300 gives 3 copies.
 		if (currSkillData != null && currSkillData.skillType != Const.SkillType.None) {
@@ -259,7 +268,6 @@ public class UserBall : MonoBehaviour {
 				break;
 			case Const.SkillType.MultiShot:
 				count = count * currSkillData.GetParam(2) / 100;	// 다중볼 퍼센트만큼
-				countMax = currSkillData.GetParam(0) / 100;		// 분신개수
 				break;
 			case Const.SkillType.DoubleBall:
 				count = count * currSkillData.GetParam(0) / 100;	// +퍼센트만큼
@@ -271,7 +279,6 @@ public class UserBall : MonoBehaviour {
 			case Const.SkillType.IronBall:
 				ballId = currSkillData.GetParam(0);	// 특수볼 ID
 				count = 1;								// 1개
-				countMax = currSkillData.GetParam(1) / 100;		// 철구개수
 				SoundManager.Inst.PlaySfx(Const.SoundType.SkillIronBallShot);
 				break;
 			case Const.SkillType.Berserker:

@@ -423,6 +423,64 @@ public class GameSkillTests
 		}
 	}
 
+	// A Claymore ball at level 1 (one ball, its power half the board's balls) aimed at a box of the lowest row with boxes around it
+	// breaks that box, and its blast takes the power off the boxes around it and no others.
+	[Fact]
+	public void AClaymoreBallsBlastLowersTheBoxesAroundTheBoxItHits()
+	{
+		using (EnterTraining((int)Const.SkillType.ClaymoreBall))
+		{
+			System.Collections.Generic.Dictionary<Vector2, int> before = null, blast = null;
+			System.Func<Vector2, Vector2, bool> around = (p, at) => p != at && Mathf.Abs(p.x - at.x) <= 1 && Mathf.Abs(p.y - at.y) <= 1;
+			System.Func<Vector2[]> targets = () =>
+			{
+				before = Boxes();
+				return before.Keys.Where(t => t.y == before.Keys.Max(p => p.y) && before.Keys.Any(p => around(p, t))).ToArray();
+			};
+			for (int turn = 0; targets().Length == 0; turn++) PlayTurn(turn);
+			Vector2 target = targets()[0];
+			UseCard(0);
+			int power = Stage.gameStrategy.GetInitBallCount() * Me.lastUseSkillData.GetParam(0) / 100;
+			Assert.True(power > 0);
+			// Aimed a little right of the box's middle, where the blast's cell is the box's.
+			Vector3 at = Me.blockList.transform.TransformPoint(new Vector3(target.x * GameValue.BBTAN_BLOCK_WIDTH + 30f, -target.y * GameValue.BBTAN_BLOCK_HEIGHT, 0f));
+			Ball ball = null;
+			GameStageTests.PlayTurn(((Vector2)(at - Me.userBall.transform.position)).normalized, () =>
+			{
+				ball = ball ?? Me.userBall.parentBall.GetComponentsInChildren<Ball>().FirstOrDefault(b => b.currSkillType == Const.SkillType.ClaymoreBall);
+				if (blast == null && ball != null && !ball.gameObject.activeSelf) blast = Boxes();
+			});
+			Assert.Equal(0, blast[target]);
+			Assert.All(before.Keys.Where(p => p != target), p => Assert.True(around(p, target) ? blast[p] <= Mathf.Max(0, before[p] - power) : blast[p] == before[p], p + ""));
+			Assert.Equal("", Exceptions);
+		}
+	}
+
+	// Multi Shot's copies and Iron Ball's iron balls (2 each at level 1) fly in as many directions, spread about the aimed one.
+	[Fact]
+	public void MultiShotAndIronBallFireTheirBallsInSeveralDirectionsAboutTheAimedOne()
+	{
+		using (EnterStage((int)Const.SkillType.MultiShot, (int)Const.SkillType.IronBall))
+		{
+			for (int card = 0; card < 2; card++)
+			{
+				UseCard(card);
+				int directions = Me.lastUseSkillData.GetParam(card == 0 ? 0 : 1) / 100;
+				System.Collections.Generic.Dictionary<Ball, float> angles = new System.Collections.Generic.Dictionary<Ball, float>();
+				GameStageTests.PlayTurn(GameStageTests.Aim(60), () =>
+				{
+					foreach (Ball b in Me.userBall.parentBall.GetComponentsInChildren<Ball>().Where(b => !angles.ContainsKey(b)))
+						angles[b] = (float)System.Math.Round(Vector2.Angle(Vector2.right, b.rigid.velocity), 1);
+				});
+				float[] distinct = angles.Values.Distinct().ToArray();
+				Assert.True(directions > 1);
+				Assert.Equal(directions, distinct.Length);
+				Assert.Equal(60f, distinct.Average(), 1);
+			}
+			Assert.Equal("", Exceptions);
+		}
+	}
+
 	static BlockBox[] BoxesOf(GameSlot slot)
 	{
 		return slot.blockList.list.Cast<BlockInfo>().Select(i => i.block as BlockBox).Where(b => b != null).ToArray();
