@@ -329,6 +329,7 @@ public class GameStage : MonoBehaviour, IGamePlayInput
 			}
 		}
 		((UserBallMySelf)gameSlotMySelf.userBall).SetGuideBallForce(shotForce, shotForce, delta.magnitude);
+		if (gameSlotMySelf.lastUseSkillData != null) gameSlotMySelf.userBallShotPos.SetGuideBallForce(gameSlotMySelf.lastUseSkillData.skillType, shotForce);
 	}
 
 	void ShotBall()

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using GameServer;
 using UnityEngine;
@@ -466,7 +467,7 @@ public class GameSkillTests
 			{
 				UseCard(card);
 				int directions = Me.lastUseSkillData.GetParam(card == 0 ? 0 : 1) / 100;
-				System.Collections.Generic.Dictionary<Ball, float> angles = new System.Collections.Generic.Dictionary<Ball, float>();
+				Dictionary<Ball, float> angles = new Dictionary<Ball, float>();
 				GameStageTests.PlayTurn(GameStageTests.Aim(60), () =>
 				{
 					foreach (Ball b in Me.userBall.parentBall.GetComponentsInChildren<Ball>().Where(b => !angles.ContainsKey(b)))
@@ -477,6 +478,8 @@ public class GameSkillTests
 				Assert.Equal(directions, distinct.Length);
 				Assert.Equal(60f, distinct.Average(), 1);
 			}
+			// The iron ball at the shot position turned to the aim: 30 degrees right of straight up.
+			Assert.Equal(330f, Me.userBallShotPos.m_goBallSprite.transform.localRotation.eulerAngles.z, 1);
 			Assert.Equal("", Exceptions);
 		}
 	}
