@@ -1184,6 +1184,11 @@ public class GameSlot : MonoBehaviour {
 			m_poisonFog = go.GetComponent< PoisonFog >();
 			m_poisonFog.gameObject.SetActive( false );
 		}
+		if ( m_effectBoxPoisonFogCreate == null )
+		{
+			Const.Inst.LoadEffect( Const.EffectType.BoxPoisonFogCreate, m_parentScreenEffect, m_effectDepthTop, out m_effectBoxPoisonFogCreate );
+			m_effectBoxPoisonFogCreate.gameObject.SetActive( false );
+		}
 	}
 	
 	/// <summary>
@@ -1974,7 +1979,7 @@ public class GameSlot : MonoBehaviour {
 			Const.SkillType skillType = m_attackSkillIcon[ idx ].skillData.skillType;
 			if ( skillType == Const.SkillType.Division )
 			{
-				m_attackSkillIcon[ idx ].param--;
+				m_attackSkillIcon[ idx ].UpdateParam( -1 );
 			}
 			if ( skillType != Const.SkillType.Wall && skillType != Const.SkillType.Gravity )
 			{
@@ -2018,7 +2023,8 @@ public class GameSlot : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Hiding an icon also ends its effect: fog off, blackout time cleared and skill lock released.
+	/// Hiding an icon also ends its effect: fog off, blackout time cleared, skill lock released and
+	/// Division's combo discount gone.
 	/// </summary>
 	private void SetDisableSkillAttack( int idx )
 	{
@@ -2038,6 +2044,10 @@ public class GameSlot : MonoBehaviour {
 		{
 			m_skillLockEndTime = 0f;
 			m_goGameSkillList.SetLock( false );
+		}
+		else if ( m_attackSkillIcon[ idx ].skillData.skillType == Const.SkillType.Division )
+		{
+			m_skillComboDiscount = 0;
 		}
 	}
 

@@ -51,6 +51,11 @@ public class GameSlotMySelf : GameSlot
 	protected override void MoveBlock( Vector2 from, Vector2 to, Block block )
 	{
 		SendGameData( GameDataType.GameDataType_BlockMove, ( int )from.x, ( int )from.y, ( int )to.x, ( int )to.y );
+		// The others' copy of the moved box is a plain box: a wall is a wall again on its new cell.
+		if ( ( ( BlockBox )block ).IsWall() )
+		{
+			SendGameData( GameDataType.GameDataType_UpdateWallBox, ( int )to.x, ( int )to.y, 1 );
+		}
 	}
 
 	public void SendGameData( GameDataType type, int param00 = 0, int param01 = 0, int param02 = 0, int param03 = 0 )
@@ -355,16 +360,6 @@ public class GameSlotMySelf : GameSlot
 	public override void AddBlock( Vector2 posInBlockList, CSVBlockInfo csv, int initDuration )
 	{
 		AddGameEvent( new GameEvent( GameEventType.BlockCreate, new GameEventBlockData( ( int )posInBlockList.x, ( int )posInBlockList.y, csv, initDuration, initDuration ) ) );
-	}
-
-	public override void LoadPoisonFogCreate()
-	{
-		base.LoadPoisonFogCreate();
-		if ( m_effectBoxPoisonFogCreate == null )
-		{
-			Const.Inst.LoadEffect( Const.EffectType.BoxPoisonFogCreate, m_parentScreenEffect, m_effectDepthTop, out m_effectBoxPoisonFogCreate );
-			m_effectBoxPoisonFogCreate.gameObject.SetActive( false );
-		}
 	}
 
 	/// <summary>

@@ -261,7 +261,7 @@ public class GameSlotOther : GameSlot
 				SkillIcon icon = GetSkillAttackIcon( ( ( GameDataInteractiveTurnCount )gameData ).skillId );
 				if( icon != null )
 				{
-					icon.param = ( ( GameDataInteractiveTurnCount )gameData ).itemCount;
+					icon.UpdateParam( ( ( GameDataInteractiveTurnCount )gameData ).itemCount - icon.param );
 				}
 			}
 			break;

@@ -455,7 +455,7 @@ public class GameSkillTests
 		}
 	}
 
-	// A Division card's turns (one more than its param 1) count down at each of the AI's turn ends, and its icon goes after the last.
+	// A Division card's turns (one more than its param 1) count down at each of the AI's turn ends to 0, and its icon goes then.
 	[Fact]
 	public void ADivisionCardsTurnsCountDownAtEachOfTheAIsTurnEndsTillItsIconGoes()
 	{
@@ -466,7 +466,20 @@ public class GameSkillTests
 			System.Collections.Generic.List<int> seen = new System.Collections.Generic.List<int> { (int)icon.param };
 			Lobby.Until(() => { if ((int)icon.param != seen.Last()) seen.Add((int)icon.param); return !icon.gameObject.activeSelf; }, 120);
 			int turns = UserData.Inst.inven.GetSkillData((int)Const.SkillType.Division).GetParam(1) + 1;
-			Assert.Equal(Enumerable.Range(1, turns).Reverse(), seen.Where(p => p > 0));
+			Assert.Equal(Enumerable.Range(0, turns + 1).Reverse(), seen);
+			Assert.Equal("", Exceptions);
+		}
+	}
+
+	// A Poison Fog card flies to the AI's board, and its fog shows there.
+	[Fact]
+	public void APoisonFogCardShowsItsFogOnTheAIsBoard()
+	{
+		using (EnterTraining((int)Const.SkillType.PoisonFog))
+		{
+			GameSlot ai = AI;
+			UseCard(0);
+			Lobby.Until(() => ai.m_parentScreenEffect.GetComponentsInChildren<PoisonFog>().Any(f => f.IsEnable()), 10);
 			Assert.Equal("", Exceptions);
 		}
 	}

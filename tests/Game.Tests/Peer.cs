@@ -14,9 +14,11 @@ public sealed class Peer : IDisposable
 	public readonly Player Player;
 	readonly TcpClient m_tcp;
 	readonly List<ReceivePacket> m_got = new List<ReceivePacket>();
+	readonly int m_cardLevel;
 
-	public Peer(StandInServer server, string nick, Player friendOf = null)
+	public Peer(StandInServer server, string nick, Player friendOf = null, int cardLevel = 1)
 	{
+		m_cardLevel = cardLevel;
 		lock (server.Store)
 		{
 			Player = server.Store.Create("peer-" + nick, null, null);
@@ -41,7 +43,7 @@ public sealed class Peer : IDisposable
 		Wait(enGeneralServerPacket.ksLoginResult);
 	}
 
-	// The matching entry after the slot type: nick, country, elo, coin, skills.
+	// The matching entry after the slot type: nick, country, elo, coin, skills (id and level).
 	public void Entry(SendPacket w)
 	{
 		w.EncodeWString(Player.Nick.ToCharArray());
@@ -52,7 +54,7 @@ public sealed class Peer : IDisposable
 		foreach (int id in Player.SkillSlots)
 		{
 			w.Encode2((ushort)id);
-			w.Encode1(1);
+			w.Encode1((byte)m_cardLevel);
 		}
 	}
 

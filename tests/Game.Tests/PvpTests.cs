@@ -22,9 +22,9 @@ public class PvpTests
 	}
 
 	// Peers queue for the slot type, then everyone in the session the server makes gets ready.
-	static Peer[] MatchWithPeers(StandInServer server, GameSlotType.SlotType slot, Action start)
+	static Peer[] MatchWithPeers(StandInServer server, GameSlotType.SlotType slot, Action start, int cardLevel = 1)
 	{
-		Peer[] peers = Enumerable.Range(1, GameSlotType.SlotCount[(int)slot] - 1).Select(i => new Peer(server, "P" + i)).ToArray();
+		Peer[] peers = Enumerable.Range(1, GameSlotType.SlotCount[(int)slot] - 1).Select(i => new Peer(server, "P" + i, null, cardLevel)).ToArray();
 		start();
 		Lobby.Until(() => PopupManager.Inst.IsActivePopup(PopupManager.PopupType.PvpMatching));
 		foreach (Peer p in peers)
@@ -402,7 +402,8 @@ public class PvpTests
 	sealed class BoardModel
 	{
 		public readonly Dictionary<(int X, int Y), (int Key, bool Ended)> Cells = new Dictionary<(int, int), (int, bool)>();
-		public int Combo, LastIdx, LoseRank;
+		public readonly HashSet<(int X, int Y)> Walls = new HashSet<(int, int)>();
+		public int Combo, LastIdx, LoseRank, MovedWalls;
 
 		public void Apply(ReceivePacket p)
 		{
@@ -429,6 +430,21 @@ public class PvpTests
 			case GameDataType.GameDataType_Lose:
 				LoseRank = p.Decode1();
 				break;
+			// A moved block carries its kind, not its wall: the wall comes on its cell as UpdateWallBox.
+			case GameDataType.GameDataType_BlockMove:
+				{
+					(int X, int Y) from = (p.Decode1(), p.Decode1()), to = (p.Decode1(), p.Decode1());
+					Cells[to] = Cells[from];
+					Cells.Remove(from);
+					if (Walls.Remove(from)) MovedWalls++;
+				}
+				break;
+			case GameDataType.GameDataType_UpdateWallBox:
+				{
+					(int X, int Y) cell = (p.Decode1(), p.Decode1());
+					if (p.Decode1() == 1) Walls.Add(cell); else Walls.Remove(cell);
+				}
+				break;
 			}
 		}
 
@@ -441,7 +457,7 @@ public class PvpTests
 			}
 		}
 
-		public void End((int X, int Y) cell) { Cells[cell] = (Cells[cell].Key, true); }
+		public void End((int X, int Y) cell) { Cells[cell] = (Cells[cell].Key, true); Walls.Remove(cell); }
 
 		// Ended blocks go, the rest move down a line (off the board at the bottom).
 		public void TurnEnd()
@@ -449,6 +465,9 @@ public class PvpTests
 			var moved = Cells.Where(c => !c.Value.Ended && c.Key.Y + 1 < Const.BLOCK_MAX_Y).ToList();
 			Cells.Clear();
 			foreach (var c in moved) Cells[(c.Key.X, c.Key.Y + 1)] = c.Value;
+			var walls = Walls.ToList();
+			Walls.Clear();
+			foreach (var c in walls) Walls.Add((c.X, c.Y + 1));
 		}
 
 		// The boxes (the others learn of taken items only when they leave the board).
@@ -468,12 +487,17 @@ public class PvpTests
 		return boxes.OrderBy(c => c.Key);
 	}
 
+	static IEnumerable<(int X, int Y)> Walls(GameSlot slot)
+	{
+		return Boxes(slot).Select(c => c.Key).Where(c => ((BlockBox)slot.blockList.list[c.Y, c.X].block).IsWall());
+	}
+
 	[Fact]
 	public void TwoPlayersPlayFFA2TillOnesBlocksReachTheBottomEachSeeingTheOthersBoardAndBothGetTheServersResult()
 	{
 		using (StandInServer server = EnterPvp())
 		{
-			Peer peer = MatchWithPeers(server, GameSlotType.SlotType.FFA2, Pvp.OnClickedFFA2)[0];
+			Peer peer = MatchWithPeers(server, GameSlotType.SlotType.FFA2, Pvp.OnClickedFFA2, 5)[0];
 			GameStage stage = GameStage.Inst;
 			GameSlot mySelf = stage.gameSlotMySelf;
 			GameSlotOther other = Other;
@@ -496,10 +520,13 @@ public class PvpTests
 				Lobby.Until(() => stage.status == GameStage.Status.WaitInput || mySelf.state == GameSlot.State.Lose, 300);
 				bool lost = mySelf.state == GameSlot.State.Lose;
 
-				// The peer's turn: its shot, its oldest box ended (its combo), its turn end and two new boxes.
-				int x0 = turn % 7, x1 = (turn + 3) % 7;
+				// The peer's turn: a card on the player (its Wall on odd turns, its Gravity on even ones, at level 5: 7 boxes each)
+				// till the card's icon shows, its shot, its oldest box ended (its combo), its turn end and two new boxes.
+				int x0 = turn % 7, x1 = (turn + 3) % 7, card = turn % 2 * 2;
 				if (!lost)
 				{
+					SendData(peer, ref sendIdx, GameDataType.GameDataType_UseSkill, w => { w.Encode1((byte)card); w.Encode2((ushort)peer.Player.SkillSlots[card]); w.Encode2(0); });
+					Lobby.Until(() => mySelf.GetOnTurnAndCountAttackSkillList().Count > 0);
 					(int X, int Y) ended = peers.Cells.Keys.OrderBy(c => c.Y).Last();
 					SendData(peer, ref sendIdx, GameDataType.GameDataType_ShotStart, w => { w.EncodeFloat(0); w.EncodeFloat(0); w.Encode1(1); w.EncodeFloat(20); });
 					SendData(peer, ref sendIdx, GameDataType.GameDataType_BlockDurationZero, w => { w.Encode2((ushort)turn); w.Encode2(1); w.Encode1((byte)ended.X); w.Encode1((byte)ended.Y); });
@@ -519,11 +546,15 @@ public class PvpTests
 					return mine.LastIdx == mySelf.sendIdx - 1 && (lost || other.blockList.list[0, x0].block != null && other.blockList.list[0, x1].block != null);
 				});
 				Assert.Equal(mine.Boxes(), Boxes(mySelf));
+				Assert.Equal(Walls(mySelf), mine.Walls.OrderBy(c => c));
 				if (lost)
 					break;
 				Assert.Equal(peers.Boxes(), Boxes(other));
 				Assert.Equal(turn, other.GetCombo());
 			}
+
+			// Walls the peer's Gravity moved on the player's board came to it as walls.
+			Assert.NotEqual(0, mine.MovedWalls);
 
 			// The player lost: the others learn it with its rank; the lose UI shows the server's rank, then both get the server's result.
 			Assert.Equal((2, 2), (mine.LoseRank, mySelf.gamePlayRankByServer));
