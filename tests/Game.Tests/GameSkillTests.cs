@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using GameServer;
 using UnityEngine;
@@ -467,7 +466,7 @@ public class GameSkillTests
 			{
 				UseCard(card);
 				int directions = Me.lastUseSkillData.GetParam(card == 0 ? 0 : 1) / 100;
-				Dictionary<Ball, float> angles = new Dictionary<Ball, float>();
+				System.Collections.Generic.Dictionary<Ball, float> angles = new System.Collections.Generic.Dictionary<Ball, float>();
 				GameStageTests.PlayTurn(GameStageTests.Aim(60), () =>
 				{
 					foreach (Ball b in Me.userBall.parentBall.GetComponentsInChildren<Ball>().Where(b => !angles.ContainsKey(b)))
