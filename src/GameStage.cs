@@ -322,9 +322,10 @@ public class GameStage : MonoBehaviour, IGamePlayInput
 			float angleMin = CSVManager.Inst.GetSystemValue(CSVSystemValue.Key.DragAngleMin);
 			// A card's several directions (Multi Shot, Iron Ball) fan out about the dragged one, MultiShotAngle apart.
 			int count = gameSlotMySelf.userBall.shotDirectionCount;
+			float dragged = Vector2.Angle(Vector2.right, delta);
 			for (int i = 0; i < count; i++)
 			{
-				float angle = Mathf.Min(Mathf.Max(Vector2.Angle(Vector2.right, delta) + (i - (count - 1) / 2f) * MultiShotAngle, angleMin), 180f - angleMin) * Mathf.PI / 180f;
+				float angle = Mathf.Min(Mathf.Max(dragged + (i - (count - 1) / 2f) * MultiShotAngle, angleMin), 180f - angleMin) * Mathf.PI / 180f;
 				shotForce.Add(new Vector2(Mathf.Cos(angle), Mathf.Sin(angle)));
 			}
 		}
