@@ -247,6 +247,12 @@ public static class FirstScene
 		}
 		else if (owner is WaitAndCallback)
 			go.AddComponent<AudioSource>();
+		// The fog's art, which PoisonFog fades out before it goes.
+		else if (owner is PoisonFog)
+		{
+			GameObject art = Child(go, "fog");
+			Fill(art.AddComponent<UISprite>(), art);
+		}
 		else if (owner is UISprite sprite)
 			sprite.atlas = BlankAtlas;
 		else if (owner is UIGrid grid)

@@ -85,7 +85,7 @@ public class AiTests
 		{
 			UserData.Inst.dynamic.tutorialStep = Const.TutorialStep.Complete;
 			LobbyStage.Inst.SetPage(LobbyStage.Page.PVP, false);
-			FrameLoop.Step(2);
+			Lobby.CloseThePvpPagesPopups();
 			int elo = UserData.Inst.eloNum;
 			((PagePVP)LobbyStage.Inst.pageList.pageList[(int)LobbyStage.Page.PVP]).OnClickedFFA2();
 			Lobby.Until(() => Lobby.InGame(GameMode.PVPUserAI, GameStage.Status.WaitInput));

@@ -531,15 +531,19 @@ public class GameSkillTests
 		}
 	}
 
-	// A Poison Fog card flies to the AI's board, and its fog shows there.
+	// A Poison Fog card flies to the AI's board, and its fog shows there, then fades and goes when its icon's count ends.
 	[Fact]
-	public void APoisonFogCardShowsItsFogOnTheAIsBoard()
+	public void APoisonFogCardShowsItsFogOnTheAIsBoardTillItsCountEnds()
 	{
 		using (EnterTraining((int)Const.SkillType.PoisonFog))
 		{
 			GameSlot ai = AI;
 			UseCard(0);
 			Lobby.Until(() => ai.m_parentScreenEffect.GetComponentsInChildren<PoisonFog>().Any(f => f.IsEnable()), 10);
+			PoisonFog fog = ai.m_parentScreenEffect.GetComponentInChildren<PoisonFog>();
+			SkillIcon icon = ai.m_gameSlotUI.parentSkillAttack.GetComponentsInChildren<SkillIcon>().Single();
+			Lobby.Until(() => !icon.gameObject.activeSelf, 120);
+			Lobby.Until(() => !fog.gameObject.activeSelf, 5);
 			Assert.Equal("", Exceptions);
 		}
 	}

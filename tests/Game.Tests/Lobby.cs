@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Linq;
 using GameServer;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -29,6 +30,21 @@ public static class Lobby
 		// The lobby picks its first page a frame later.
 		FrameLoop.Step(2);
 		return server;
+	}
+
+	/// <summary>
+	/// Runs frames until the PVP page has shown its own popups (notices, the day's attendance, the quests), closing
+	/// each as it opens, as a player does before using the page.
+	/// </summary>
+	public static void CloseThePvpPagesPopups()
+	{
+		PopupManager.PopupType[] own = { PopupManager.PopupType.NoticeSimple, PopupManager.PopupType.AttendPopup, PopupManager.PopupType.Quest };
+		Until(() =>
+		{
+			foreach (Popup popup in own.Where(PopupManager.Inst.IsActivePopup).Select(PopupManager.Inst.GetPopup).Where(p => !p.isClosing))
+				popup.ClosePopup();
+			return UserData.Inst.userStuff.showAttendPopup && UserData.Inst.userStuff.showQuestPopup && PopupManager.Inst.isPopupEmpty;
+		});
 	}
 
 	/// <summary>

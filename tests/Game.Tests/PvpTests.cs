@@ -17,7 +17,7 @@ public class PvpTests
 		StandInServer server = Lobby.Enter();
 		UserData.Inst.dynamic.tutorialStep = Const.TutorialStep.Complete;
 		LobbyStage.Inst.SetPage(LobbyStage.Page.PVP, false);
-		FrameLoop.Step(2);
+		Lobby.CloseThePvpPagesPopups();
 		return server;
 	}
 
