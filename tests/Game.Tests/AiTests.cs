@@ -81,11 +81,8 @@ public class AiTests
 	[Fact]
 	public void AnAIGameStandsInForASlowMatchAndTheServerKeepsItsResultOnceTheAIsAreOut()
 	{
-		using (StandInServer server = Lobby.Enter())
+		using (StandInServer server = Lobby.EnterPvp())
 		{
-			UserData.Inst.dynamic.tutorialStep = Const.TutorialStep.Complete;
-			LobbyStage.Inst.SetPage(LobbyStage.Page.PVP, false);
-			Lobby.CloseThePvpPagesPopups();
 			int elo = UserData.Inst.eloNum;
 			((PagePVP)LobbyStage.Inst.pageList.pageList[(int)LobbyStage.Page.PVP]).OnClickedFFA2();
 			Lobby.Until(() => Lobby.InGame(GameMode.PVPUserAI, GameStage.Status.WaitInput));

@@ -33,11 +33,14 @@ public static class Lobby
 	}
 
 	/// <summary>
-	/// Runs frames until the PVP page has shown its own popups (notices, the day's attendance, the quests), closing
-	/// each as it opens, as a player does before using the page.
+	/// The lobby with the tutorial done, on the PVP page, once the page has shown its own popups (notices, the day's
+	/// attendance, the quests), each closed as it opens, as a player does before using the page.
 	/// </summary>
-	public static void CloseThePvpPagesPopups()
+	public static StandInServer EnterPvp()
 	{
+		StandInServer server = Enter();
+		UserData.Inst.dynamic.tutorialStep = Const.TutorialStep.Complete;
+		LobbyStage.Inst.SetPage(LobbyStage.Page.PVP, false);
 		PopupManager.PopupType[] own = { PopupManager.PopupType.NoticeSimple, PopupManager.PopupType.AttendPopup, PopupManager.PopupType.Quest };
 		Until(() =>
 		{
@@ -45,6 +48,7 @@ public static class Lobby
 				popup.ClosePopup();
 			return UserData.Inst.userStuff.showAttendPopup && UserData.Inst.userStuff.showQuestPopup && PopupManager.Inst.isPopupEmpty;
 		});
+		return server;
 	}
 
 	/// <summary>

@@ -11,16 +11,6 @@ public class PvpTests
 {
 	static PagePVP Pvp { get { return (PagePVP)LobbyStage.Inst.pageList.pageList[(int)LobbyStage.Page.PVP]; } }
 
-	// The lobby with the tutorial done, on the PVP page.
-	static StandInServer EnterPvp()
-	{
-		StandInServer server = Lobby.Enter();
-		UserData.Inst.dynamic.tutorialStep = Const.TutorialStep.Complete;
-		LobbyStage.Inst.SetPage(LobbyStage.Page.PVP, false);
-		Lobby.CloseThePvpPagesPopups();
-		return server;
-	}
-
 	// Peers queue for the slot type, then everyone in the session the server makes gets ready.
 	static Peer[] MatchWithPeers(StandInServer server, GameSlotType.SlotType slot, Action start, int cardLevel = 1)
 	{
@@ -57,7 +47,7 @@ public class PvpTests
 	[Fact]
 	public void FFA4StartsAFourPlayerMatch()
 	{
-		using (StandInServer server = EnterPvp())
+		using (StandInServer server = Lobby.EnterPvp())
 		{
 			Peer[] peers = MatchWithPeers(server, GameSlotType.SlotType.FFA4, Pvp.OnClickedFFA4);
 			Assert.Equal(GameSlotType.SlotType.FFA4, GameStage.Inst.slotType);
@@ -70,7 +60,7 @@ public class PvpTests
 	[Fact]
 	public void Team4FromTheTeamPopupStartsATwoAgainstTwoMatch()
 	{
-		using (StandInServer server = EnterPvp())
+		using (StandInServer server = Lobby.EnterPvp())
 		{
 			Peer[] peers = MatchTeam4(server);
 			Assert.Equal(GameSlotType.SlotType.Team4, GameStage.Inst.slotType);
@@ -82,7 +72,7 @@ public class PvpTests
 	[Fact]
 	public void ClosingTheMatchingPopupTakesThePlayerOffTheServersQueue()
 	{
-		using (StandInServer server = EnterPvp())
+		using (StandInServer server = Lobby.EnterPvp())
 		using (Peer a = new Peer(server, "A"))
 		using (Peer b = new Peer(server, "B"))
 		{
@@ -108,7 +98,7 @@ public class PvpTests
 	[Fact]
 	public void AFriendsRefusalClosesTheFriendlyMatchingPopup()
 	{
-		using (StandInServer server = EnterPvp())
+		using (StandInServer server = Lobby.EnterPvp())
 		using (Peer friend = new Peer(server, "Friend", Lobby.Me(server)))
 		{
 			FriendPopup friends = OpenFriends();
@@ -125,7 +115,7 @@ public class PvpTests
 	[Fact]
 	public void LeavingAMatchShowsTheServersResultWhereAFriendRequestCanGoAndClosingItReturnsToThePvpPage()
 	{
-		using (StandInServer server = EnterPvp())
+		using (StandInServer server = Lobby.EnterPvp())
 		{
 			int elo = UserData.Inst.eloNum;
 			Peer peer = MatchWithPeers(server, GameSlotType.SlotType.FFA2, Pvp.OnClickedFFA2)[0];
@@ -149,7 +139,7 @@ public class PvpTests
 	[Fact]
 	public void ATeam4PlayerLeavingWhileItsMateStillPlaysGetsTheServersResultAndGoesBackWhileTheMatchGoesOn()
 	{
-		using (StandInServer server = EnterPvp())
+		using (StandInServer server = Lobby.EnterPvp())
 		{
 			Peer[] peers = MatchTeam4(server);
 			((GameSlotUIMySelf)GameStage.Inst.gameSlotMySelf.m_gameSlotUI).OnClickedExit();
@@ -177,7 +167,7 @@ public class PvpTests
 	[Fact]
 	public void AMatchWonWhenThePeerLeavesClosesTheShuttersAndAdvancesThePlayAndWinQuests()
 	{
-		using (StandInServer server = EnterPvp())
+		using (StandInServer server = Lobby.EnterPvp())
 		{
 			List<QuestData> quests = UserData.Inst.userEvent.questData;
 			quests[2].questId = CSVManager.Inst.questInfo.Values.First(q => q.questType == (int)Const.QuestType.PVPPlay).key;
@@ -199,7 +189,7 @@ public class PvpTests
 	[Fact]
 	public void GradeButtonOpensTheTableWithARowPerGrade()
 	{
-		using (StandInServer server = EnterPvp())
+		using (StandInServer server = Lobby.EnterPvp())
 		{
 			int errors = Engine.Errors.Count;
 			Pvp.OnClickedEloGrade();
@@ -232,7 +222,7 @@ public class PvpTests
 	[Fact]
 	public void InvitingAFriendFromTheFriendListStartsAFriendlyMatchOnceTheFriendAccepts()
 	{
-		using (StandInServer server = EnterPvp())
+		using (StandInServer server = Lobby.EnterPvp())
 		using (Peer friend = new Peer(server, "Friend", Lobby.Me(server)))
 		{
 			FriendPopup friends = OpenFriends();
@@ -254,7 +244,7 @@ public class PvpTests
 	[Fact]
 	public void AnInvitationAcceptedInTheLobbyStartsTheFriendlyMatch()
 	{
-		using (StandInServer server = EnterPvp())
+		using (StandInServer server = Lobby.EnterPvp())
 		using (Peer friend = new Peer(server, "Friend", Lobby.Me(server)))
 		{
 			OpenFriends();
@@ -294,7 +284,7 @@ public class PvpTests
 	[Fact]
 	public void TrainingFFA2IsWonWhenTheAIsBlocksReachTheBottomFirstAndLostWhenThePlayersDoAndKeepsEloAndCoins()
 	{
-		using (StandInServer server = EnterPvp())
+		using (StandInServer server = Lobby.EnterPvp())
 		{
 			int elo = UserData.Inst.eloNum, coin = UserData.Inst.coin;
 			AiTests.Training(p => p.OnClickedFFA2);
@@ -346,7 +336,7 @@ public class PvpTests
 	[Fact]
 	public void APeersBoardShotTurnEndAndLossPlayOnItsSlotAndThePlayerWinsTheServersResult()
 	{
-		using (StandInServer server = EnterPvp())
+		using (StandInServer server = Lobby.EnterPvp())
 		{
 			Peer peer = MatchWithPeers(server, GameSlotType.SlotType.FFA2, Pvp.OnClickedFFA2)[0];
 			GameSlotOther other = Other;
@@ -529,7 +519,7 @@ public class PvpTests
 	[Fact]
 	public void TwoPlayersPlayFFA2TillOnesBlocksReachTheBottomEachSeeingTheOthersBoardAndBothGetTheServersResult()
 	{
-		using (StandInServer server = EnterPvp())
+		using (StandInServer server = Lobby.EnterPvp())
 		{
 			Peer peer = MatchWithPeers(server, GameSlotType.SlotType.FFA2, Pvp.OnClickedFFA2, 5)[0];
 			GameStage stage = GameStage.Inst;
