@@ -188,6 +188,7 @@ public class GameSlotOther : GameSlot
 			// The sender's board moved down its turn's line (one in PVP); its new blocks follow as BlockCreate.
 			m_blockList.ReleaseUsedBlock();
 			m_blockList.AddNextTurnLine( new List<BlockInfo[]>(), 1, false );
+			UpdateShowPoisonFogTurn();
 			ResetSkillInfo();	// its turn's cards are used: the next UseSkill acts alone
 			break;
 		case GameDataType.GameDataType_Map:

@@ -40,7 +40,7 @@ public class GameSkillTests
 	}
 
 	// Cards of a skill for the player, on the server and in UserData as a card pack gives them, equipped in the slot.
-	static void Equip(StandInServer server, int slot, int skillId)
+	internal static void Equip(StandInServer server, int slot, int skillId)
 	{
 		lock (server.Store) server.Store.AddCards(Lobby.Me(server), skillId, 1);
 		UserData.Inst.PurchaseSkillByServer(CSVManager.Inst.skillInfo[skillId], 1);
@@ -48,7 +48,7 @@ public class GameSkillTests
 	}
 
 	// The player's hand: a press opens it, then the card is pressed, dragged up past the use line and let go.
-	static void UseCard(int index)
+	internal static void UseCard(int index)
 	{
 		GameSkillList hand = Me.gameSkillList;
 		GameSkillSlot card = hand.m_goGameSkillSlot[index];
@@ -66,7 +66,7 @@ public class GameSkillTests
 		return slot.blockList.list.Cast<BlockInfo>().Count(i => i.blockType == Const.BlockType.BoxAttacked || i.blockType == Const.BlockType.BoxAttackedDouble);
 	}
 
-	static string Exceptions { get { return string.Join("\n", Engine.Errors.Where(e => e.Contains("Exception"))); } }
+	internal static string Exceptions { get { return string.Join("\n", Engine.Errors.Where(e => e.Contains("Exception"))); } }
 
 	// FFA2's combo table: 6 combo attack with 2 blocks, 10 with 3; an attacked block costs 1 attack.
 	[Fact]
@@ -165,6 +165,9 @@ public class GameSkillTests
 	[Fact]
 	public void AComboInTrainingShowsItsGaugeAndItsAttackBlocksComeOnTheAIsBoardAndABigOneCountsForTheQuest()
 	{
+		// A match may end before the attack's blocks come on the AI's board: then the next one is played.
+		bool blocks = false;
+		for (int match = 0; !blocks && match < 5; match++)
 		using (EnterTraining())
 		{
 			QuestData quest = UserData.Inst.userEvent.questData[3];
@@ -173,7 +176,7 @@ public class GameSkillTests
 			AchievementData achievement = UserData.Inst.userEvent.GetAchievementData(Const.AchievementType.PVPComboCount);
 			int gauge = 0, bestCombo = 0, fives = achievement.count, fivesBefore = fives;
 			// The AI plays too: its turn ends take its attacked count in as attacked blocks, so both are watched.
-			bool landed = false, blocks = false;
+			bool landed = false;
 			System.Func<bool> watch = () =>
 			{
 				landed |= ai.currAttackedCount > 0;
@@ -192,13 +195,14 @@ public class GameSkillTests
 				bestCombo = System.Math.Max(bestCombo, combo);
 				if (combo >= 5) fives++;
 			}
-			Assert.True(gauge > 0 && landed, "gauge " + gauge);
 			// The balls fly as they may: each combo of 5 or more before the game ends counts for the quest up to its count, a lesser one not.
 			Assert.Equal(System.Math.Min(fives - fivesBefore, quest.csvQuestInfo.count), quest.count);
 			Assert.Equal(fives, achievement.count);	// the achievement counts every one
-			Lobby.Until(watch, 30);
 			Assert.Equal("", Exceptions);
+			if (blocks)
+				Assert.True(gauge > 0 && landed, "gauge " + gauge);
 		}
+		Assert.True(blocks);
 	}
 
 	// A stage's ball card changes the turn's shot, board cards on later turns act on the board.
@@ -346,11 +350,13 @@ public class GameSkillTests
 	[Fact]
 	public void AComboSideAttackCardHitsTheSideColumnsBoxesAtTheEndOfATurnWithABigEnoughCombo()
 	{
+		// A match may end before a turn with a big enough combo and boxes in the side columns: then the next one is played.
+		bool hit = false;
+		for (int match = 0; !hit && match < 5; match++)
 		using (EnterTraining((int)Const.SkillType.ComboSideAttack))
 		{
 			GameSlotMySelf me = Stage.m_goGameSlotMySelf;
 			Lobby.Until(() => me.GetPassiveSkillData(Const.SkillType.ComboSideAttack) != null, 5);
-			bool hit = false;
 			for (int turn = 0; !hit && Stage.status == GameStage.Status.WaitInput; turn++)
 			{
 				int combo = 0;
@@ -375,9 +381,9 @@ public class GameSkillTests
 					}
 				});
 			}
-			Assert.True(hit);
 			Assert.Equal("", Exceptions);
 		}
+		Assert.True(hit);
 	}
 
 	// In a stage the wave rises up the ball's column and breaks its boxes there, the RPG's missiles hit some boxes, and the
@@ -531,7 +537,7 @@ public class GameSkillTests
 		}
 	}
 
-	// A Poison Fog card flies to the AI's board, and its fog shows there, then fades and goes when its icon's count ends.
+	// A Poison Fog card flies to the AI's board, and its fog shows there, then fades and goes at the AI's first turn end after its icon's time is over.
 	[Fact]
 	public void APoisonFogCardShowsItsFogOnTheAIsBoardTillItsCountEnds()
 	{
@@ -543,7 +549,7 @@ public class GameSkillTests
 			PoisonFog fog = ai.m_parentScreenEffect.GetComponentInChildren<PoisonFog>();
 			SkillIcon icon = ai.m_gameSlotUI.parentSkillAttack.GetComponentsInChildren<SkillIcon>().Single();
 			Lobby.Until(() => !icon.gameObject.activeSelf, 120);
-			Lobby.Until(() => !fog.gameObject.activeSelf, 5);
+			Lobby.Until(() => !fog.gameObject.activeSelf, 120);
 			Assert.Equal("", Exceptions);
 		}
 	}

@@ -599,4 +599,27 @@ public class PvpTests
 			peer.Dispose();
 		}
 	}
+
+	// The player's Poison Fog on the peer's board shows there, and once its time is over it goes at that board's next turn end.
+	[Fact]
+	public void APoisonFogOnThePeersBoardGoesAtItsTurnEndOnceItsTimeIsOver()
+	{
+		using (StandInServer server = Lobby.EnterPvp())
+		{
+			GameSkillTests.Equip(server, 0, (int)Const.SkillType.PoisonFog);
+			Peer peer = MatchWithPeers(server, GameSlotType.SlotType.FFA2, Pvp.OnClickedFFA2)[0];
+			GameSlotOther other = Other;
+			FrameLoop.pace = false;
+			GameSkillTests.UseCard(0);
+			Lobby.Until(() => other.m_parentScreenEffect.GetComponentsInChildren<PoisonFog>().Any(f => f.IsEnable()), 10);
+			PoisonFog fog = other.m_parentScreenEffect.GetComponentInChildren<PoisonFog>();
+			SkillIcon icon = other.m_gameSlotUI.parentSkillAttack.GetComponentsInChildren<SkillIcon>().Single();
+			Lobby.Until(() => !icon.gameObject.activeSelf);
+			int sendIdx = 1;
+			SendData(peer, ref sendIdx, GameDataType.GameDataType_TurnEnd, w => { });
+			Lobby.Until(() => !fog.gameObject.activeSelf, 10);
+			Assert.Equal("", GameSkillTests.Exceptions);
+			peer.Dispose();
+		}
+	}
 }
