@@ -193,9 +193,10 @@ public class GameSkillTests
 					gauge = System.Math.Max(gauge, me.m_gameSlotUI.comboGaugeCount);
 				});
 				bestCombo = System.Math.Max(bestCombo, combo);
-				if (combo >= 5) fives++;
+				// The turn end counts the turn's combo and starts it again; a turn that the match's end cut off (the AI lost meanwhile) counts nothing.
+				if (combo >= 5 && me.GetCombo() == 0) fives++;
 			}
-			// The balls fly as they may: each combo of 5 or more before the game ends counts for the quest up to its count, a lesser one not.
+			// The balls fly as they may: each combo of 5 or more that reached its turn end counts for the quest up to its count, a lesser one not.
 			Assert.Equal(System.Math.Min(fives - fivesBefore, quest.csvQuestInfo.count), quest.count);
 			Assert.Equal(fives, achievement.count);	// the achievement counts every one
 			Assert.Equal("", Exceptions);
@@ -371,7 +372,7 @@ public class GameSkillTests
 							.Select(i => (BlockBox)i.block).ToArray();
 						before = boxes.Select(b => b.duration).ToArray();
 					}
-					else if (boxes != null && combo >= 3)
+					else if (boxes != null && combo >= 3 && me.GetCombo() == 0)	// the turn end ran: it starts the combo again (a match that ends meanwhile skips it)
 					{
 						Assert.True(me.m_goComboSideWeapon.isPlaying);
 						for (int i = 0; i < boxes.Length; i++)
