@@ -244,7 +244,7 @@ public partial class AdwareManager : MonoBehaviour
 				, System.DateTime.UtcNow.ToString("yyyy/MM/dd HH:mm:ss")
 				, Version.Inst.ShowVersion
 				, SystemInfo.deviceModel
-				, SystemInfo.operatingSystem);
+				, SystemInfo.operatingSystem).Replace(" ", "%20").Replace("\n", "%0D%0A");
 
 		Application.OpenURL(mailto);
 	}
