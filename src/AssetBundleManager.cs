@@ -117,7 +117,16 @@ public class AssetBundleManager : MonoBehaviour
                 xmlUpdate.XmlResolver = null;
                 // Trim drops leading whitespace, because LoadXml rejects anything before the XML
                 // declaration.
-                xmlUpdate.LoadXml(wwwUpdate.text.Trim());
+                try
+                {
+                    xmlUpdate.LoadXml(wwwUpdate.text.Trim());
+                }
+                catch (XmlException)
+                {
+                    Debug.LogError(string.Format("[ResourceUpdate] Parse Error!! : {0}", URLUpdate));
+                    ResourceUpdateLog.Inst.AddLog(string.Format("[ResourceUpdate] Parse Error!! : {0}", URLUpdate));
+                    ret = RetCode.ErrDownXml;
+                }
             }
         }
 
