@@ -68,7 +68,7 @@ public class BlockBoxHidden : BlockBoxSpecial
 	{
 		m_hide = hide;
 		m_goShowUI.SetActive(!m_hide);
-		m_goHideUI.SetActive(false);
+		m_goHideUI.SetActive(m_hide);
 
 		if(!m_hide)
 		{
