@@ -190,6 +190,7 @@ public partial class BlockBoxHole : BlockBoxSpecial
 			if(m_targetCSVBlockInfo == null)
 			{
 				Debug.LogError("[BlockBoxHole] Invalid targetCSVBlockInfo : " + m_paramTargetBlockInfoKey);
+				gameObject.SetActive(false);
 				yield break;
 			}
 			CreatePairHole(m_targetCSVBlockInfo);
