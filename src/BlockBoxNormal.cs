@@ -112,6 +112,9 @@ public class BlockBoxNormal : BlockBox {
 				SetStateIce(param[m_paramIdx]);		m_paramIdx++;
 				m_stateIce.SetStep(param[m_paramIdx]);	m_paramIdx++;
 			}
+			else {
+				m_paramIdx += 2;
+			}
 		}
 	}
 
@@ -186,7 +189,7 @@ public class BlockBoxNormal : BlockBox {
 	// 이펙트
 	//=========================================================================
 	public override void ShowEffectDestroy() {
-		if(m_stateIce.IsFrozen()) {
+		if(m_stateIce && m_stateIce.IsFrozen()) {
 			if(m_effectDestoryIced == null) {
 				Const.Inst.LoadEffect(Const.EffectType.BoxDestroyIced, m_effectParent, m_blockList.effectDepth, out m_effectDestoryIced);
 			}
