@@ -107,8 +107,7 @@ public class BlockBoxRandomPirate : BlockBoxSpecial
         if(m_csvStateList.Count == 0)
         {
             Debug.LogError(string.Format("[BlockBoxRandomPirate] m_csvStateList.Count == 0, Check CSVBlockInfo param key:{0}", csv.key));
-            // With Invalid, StartTurnEnd would index the list with -1, so this box must not reach
-            // a hidden turn end.
+            // With Invalid, StartTurnEnd ends the attack at once.
             m_currState = State.Invalid;
         }
         else
@@ -159,8 +158,13 @@ public class BlockBoxRandomPirate : BlockBoxSpecial
         if (m_hide == true && m_discountStep == DiscountStep.None)
         {
             m_discountStep = DiscountStep.Doing;
-            // State is used as an index into the CSV list, so UpdateWaiting can pick a state
-            // beyond the list's end when it holds fewer than Max entries.
+            // State is used as an index into the CSV list, so a state outside the list ends the
+            // attack at once.
+            if ((int)m_currState < 0 || (int)m_currState >= m_csvStateList.Count)
+            {
+                m_discountStep = DiscountStep.End;
+                return;
+            }
             CSVBlockInfo csvTarget = m_csvStateList[(int)m_currState];
 
             // The target's CSV kind decides the attack, not the State value, so the icon and the
@@ -227,8 +231,9 @@ public class BlockBoxRandomPirate : BlockBoxSpecial
     IEnumerator<YieldInstruction> UpdateWaiting()
     {
         List<State> nextState = new List<State>();
-        // With Max at 3 there are always two candidates, so the branch below always runs.
-        for (int i = 0; i < (int)(State.Max); ++i)
+        // Candidates are limited to states that have a CSV list entry, so the branch below runs
+        // only when the list holds another state.
+        for (int i = 0; i < Mathf.Min((int)(State.Max), m_csvStateList.Count); ++i)
         {            
             if (m_currState == (State)i)
             {
