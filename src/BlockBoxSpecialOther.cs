@@ -545,7 +545,7 @@ public class BlockBoxSpecialOther : BlockBoxSpecial
         {
             Debug.LogError("[BlockBoxSpecialOther] Hole Cannot Find Blank");
             // With no blank cell for a partner, this hole is removed.
-            gameObject.SetActive(false);
+            SetUsed();
         }
     }
 
@@ -572,10 +572,8 @@ public class BlockBoxSpecialOther : BlockBoxSpecial
                         boxSpecialOther.pairHole = this;
                         m_pairHole = boxSpecialOther;
 
-                        // This only leaves the inner loop, so the outer rows keep scanning; a
-                        // later match would not pass the pairHole null check for this box but
-                        // could still relink m_pairHole.
-                        break;
+                        // Stops the whole scan once the first match is linked.
+                        return;
                     }
                 }
             }
