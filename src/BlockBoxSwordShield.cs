@@ -286,6 +286,8 @@ public class BlockBoxSwordShield : BlockBoxSpecial
 
 			m_targetPosInBlockList = Vector2.zero;
 		}
+
+		m_step = NextTurnEndStep.Complete;
 	}
 
 	/// <summary>
