@@ -167,7 +167,10 @@ public class BlockItem : Block
 		for (int i = 0; i < (int)Const.ItemType.Max; i++)
 		{
 			m_goIcon[i].SetActive(i == type);
-			m_goCollider.radius = m_radius[i];
+			if (i == type)
+			{
+				m_goCollider.radius = m_radius[i];
+			}
 		}
 	}
 
