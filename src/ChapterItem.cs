@@ -250,7 +250,10 @@ public class ChapterItem : MonoBehaviour
 		int clearStageNum = 0;
 		for (int j = 0; j < m_stageList.Count; j++)
 		{
-			clearStageNum = Mathf.Max(clearStageNum, m_stageList[j].stageNum);
+			if (m_stageList[j].gameObject.activeSelf)
+			{
+				clearStageNum = Mathf.Max(clearStageNum, m_stageList[j].stageNum);
+			}
 		}
 		if (clearStageNum > UserData.Inst.clearStageNum)
 		{

@@ -241,6 +241,9 @@ public class GameStageTests
 			page.OnClickedTabNormal();
 			FrameLoop.Step();
 			Assert.Equal(new[] { 1, 2 }, shown());
+			// Chapter 1 is cleared and offers its reward; the Hard chapter's sixth stage item stays hidden in it.
+			page.GetComponentsInChildren<ChapterItem>().Single(c => c.chapterNum == 1).OnClickedReward();
+			Lobby.Until(() => PopupManager.Inst.IsActivePopup(PopupManager.PopupType.CardPackResult));
 		}
 	}
 
