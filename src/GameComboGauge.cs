@@ -67,6 +67,7 @@ public class GameComboGauge : MonoBehaviour
 	/// </summary>
 	void OnDisable()
 	{
+		m_isCombine = false;
 		if (m_offenseGaugeUpSoundIdx != -1) 
 		{
 			SoundManager.Inst.StopSfx(m_offenseGaugeUpSoundIdx);
