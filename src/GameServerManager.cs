@@ -661,7 +661,11 @@ public class GameServerManager : MonoBehaviour
 			}
 
 			// 기존 서버와 다른 서버일 경우
-			if (m_matchingServer.ip != m_currServer.ip || m_matchingServer.port != m_currServer.port)
+			if (m_matchingServer == null)
+			{
+				Debug.LogError("[GameServerManager] CoReqMatching, matching server is null");
+			}
+			else if (m_matchingServer.ip != m_currServer.ip || m_matchingServer.port != m_currServer.port)
             {
                 Disconnect();
 
