@@ -945,7 +945,7 @@ public class GameSlot : MonoBehaviour {
 					}
 				}
 				
-				delNum = AddAttackedBlockEmptyPos( blockLastLine, m_csvBlockAttackNormal, m_csvBlockAttackDouble, initDuration );
+				delNum += AddAttackedBlockEmptyPos( blockLastLine, m_csvBlockAttackNormal, m_csvBlockAttackDouble, initDuration );
 			}
 		}
 
