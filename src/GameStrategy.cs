@@ -103,14 +103,14 @@ public class GameUserInfo
         // fall through to the idx comparison.
         if (!a.isEmpty && b.isEmpty) return -1;
         // 내 정보를 맨 앞으로
-        if (a.isMySelf && !b.isMySelf) return +1;
-        // Returning -1 when b is the local player puts a ahead of b, so with List.Sort this pushes
-        // the local player behind other occupied slots, and same-team slots are likewise placed
-        // after other-team slots by the next rule.
-        if (!a.isMySelf && b.isMySelf) return -1;
+        if (a.isMySelf && !b.isMySelf) return -1;
+        // Returning +1 when b is the local player puts b ahead of a, so with List.Sort this brings
+        // the local player ahead of other occupied slots, and same-team slots are likewise placed
+        // before other-team slots by the next rule.
+        if (!a.isMySelf && b.isMySelf) return +1;
         // 내 정보 인덱스와 같은 팀이 바로 뒤로
-        if (a.teamIdx == m_sortTeamIdx && b.teamIdx != m_sortTeamIdx) return +1;
-        if (a.teamIdx != m_sortTeamIdx && b.teamIdx == m_sortTeamIdx) return -1;
+        if (a.teamIdx == m_sortTeamIdx && b.teamIdx != m_sortTeamIdx) return -1;
+        if (a.teamIdx != m_sortTeamIdx && b.teamIdx == m_sortTeamIdx) return +1;
         // 빈슬롯의 인덱스 순서대로
         if (a.idx > b.idx) return 1;
         // Final tie-break on idx keeps the order total and repeatable, since List.Sort is not
@@ -978,7 +978,7 @@ public class GameStrategyPVP : GameStrategy
             return GameStage.Inst.gameSlotMySelf.gameResultRankByServer;
         }
 
-        int rank = 0;
+        int rank = 1;
         for (int i = 0; i < 4; i++)
         {
             if (GameStage.Inst.gameSlots[i].isMySelf) continue;

@@ -86,6 +86,8 @@ public class AiTests
 			int elo = UserData.Inst.eloNum;
 			((PagePVP)LobbyStage.Inst.pageList.pageList[(int)LobbyStage.Page.PVP]).OnClickedFFA2();
 			Lobby.Until(() => Lobby.InGame(GameMode.PVPUserAI, GameStage.Status.WaitInput));
+			// The match intro shows the player first.
+			Assert.Equal(UserData.Inst.nickName, FadeInOutManager.Inst.m_goMatchMode[(int)GameSlotType.SlotType.FFA2].m_userInfo[0].m_goName.text);
 			Play(true, () => Ais.All(s => s.state == GameSlot.State.Lose));
 
 			// The server's result, sent when it has the AI seat's loss, shows the win.
