@@ -113,6 +113,7 @@ public class LobbyStage : MonoBehaviour
 		}
 
 		m_goTweenPageTransition.gameObject.SetActive(false);
+		m_isPlayingTransition = false;
 
 		StartCoroutine("Init");
 	}

@@ -191,7 +191,14 @@ public class GameStageTests
 	{
 		using (Lobby.Enter())
 		{
-			PlayFromChapterList(1);
+			// A menu tap while the lobby fades out to the stage: the lobby goes before the page's transition ends.
+			LobbyStage.Inst.SetPage(LobbyStage.Page.Stage, false);
+			StageItem(1).OnClickedStage();
+			ActivePopup<StageInfoPopup>(PopupManager.PopupType.StageInfo).OnClickedPlay();
+			Lobby.Until(() => FadeInOutManager.Inst.isPlayingFadeOut);
+			FrameLoop.Step(5);
+			LobbyStage.Inst.SetPage(LobbyStage.Page.Shop);
+			Lobby.Until(() => Lobby.InGame(GameMode.Stage, GameStage.Status.WaitInput));
 			GameStage stage = GameStage.Inst;
 			Func<Vector3[]> balls = () => stage.gameSlotMySelf.userBall.parentBall.GetComponentsInChildren<Ball>().Select(b => b.transform.position).ToArray();
 			Shoot(Vector2.up);
