@@ -126,7 +126,7 @@ public class MineSoldier : MonoBehaviour
 	{
 		m_state = state;
 		// Started by name, so a running sequence can be stopped by the same string; the Create
-		// state starts Default itself after two seconds.
+		// state starts Default itself after two seconds unless the state has moved on.
 		StartCoroutine("ShowState", state);		
 	}
 
@@ -156,7 +156,10 @@ public class MineSoldier : MonoBehaviour
 					// 등장
 					SoundManager.Inst.PlaySfx(Const.SoundType.SkillMineSoldierSet);
 					yield return new WaitForSeconds(2.0f);
-					SetState(State.Default);
+					if (m_state == State.Create)
+					{
+						SetState(State.Default);
+					}
 				}
 				break;
 			case State.Default:
