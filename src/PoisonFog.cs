@@ -34,7 +34,7 @@ public class PoisonFog : MonoBehaviour
 		}
 		m_tweenEnable.enabled = false;
 		// Starts at the scale tween's from value so the first show begins at the start point.
-		transform.localPosition = m_tweenEnable.from;
+		transform.localScale = m_tweenEnable.from;
 	}
 
 	public bool IsEnable()
@@ -45,6 +45,7 @@ public class PoisonFog : MonoBehaviour
 	public void SetEnable()
 	{
 		m_tweenEnable.enabled = true;
+		m_tweenEnable.ResetToBeginning();
 		for (int i = 0; i < m_tweenDisable.Count; i++)
 		{
 			m_tweenDisable[i].enabled = false;
