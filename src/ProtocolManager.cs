@@ -246,7 +246,7 @@ public class ProtocolManager : MonoBehaviour
 		}
 		
 		// 실패 루틴 처리
-		Inst.isGetVersion = true;
+		Inst.isGetVersion = false;
 		Inst.getVersion = GetVersionState.Error;
 	}
 
