@@ -265,10 +265,10 @@ public class SoundManager : MonoBehaviour
             {
                 for (int i = 0; i < m_audioSfx.Count; ++i)
                 {
-                    // Play restarts a source from the start; only looping sources that still
-                    // report playing are restarted.
-                    if( m_audioSfx[i].loop && m_audioSfx[i].isPlaying )
-                        m_audioSfx[i].Play();
+                    // UnPause resumes a paused source where it left off; only looping sources are
+                    // resumed.
+                    if( m_audioSfx[i].loop )
+                        m_audioSfx[i].UnPause();
                 }
             }
         }
