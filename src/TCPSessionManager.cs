@@ -164,8 +164,10 @@ public class TCPSessionManager : MonoBehaviour
 
     void OnConnected(IPEndPoint address)
     {
-        if (_onConnectedCallback != null)
-            _onConnectedCallback(true);
+        OnNetConnected callback = _onConnectedCallback;
+        _onConnectedCallback = null;
+        if (callback != null)
+            callback(true);
 
         _netstate = enNetworkState.Connected;
     }
