@@ -153,8 +153,7 @@ class TCPSession : IDisposable
         }
         catch (SocketException ex)
         {
-            // Only NotConnected is reported; other connect errors queue no event.
-            if (ex.SocketErrorCode == SocketError.NotConnected)
+            // Every connect error is reported as ConnectFailed.
             {
                 lock (_netEventQueue)
                 {
@@ -325,6 +324,10 @@ class TCPSession : IDisposable
                 }
             }
         }
+        catch (ObjectDisposedException)
+        {
+            // The socket was closed locally by Disconnect.
+        }
     }
 
     /// <summary>
@@ -333,6 +336,8 @@ class TCPSession : IDisposable
     /// </summary>
     private void _OnSendCallBack(IAsyncResult IAR)
     {
+        try
+        {
         int nSent = _socket.EndSend(IAR);
         
         lock (_sendQueue)
@@ -351,6 +356,21 @@ class TCPSession : IDisposable
             {
                 throw new ArgumentException("_OnSendCallBack Sentbyte missmatch");
             }
+        }
+        }
+        catch (SocketException ex)
+        {
+            lock (_netEventQueue)
+            {
+                var netEvent = new NxTCPNetEvent();
+                netEvent.evtType = NxTCPNetEvent.EvtType.SocketError;
+                netEvent.szMsg = ex.ToString();
+                _netEventQueue.Add(netEvent);
+            }
+        }
+        catch (ObjectDisposedException)
+        {
+            // The socket was closed locally by Disconnect.
         }
     }
     
