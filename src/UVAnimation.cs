@@ -107,8 +107,8 @@ public class UVAnimation : MonoBehaviour
     {
         m_currIndex = index;
 
-        int x = index % m_uvTileX;
-        int y = index / m_uvTileX;
+        int x = index % m_uvTileY;
+        int y = index / m_uvTileY;
         // UV origin is bottom-left, so row 0 is placed at the top. On a 4 by 4 sheet, index 5 is
         // column 1, row 1, giving offset (0.25, 0.5).
         Vector2 uv = new Vector2(x*m_size.x,1-m_size.y-y*m_size.y);
