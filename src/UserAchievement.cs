@@ -106,7 +106,7 @@ public class UserAchievement
 			if ( list[i].achiType == (int)type )
 			{
 				//해당업적 완료체크
-				if ( IsAlreadyComplete( i ) )
+				if ( IsAlreadyComplete( list[i].key ) )
 					continue;
 
 				if ( IsComplete( list[i] ) )
