@@ -209,7 +209,7 @@ public class PageStage : PageListPage
 
             // chapterCount stays 0 when the chapter is not in the current tab's list, which
             // scrolls to the top.
-            for (int i = 0; i < m_chapterItemList.Count; ++i)
+            for (int i = 0; i < m_chapterCount; ++i)
             {
                 if (csvStageData.chapterNum == m_chapterItemList[i].chapterNum)
                 {
