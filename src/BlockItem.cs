@@ -56,7 +56,6 @@ public class BlockItem : Block
 			m_effectDestroyType = Const.EffectType.ItemDestroy;
 		}
 
-		// [#111295]
 		base.Init(blockList, x, y, csv, initDuration, showCreateEffect);
 
 		// Init

@@ -54,7 +54,7 @@ public class GameSlotType
 	}
 	static float[] m_slotChangeAIWaitTime = null;
 
-	// #28538 PVP AI 에서 초보자수 받은 횟수 
+	// PVP AI 에서 초보자수 받은 횟수 
 	public static float[] SlotChangeAIWaitTimeBeginner
 	{
 		get
@@ -122,7 +122,7 @@ public class GameSlotType
 		{
 			// Relies on the spawn-percent and attack-ratio keys being contiguous in SlotType
 			// order.
-			int key = (int)(CSVSystemValue.Key.GameAttackedBlockSpawnPercent_FFA1 + i);		// ##11
+			int key = (int)(CSVSystemValue.Key.GameAttackedBlockSpawnPercent_FFA1 + i);
 			int value = (int)CSVManager.Inst.GetSystemValue((CSVSystemValue.Key)key);
 			m_attackedBlockInitDurationPercent[i] = value;
 		}

@@ -56,7 +56,6 @@ public class AiTests
 
 	static GameSlot[] Ais { get { return Stage.gameSlots.Where(s => s != Stage.gameSlotMySelf && s.state != GameSlot.State.Empty).ToArray(); } }
 
-	// #32
 	[Fact]
 	public void FFA4TrainingEndsFromTheLoseUIWhileTheAIsPlayOn()
 	{
@@ -77,7 +76,6 @@ public class AiTests
 		}
 	}
 
-	// #20
 	[Fact]
 	public void AnAIGameStandsInForASlowMatchAndTheServerKeepsItsResultOnceTheAIsAreOut()
 	{

@@ -163,7 +163,6 @@ public class LobbyTests
 		Assert.Empty(Engine.Errors);
 	}
 
-	// #52
 	[Fact]
 	public void EveryAchievementRowIsOfATypeTheGameCounts()
 	{

@@ -7,7 +7,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-// Rewards (jobs 27, 36, 50-52 and the gifts of get_userreward.php at login) through the lobby's own popups and items,
+// Rewards (chapter, grade, attendance, quest and achievement rewards and the gifts of get_userreward.php at login) through the lobby's own popups and items,
 // against the stand-in servers: what UserData and the server's player hold afterwards.
 public class RewardTests
 {

@@ -140,7 +140,6 @@ public class ServerTests
 			Assert.Empty(Engine.Errors);
 		}
 	}
-	// #9
 	[Fact]
 	public void ASaveOverAnotherSessionsLaterSaveIsRefusedAndTheReloginLoadsTheServersData()
 	{

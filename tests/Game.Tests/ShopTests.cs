@@ -4,8 +4,8 @@ using GameServer;
 using UnityEngine;
 using Xunit;
 
-// Shop jobs (jobs.md §1.8) through PageShop's click handlers against the stand-in servers.
-// Job 49 (package offer) is off: Content.isEnablePackageShop is false.
+// The shop's purchases and card packs through PageShop's click handlers against the stand-in servers.
+// The package offer is off: Content.isEnablePackageShop is false.
 public class ShopTests
 {
 	static int Cards() { return UserData.Inst.inven.skillData.Sum(s => s.count); }

@@ -38,7 +38,6 @@ public class SkillTests
 
 	static bool Shows(PopupManager.PopupType type) => PopupManager.Inst.IsActivePopup(type);
 
-	// #38
 	[Fact]
 	public void InspectingACardOpensItsInfoAndClearsItsNewMark()
 	{
@@ -84,7 +83,6 @@ public class SkillTests
 		}
 	}
 
-	// #39
 	[Fact]
 	public void EquippingACardFillsTheSlotAndLeavingThePageSavesItOnTheServer()
 	{
@@ -106,7 +104,6 @@ public class SkillTests
 		}
 	}
 
-	// #40
 	[Fact]
 	public void LevellingUpSpendsCoinsAndRaisesTheLevelHereAndOnTheServer()
 	{
@@ -153,7 +150,6 @@ public class SkillTests
 		}
 	}
 
-	// #41
 	[Fact]
 	public void SkillPreviewOpensTheSkillsUrlOnlyOnYes()
 	{
@@ -184,7 +180,6 @@ public class SkillTests
 		}
 	}
 
-	// #65
 	[Fact]
 	public void TutorialMatchOneIsWonAgainstTheAIAndTheStepMovesOn()
 	{
@@ -200,7 +195,6 @@ public class SkillTests
 		}
 	}
 
-	// #66
 	[Fact]
 	public void TutorialCardPacksGiveCardsAndCompleteTheTutorial()
 	{
@@ -267,7 +261,7 @@ public class SkillTests
 		FrameLoop.Step(15);	// the rest of the transition
 	}
 
-	// #67: the menu leads the tutorial from the first card pack through the Skill page's level-up to match 2.
+	// The menu leads the tutorial from the first card pack through the Skill page's level-up to match 2.
 	[Fact]
 	public void TheMenuLeadsTheTutorialFromTheFirstPackThroughTheSkillLevelUpToMatchTwo()
 	{

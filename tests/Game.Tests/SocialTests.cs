@@ -108,7 +108,7 @@ public class SocialTests
 		Assert.Empty(Engine.Errors);
 	}
 
-	// #29/#31/#53/#74: the login links the player to the login server.
+	// The login links the player to the login server.
 	[Fact]
 	public void ALoggedInPlayerIsOnlineForAFriendAtOnceAndReceivesTheirInvitation()
 	{
@@ -328,7 +328,7 @@ public class SocialTests
 		Assert.Equal(language, ExLocalization.Instance.CurrentLanguage);
 	}
 
-	// #62: each language's table holds that language.
+	// Each language's table holds that language.
 	[Fact]
 	public void ChoosingKoreanSimplifiedChineseOrJapaneseSavesItAndRelabelsTheScreenInThatLanguage()
 	{

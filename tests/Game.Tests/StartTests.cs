@@ -43,7 +43,6 @@ public class StartTests
 		}
 	}
 
-	// #1
 	[Fact]
 	public void MaintenanceShowsItsNoticeWhoseOkGoesBackToTheLoginWhichRetries()
 	{
@@ -79,7 +78,6 @@ public class StartTests
 		}
 	}
 
-	// #8
 	[Fact]
 	public void TheLoginSendsTheLoginAndRoleLoginLogsToTheAnalyticsServer()
 	{
@@ -91,7 +89,6 @@ public class StartTests
 		}
 	}
 
-	// #2
 	[Fact]
 	public void AResourceUpdateDownloadsTheBundlesAndKeepsTheirList()
 	{
