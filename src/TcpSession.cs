@@ -154,14 +154,12 @@ class TCPSession : IDisposable
         catch (SocketException ex)
         {
             // Every connect error is reported as ConnectFailed.
+            lock (_netEventQueue)
             {
-                lock (_netEventQueue)
-                {
-                    var netEvent = new NxTCPNetEvent();
-                    netEvent.evtType = NxTCPNetEvent.EvtType.ConnectFailed;
-                    netEvent.szMsg = ex.ToString();
-                    _netEventQueue.Add(netEvent);
-                }
+                var netEvent = new NxTCPNetEvent();
+                netEvent.evtType = NxTCPNetEvent.EvtType.ConnectFailed;
+                netEvent.szMsg = ex.ToString();
+                _netEventQueue.Add(netEvent);
             }
         }
     }
@@ -338,25 +336,25 @@ class TCPSession : IDisposable
     {
         try
         {
-        int nSent = _socket.EndSend(IAR);
+            int nSent = _socket.EndSend(IAR);
         
-        lock (_sendQueue)
-        {
-            if (_sendQueue[0].Count == nSent)
+            lock (_sendQueue)
             {
-                _sendQueue.RemoveAt(0);
-                
-                if (_sendQueue.Count > 0)
+                if (_sendQueue[0].Count == nSent)
                 {
-                    ArraySegment<byte> arr = _sendQueue[0];
-                    _socket.BeginSend(arr.Array, arr.Offset, arr.Count, 0, _OnSendCallBack, null);
+                    _sendQueue.RemoveAt(0);
+                
+                    if (_sendQueue.Count > 0)
+                    {
+                        ArraySegment<byte> arr = _sendQueue[0];
+                        _socket.BeginSend(arr.Array, arr.Offset, arr.Count, 0, _OnSendCallBack, null);
+                    }
+                }
+                else
+                {
+                    throw new ArgumentException("_OnSendCallBack Sentbyte missmatch");
                 }
             }
-            else
-            {
-                throw new ArgumentException("_OnSendCallBack Sentbyte missmatch");
-            }
-        }
         }
         catch (SocketException ex)
         {
