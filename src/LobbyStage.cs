@@ -441,7 +441,7 @@ public class LobbyStage : MonoBehaviour
 		{
 			if (i == mySlotIndex)
 			{
-				int state = (int)NetworkState.NPC;
+				int teamIdx = (int)NetworkState.NPC;
 				int[] skill = new int[3];
 				int[] level = new int[3];
 
@@ -451,7 +451,7 @@ public class LobbyStage : MonoBehaviour
 					skill[j] = data.skillId;
 					level[j] = data.level;
 				}
-				users[i] = new GameUserInfo(i, UserData.Inst.memberNo, state, true, UserData.Inst.nickName, UserData.Inst.countryCode, UserData.Inst.eloNum, skill, level);
+				users[i] = new GameUserInfo(i, UserData.Inst.memberNo, teamIdx, true, UserData.Inst.nickName, UserData.Inst.countryCode, UserData.Inst.eloNum, skill, level);
 			}
 			else
 			{

@@ -256,9 +256,9 @@ public class PageTutorial : PageListPage
         {
             ShowEffectNone();
 
-            int type00 = (int) CSVManager.Inst.GetSystemValue(CSVSystemValue.Key.TutorialCardPack01_SkillType00);
-            SkillData genesis;
-            Const.InvenSkillStatus invenType = UserData.Inst.GetInvenSkillStatus(type00, out genesis);
+            int skillId = (int) CSVManager.Inst.GetSystemValue(CSVSystemValue.Key.TutorialCardPack01_SkillType00);
+            SkillData skillData;
+            Const.InvenSkillStatus invenType = UserData.Inst.GetInvenSkillStatus(skillId, out skillData);
 
             bool isMoveDeck = false;
 
@@ -267,7 +267,7 @@ public class PageTutorial : PageListPage
             if (invenType == Const.InvenSkillStatus.LevelUpAndEquip ||
                 invenType == Const.InvenSkillStatus.LevelUpAndUnequip)
             {
-                if (genesis.count >= genesis.GetSkillCountForNextLevel())
+                if (skillData.count >= skillData.GetSkillCountForNextLevel())
                 {
                     isMoveDeck = true;
                 }

@@ -9,8 +9,7 @@ public class RatingPopup : Popup
     
     private void LateUpdate()
     {
-		bool sibal = true;
-        m_goChecked.SetActive(UserData.Inst.userStuff.showRatingIgnore == sibal);
+        m_goChecked.SetActive(UserData.Inst.userStuff.showRatingIgnore);
     }
 
     public void OnClickedYes()
