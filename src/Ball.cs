@@ -86,7 +86,7 @@ public class Ball : MonoBehaviour
 
 	public void ShotRandomForce(int ballIdx, bool checkCollisionCount)
 	{
-		float angle = Random.Range(0f, 360f) * Mathf.PI / 180f;
+		float angle = Random.Range(0f, 360f) * Mathf.Deg2Rad;
 		Shot(new Vector2(Mathf.Cos(angle), Mathf.Sin(angle)), ballIdx, checkCollisionCount);
 		m_ignoreCollisionWallBottom = false;
 	}

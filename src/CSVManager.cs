@@ -236,7 +236,7 @@ public class CSVManager
 				stageFixedTable.Add( stageNum, info );
 			}
 			info.blockCount += I( r[3] );
-			CSVStageFixedTable.StageRow[] cells = new CSVStageFixedTable.StageRow[7];
+			CSVStageFixedTable.StageRow[] cells = new CSVStageFixedTable.StageRow[GameValue.BBTAN_BLOCK_COUNT_X];
 			for( int i = 0; i < cells.Length; ++i )
 			{
 				cells[i] = new CSVStageFixedTable.StageRow();

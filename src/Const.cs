@@ -18,15 +18,15 @@ public class Const
 	}
 
 	// Board: 7 columns x 9 rows, 122 units per cell.
-	public const int BLOCK_MAX_X = 7;
-	public const int BLOCK_MAX_Y = 9;
+	public const int BLOCK_MAX_X = GameValue.BBTAN_BLOCK_COUNT_X;
+	public const int BLOCK_MAX_Y = GameValue.BBTAN_BLOCK_COUNT_Y;
 	public const int BlockListWidth = BLOCK_MAX_X;
 	public const int BlockListHeight = BLOCK_MAX_Y;
 	public const int BlockListX = BLOCK_MAX_X;
 	public const int BlockListY = BLOCK_MAX_Y - 1;		// index of the last row
-	public const int BLOCK_WIDTH_INTERVAL = 122;
-	public const float BlockBoxWidthHalf = 61f;
-	public const float BlockBoxHeightHalf = 61f;
+	public const int BLOCK_WIDTH_INTERVAL = GameValue.BBTAN_BLOCK_WIDTH;
+	public const float BlockBoxWidthHalf = BLOCK_WIDTH_INTERVAL / 2f;
+	public const float BlockBoxHeightHalf = BLOCK_WIDTH_INTERVAL / 2f;
 	public const float RevisedWidth = BLOCK_WIDTH_INTERVAL * BLOCK_MAX_X;
 	public const float BlockDropSpeed = 1220f;			// units per second
 	public const int AttackedLimitCount = 12;			// two rows of 6 attacked boxes
@@ -175,7 +175,7 @@ public class Const
 	// Item blocks cast their blockIndex to this; Max sizes the per-type arrays.
 	public enum ItemType { None = -1, Line_UD = 0, Line_LR, PowerBooster, TurnChange, RandomBounce, RandomBounceLooping, Max }
 
-	public enum ComboGaugeStep { Max = 3 }		// GameValue.ComboGaugeStepMax
+	public enum ComboGaugeStep { Max = GameValue.ComboGaugeStepMax }
 
 	// Runs reached by offset keep their room.
 	public enum EffectType

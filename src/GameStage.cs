@@ -325,7 +325,7 @@ public class GameStage : MonoBehaviour, IGamePlayInput
 			float dragged = Vector2.Angle(Vector2.right, delta);
 			for (int i = 0; i < count; i++)
 			{
-				float angle = Mathf.Min(Mathf.Max(dragged + (i - (count - 1) / 2f) * MultiShotAngle, angleMin), 180f - angleMin) * Mathf.PI / 180f;
+				float angle = Mathf.Min(Mathf.Max(dragged + (i - (count - 1) / 2f) * MultiShotAngle, angleMin), 180f - angleMin) * Mathf.Deg2Rad;
 				shotForce.Add(new Vector2(Mathf.Cos(angle), Mathf.Sin(angle)));
 			}
 		}

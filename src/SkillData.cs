@@ -6,7 +6,7 @@ using UnityEngine;
 /// </summary>
 public class SkillData
 {
-    public const int MaxSkillCount = 3;
+    public const int MaxSkillCount = Const.SkillSlotCount;
 
     private CSVSkillInfo m_csv;
 

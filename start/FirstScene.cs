@@ -46,7 +46,7 @@ public static class FirstScene
 		{ "FadeInOutManager.m_goMatchMode", (int)GameSlotType.SlotType.Max }, { "FadeInOutManager.m_goMatchGameStageInOut", (int)GameSlotType.SlotType.Max },
 		{ "Notice.m_goButton", "Type" }, { "StageInfoPopup.m_goSkillLocked", Const.SkillSlotMax }, { "CardPackResultPopup.m_goState", "State" },
 		{ "FriendPopup.m_goTabOn", "Tab" }, { "FriendPopup.m_goTabOff", "Tab" }, { "AttendPopup.m_parentAttendNormal", 4 }, { "AttendPopup.m_parentAttendSpecial", 4 },
-		{ "GameStage.m_goGameSlotOthers", 3 }, { "AtlasManager.m_gameBgs", 1 }, { "AtlasManager.m_skillIcons", 1 },
+		{ "GameStage.m_goGameSlotOthers", Const.MaxOppSlotMax }, { "AtlasManager.m_gameBgs", 1 }, { "AtlasManager.m_skillIcons", 1 },
 		{ "BlockItem.m_goIcon", (int)Const.ItemType.Max }, { "BlockItem.m_radius", (int)Const.ItemType.Max },
 		{ "FadeInOutMatchUserInfo.m_parentSkillCard", Const.SkillSlotMax }, { "GameSlotUIOther.m_goStateUI", 7 },
 		{ "GameSlotUIOther.m_goGameFrame", "GameFrame" }, { "GameSlotUIOther.m_goGameTeam", "TeamIcon" },

@@ -285,7 +285,7 @@ public class GameSkillTests
 				UseCard(card);
 				SkillData skill = Me.lastUseSkillData;
 				System.Collections.Generic.Dictionary<Vector2, int> before = Boxes();
-				Vector2 target = before.Keys.First(p => p.y >= 1 && p.y <= 7), other = before.Keys.Last(p => p.y >= 1 && p.y <= 7);
+				Vector2 target = before.Keys.First(p => p.y >= 1 && p.y <= Const.BlockListY - 1), other = before.Keys.Last(p => p.y >= 1 && p.y <= Const.BlockListY - 1);
 				Stage.Press(true, Me.blockList.list[(int)other.y, (int)other.x].block.transform.position, Vector2.zero);
 				Stage.Drag(Me.blockList.list[(int)target.y, (int)target.x].block.transform.position, Vector2.zero);
 				Stage.Press(false, Vector2.zero, Vector2.zero);
@@ -311,7 +311,7 @@ public class GameSkillTests
 			int percent = Me.lastUseSkillData.GetParam(2);
 			System.Collections.Generic.Dictionary<Vector2, int> boxes = Boxes();
 			System.Func<Vector2, int> kind = p => Me.blockList.list[(int)p.y, (int)p.x].csvBlockInfo.demolitionManType;
-			System.Func<Vector2, Vector2[]> sameKind = at => boxes.Keys.Where(p => p != at && p.y >= 1 && p.y <= 7 && kind(p) == kind(at)).ToArray();
+			System.Func<Vector2, Vector2[]> sameKind = at => boxes.Keys.Where(p => p != at && p.y >= 1 && p.y <= Const.BlockListY - 1 && kind(p) == kind(at)).ToArray();
 			Vector2 pick = boxes.Keys.OrderBy(p => -sameKind(p).Length).First();
 			Vector2[] same = sameKind(pick);
 			Stage.Press(true, Me.blockList.list[(int)pick.y, (int)pick.x].block.transform.position, Vector2.zero);

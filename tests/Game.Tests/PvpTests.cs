@@ -290,8 +290,8 @@ public class PvpTests
 			AiTests.Training(p => p.OnClickedFFA2);
 			GameSlot ai = GameStage.Inst.gameSlots.Single(s => s != GameStage.Inst.gameSlotMySelf && s.state != GameSlot.State.Empty);
 			// Both boards start with the same line, and the AI holds the cards it was dealt.
-			Assert.Equal(Enumerable.Range(0, 7).Select(x => GameStage.Inst.blockListMySelf.list[0, x].csvBlockInfo), Enumerable.Range(0, 7).Select(x => ai.blockList.list[0, x].csvBlockInfo));
-			Assert.Equal(GameStage.Inst.gameStrategy.gameUserInfo[ai.slotIdx].skillId, Enumerable.Range(0, 3).Select(i => ai.gameSkillList.GetSkillData(i).skillId));
+			Assert.Equal(Enumerable.Range(0, GameValue.BBTAN_BLOCK_COUNT_X).Select(x => GameStage.Inst.blockListMySelf.list[0, x].csvBlockInfo), Enumerable.Range(0, GameValue.BBTAN_BLOCK_COUNT_X).Select(x => ai.blockList.list[0, x].csvBlockInfo));
+			Assert.Equal(GameStage.Inst.gameStrategy.gameUserInfo[ai.slotIdx].skillId, Enumerable.Range(0, SkillData.MaxSkillCount).Select(i => ai.gameSkillList.GetSkillData(i).skillId));
 			AiTests.Play(true, () => GameStage.Inst.status == GameStage.Status.ShowGameResultMySelf);
 			Assert.True(ai.blockList.IsGameOver());
 			Assert.Equal((GameSlot.State.Win, GameSlot.State.Lose), (GameStage.Inst.gameSlotMySelf.state, ai.state));
@@ -381,9 +381,9 @@ public class PvpTests
 			// ComboAttack: sendIdx, combo, attack by combo, attack, two amplifiers, a Mirror flag per slot. The
 			// player takes the attack; a Mirror sends it back. AttackDiscountByCreateBlock: sendIdx, discount.
 			GameSlot mySelf = GameStage.Inst.gameSlotMySelf;
-			SendData(peer, ref sendIdx, GameDataType.GameDataType_ComboAttack, w => { w.Encode2(6); w.Encode2(6); w.Encode2(5); w.Encode2(5); w.Encode2(0); w.Encode2(0); for (int i = 0; i < 4; i++) w.Encode1(0); });
+			SendData(peer, ref sendIdx, GameDataType.GameDataType_ComboAttack, w => { w.Encode2(6); w.Encode2(6); w.Encode2(5); w.Encode2(5); w.Encode2(0); w.Encode2(0); for (int i = 0; i < Const.PlayerSlotMax; i++) w.Encode1(0); });
 			Lobby.Until(() => mySelf.currAttackedCount == 5);
-			SendData(peer, ref sendIdx, GameDataType.GameDataType_ComboAttack, w => { w.Encode2(8); w.Encode2(6); w.Encode2(4); w.Encode2(4); w.Encode2(0); w.Encode2(0); for (int i = 0; i < 4; i++) w.Encode1((byte)(i == mySelf.slotIdx ? 1 : 0)); });
+			SendData(peer, ref sendIdx, GameDataType.GameDataType_ComboAttack, w => { w.Encode2(8); w.Encode2(6); w.Encode2(4); w.Encode2(4); w.Encode2(0); w.Encode2(0); for (int i = 0; i < Const.PlayerSlotMax; i++) w.Encode1((byte)(i == mySelf.slotIdx ? 1 : 0)); });
 			Lobby.Until(() => other.currAttackedCount == 4);
 			SendData(peer, ref sendIdx, GameDataType.GameDataType_AttackDiscountByCreateBlock, w => { w.Encode2(9); w.Encode2(3); });
 			Lobby.Until(() => other.currAttackedCount == 1);
@@ -546,7 +546,7 @@ public class PvpTests
 
 				// The peer's turn: a card on the player (its Wall on odd turns, its Gravity on even ones, at level 5: 7 boxes each)
 				// till the card's icon shows, its shot, its oldest box ended (its combo), its turn end and two new boxes.
-				int x0 = turn % 7, x1 = (turn + 3) % 7, card = turn % 2 * 2;
+				int x0 = turn % GameValue.BBTAN_BLOCK_COUNT_X, x1 = (turn + 3) % GameValue.BBTAN_BLOCK_COUNT_X, card = turn % 2 * 2;
 				if (!lost)
 				{
 					SendData(peer, ref sendIdx, GameDataType.GameDataType_UseSkill, w => { w.Encode1((byte)card); w.Encode2((ushort)peer.Player.SkillSlots[card]); w.Encode2(0); });
