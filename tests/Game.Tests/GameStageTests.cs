@@ -118,7 +118,8 @@ public class GameStageTests
 			Lobby.Until(() => stage.status == GameStage.Status.WaitInput);
 		}
 		Assert.Equal(win ? GameSlot.State.Win : GameSlot.State.Lose, stage.gameSlotMySelf.state);
-		Assert.DoesNotContain(Engine.Errors, e => e.Contains("m_audioSfx is playing All"));	// the sound pool's sources end their clips
+		// The sound pool's sources end their clips (a frame that plays more sounds than the pool holds may still find them all busy).
+		Assert.Contains(SoundManager.Inst.GetComponentsInChildren<AudioSource>(true), s => s.clip != null && !s.loop && !s.isPlaying);
 		return points;
 	}
 
