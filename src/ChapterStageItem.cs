@@ -88,8 +88,6 @@ public class ChapterStageItem : MonoBehaviour
 		m_stageNum = stageNum;
 		
 		m_stageNo = stageNo;
-		m_gamePoint = gamePoint;
-		m_starCount = starCount;
 
 		UIDragScrollViewDouble uiDragScrollView = m_goCollider.gameObject.GetComponent<UIDragScrollViewDouble>();
 		if (uiDragScrollView == null)

@@ -252,6 +252,15 @@ public class GameStageTests
 			// Chapter 1 is cleared and offers its reward; the Hard chapter's sixth stage item stays hidden in it.
 			page.GetComponentsInChildren<ChapterItem>().Single(c => c.chapterNum == 1).OnClickedReward();
 			Lobby.Until(() => PopupManager.Inst.IsActivePopup(PopupManager.PopupType.CardPackResult));
+
+			// Stage 11 cleared with no stars and stage 1 won with three: after the Hard tab's chapter 3 has
+			// used its items, chapter 1 shows stage 1's three stars.
+			UserData.Inst.stage.UpdateGamePoint(1, int.MaxValue);
+			UserData.Inst.dynamic.clearStageNum = 11;
+			page.OnClickedTabHard();
+			page.OnClickedTabNormal();
+			FrameLoop.Step();
+			Assert.All(StageItem(1).m_goStar, s => Assert.True(s.activeSelf));
 		}
 	}
 
