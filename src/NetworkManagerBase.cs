@@ -190,13 +190,13 @@ public class NetworkManagerBase : MonoBehaviour {
 						case -9999:
 						{
 							ResponseFail( returnCode );
-							m_success = true;
+							m_success = false;
 						}
 						break;
 						
 						default:
 						{
-							m_success = false;
+							m_success = true;
 							// Any other code keeps the waiting flag set, so later requests block
 							// until GetResponseXml reads this reply.
 							m_waitingServerResponse = true;
