@@ -65,13 +65,13 @@ public class SkillCharCut : MonoBehaviour {
 
 					tween.PlayTweenOpenAnim();
 					int i = 0;
-					// i advances only when a prefab exists, so a skill with no prefab shifts the
-					// next one into its parent slot.
+					// i advances past every skill, so a skill with no prefab leaves its parent slot
+					// empty.
 					if (skillData[i].csv.prefabGameCut != null) {
 						var go = NGUITools.AddChild(parent[i], skillData[i].csv.prefabGameCut);
 						m_skillCut.Add(go.GetComponent<GameSkillCut>());
-						i++;
 					}
+					i++;
 				}
 				break;
 			case 2 :
@@ -88,13 +88,13 @@ public class SkillCharCut : MonoBehaviour {
 					if (skillData[i].csv.prefabGameCut != null) {
 						var go = NGUITools.AddChild(parent[i], skillData[i].csv.prefabGameCut);
 						m_skillCut.Add(go.GetComponent<GameSkillCut>());
-						i++;
 					}
+					i++;
 					if (skillData[i].csv.prefabGameCut != null) {
 						var go = NGUITools.AddChild(parent[i], skillData[i].csv.prefabGameCut);
 						m_skillCut.Add(go.GetComponent<GameSkillCut>());
-						i++;
 					}
+					i++;
 				}
 				break;
 			case SkillCharCutMax :
@@ -111,18 +111,18 @@ public class SkillCharCut : MonoBehaviour {
 					if (skillData[i].csv.prefabGameCut != null) {
 						var go = NGUITools.AddChild(parent[i], skillData[i].csv.prefabGameCut);
 						m_skillCut.Add(go.GetComponent<GameSkillCut>());
-						i++;
 					}
+					i++;
 					if (skillData[i].csv.prefabGameCut != null) {
 						var go = NGUITools.AddChild(parent[i], skillData[i].csv.prefabGameCut);
 						m_skillCut.Add(go.GetComponent<GameSkillCut>());
-						i++;
 					}
+					i++;
 					if (skillData[i].csv.prefabGameCut != null) {
 						var go = NGUITools.AddChild(parent[i], skillData[i].csv.prefabGameCut);
 						m_skillCut.Add(go.GetComponent<GameSkillCut>());
-						i++;
 					}
+					i++;
 				}
 				break;
 		}
