@@ -218,13 +218,13 @@ public class EffectParticle : MonoBehaviour
     //タイムスケール無視のパーティクルエフェクトなら
     if( m_play && m_ignoreTimeScale )
     {
+      float elapsedTime = Time.realtimeSinceStartup - m_lastTime;
       for( int i = 0 ; i < m_particle.Count ; i++ )
       {
-        float elapsedTime = Time.realtimeSinceStartup - m_lastTime;
         // Advances by real elapsed time so the effect keeps going when Time.timeScale is 0.
         m_particle[ i ].Simulate( elapsedTime , true , false );
-        m_lastTime = Time.realtimeSinceStartup;
       }
+      m_lastTime = Time.realtimeSinceStartup;
     }
 
     // A looping effect with playingTime above zero stops and hides itself after that many seconds.
