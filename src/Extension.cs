@@ -238,17 +238,16 @@ public static class Extension
     }
 
     /// <summary>
-    /// Color is a struct passed by value, so these assignments change only the local copy and the
-    /// caller's colour stays as it was.
+    /// Color is a struct, so these take the caller's colour by reference and change it in place.
     /// </summary>
-    public static void SetRGB(this Color c, float r, float g, float b)
+    public static void SetRGB(this ref Color c, float r, float g, float b)
     {
         c.r = r;
         c.g = g;
         c.b = b;
     }
     
-    public static void SetColorWithoutAlpha(this Color c, Color newColor)
+    public static void SetColorWithoutAlpha(this ref Color c, Color newColor)
     {
         c.r = newColor.r;
         c.g = newColor.g;
